@@ -1,0 +1,170 @@
+using IfCommonData;
+using IfCommonData.Sld;
+using IfCommonData.Sld._RC3;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace ImageFlowData66.Data
+{
+    public partial class DataV66 : IImageflowData
+    {
+        /// <summary>
+        /// Saves a D3000 station: its output row, one printer and that printer's pages. Returns
+        /// false instead of throwing when any step fails.
+        /// </summary>
+        public async Task<bool> SaveSldSettings(Sld3000Data sld3000Settings)
+        {
+            await using (var db = new ImageFlowContext())
+            {
+                await using var transaction = await db.Database.BeginTransactionAsync();
+
+                try
+                {
+                    var output = await db.Outputs.SingleOrDefaultAsync(p => p.Id == sld3000Settings.Id);
+                    if (output == null)
+                    {
+                        output = new Output
+                        {
+                            Id = sld3000Settings.Id,
+                        };
+                        db.Outputs.Add(output);
+                    }
+                    output.Name = sld3000Settings.Name;
+                    output.PcName = sld3000Settings.IpAddress;
+
+                    // Every D3000 printer except the given PrinterId is deleted, across all
+                    // outputs, not just this one.
+                    var extraPrinters = await db.Printers.Where(p => p.PrinterModel == "D3000" && p.Id != sld3000Settings.PrinterId).ToListAsync();
+                    if (extraPrinters.Any())
+                    {
+                        db.Printers.RemoveRange(extraPrinters);
+                    }
+                    // With a blank PrinterName the pages are not touched, but the extra printers
+                    // are still removed.
+                    if (!string.IsNullOrWhiteSpace(sld3000Settings.PrinterName))
+                    {
+                        // An existing printer keeps its stored name and OutputId; they are only
+                        // set when the row is created here.
+                        var printer = await db.Printers.FirstOrDefaultAsync(p => p.Id == sld3000Settings.PrinterId);
+                        if (printer == null)
+                        {
+                            printer = new Printer();
+                            printer.Id = sld3000Settings.PrinterId;
+                            // The new printer is linked by OutputId, which can differ from the Id
+                            // used for the output row above.
+                            printer.OutputId = sld3000Settings.OutputId;
+                            printer.PrinterModel = "D3000";
+                            printer.PrinterName = sld3000Settings.PrinterName;
+                            await db.Printers.AddAsync(printer);
+                        }
+
+                        foreach (var PageSetting in sld3000Settings.Sld3000PageList)
+                        {
+                            var Page = await db.Sld3000Pages.SingleOrDefaultAsync(p => p.Id == PageSetting.Id);
+                            if (Page == null)
+                            {
+                                Page = new()
+                                {
+                                    Id = PageSetting.Id,
+                                };
+                                db.Sld3000Pages.Add(Page);
+                            }
+
+                            // An existing page is moved to this printer even if it belonged to
+                            // another one.
+                            Page.PrinterId = printer.Id;
+                            // The incoming HeightIn is stored as the page's LengthIn.
+                            Page.LengthIn = PageSetting.HeightIn;
+                            Page.WidthIn = PageSetting.WidthIn;
+                            Page.PageNumber = PageSetting.PageNumber;
+                            Page.Name = PageSetting.Name;
+                        }
+                    }
+
+                    // Nothing reaches the database before this call, so the deletes, inserts and
+                    // updates are written together.
+                    await db.SaveChangesAsync();
+                    await transaction.CommitAsync();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    // Rolling back discards whatever part of SaveChangesAsync was written before
+                    // the failure.
+                    await transaction.RollbackAsync();
+                    return false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Saves an Sld station: its output row and its list of printers. Returns false instead of
+        /// throwing when any step fails.
+        /// </summary>
+        public async Task<bool> SaveSldSettings(SldData sldSettings)
+        {
+            await using (var db = new ImageFlowContext())
+            {
+                await using var transaction = await db.Database.BeginTransactionAsync();
+
+                try
+                {
+                    var output = await db.Outputs.SingleOrDefaultAsync(p => p.Id == sldSettings.Id);
+                    if (output == null)
+                    {
+                        output = new Output
+                        {
+                            Id = sldSettings.Id,
+                        };
+                        db.Outputs.Add(output);
+                    }
+                    output.Name = sldSettings.Name;
+                    output.PcName = sldSettings.IpAddress;
+
+                    // Sld printers whose Id is absent from PrinterSettings are deleted, across all
+                    // outputs. The Any over the in-memory list must be translatable by the
+                    // provider.
+                    var extraPrinters = await db.Printers.Where(p => p.PrinterModel == "Sld" && !sldSettings.PrinterSettings.Any(p2 => p2.Id == p.Id)).ToListAsync();
+                    if (extraPrinters.Any())
+                    {
+                        db.Printers.RemoveRange(extraPrinters);
+                    }
+
+                    foreach (var printerSetting in sldSettings.PrinterSettings)
+                    {
+                        // A printer with a blank name is skipped but not deleted, because its Id
+                        // is still in the list.
+                        if (string.IsNullOrWhiteSpace(printerSetting.PrinterName))
+                            continue;
+
+                        var printer = await db.Printers.FirstOrDefaultAsync(p => p.Id ==  printerSetting.Id);
+                        if (printer == null)
+                        {
+                            printer = new Printer();
+                            printer.Id = printerSetting.Id;
+                            printer.OutputId = sldSettings.Id;
+                            printer.PrinterModel = "Sld";
+                            db.Printers.Add(printer);
+                        }
+
+                        // Unlike the D3000 path, name and speed are refreshed on existing printers
+                        // too.
+                        printer.PrinterName = printerSetting.PrinterName;
+                        printer.PrintSpeed = printerSetting.PrintSpeed;
+                    }
+
+                    await db.SaveChangesAsync();
+                    await transaction.CommitAsync();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    await transaction.RollbackAsync();
+                    return false;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,937 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using IfCommonData;
+using IfCommonData.InputOutputSettings;
+using IfCommonData.Matching;
+using IfCommonData.Minilabs;
+using IfCommonData.Sld;
+using IfCommonData.WinPrinter;
+using Microsoft.EntityFrameworkCore;
+
+namespace ImageFlowData66.Data;
+
+public partial class DataV66 : IImageflowData
+{
+    /// <summary>
+    /// Adds count to the stored total for the first output with this name; a null total starts at
+    /// count. Example: a stored 40 plus 5 becomes 45, which is returned. An unknown name returns 0
+    /// and writes nothing.
+    /// </summary>
+    public async Task<int> UpdatePrintCountAsync(string minilabname, int count)
+    {
+        // The wait comes before the try, so the finally only releases the lock once it has
+        // actually been acquired.
+        await lockerSlim!.WaitAsync();
+        try
+        {
+            await using (var db = new ImageFlowContext(null))
+            {
+                var output = await db.Outputs.Where(p => p.Name == minilabname).FirstOrDefaultAsync();
+                if (output != null)
+                {
+                    if(output.PrintCount == null)
+                    {
+                        output.PrintCount = count;
+                    }
+                    else
+                    {
+                        output.PrintCount += count;
+                    }
+
+
+                    await db.SaveChangesAsync();
+                    // After either branch the total is non-null, so this returns the new total
+                    // whenever the output exists.
+                    if (output.PrintCount != null) return output.PrintCount.Value;
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            // Errors are wrapped with the original as the inner exception, so the lock is still
+            // released by the finally.
+            throw new Exception("Update print count failed", e);
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+
+        return 0;
+    }
+
+    public async Task<IList<string>> OutputNamesAsync()
+    {
+        using (var db = new ImageFlowContext(null))
+        {
+            return await db.Outputs.Select(p => p.Name).ToArrayAsync();
+        }
+    }
+    public async Task<IList<string>> InputNamesAlternateAsync(string minilabModel)
+    {
+        await using (var db = new ImageFlowContext(null))
+        {
+            return await db.Inputs.Where(p => p.MinilabModel.Type == minilabModel).Select(p => p.Name).ToArrayAsync();
+        }
+    }
+   public async Task<IList<string>> OutputNamesAlternateAsync(string minilabModel)
+    {
+        await using (var db = new ImageFlowContext(null))
+        {
+            return await db.Outputs.Where(p => p.MinilabModel.Type == minilabModel).Select(p => p.Name).ToArrayAsync();
+        }
+    }
+    public async Task<IList<string>> InputNamesAsync()
+    {
+        using (var db = new ImageFlowContext(null))
+        {
+            return await db.Inputs.Select(p => p.Name).ToArrayAsync();
+        }
+    }
+ 
+
+    public async Task<bool> DeleteInputAsync(string name)
+    {
+        try
+        {
+            using (var db = new ImageFlowContext(null))
+            {
+                var input = await db.Inputs.Where(p => p.Name == name).SingleOrDefaultAsync();
+
+                // SingleOrDefault throws when two inputs share the name; the catch below turns
+                // that into false, the same result as "not found".
+                if (input == null) return false;
+
+                db.Inputs.Remove(input);
+
+                // This is the synchronous save inside an async method, so it blocks the calling
+                // thread until the write finishes.
+                db.SaveChanges();
+                return true;
+            }
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    public async Task<bool> DeleteOutputAsync(string name)
+    {
+        try
+        {
+            using (var db = new ImageFlowContext(null))
+            {
+                var output = await db.Outputs.Where(p => p.Name == name).SingleOrDefaultAsync();
+
+                if (output == null) return false;
+
+                db.Outputs.Remove(output);
+
+                await db.SaveChangesAsync();
+                return true;
+            }
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    public async Task<string?> FindFolderInUse(string folder)
+    {
+        await using (var db = new ImageFlowContext(null))
+        {
+            // The first input whose folder matches exactly decides the result. The return value is
+            // either that same folder string or null.
+            var input = await db.Inputs.Where(p => p.Folder.Equals(folder)).FirstOrDefaultAsync();
+            return input?.Folder;
+        }
+    }
+
+    public async Task<SurelabSettings?> GetOrderController(Guid outputId)
+    {
+        using (var db = new ImageFlowContext(null))
+        {
+            var output = await db.Outputs.Where(p => p.Id == outputId).SingleOrDefaultAsync();
+            // A missing output throws instead of returning null, even though the return type
+            // allows null.
+            if (output == null) throw new NullReferenceException("Cannot get output");
+
+            // Type is stored as the decimal string of the MinilabType value, so comparisons must
+            // use that same string form.
+            if (output.Type != ((int)MinilabType.Surelab).ToString())
+                throw new Exception("Output type is not Surelab");
+
+            var surelabOutput = new SurelabSettings
+            {
+                Id = output.Id,
+                CopyCountPerOrder = output.CopyCountPerOrder,
+                CopyCountPerRoll = output.CopyCountPerRoll,
+                IpSuregistra = output.IpSuregistra,
+                IsEnabled= output.IsEnabled,
+                Name = output.Name,
+                Options = output.Options,
+                PortSuregistra= output.PortSuregistra,
+                CustomDecoder = output.CustomDecoder,
+                FileOutput= output.FileOutput,
+                OutputSite= output.OutputSite,
+                Type= output.Type,
+                Group = FlagsExtensions.IsSet((OutputOption)output.Options!, OutputOption.Group),
+                ReversePrint = FlagsExtensions.IsSet((OutputOption)output.Options!, OutputOption.ReversePrint)
+            };
+
+            if (output.GraphicsPageId != null)
+            {
+                var page = await db.GraphicsPages.Where(p => p.Id == output.GraphicsPageId).SingleOrDefaultAsync();
+                if (page != null)
+                {
+                    // Only one page is built, from the single GraphicsPageId. The graphics and
+                    // margin rectangles are fixed values, not read from the page row.
+                    surelabOutput.Pages ??= [];
+                    surelabOutput.Pages.Add(new()
+                    {
+                        Depth = page.Depth ?? 15,
+                        Height = page.Height ?? 527,
+                        Width = page.Width ?? 309,
+                        LeftGraphics = new() { H = 60, W = 120, X = 930, Y = 0 },
+                        LeftMargin = new() { H = 0, W = 0, X = 0, Y = 0 },
+                        Printer = page.Printer ?? "",
+                        RightGraphics = new() { H = 60, W = 120, X = 1180, Y = 0 },
+                        RightMargin = new() { H = 0, W = 0, X = 0, Y = 0 },
+                        SelFullL = page.SelFull?[0] != 0,
+                        SelFullR = page.SelFull?[1] != 0
+                    });
+                }
+            }
+
+            
+            return surelabOutput;
+        }
+
+
+    }
+    public async Task<Guid?> AddOrderControllerAsync(Guid id, SurelabSettings surelabSettings)
+    {
+        try
+        {
+            // The wait sits inside the try, so if WaitAsync itself throws, the finally still calls
+            // Release without the lock being held.
+            await lockerSlim!.WaitAsync();
+            using (var db = new ImageFlowContext(null))
+            {
+                using (var dbTransaction = await db.Database.BeginTransactionAsync())
+                {
+                    try
+                    {
+                        var output = await GetOutput(
+                            db,
+                            id,
+                            ((int)MinilabType.Surelab).ToString(),
+                            surelabSettings.Name,
+                            $"{surelabSettings.IpSuregistra},1092",
+                            JsonSerializer.Serialize(surelabSettings),
+                            (int)SetSurelabOptions(surelabSettings.Options, surelabSettings.Group, surelabSettings.ReversePrint),
+                            surelabSettings.Pages);
+                        output.OutputSite = surelabSettings.OutputSite;
+                        output.FileOutput = surelabSettings.FileOutput;
+
+                        await db.SaveChangesAsync();
+                        await dbTransaction.CommitAsync();
+                        return output.Id;
+                    }
+                    catch (Exception e)
+                    {
+                        await dbTransaction.RollbackAsync();
+                        throw new Exception("Error encountered while saving Surelab data", e);
+                    }
+                }
+            }
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    public async Task<MinilabOutput> AddSldControllerAsync(SldData sldSettings, string name)
+    {
+        // Add and update share one path; add just supplies a fresh id.
+        return await UpdateSldControllerAsync(sldSettings, name, Guid.NewGuid());
+    }
+
+    public async Task<bool> UpdateOrderControllerAsync(Guid outputId, SurelabSettings surelabSettings)
+    {
+        try
+        {
+            await lockerSlim!.WaitAsync();
+            using (var db = new ImageFlowContext(null))
+            {
+                var output = await GetOutput(
+                    db,
+                    outputId,
+                    ((int)MinilabType.Surelab).ToString(),
+                    surelabSettings.Name,
+                    surelabSettings.IpSuregistra,
+                    JsonSerializer.Serialize(surelabSettings),
+                    (int)SetSurelabOptions(surelabSettings.Options, surelabSettings.Group, surelabSettings.ReversePrint),
+                    surelabSettings.Pages);
+
+                output.OutputSite = surelabSettings.OutputSite;
+                output.FileOutput = surelabSettings.FileOutput;
+                await db.SaveChangesAsync();
+                return true;
+            }
+
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    /// <summary>
+    /// A null options value counts as 0. The Group and ReversePrint bits are forced to match the
+    /// booleans, and every other bit is kept as it was.
+    /// </summary>
+    private static OutputOption SetSurelabOptions(int? options, bool group, bool reversePrint)
+    {
+        options ??= 0;
+        var optionValue = (OutputOption)options.Value;
+
+        if (group)
+        {
+            FlagsExtensions.Set(ref optionValue, OutputOption.Group);
+        }
+        else
+        {
+            FlagsExtensions.UnSet(ref optionValue, OutputOption.Group);
+        }
+
+        if (reversePrint)
+        {
+            FlagsExtensions.Set(ref optionValue, OutputOption.ReversePrint);
+        }
+        else
+        {
+            FlagsExtensions.UnSet(ref optionValue, OutputOption.ReversePrint);
+        }
+        
+        return optionValue;   
+    }
+
+    public async Task<OrderControllerSettings?> GetOrderControllerPrintAsync(Guid outputId)
+    {
+        using (var db = new ImageFlowContext(null))
+        {
+            // The output is not checked for null, so an unknown id throws a
+            // NullReferenceException.
+            var output = await db.Outputs.Where(p => p.Id == outputId).SingleOrDefaultAsync();
+
+
+            OrderControllerSettings orderControllerSettings = new()
+            {
+                Id = output!.Id,
+                CopyCountPerOrder = output.CopyCountPerOrder,
+                CopyCountPerRoll = output.CopyCountPerRoll,
+                DropFolder = output.DropFolder,
+                IpSuregistra = output.IpSuregistra,
+                IsEnabled = output.IsEnabled,
+                MaxCopies = output.MaxCopies,
+                MaxLenArea = output.MaxLenArea,
+                Name = output.Name,
+                Options = output.Options,
+            };
+
+            return orderControllerSettings;
+        }
+    }
+
+    public async Task<Guid> AddSldSettingsAsync(Guid id, SldData sldSettings)
+    {
+        await lockerSlim!.WaitAsync();
+        try
+        {
+            await using (var db = new ImageFlowContext(null))
+            {
+                await using (var dbTransaction = await db.Database.BeginTransactionAsync())
+                {
+                    try
+                    {
+                        // The Type is passed as the literal "7" here and "8" below. It must stay
+                        // equal to the MinilabType string that SaveSldSettings and
+                        // SaveSld3000Settings compare against.
+                        var output = await GetOutput(db, id, "7", sldSettings.Name,
+                            sldSettings.IpAddress, "", null, new List<Printer>());
+
+                        await db.SaveChangesAsync();
+                        await dbTransaction.CommitAsync();
+                        return output.Id;
+                    }
+                    catch(Exception e)
+                    {
+                        await dbTransaction.RollbackAsync();
+                        throw new Exception("Error encountered while saving SLD data", e);
+                    }
+                }
+            }
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    public async Task<Guid> AddSld3000SettingsAsync(Guid id, Sld3000Data sldSettings)
+    {
+        await lockerSlim!.WaitAsync();
+        try
+        {
+            await using (var db = new ImageFlowContext(null))
+            {
+                await using (var dbTransaction = await db.Database.BeginTransactionAsync())
+                {
+                    try
+                    {
+                        var output = await GetOutput(db, id, "8", sldSettings.Name,
+                            sldSettings.IpAddress, "", null, new List<Printer>());
+
+                        await db.SaveChangesAsync();
+                        await dbTransaction.CommitAsync();
+                        return output.Id;
+                    }
+                    catch (Exception e)
+                    {
+                        await dbTransaction.RollbackAsync();
+                        throw new Exception("Error encountered while saving SLD data", e);
+                    }
+                }
+            }
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    public async Task<bool> SaveSldSettings(SldData sldSettings)
+    {
+        try
+        {
+            await lockerSlim!.WaitAsync();
+            using (var db = new ImageFlowContext(null))
+            {
+                var output = await db.Outputs.Where(p => p.Id == sldSettings.OutputId).SingleOrDefaultAsync();
+                if (output == null)
+                    throw new Exception($"Sld id: {sldSettings.OutputId} not found");
+                if (output.Type != ((int)MinilabType.Sld).ToString())
+                    throw new Exception($"Output type is {output.Type}. Not the expected {((int)MinilabType.Sld).ToString()}");
+
+                output.FileOutput = sldSettings.FileOutput;
+                output.OutputSite = sldSettings.OutputSite;
+                output.PcName = sldSettings.IpAddress;
+                output.Name = sldSettings.Name;
+
+                foreach (var printer in sldSettings.SldPrinterSettings)
+                {
+                    var printerDb = await GetSldSinglePrinter(db, printer.Id);
+                    printerDb.PrinterModel = printer.PrinterModel;
+                    // The null test is on PrinterNameSave, but the value copied is PrinterName.
+                    if (printer.PrinterNameSave != null) printerDb.PrinterName = printer.PrinterName;
+                }
+
+                await db.SaveChangesAsync();
+
+                return true;
+            }
+        }
+        catch (Exception e)
+        {
+            throw new Exception("SaveSldSettings exception", e);
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    public async Task<bool> SaveSld3000Settings(Sld3000Data sld3000Settings)
+    {
+        try
+        {
+            await lockerSlim!.WaitAsync();
+            using (var db = new ImageFlowContext(null))
+            {
+                var output = await db.Outputs.Where(p => p.Id == sld3000Settings.OutputId).SingleOrDefaultAsync();
+                if (output == null)
+                    throw new Exception($"Sld id: {sld3000Settings.OutputId} not found");
+                if (output.Type != ((int)MinilabType.Sld3000).ToString())
+                    throw new Exception($"Output type is {output.Type}. Not the expected {((int)MinilabType.Sld3000).ToString()}");
+
+                output.PcName = sld3000Settings.IpAddress;
+                output.Name = sld3000Settings.Name;
+
+                // Every printer of this output is marked for removal first. Those removals are
+                // only pending until SaveChanges, so the query below can still find one of them.
+                var printerObjectList = await db.Printers.Where(p => p.OutputId == output.Id).ToArrayAsync();
+                foreach (var printer in printerObjectList)
+                {
+                    db.Printers.Remove(printer);
+                }
+
+                // This query runs against the database, where the removed printers still exist.
+                // When any existed, printerObject is one of the rows just marked for deletion.
+                var printerObject = await db.Printers.FirstOrDefaultAsync(p => p.OutputId == sld3000Settings.OutputId);
+                if (printerObject == null)
+                {
+                    printerObject = new Printer
+                    {
+                        OutputId = sld3000Settings.OutputId
+                    };
+                    await db.Printers.AddAsync(printerObject);
+                }
+
+                var sldPageObjectsToDelete =
+                    await db.Sld3000Pages.Where(p => p.PrinterId == printerObject.Id).ToArrayAsync();
+                foreach (var page in sldPageObjectsToDelete)
+                {
+                    db.Sld3000Pages.Remove(page);
+                }
+
+                // Pages are only updated when their id already exists; unknown ids and lookup
+                // errors are skipped without notice. Pages marked for deletion above can be edited
+                // here as well.
+                foreach (var page in sld3000Settings.Sld3000PageList)
+                {
+                    Sld3000Page? pageObject;
+                    try
+                    {
+                        pageObject = await db.Sld3000Pages.Where(p => p.Id == page.Id).SingleOrDefaultAsync();
+                        if (pageObject == null) continue;
+
+                        pageObject.WidthIn = page.WidthIn;
+                        pageObject.LengthIn = page.HeightIn;
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
+                }
+
+                await db.SaveChangesAsync();
+
+                return true;
+            }
+        }
+        catch (Exception e)
+        {
+            throw new Exception("SaveSldSettings exception", e);
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    public async Task<SldData> GetSldSettings(Guid id)
+    {
+        await using (var db = new ImageFlowContext(null))
+        {
+            var output = await db.Outputs.Include(p => p.Printers).Where(p => p.Id == id).SingleOrDefaultAsync();
+            if (output == null)
+                throw new NullReferenceException("Cannot get SLD settings");
+
+            SldData getSldData = new SldData
+            {
+                Id = id,
+                OutputId = output.Id,
+                Name = output.Name,
+                IpAddress = output.PcName ?? string.Empty
+            };
+            foreach (var printer in output.Printers)
+            {
+                getSldData.SldPrinterSettings.Add(new SldPrinterSetting
+                { Id = printer.Id, PrinterModel = printer.PrinterModel, PrinterName = printer.PrinterName });
+            }
+
+            return getSldData;
+        }
+    }
+
+    public async Task<Sld3000Data> GetSld3000Settings(Guid id)
+    {
+        await using (var db = new ImageFlowContext(null))
+        {
+            var output = await db.Outputs.Include(p => p.Printers).Where(p => p.Id == id).SingleOrDefaultAsync();
+            if (output == null)
+                throw new NullReferenceException("Cannot get SLD3000 settings");
+
+            Sld3000Data getSldData = new Sld3000Data
+            {
+                Id = id,
+                OutputId = output.Id,
+                Name = output.Name,
+                IpAddress = output.PcName ?? string.Empty
+            };
+            var printer = output.Printers.FirstOrDefault();
+            if(printer == null) return getSldData;
+
+            // This enumerates the query synchronously inside an async method. Every page entry
+            // takes the output id and name, not the page's own.
+            foreach (var page in db.Sld3000Pages.Where(p => p.PrinterId == printer.Id))
+            {
+                getSldData.Sld3000PageList.Add(new IfCommonData.Sld.Sld3000Page
+                {
+                    Id = getSldData.Id, Name = getSldData.Name, WidthIn = page.WidthIn, HeightIn = page.LengthIn
+                });
+            }
+
+            return getSldData;
+        }
+    }
+
+    public async Task<IList<string>> GetSldPrinters(Guid outputId)
+    {
+        await using (var db = new ImageFlowContext(null))
+        {
+            return await db.Printers.Where(p => p.OutputId == outputId).Select(p => p.PrinterName).ToListAsync();
+        }
+    }
+
+    public async Task<Dictionary<string, string>?> Sld3000PrintChannels(Guid id)
+    {
+        // The keys are strings, so the sorted dictionary orders them as text: "1", "10", "2", "3"
+        // and so on, not numerically. The returned Dictionary keeps no guaranteed order at all.
+        SortedDictionary<string, string> list = new()
+        {
+            { "1", "Crystal_4x6" },
+            { "2", "Crystal_5x7" },
+            { "3", "Crystal_8x10" },
+            { "4", "Crystal_10x15" },
+            { "5", "Crystal_10x30" },
+            { "6", "Fuji_4x6" },
+            { "7", "Fuji_5x7" },
+            { "8", "Fuji_8x10" },
+            { "9", "Fuji_10x15" },
+            { "10", "Fuji_10x30" }
+        };
+
+        var printerName = await GetSldPrinters(id);
+
+        switch (printerName.Count)
+        {
+            // One printer whose name contains "Crystal_" narrows the table to the Crystal
+            // channels; a matching "Fuji_" name narrows it to the Fuji channels. Zero printers,
+            // several printers, or a name containing neither falls through to the full table of
+            // ten.
+            case 1 when printerName.First()
+                .Contains("Crystal_", StringComparison.InvariantCultureIgnoreCase):
+                return list.Where(x => x.Value.StartsWith("Crystal", StringComparison.InvariantCultureIgnoreCase))
+                    .ToDictionary(x => x.Key, x => x.Value);
+            case 1 when printerName.First().Contains("Fuji_", StringComparison.InvariantCultureIgnoreCase):
+                return list.Where(x => x.Value.StartsWith("Fuji", StringComparison.InvariantCultureIgnoreCase))
+                    .ToDictionary(x => x.Key, x => x.Value);
+            default:
+                return list.ToDictionary(x => x.Key, x => x.Value);
+        }
+    }
+
+    public async Task<int?> UpdateLookupsAsync(string inputName, string outputName, IList<MatchChannelLookupBase> matchChannelLookups)
+    {
+        try
+        {
+            await lockerSlim!.WaitAsync();
+            // The rows to insert are built before the old ones are deleted, so a failure while
+            // building leaves the existing mappings untouched.
+            var result = await this.BuildChannelLookupsToInsert(inputName, outputName, matchChannelLookups);
+            using (var dbImageFlow = new ImageFlowContext(null))
+            {
+                int count = 0;
+
+                // ExecuteDeleteAsync runs at once, outside SaveChanges and with no transaction. If
+                // the inserts below fail, the old mappings are already gone and the method returns
+                // null.
+                await dbImageFlow.ChannelLookups.Where(x => x.Input.Name == inputName && x.Output.Name == outputName)
+                    .ExecuteDeleteAsync();
+
+                foreach (var item in result)
+                {
+                    await dbImageFlow.ChannelLookups.AddAsync(item);
+                    // Count is raised once per added row and then again by the rows SaveChanges
+                    // writes. A successful save of n mappings usually returns about 2n, not n.
+                    count++;
+                }
+                count += await dbImageFlow.SaveChangesAsync();
+                return count;
+            }
+        }
+        catch(Exception)
+        {
+            // Every failure comes back as null. A null result does not tell the caller whether the
+            // old mappings were deleted.
+            return null;
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    public async ValueTask<List<MatchChannelLookupBase>?> GetLookupsAsync(string inputName, string outputName)
+    {
+        await lookupSemaphoreSlim!.WaitAsync();
+        try
+        {
+            // The cache is filled only while it is empty. Nothing here refills it after a change,
+            // so callers read the first snapshot until the cache is emptied. An empty table is
+            // fetched again on every call.
+            if (!CachedLookups!.Any())
+            {
+                CachedLookups = await this.GetLookupsAsync();
+            }
+
+            // The filter runs in memory against the cached list, so name matching follows C#
+            // ordinal string equality rather than database collation.
+            return CachedLookups!.Where(p => p.MinilabSource == inputName && p.MinilabDest == outputName).ToList();
+        }
+        catch (Exception)
+        {
+            // Any failure, including a failed first load, is reported as null rather than as an
+            // empty list. Callers must tell "unknown" apart from "no mappings".
+            return null;
+        }
+        finally
+        {
+            lookupSemaphoreSlim!.Release();
+        }
+    }
+
+    private async Task<List<MatchChannelLookupBase>> GetLookupsAsync()
+    {
+        List<MatchChannelLookupBase> matchChannelLookups = [];
+        await using (var dbImageFlow = new ImageFlowContext(null))
+        {
+            var result = await dbImageFlow.ChannelLookups.Include(p => p.Input).Include(p => p.Output).AsNoTracking()
+                .ToListAsync();
+            foreach (var item in result)
+            {
+                MatchChannelLookupBase matchCl = new MatchChannelLookupBase(item.Id, item.Input.Name, item.ChannelIn,
+                    item.WidthIn, item.LengthIn, item.SurfaceIn, item.Output.Name, item.ChannelOut, item.WidthOut,
+                    item.LengthOut, item.SurfaceOut, item.PrinterName);
+                matchChannelLookups.Add(matchCl);
+            }
+
+            return matchChannelLookups;
+        }
+    }
+
+    public int GetLookupsCount(string inputName, string outputName)
+    {
+        using (var dbImageFlow = new ImageFlowContext(null))
+        {
+            try
+            {
+                return dbImageFlow.ChannelLookups.Where(p => p.Input.Name == inputName && p.Output.Name == outputName)
+                    .Count();
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+    }
+
+    public IList<MatchChannelLookupBase> GetLookupsWithChannelsList(string inputName, string outputName)
+    {
+        List<MatchChannelLookupBase> result = [];
+
+        using (var dbImageFlow = new ImageFlowContext(null))
+        {
+            var channelLookups = dbImageFlow.ChannelLookups
+                .Where(p => p.Input.Name == inputName && p.Output.Name == outputName).ToList();
+
+            foreach (var channelLookup in channelLookups)
+            {
+                MatchChannelLookupBase matchChannelLookup = new(channelLookup.Id, inputName, channelLookup.ChannelIn,
+                    channelLookup.WidthIn,
+                    channelLookup.LengthIn,
+                    channelLookup.SurfaceIn, outputName, channelLookup.ChannelOut, channelLookup.WidthOut,
+                    channelLookup.LengthOut,
+                    channelLookup.SurfaceOut, channelLookup.PrinterName);
+                result.Add(matchChannelLookup);
+            }
+
+            return result;
+        }
+    }
+
+    public async Task<Guid?> AddWinPrinterOutputAsync(Guid id, WinPrinterSetting winPrinterSetting)
+    {
+        try
+        {
+            await lockerSlim!.WaitAsync();
+            using (var db = new ImageFlowContext(null))
+            {
+                using (var dbTransaction = await db.Database.BeginTransactionAsync())
+                {
+                    try
+                    {
+                        var output = await GetOutput(db, id,
+                            ((int)MinilabType.WinPrinter).ToString(),
+                            winPrinterSetting.MinilabName,
+                            string.Empty,
+                            JsonSerializer.Serialize(winPrinterSetting),
+                            (int)OutputOption.LookForBestChannelMatched,
+                            new List<WinPrinterPageViewData> {});
+
+                        // The lookup uses the id that was passed in, while the value assigned
+                        // below is output.Id. If GetOutput returns a different id, the two can
+                        // disagree.
+                        var winPrinter = await db.WinPrinters.SingleOrDefaultAsync(p => p.OutputId == id);
+                        if (winPrinter == null)
+                        {
+                            winPrinter = new WinPrinter()
+                            {
+                                OutputId = id
+                            };
+                            db.WinPrinters.Add(winPrinter);
+                        }
+                        winPrinter.OutputId = output.Id;
+                        winPrinter.PrinterName = winPrinterSetting.PrinterName;
+                        winPrinter.OrderPrintType = winPrinterSetting.OrderPrintType;
+                        winPrinter.PrintMode = winPrinterSetting.PrintMode;
+
+                        await AddUpdateSinglePrinter(db,
+                            winPrinterSetting.MinilabName,
+                            winPrinterSetting.PrinterName,
+                            output.Id);
+
+                        // Pages are added one at a time inside the transaction, so a failing page
+                        // rolls back the whole output.
+                        foreach (var page in winPrinterSetting.Pages)
+                        {
+                            await AddWinPrinterPages(db, page);
+                        }
+
+                        await db.SaveChangesAsync();
+                        await dbTransaction.CommitAsync();
+                        return output.Id;
+                    }
+                    catch (Exception e)
+                    {
+                        await dbTransaction.RollbackAsync();
+                        throw new Exception("Error encountered while saving WinPrinter setting data", e);
+                    }
+                }
+            }
+        }
+        finally
+        {
+            lockerSlim!.Release();
+        }
+    }
+
+    /// <summary>
+    /// This path takes no lock and no transaction. It runs concurrently with the locked writers.
+    /// </summary>
+    public async Task<bool> UpdateWinPrinterAsync(WinPrinterSetting winPrinterSetting)
+    {
+        using (var db = new ImageFlowContext(null))
+        {
+            // The page loop runs before the save, so a missing WinPrinter returns false without
+            // touching any pages.
+            var winPrinter = await db.WinPrinters.Include(p=>p.Output).FirstOrDefaultAsync(p => p.OutputId == winPrinterSetting.OutputId);
+            if (winPrinter == null)
+            {
+                return false;
+            }
+
+            winPrinter.Output.Name = winPrinterSetting.MinilabName;
+            winPrinter.Output.IsEnabled = winPrinterSetting.IsEnabled;
+            winPrinter.OrderPrintType = winPrinterSetting.OrderPrintType;
+            winPrinter.PrintMode = winPrinterSetting.PrintMode;
+            winPrinter.PrinterName = winPrinterSetting.PrinterName;
+
+            await AddUpdateSinglePrinter(db,
+                winPrinterSetting.MinilabName,
+                winPrinterSetting.PrinterName,
+                winPrinterSetting.OutputId);
+
+            foreach(var page in winPrinterSetting.Pages)
+            {
+                await UpdateWinPrinterPages(db, page);
+            }
+            
+            try
+            {
+                await db.SaveChangesAsync();
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+        }
+    }
+
+    /// <summary>
+    /// Upserts by page id: a missing id creates a new row with that same id, and then all fields
+    /// are overwritten.
+    /// </summary>
+    async Task UpdateWinPrinterPages(ImageFlowContext db, WinPrinterPageViewData winPrinterPageViewData)
+    {
+        var page = await db.WinPrinterPages.SingleOrDefaultAsync(p => p.Id == winPrinterPageViewData.Id);
+        if (page == null)
+        {
+            page = new WinPrinterPage();
+            page.Id = winPrinterPageViewData.Id;
+            await db.WinPrinterPages.AddAsync(page);
+        }
+
+        page.Name = winPrinterPageViewData.Name;
+        page.Height96 = winPrinterPageViewData.Height96;
+        page.Width96 = winPrinterPageViewData.Width96;
+        page.DevModeBytes = winPrinterPageViewData.DevModeBytes;
+        page.Borderless = winPrinterPageViewData.Borderless;
+        page.Dpi = winPrinterPageViewData.Dpi;
+        page.Duplex = winPrinterPageViewData.Duplex;
+        page.Schema = winPrinterPageViewData.Schema;
+        page.RealHeight96 = winPrinterPageViewData.RealHeight96;
+        page.RealWidth96 = winPrinterPageViewData.RealWidth96;
+        page.WinPrinterId = winPrinterPageViewData.WinPrinterId;
+    }
+
+    public async Task<bool> DeleteWinPrinterAsync(Guid id)
+    {
+        using (var db = new ImageFlowContext(null))
+        {
+            var winPrinter = await db.WinPrinters.FirstOrDefaultAsync(p => p.OutputId == id);
+            if (winPrinter == null)
+            {
+                return false;
+            }
+
+            // Also delete the pages
+            var pages = db.WinPrinterPages.Where(p => p.WinPrinterId == id);
+            db.WinPrinterPages.RemoveRange(pages);
+
+            winPrinter.PrinterName = null;
+
+            try
+            {
+                await db.SaveChangesAsync();
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            
+        }
+    }
+}

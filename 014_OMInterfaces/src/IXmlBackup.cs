@@ -1,0 +1,11 @@
+namespace OMInterfaces
+{
+    public interface IXmlBackup
+    {
+        /// <summary>
+        /// Returns success; the out message carries status text for the caller.
+        /// </summary>
+        bool GetSettings(string _filename, out string message);
+    }
+
+}

@@ -1,0 +1,18 @@
+namespace RpcService
+{
+    /// <summary>
+    /// Members are ordered by value, so reordering them changes their numeric values.
+    /// </summary>
+    public enum PrintingStatus
+    {
+        NotPrinted,
+        Preparing,
+        IsPrinting,
+        Event,
+        Warning,
+        Cancelling,
+        Printed,
+        Error,
+        Cancelled
+    }
+}

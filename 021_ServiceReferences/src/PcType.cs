@@ -1,0 +1,11 @@
+namespace ServiceReferences;
+
+/// <summary>
+/// Role of a computer in the setup; values start at zero.
+/// </summary>
+public enum PcType
+{
+    OrderController,
+    SldController,
+    WinPrinter
+}

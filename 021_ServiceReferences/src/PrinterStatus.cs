@@ -1,0 +1,26 @@
+namespace ServiceReferences;
+
+public class PrinterStatus(
+    PrinterId printerId1,
+    string printerName,
+    PrinterState? state,
+    long orderControllerSize,
+    int printCount,
+    string message)
+{
+    /// <summary>
+    /// Same computer identity type as the other status records, so they can be grouped per
+    /// computer.
+    /// </summary>
+    public PrinterId PrinterId1 { get; } = printerId1;
+    public string PrinterName { get; } = printerName;
+    /// <summary>
+    /// Nullable: a status may be sent without a known printer state.
+    /// </summary>
+    public PrinterState? State { get; } = state;
+
+    public long OrderControllerSize { get; } = orderControllerSize;
+
+    public int PrintCount { get; } = printCount;
+    public string Message { get; } = message;
+}

@@ -1,0 +1,9 @@
+namespace TextFileReader
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class FcimReader
+    {
+    }
+}

@@ -1,0 +1,29 @@
+using System.Printing;
+using System.Xml.Linq;
+
+namespace WinPrinterOutput;
+
+internal class XmlReader
+{
+    /// <summary>
+    /// Parses the ticket XML. Elements are matched by names qualified with the Print Schema
+    /// framework namespace.
+    /// </summary>
+    public static void ReadXml(PrintTicket printTicket)
+    {
+        XNamespace psf = "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework";
+        XNamespace psk = "http://schemas.microsoft.com/windows/2003/08/printing/printschemakeywords";
+        
+        var XmlDocument = XElement.Load(printTicket.GetXmlStream());
+
+        List<XElement> list = XmlDocument.Elements().Select(c => c).ToList();
+
+        XAttribute[] names = list.Where(p => p.Name == (psf + "ParameterInit")).ToList().Attributes("name").ToArray();
+
+        foreach (var xEl in list)
+        {
+            var list2 = xEl.Elements(psf + "Option").Select(p => p).ToList();
+        }
+
+    }
+}
