@@ -26,5 +26,7 @@ public enum RegisterAction
 {
     Cancel,
     Activate,
-    Deactivate
+    Deactivate,
+    Registered,
+    NoDemoClick
 }

@@ -17,6 +17,15 @@ namespace OMInterfaces
 
         Printed,
         Cancelled,
+        Creating,
+        Confirmed,
+        Unverified,
+        Ok,
+        Running,
+        Cancel,
+        Fail,
+        TimeError,
+        Printing,
         
     }
 }

@@ -22,7 +22,13 @@ namespace OMInterfaces.Interfaces
 
         FirstIndex = 3,
 
-        LastIndex =4
+        LastIndex =4,
+
+        Conventional,
+        PreIncrement,
+        No_index,
+        Begin,
+        End
 
 
     }

@@ -39,6 +39,8 @@ public class RegResult : EventArgs
     public DateOnly? ExpiryDate { get; init; }
 }
 
+public delegate void RegAlertEvent(object? sender, RegResult regResult);
+
 public class RegistrationCheck
 {
     private Guid _installGuid;
