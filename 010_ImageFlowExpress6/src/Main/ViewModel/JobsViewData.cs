@@ -1,0 +1,411 @@
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
+using System.Text.Json;
+using System.Windows;
+using System.Windows.Threading;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using IfCommonData;
+using IfCommonData.Enums;
+using IfCommonData.Minilabs;
+using IfCommonData.PrintOrders;
+using ImageAdjust;
+using ImageFlowData66.Data;
+using ImageFlowExpress6.BackupRestore;
+using ImageFlowExpress6.JobCollectionData;
+using ImageFlowExpress6.Logs;
+using ImageFlowExpress6.Matching;
+using ImageFlowExpress6.PrintJobs;
+using ImageInterfaces;
+using Microsoft.Win32;
+using Upgrade;
+using ILogger = Serilog.ILogger;
+
+namespace ImageFlowExpress6.Main.ViewModel;
+
+/// <summary>
+/// The main window's view data: the job list and its commands, the sources and targets, a poll timer
+/// per source that hands new orders to the JobProcessor, and the print loop.
+/// </summary>
+public partial class JobsViewData : ObservableObject, IDisposable
+{
+    private const int DefaultWaitTime = 5;
+    private static readonly ConcurrentDictionary<Guid, Timer> PollerTimers = new();
+    private static readonly ConcurrentDictionary<Guid, int> Polling = new();
+
+    private readonly JobProcessor _jobProcessor = new();
+    private readonly PrintProcessor _printProcessor;
+    private Task? _printLoop;
+
+    public ILogger Logger { get; set; } = Serilog.Log.Logger;
+    public bool canWatch { get; set; }
+    public Dispatcher ParentDispatcher { get; set; } = Dispatcher.CurrentDispatcher;
+
+    [ObservableProperty] private string _statusMessage = string.Empty;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(StartWatchingCommand), nameof(StopWatchingCommand))]
+    private bool _isWatching;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(CancelCommand), nameof(PriorityCommand), nameof(AdjustCommand),
+        nameof(RemoveCommand), nameof(HoldCommand))]
+    private PrintingJob? _selectedJob;
+
+    [ObservableProperty] private Minilab? _selectedSource;
+    [ObservableProperty] private Minilab? _selectedTarget;
+    [ObservableProperty] private bool _isPaused;
+
+    public ObservableCollection<PrintingJob> Jobs => JobData.JobCollection;
+    public ObservableCollection<MinilabInput> Sources => MinilabOutputData.SourceMinilabs;
+    public ObservableCollection<MinilabOutput> Targets => MinilabOutputData.TargetOutputs;
+
+    public JobsViewData()
+    {
+        _ = JobData.JobDataInstance;
+        _printProcessor = new PrintProcessor(RemoveCommand, CancelCommand, PriorityCommand, AdjustCommand);
+    }
+
+    #region Watching
+
+    public bool AnyTempOrders()
+    {
+        return GetInputFolders().Any(p => RenameHelper.GetTempOrders(p).Any());
+    }
+
+    /// <summary>
+    /// Moves the orders a previous run left queued back into their input folders, where the watchers find them.
+    /// </summary>
+    public void GetTempOrders()
+    {
+        foreach (var order in GetInputFolders().SelectMany(RenameHelper.GetTempOrders))
+        {
+            try
+            {
+                RenameHelper.RestoreTempOrder(order);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e, "{message} {order}", "Cannot restore order", order);
+            }
+        }
+    }
+
+    private static List<string> GetInputFolders()
+    {
+        IImageflowData data = new DataV66();
+        return Task.Run(data.Inputs).Result.Where(p => !string.IsNullOrEmpty(p.Folder)).Select(p => p.Folder).ToList();
+    }
+
+    /// <summary>
+    /// Starts or stops the poll timer of every source, as IsWatching says.
+    /// </summary>
+    public void Watch()
+    {
+        foreach (var source in MinilabOutputData.SourceMinilabs)
+        {
+            if (IsWatching)
+            {
+                PollerTimers.GetOrAdd(source.MinilabId, _ => new Timer(_ => _ = PollAsync(source.MinilabId), null,
+                    TimeSpan.Zero, TimeSpan.FromSeconds(DefaultWaitTime)));
+            }
+            else if (PollerTimers.TryRemove(source.MinilabId, out var timer))
+            {
+                timer.Dispose();
+            }
+        }
+
+        StatusMessage = IsWatching ? "Watching" : "Stopped";
+    }
+
+    /// <summary>
+    /// Sets how often an input's folder is polled, in seconds.
+    /// </summary>
+    public static void SetPollerTimer(Guid inputId, int? waitTime)
+    {
+        if (PollerTimers.TryGetValue(inputId, out var timer))
+        {
+            var period = TimeSpan.FromSeconds(waitTime is > 0 ? waitTime.Value : DefaultWaitTime);
+            timer.Change(period, period);
+        }
+    }
+
+    /// <summary>
+    /// Hands the new orders of one source to the JobProcessor method of its type; a poll still running is not overlapped.
+    /// </summary>
+    private async Task PollAsync(Guid inputId)
+    {
+        var source = MinilabOutputData.SourceMinilabs.FirstOrDefault(p => p.MinilabId == inputId);
+        if (source is null || !canWatch || !Directory.Exists(source.Folder) || !Polling.TryAdd(inputId, 0)) return;
+        try
+        {
+            var folders = Directory.GetDirectories(source.Folder).Where(p => !RenameHelper.IsStateFolder(p)).ToList();
+            var files = Directory.GetFiles(source.Folder).ToList();
+            switch (source.MinilabType)
+            {
+                case "Z": if (folders.Any()) await _jobProcessor.GetHotFolder(source, folders); break;
+                case "Y": if (files.Any()) await _jobProcessor.GetHotFolderSize(source, files); break;
+                case "H": if (folders.Any()) await _jobProcessor.GetNoritsuHotFolder(source, folders); break;
+                case "F": if (folders.Any()) await _jobProcessor.GetFujiC8(source, folders); break;
+                case "A": if (files.Any(p => p.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))) await _jobProcessor.GetPdf(source, [source.Folder]); break;
+                case "N": if (folders.Any()) _jobProcessor.GetNoritsu(source, folders); break;
+                case "M": if (folders.Any()) await _jobProcessor.GetXml(source, folders); break;
+            }
+        }
+        catch (Exception e)
+        {
+            Logger.Error(e, "{message} {folder}", "Cannot read input folder", source.Folder);
+        }
+        finally
+        {
+            Polling.TryRemove(inputId, out _);
+        }
+    }
+
+    /// <summary>
+    /// Starts the print loop, which hands loaded jobs to the printers while watching.
+    /// </summary>
+    public void StartWatch()
+    {
+        _printLoop ??= Task.Run(async () =>
+        {
+            while (Printing.IsRunning)
+            {
+                if (IsWatching && canWatch)
+                {
+                    await _printProcessor.GetJobs();
+                }
+                else
+                {
+                    await Task.Delay(1000);
+                }
+            }
+        });
+    }
+
+    public void Refresh()
+    {
+        CancelCommand.NotifyCanExecuteChanged();
+        PriorityCommand.NotifyCanExecuteChanged();
+        AdjustCommand.NotifyCanExecuteChanged();
+        RemoveCommand.NotifyCanExecuteChanged();
+        RemovePrintedCommand.NotifyCanExecuteChanged();
+    }
+
+    [RelayCommand(CanExecute = nameof(CanStartWatch))]
+    private void StartWatching()
+    {
+        IsWatching = true;
+        Watch();
+    }
+
+    private bool CanStartWatch() => !IsWatching && MinilabOutputData.SourceMinilabs.Any() && MinilabOutputData.TargetOutputs.Any();
+
+    [RelayCommand(CanExecute = nameof(IsWatching))]
+    private void StopWatching()
+    {
+        IsWatching = false;
+        Watch();
+    }
+
+    #endregion
+
+    #region Job actions
+
+    public async Task Cancel(PrintingJob printingJob)
+    {
+        printingJob.JobStatusSetting = JobStatus.Cancelling;
+        await printingJob.TokenSource.CancelAsync();
+    }
+
+    public void Cancel()
+    {
+        JobData.Cancel();
+    }
+
+    public void RemoveCancelled()
+    {
+        foreach (var job in JobData.JobCollection.Where(p => p.JobStatusSetting is JobStatus.Cancelled or JobStatus.CancelQueue).ToList())
+        {
+            JobData.RemoveJob(job.JobPrintingId);
+        }
+    }
+
+    /// <summary>
+    /// Moves the orders still waiting back into their input folders, so the next start finds them.
+    /// </summary>
+    public void ResetWaitingJobs()
+    {
+        foreach (var job in JobData.GetWaitingJobs().Where(p => p.JobStatusSetting is JobStatus.Waiting or JobStatus.WaitingForRelease))
+        {
+            RenameHelper.RestoreTempOrder(job.MinilabInputJob.WorkingFilename);
+        }
+    }
+
+    [RelayCommand(CanExecute = nameof(CanCancel))]
+    private async Task CancelJob()
+    {
+        await Cancel(SelectedJob!);
+    }
+
+    private bool CanCancel() => SelectedJob is not null && SelectedJob.JobStatusSetting < JobStatus.Completed
+                                && SelectedJob.JobStatusSetting != JobStatus.Cancelling;
+
+    [RelayCommand(CanExecute = nameof(CanPriority))]
+    private void Priority()
+    {
+        JobData.SwapSeq(SelectedJob!);
+    }
+
+    private bool CanPriority() => SelectedJob?.JobStatusSetting == JobStatus.Waiting;
+
+    [RelayCommand(CanExecute = nameof(CanPriority))]
+    private void Adjust()
+    {
+        var job = SelectedJob!;
+        var adjustWindow = new AdjustWindow(job.MinilabInputJob.WorkingFilename, job.JobPrintingId, job.PrintOrder,
+            job.JobStatusSetting, new AdjustValuesEventArgs(Properties.Settings.Default.MasterAdjust));
+        adjustWindow.OnClose += (_, args) =>
+        {
+            foreach (var printJob in job.PrintOrder.PrintJobs)
+            {
+                printJob.AdjustValues = args.AdjustValues;
+            }
+            job.Release = args.Release;
+        };
+        adjustWindow.ShowDialog();
+    }
+
+    [RelayCommand(CanExecute = nameof(CanRemove))]
+    private void Remove()
+    {
+        JobData.RemoveJob(SelectedJob!.JobPrintingId);
+    }
+
+    private bool CanRemove() => SelectedJob is not null && SelectedJob.JobStatusSetting != JobStatus.Executing
+                                && SelectedJob.JobStatusSetting != JobStatus.Printing;
+
+    [RelayCommand(CanExecute = nameof(CanHold))]
+    private void Hold()
+    {
+        SelectedJob!.Release = !SelectedJob.Release;
+    }
+
+    private bool CanHold() => SelectedJob?.JobStatusSetting is JobStatus.Waiting or JobStatus.WaitingForRelease;
+
+    [RelayCommand(CanExecute = nameof(CanRemovePrinted))]
+    private void RemovePrinted()
+    {
+        JobData.RemoveJobsPrinted();
+    }
+
+    private static bool CanRemovePrinted() => JobData.GetAnyPrintedJobs();
+
+    [RelayCommand]
+    private void Pause()
+    {
+        Printing._isPause = !Printing._isPause;
+        IsPaused = Printing._isPause;
+        if (IsPaused)
+        {
+            JobData.HoldJobsPrinting();
+        }
+        else
+        {
+            JobData.UnHoldJobsPaused();
+        }
+        StatusMessage = IsPaused ? "Paused" : "Watching";
+    }
+
+    #endregion
+
+    #region Screens
+
+    [RelayCommand]
+    private async Task OpenSettings(Minilab? minilab)
+    {
+        minilab ??= SelectedTarget ?? SelectedSource;
+        if (minilab is null) return;
+        new Settings.Settings(minilab).ShowDialog();
+        await MinilabsData.LoadOutput(minilab.MinilabId);
+    }
+
+    [RelayCommand]
+    private void OpenChannelMatch()
+    {
+        if (SelectedSource is null || SelectedTarget is null)
+        {
+            MessageBox.Show("Select a source and a target", "Channel match", MessageBoxButton.OK, MessageBoxImage.Information);
+            return;
+        }
+        new ChannelMatch(FindPrinter.MissingChannels, SelectedSource, SelectedTarget).ShowDialog();
+    }
+
+    [RelayCommand]
+    private async Task MinilabSetup()
+    {
+        new DialogService().ShowDialog(JobData.GetWaitingJobs().Any(), Logger);
+        await MinilabsData.LoadInputsOutputs(true);
+        Watch();
+    }
+
+    [RelayCommand]
+    private static void ShowLog() => LogsView.ShowLog();
+
+    [RelayCommand]
+    private static void ShowLogFolder() => LogsView.ShowFolder();
+
+    [RelayCommand]
+    private static async Task ClearCounts() => await MainWindow.ClearPrintCounts();
+
+    /// <summary>
+    /// Copies the database to the chosen file, and the user settings beside it as JSON.
+    /// </summary>
+    [RelayCommand]
+    private async Task Backup()
+    {
+        var dlg = new SaveFileDialog { Filter = "Backup (*.db)|*.db", FileName = "ImageFlowBackup.db" };
+        if (dlg.ShowDialog() != true) return;
+        if (File.Exists(dlg.FileName)) File.Delete(dlg.FileName);
+        var report = await new ImageFlowData66.Data.BackupRestore().Backup(dlg.FileName);
+        await File.WriteAllTextAsync(dlg.FileName + ".json", JsonSerializer.Serialize(SettingsUpdate.GetSettings()));
+        ShowReport("Backup", report);
+    }
+
+    /// <summary>
+    /// Restores the database from a backup file (of any version the upgrade reads), and the user settings beside it.
+    /// </summary>
+    [RelayCommand]
+    private async Task Restore()
+    {
+        var dlg = new OpenFileDialog { Filter = "Backup (*.db)|*.db|All files (*.*)|*.*" };
+        if (dlg.ShowDialog() != true) return;
+        var report = await new CheckUpgrade(Logger).Restore(dlg.FileName);
+        if (File.Exists(dlg.FileName + ".json"))
+        {
+            SettingsUpdate.SetSettings(JsonSerializer.Deserialize<Dictionary<string, string>>(await File.ReadAllTextAsync(dlg.FileName + ".json"))!);
+        }
+        await MinilabsData.LoadInputsOutputs(true);
+        ShowReport("Restore", report);
+    }
+
+    private static void ShowReport(string title, IList<IfCommonData.Upgrade.UpgradeReport> report)
+    {
+        var failed = report.Where(p => !p.Success).Select(p => p.Item).ToList();
+        MessageBox.Show(failed.Any() ? "Failed: " + string.Join(", ", failed) : title + " done", title,
+            MessageBoxButton.OK, failed.Any() ? MessageBoxImage.Warning : MessageBoxImage.Information);
+    }
+
+    #endregion
+
+    public void Dispose()
+    {
+        Printing.IsRunning = false;
+        foreach (var timer in PollerTimers.Values)
+        {
+            timer.Dispose();
+        }
+        PollerTimers.Clear();
+        GC.SuppressFinalize(this);
+    }
+}
