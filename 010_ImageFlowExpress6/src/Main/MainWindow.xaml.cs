@@ -8,7 +8,7 @@ using IfCommonData.PrintOrders;
 using IfCommonData.Upgrade;
 using ImageFlowData66.Data;
 using ImageFlowExpress6.Main.ViewModel;
-using ImageFlowExpress6.Minilabs;
+using ImageAdjust;
 using ImageFlowExpress6.PrintJobs;
 using ImageFlowExpress6.Properties;
 using ImageFlowExpress6.Status;
@@ -30,6 +30,8 @@ using Upgrade;
 
 namespace ImageFlowExpress6.Main
 {
+    using Settings = ImageFlowExpress6.Properties.Settings;
+
     /// <summary>
     /// main display
     /// </summary>
@@ -141,6 +143,7 @@ namespace ImageFlowExpress6.Main
             }
 
             //setup error reporting
+            ApiData.Url = Settings.Default.ApiUrl;
             UserId.UserName =  Settings.Default.UserName;
             UserId.Version = AppVersion.Version.GetVersion;
 
@@ -206,6 +209,8 @@ namespace ImageFlowExpress6.Main
                 _jobsViewData.GetTempOrders();
             }
 
+            await Datafiles.DataFileHelper.CheckFreeSpace();
+
             //clean up logs
             _jobsViewData.StatusMessage = "Clearing logs";
             {
@@ -219,7 +224,7 @@ namespace ImageFlowExpress6.Main
            bool any = false;
             try
             {
-                any = await ImageFlowExpress6.Minilabs.MinilabsData.LoadInputsOutputs(false);
+                any = await MinilabsData.LoadInputsOutputs(false);
             }
             catch (Exception ex)
             {

@@ -392,7 +392,7 @@ public partial class ChannelMatchViewData : ObservableObject
     /// </summary>
     private void OnImportSurelab()
     {
-        if(new ImportFormats(null, "OC").ShowDialog() == true)
+        if(new ImportFormats.ImportFormats(null, "OC").ShowDialog() == true)
         {
             var sizeCollection = ImportViewData.SizeCollection;
             StringBuilder sb = new StringBuilder();
@@ -424,7 +424,7 @@ public partial class ChannelMatchViewData : ObservableObject
     {
         if (SelectedSourceMinilab?.Folder != null)
         {
-            if (new ImportFormats(SelectedSourceMinilab.Folder, SelectedSourceMinilab.MinilabType).ShowDialog() == true)
+            if (new ImportFormats.ImportFormats(SelectedSourceMinilab.Folder, SelectedSourceMinilab.MinilabType).ShowDialog() == true)
             {
                 var sizeCollection = ImportViewData.SizeCollection;
                 foreach (var size in sizeCollection)

@@ -10,7 +10,7 @@ using ImageFlowData66.Data;
 using ImageHelper;
 using ImageInterfaces.ColorConvert;
 using OMInterfaces;
-using Printing;
+using static ImageFlowExpress6.PrintJobs.Printing;
 using RpcService;
 using PrintingStatus = RpcService.PrintingStatus;
 

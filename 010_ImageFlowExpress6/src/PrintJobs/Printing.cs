@@ -236,7 +236,7 @@ namespace ImageFlowExpress6.PrintJobs
                     case "W":
                         WinPrinting winPrinting = new();
 
-                        IccProfiles.ProfileSettings profileSettings = new();
+                        ImageInterfaces.IccProfiles.ProfileSettings profileSettings = new();
 
                         winPrinting.WinPrintingEvent += new EventHandler<WinPrintProgress>(WinPrinting_WinPrintingEvent);
                         var result = await winPrinting.PrintWinPrintAsync(profileSettings, thisOrder, printingJob);

@@ -17,7 +17,7 @@ namespace ImageFlowExpress6.PrintJobs
         /// Prints the whole order on the printer configured for its channel. The channel must parse
         /// as a Guid, or Guid.Parse throws.
         /// </summary>
-        public async Task<(PrintingStatus printingStatus, int printedImg)> PrintWinPrintAsync(ImageInterfaces.IccProfiles.ProfileSettings profileSettings, PrintOrder printOrder, PrintingJob printingJob)
+        public async Task<(PrintingStatus Status, int Prints)> PrintWinPrintAsync(ImageInterfaces.IccProfiles.ProfileSettings profileSettings, PrintOrder printOrder, PrintingJob printingJob)
         {
             var printCount = 0;
 
