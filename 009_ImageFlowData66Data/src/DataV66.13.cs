@@ -1,5 +1,5 @@
 using IfCommonData.InputOutputSettings;
-using IfCommonData.Pdf.PdfCommonSettings;
+using static IfCommonData.Pdf.PdfCommonSettings;
 using IfCommonData.Sld;
 using Microsoft.EntityFrameworkCore;
 

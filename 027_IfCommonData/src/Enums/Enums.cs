@@ -73,3 +73,33 @@ public enum MonitorType
     Hot_Folder__D3000,
     Hot_Folder__OC
 }
+
+/// <summary>
+/// The DeleteMode codes stored as Input.ArchiveMode, as constants for switch patterns.
+/// </summary>
+public static class ModesNoritsu
+{
+    public const byte None = 0;
+    public const byte Delete = 1;
+    public const byte OneYear = 2;
+    public const byte TwoYears = 3;
+    public const byte Eternal = 4;
+}
+
+/// <summary>
+/// The DPOF layout of a DPOF output; Extended is stored as Output.Options 1.
+/// </summary>
+public enum DpofIdEnum
+{
+    Normal,
+    Extended
+}
+
+/// <summary>
+/// Options of an XML input, stored as Input.Options.
+/// </summary>
+[Flags]
+public enum XmlOption
+{
+    NoSettings = 0
+}

@@ -81,16 +81,16 @@ public class SurelabSettings
     /// <summary>
     /// Seconds to pause after each order.
     /// </summary>
-    public int? Delay { get; set; }
+    public int Delay { get; set; }
 
     public string? IdPreset { get; set; }
     public bool HasUpper { get; set; }
     public bool Monitor { get; set; }
     public MonitorType MonitorType { get; set; }
     public string? PrinterName { get; set; }
-    public OrderMode? OrderIdMode { get; set; }
-    public FilenameMode? FilenameMode { get; set; }
-    public bool? Group { get; set; }
+    public OrderMode OrderIdMode { get; set; }
+    public FilenameMode FilenameMode { get; set; }
+    public bool Group { get; set; }
     public bool ReversePrint { get; set; }
     public long MaxControllerSize { get; set; }
 }
@@ -103,6 +103,6 @@ public class DpofSettings
     public Guid OutputId { get; set; }
     public string Name { get; set; } = string.Empty;
     public string Folder { get; set; } = string.Empty;
-    public int DpofId { get; set; }
+    public DpofIdEnum DpofId { get; set; }
     public string? PrinterName { get; set; }
 }

@@ -21,7 +21,12 @@ public partial class Minilab : ObservableObject
 
     public string? Folder { get; set; }
     public DeleteMode FileDeleteMode { get; set; }
-    public ChannelSetting ChannelMode { get; set; } = new();
+
+    /// <summary>
+    /// How this minilab's channels are matched, from its type code.
+    /// </summary>
+    public ChannelSetting ChannelMode => ChannelSetting.FromMinilabType(MinilabType);
+
     public int? TotalPrints { get; set; }
 }
 
