@@ -87,4 +87,32 @@ public partial class WinPrinterPageViewData : ObservableObject
         ImageWidthIn = source.ImageWidthIn;
         ImageHeightIn = source.ImageHeightIn;
     }
+
+    /// <summary>
+    /// Equal when every value is equal, so a page can be compared with its saved copy.
+    /// </summary>
+    public override bool Equals(object? obj)
+    {
+        return obj is WinPrinterPageViewData other
+               && Id == other.Id
+               && WinPrinterId == other.WinPrinterId
+               && Name == other.Name
+               && PageNumber == other.PageNumber
+               && (DevModeBytes ?? []).SequenceEqual(other.DevModeBytes ?? [])
+               && Width96.Equals(other.Width96)
+               && Height96.Equals(other.Height96)
+               && RealWidth96.Equals(other.RealWidth96)
+               && RealHeight96.Equals(other.RealHeight96)
+               && Duplex == other.Duplex
+               && Borderless == other.Borderless
+               && Dpi.Equals(other.Dpi)
+               && Schema == other.Schema
+               && ImageWidthIn.Equals(other.ImageWidthIn)
+               && ImageHeightIn.Equals(other.ImageHeightIn);
+    }
+
+    public override int GetHashCode()
+    {
+        return Id.GetHashCode();
+    }
 }
