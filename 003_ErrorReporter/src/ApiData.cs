@@ -6,7 +6,7 @@ public static class ApiData
 {
     private static string url = "https://licensing.example/api/If";
 
-    public static string Url => url;
+    public static string Url { get => url; set => url = value; }
 
     /// <summary>
     /// A new client is created for every call and every retry, each carrying the ApiKey header.

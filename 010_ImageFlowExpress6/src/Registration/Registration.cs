@@ -72,7 +72,7 @@ namespace ImageFlowExpress6.Registration
         {
             switch (e.Action)
             {
-                case RegisterAction.Registered:
+                case RegisterAction.Activate:
                     ImageFlowExpress6.Properties.Settings.Default.IsRegistered = e.Success;
                     ImageFlowExpress6.Properties.Settings.Default.UserName = e.UserName;
                     ImageFlowExpress6.Properties.Settings.Default.Key = e.Key;
