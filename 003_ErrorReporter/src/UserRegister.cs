@@ -27,6 +27,5 @@ public enum RegisterAction
     Cancel,
     Activate,
     Deactivate,
-    Registered,
     NoDemoClick
 }
