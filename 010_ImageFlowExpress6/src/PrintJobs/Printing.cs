@@ -602,9 +602,9 @@ namespace ImageFlowExpress6.PrintJobs
             }
 
 
-            // A single job can be paused on its own through its status. It waits here until
-            // something else changes that status.
-            while (printingJob.JobStatusSetting == JobStatus.Pause)
+            // A single job can be paused on its own through its status (Paused, set by its hold
+            // command). It waits here until something else changes that status.
+            while (printingJob.JobStatusSetting == JobStatus.Paused)
             {
                 await Task.Delay(1000, cancellationTokenSource);
             }

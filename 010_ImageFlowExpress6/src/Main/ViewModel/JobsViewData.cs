@@ -49,7 +49,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
 
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(CancelCommand), nameof(PriorityCommand), nameof(AdjustCommand),
-        nameof(RemoveCommand), nameof(HoldCommand))]
+        nameof(RemoveCommand), nameof(HoldCommand), nameof(ReleaseCommand))]
     private PrintingJob? _selectedJob;
 
     [ObservableProperty] private Minilab? _selectedSource;
@@ -288,10 +288,18 @@ public partial class JobsViewData : ObservableObject, IDisposable
     [RelayCommand(CanExecute = nameof(CanHold))]
     private void Hold()
     {
+        SelectedJob!.HoldCommand.Execute(SelectedJob.OrderId);
+    }
+
+    private bool CanHold() => SelectedJob?.JobStatusSetting is JobStatus.Executing or JobStatus.Paused;
+
+    [RelayCommand(CanExecute = nameof(CanRelease))]
+    private void Release()
+    {
         SelectedJob!.Release = !SelectedJob.Release;
     }
 
-    private bool CanHold() => SelectedJob?.JobStatusSetting is JobStatus.Waiting or JobStatus.WaitingForRelease;
+    private bool CanRelease() => SelectedJob?.JobStatusSetting is JobStatus.Waiting or JobStatus.WaitingForRelease;
 
     [RelayCommand(CanExecute = nameof(CanRemovePrinted))]
     private void RemovePrinted()
