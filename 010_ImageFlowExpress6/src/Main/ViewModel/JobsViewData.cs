@@ -265,14 +265,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
         var job = SelectedJob!;
         var adjustWindow = new AdjustWindow(job.MinilabInputJob.WorkingFilename, job.JobPrintingId, job.PrintOrder,
             job.JobStatusSetting, new AdjustValuesEventArgs(Properties.Settings.Default.MasterAdjust));
-        adjustWindow.OnClose += (_, args) =>
-        {
-            foreach (var printJob in job.PrintOrder.PrintJobs)
-            {
-                printJob.AdjustValues = args.AdjustValues;
-            }
-            job.Release = args.Release;
-        };
+        adjustWindow.OnClose += (_, args) => job.Release = args.Release;
         adjustWindow.ShowDialog();
     }
 
