@@ -431,6 +431,18 @@ namespace WinPrinter
         }
 
         /// <summary>
+        /// The port name of the printer's queue, as DeviceCapabilities takes it; null when no
+        /// queue has this full name.
+        /// </summary>
+        private static string GetPrinterPort(string printerName)
+        {
+            using (var printQueue = GetPrintQueue(printerName))
+            {
+                return printQueue?.QueuePort?.Name;
+            }
+        }
+
+        /// <summary>
         /// Lists only local and connected queues. The returned collection outlives the PrintServer
         /// that produced it.
         /// </summary>
