@@ -181,7 +181,7 @@ public sealed class WinPrint
 
         if (maxQuantity > 1 & collate)
         {
-            Dictionary<WinPrintJob, int> jobTally = new Dictionary<WinPrintJob, int>();
+            Dictionary<WinPrintJob, int> jobTally = new Dictionary<WinPrintJob, int>(ReferenceEqualityComparer.Instance);
 
             foreach (var job in winPrintJobList)
                 jobTally.Add(job, 0);
