@@ -62,7 +62,7 @@ namespace ColorAdjustment
 			/// Red, Green and Blue move the same value as Cyan, Magenta and Yellow, but in the
 			/// opposite direction. Light and Dark move density.
 			/// </summary>
-			Red, Green, Blue, Cyan, Magenta, Yellow, Light, Dark, Reset
+			Red, Green, Blue, Cyan, Magenta, Yellow, Light, Dark, Reset, Contrast, Brightness, All, Saturation, Grey, Sharpen
 		}
 		/// <summary>
 		/// Color Adjust class constructor
