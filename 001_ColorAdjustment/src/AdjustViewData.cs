@@ -57,7 +57,7 @@ namespace ColorAdjustment
 				OffsetDen = string.Format("{0:+##;-##;0}", (int)(eventArgs.Density / increment));
 				OffsetContrast = string.Format("{0:+##;-##;0}", (int)(eventArgs.Contrast / increment));
 			}
-			OnPropertyChanged(nameof(SetColors));
+			OnPropertyChanged(string.Empty);
 		}
 	}
 }
