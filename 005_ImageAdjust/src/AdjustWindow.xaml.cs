@@ -8,6 +8,7 @@ using IfCommonData.PrintOrders;
 using ImageAdjust.Thumbnails;
 using ImageAdjust.ViewDatas;
 using ImageInterfaces;
+using ThumbnailViewData = ImageAdjust.ViewDatas.ThumbnailViewData;
 
 namespace ImageAdjust
 {
@@ -82,6 +83,12 @@ namespace ImageAdjust
 
         private void AdjustWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
+            foreach (var printJob in _printJobs)
+            {
+                var thumbnail = new UserControlThumbnail(printJob.ImageFilename, printJob, printJob.Quantity, printJob.AdjustValues ?? _adjustEventArgs);
+                thumbnail.imageClicked += UsercontrolThumbnail_imageClicked;
+                thumbnailViewData.PrintThumbnails.Add(thumbnail);
+            }
         }
 
         private void UsercontrolThumbnail_imageClicked(object sender, UserControlThumbnail.ClickEventArgs eventArgs)
