@@ -16,8 +16,8 @@ public class ThumbnailViewData
     {
         foreach (UserControlThumbnail userControlThumbnail in PrintThumbnails)
         {
-            _ = userControlThumbnail.AdjustValues;
-            _ = userControlThumbnail.PrintJob as PrintJob;
+            if (userControlThumbnail.PrintJob is PrintJob printJob)
+                printJob.AdjustValues = userControlThumbnail.AdjustValues;
         }
     }
 }
