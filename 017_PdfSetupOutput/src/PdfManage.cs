@@ -1,5 +1,4 @@
 using IfCommonData.Pdf;
-using IfCommonData.types;
 using Patagames.Pdf.Net;
 using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Controls.Wpf;
@@ -10,7 +9,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using WinPrint;
 
 using Image = System.Windows.Controls.Image;
 
@@ -52,7 +50,7 @@ public class PdfManage : IPdfManage
 
 	public PdfPrintOrder GetPrintOrder(string filename, string imageFolder)
 	{
-		_context = PdfCommonSettings.GetContext(_pdfCm);
+		_context = PdfClasses.PdfCommonSettings.GetContext(_pdfCm);
 
 		var printOrder = new PdfPrintOrder();
 		using (var doc = PdfDocument.Load(filename))
@@ -459,7 +457,7 @@ public class PdfManage : IPdfManage
 	{
 		// The colour context is refreshed per page because _contexts reads it when encoding the
 		// JPEG.
-		_context = PdfCommonSettings.GetContext(_pdfCm);
+		_context = PdfClasses.PdfCommonSettings.GetContext(_pdfCm);
 
 		float pageWidthPt = pageSizePt.Width;
 		float pageHeightPt = pageSizePt.Height;

@@ -9,7 +9,6 @@ using IfCommonData.Pdf;
 using PdfClasses;
 using Image = System.Windows.Controls.Image;
 using PdfDocument = Patagames.Pdf.Net.PdfDocument;
-using PdfDocumentDataExtractor = Patagames.Pdf.Net.PdfDocumentDataExtractor;
 using PdfPage = Patagames.Pdf.Net.PdfPage;
 
 namespace PdfSetupOutput;
