@@ -97,6 +97,15 @@ namespace GrpcServerLibrary
             });
         }
 
+        public override async Task<GResponse> RequestPcSettings(GResponse request, ServerCallContext context)
+        {
+            return await Task.Run(() =>
+            {
+                this.OnRequestPcSettingReceived();
+                return new GResponse { Success = true };
+            });
+        }
+
         public override async Task<GResponse> SetMaintStatus(GMaintStatus request, ServerCallContext context)
         {
             return await Task.Run(() =>
@@ -110,7 +119,7 @@ namespace GrpcServerLibrary
 
         private PrinterId GetPrinterId(GPrinterId printerId)
         {
-            return new PrinterId(printerId.PcName, printerId.PcType, printerId.PcIp);
+            return new PrinterId(printerId.PcName, (PcType)printerId.PcType, printerId.PcIp);
         }
         private void OnPrinterStatusReceived(GPrinterStatus status)
         {
@@ -143,7 +152,7 @@ namespace GrpcServerLibrary
         {
             var printerId = GetPrinterId(paperstatus.PrinterId);
             var paperSurface = new MediaPaperSurface(paperstatus.PaperSurface.MediaNumber, paperstatus.PaperSurface.MediaSurface);
-            var paperStatus = new PaperStatus(printerId, paperstatus.PrinterName, paperstatus.SourceName, paperstatus.PaperSource, paperSurface, paperstatus.PaperWidth, (PaperState)paperstatus.PaperState, paperstatus.Remaining);
+            var paperStatus = new PaperStatus(printerId, paperstatus.PrinterName, paperstatus.SourceName, (PaperSource)paperstatus.PaperSource, paperSurface, paperstatus.PaperWidth, (PaperState)paperstatus.PaperState, paperstatus.Remaining);
 
             this.PaperStatusReceived?.Invoke(null, paperStatus);
         }
@@ -151,14 +160,14 @@ namespace GrpcServerLibrary
         private void OnInkStatusReceived(GInkStatus inkstatus)
         {
             var printerId = GetPrinterId(inkstatus.PrinterId);
-            var paperStatus = new InkStatus(printerId, inkstatus.PrinterName, inkstatus.InkState, (InkColor)inkstatus.Color, inkstatus.Percent);
+            var paperStatus = new InkStatus(printerId, inkstatus.PrinterName, (InkState)inkstatus.InkState, (InkColor)inkstatus.Color, inkstatus.Percent);
             this.InkStatusReceived?.Invoke(null, paperStatus);
         }
 
         private void OnMaintStatusReceived(GMaintStatus inkstatus)
         {
             var printerId = GetPrinterId(inkstatus.PrinterId);
-            var maintStatus = new MaintStatus(printerId, inkstatus.PrinterName, inkstatus.InkState, inkstatus.Usage);
+            var maintStatus = new MaintStatus(printerId, inkstatus.PrinterName, (InkState)inkstatus.InkState, inkstatus.Usage);
             this.MaintStatusReceived?.Invoke(null, maintStatus);
         }
 

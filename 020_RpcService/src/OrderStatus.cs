@@ -13,7 +13,7 @@ namespace RpcService
         public int Printed;
         public PrintingStatus PrintingStatus;
 
-        public OrderStatus(PrintOrder printOrder, PrintingStatus printingStatus, string progress, int printed)
+        public OrderStatus(PrintOrder printOrder, PrintingStatus printingStatus, string progress, int printed = 0)
         {
             PrintOrder = printOrder;
             PrintingStatus = printingStatus;

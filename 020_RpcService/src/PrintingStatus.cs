@@ -13,6 +13,18 @@ namespace RpcService
         Cancelling,
         Printed,
         Error,
-        Cancelled
+        Cancelled,
+        Stopped,
+        Done,
+        ChannelIsRunning,
+        NoResponse,
+        Failed,
+        Starting,
+        Finished,
+        Printing,
+        PageEmbossing,
+        Processing,
+        CancelledAfterPrint,
+        Timeout
     }
 }

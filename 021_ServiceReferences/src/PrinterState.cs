@@ -23,5 +23,19 @@ public enum PrinterState : uint
     /// <summary>
     /// Composite value, 0x80000010: an event while the printer stays printable.
     /// </summary>
-    EventOccursPrintable = EventOccurs | Printable
+    EventOccursPrintable = EventOccurs | Printable,
+    Idle = 0x00000200,
+    Receiving = 0x00000400,
+    ReadyToPrint = 0x00000800,
+    OperatorPanelOpen = 0x00001000,
+    OfflineError = 0x00002000,
+    Busy = 0x00004000,
+    PRINTER_STATUS_DOOR_OPEN = 0x00008000,
+    PRINTER_STATUS_OFFLINE = 0x00010000,
+    PRINTER_STATUS_PAUSED = 0x00020000,
+    PRINTER_STATUS_WARMING_UP = 0x00040000,
+    PRINTER_STATUS_PROCESSING = 0x00080000,
+    PRINTER_STATUS_DATA_REMAINING = 0x00100000,
+    PRINTER_STATUS_BUSY = 0x00200000,
+    PRINTER_STATUS_IDLE = 0x00400000
 }
