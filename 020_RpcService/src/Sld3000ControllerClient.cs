@@ -102,18 +102,19 @@ namespace RpcService
                         while (await call.ResponseStream.MoveNext())
                         {
                             var response = call.ResponseStream.Current;
-                            OnReportOrderStatusEvent(new OrderStatus(printOrder, response.PrintingStatus, response.Progress, response.Printed));
+                            OnReportOrderStatusEvent(new OrderStatus(printOrder, (PrintingStatus)response.PrintingStatus, response.Progress, response.Printed));
 
                             // The finished message is reported twice: once above and again here.
                             if (response.Isfinished)
                             {
-                                OnReportOrderStatusEvent(new OrderStatus(printOrder, response.PrintingStatus,response.Progress, response.Printed));
-                                printingStatus = response.PrintingStatus;
+                                OnReportOrderStatusEvent(new OrderStatus(printOrder, (PrintingStatus)response.PrintingStatus,response.Progress, response.Printed));
+                                printingStatus = (PrintingStatus)response.PrintingStatus;
                                 break;
                             }
                         }
                     }
 
+                    catch (RpcException e) when (e.StatusCode == StatusCode.Cancelled) { throw; }
                     catch (RpcException e)
                     {
                         // The server's status detail text is passed on as the progress string.
@@ -134,6 +135,7 @@ namespace RpcService
             catch (RpcException e) when (e.StatusCode == StatusCode.Cancelled)
             {
                 OnReportOrderStatusEvent(new OrderStatus(printOrder, PrintingStatus.Cancelled, "Cancelled", 0));
+                printingStatus = PrintingStatus.Cancelled;
             }
 
             return printingStatus;

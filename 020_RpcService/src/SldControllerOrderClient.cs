@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Net.Http;
 using System.Windows;
 using IfCommonData.PrintOrders;
 using Grpc.Core;
@@ -100,19 +101,20 @@ namespace RpcService
                 while (await call.ResponseStream.MoveNext())
                 {
                     var response = call.ResponseStream.Current;
-                    printingStatus = response.PrintingStatus;
+                    printingStatus = (PrintingStatus)response.PrintingStatus;
 
                     // The finished message sets the return status but is not sent to listeners.
                     if (response.Isfinished)
                         break;
 
-                    OnReportOrderStatusEvent(new OrderStatus(printOrder, response.PrintingStatus, response.Progress, response.Printed));
-                    printingStatus = response.PrintingStatus;
+                    OnReportOrderStatusEvent(new OrderStatus(printOrder, (PrintingStatus)response.PrintingStatus, response.Progress, response.Printed));
+                    printingStatus = (PrintingStatus)response.PrintingStatus;
                 }
             }
             catch (RpcException e) when (e.StatusCode == StatusCode.Cancelled)
             {
                 OnReportOrderStatusEvent(new OrderStatus(printOrder, PrintingStatus.Cancelled, "Cancelled", 0){exception = e});
+                printingStatus = PrintingStatus.Cancelled;
             }
             catch (RpcException e)
             {
