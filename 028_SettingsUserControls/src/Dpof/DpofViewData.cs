@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
 
 namespace SettingsUserControls.Dpof
@@ -46,7 +47,7 @@ namespace SettingsUserControls.Dpof
         private string _folder = string.Empty;
 
         [ObservableProperty]
-        private int _dpofId;
+        private DpofIdEnum _dpofId;
 
         [ObservableProperty]
         private string? _printerName;

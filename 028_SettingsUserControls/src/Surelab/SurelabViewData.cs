@@ -106,7 +106,7 @@ namespace SettingsUserControls.Surelab
         /// Seconds to pause after each order.
         /// </summary>
         [ObservableProperty]
-        private int? _delay;
+        private int _delay;
 
         [ObservableProperty]
         private bool _monitor;
