@@ -141,6 +141,10 @@ namespace ImageFlowExpress6.Settings
                     title = "Locate folder where image files will be copied to";
                     HotFolderViewDataSettings.Folder = LocateFolder.GetFolder(HotFolderViewDataSettings.Folder, title);
                     break;
+                case MinilabMode.HotSize:
+                    title = "Locate folder where image files will be copied to";
+                    HotFolderSizeViewDataSettings.Folder = LocateFolder.GetFolder(HotFolderSizeViewDataSettings.Folder, title);
+                    break;
                 case MinilabMode.Dpof:
                     title = "Locate Noritsu monitoring folder";
                     DpofViewDatas.Folder = LocateFolder.GetFolder(DpofViewDatas.Folder, title);
