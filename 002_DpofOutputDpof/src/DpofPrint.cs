@@ -119,7 +119,7 @@ namespace DpofOutput.Dpof
                     destFile = GetDestFileNameNumber(printJobs[orderNo].ImageFileName, orderNo + orderNumber++);
                 }
 
-                FileData fileData = _imageProcessor.ProcessImage(printJobs[orderNo].ImageFileName, destFile, printJobs[orderNo].AdjustValues);
+                ImageInterfaces.ColorConvert.FileData fileData = _imageProcessor.ProcessImage(printJobs[orderNo].ImageFileName, destFile, printJobs[orderNo].AdjustValues);
 
                 // An empty file name from the processor marks a failure. The rest of the jobs
                 // still run, and every failed source name is collected.

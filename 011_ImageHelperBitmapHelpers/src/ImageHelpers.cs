@@ -7,6 +7,7 @@ using ImageInterfaces.IccProfiles;
 using ImageInterfaces;
 using ImageInterfaces.ColorConvert;
 using System.Resources;
+using ColorAdjustment;
 
 namespace ImageHelper.BitmapHelpers;
 
@@ -138,7 +139,7 @@ public static class ImageHelpers
             ThrowError(ex, "ImageScaleError");
         }
 
-        (BitmapSource cBitmapSource, ColorContext? cColorContext) = ColorConvertImage(bitmapSource, profileSettings, colorContext);
+        (BitmapSource cBitmapSource, ColorContext? cColorContext, _) = ColorConvertImage(bitmapSource, profileSettings, colorContext);
 
         bitmapSource = cBitmapSource;
         colorContext = cColorContext;
@@ -161,7 +162,7 @@ public static class ImageHelpers
        (bitmapSource, sourceColorContext, format, newBitmapSource) = Convert2Rgb(bitmapSource, sourceColorContext);
 
 
-        if (profileSettings.UseIccProfile == ProfileOption.NoChange)
+        if (profileSettings.UseIccProfile == ProfileOption.None)
         {
             return (bitmapSource, sourceColorContext, newBitmapSource);
         }
@@ -175,7 +176,7 @@ public static class ImageHelpers
         switch (profileSettings.UseIccProfile)
         {
 
-            case ProfileOption.CustomProfile:
+            case ProfileOption.File:
                 if (profileSettings.IccProfileUri != null)
                 {
                     destContext = new ColorContext(new Uri(profileSettings.IccProfileUri));
@@ -188,8 +189,8 @@ public static class ImageHelpers
                 destContext = new ColorContext(PixelFormats.Bgr24);
                 break;
 
-            case ProfileOption.AdobeRGB:
-                var adobeProfile = AdobeRGBFinder.GetAdobeRgbProfile();
+            case ProfileOption.AdobeRgb:
+                var adobeProfile = ProfileSettings.GetAdobe();
                 if(adobeProfile is null)
                     return (bitmapSource, sourceColorContext, false);
                 else
@@ -197,7 +198,7 @@ public static class ImageHelpers
                 break;
 
             default:
-            case ProfileOption.NoChange:
+            case ProfileOption.None:
                 return (bitmapSource, sourceColorContext, false);
         }
 
@@ -231,7 +232,7 @@ public static class ImageHelpers
             return true;
         }
 
-        if (profileSettings.UseIccProfile != ProfileOption.NoChange)
+        if (profileSettings.UseIccProfile != ProfileOption.None)
         {
             return true;
         }
