@@ -377,7 +377,7 @@ namespace ImageFlowExpress6.ImportFormats
             foreach (var folderpath in folderlist)
             {
                 var reader = new C8Reader();
-                var folders = reader.GetFolders(folderpath);
+                var folders = reader.GetFolders(folderpath, null);
                 retval.AddRange(folders);
             }
 

@@ -169,7 +169,7 @@ public class JobProcessor
             NhfReader reader = new(hotFolderSettings.OrderNameMode);
             try
             {
-                PrintOrder? order = reader.GetOrder(minilabInput.WorkingFilename);
+                PrintOrder? order = reader.GetOrder(minilabInput.WorkingFilename, out _);
                 JobData.JobDataInstance.Update2JobCollection(job.JobPrintingId, order);
 
             }
@@ -226,7 +226,7 @@ public class JobProcessor
         // stays.
         if (settings.deleteOnSuccess) { minilabInput.FileDeleteMode = DeleteMode.Success; }
         
-        var printOrder = new C8Reader().GetOrder(minilabInput.WorkingFilename, 3);
+        var printOrder = new C8Reader().GetOrder(minilabInput.WorkingFilename, 3, out _);
         // A null order is turned into an exception so the caller logs it and shows "fuji c8
         // error".
         if (printOrder is null) throw new ArgumentException("Invalid order file");

@@ -22,10 +22,10 @@ namespace ImageFlowExpress6.PrintJobs
             // itself is added.
             int qty = printOrder.PrintJobs.Select(p => p.Quantity).Sum(u => u);
 
-            new IndexPrint().SaveIdPrint(size, printOrder.OrderNumber, string.Empty, printOrder.CustomerName,
+            string idFile = new IndexPrint().SaveIdPrint(size, printOrder.OrderNumber, string.Empty, printOrder.CustomerName,
                 printOrder.Printsize, qty);
 
-            PrintJob idJob = GetIdJob();
+            PrintJob idJob = GetIdJob(idFile);
             idJob.WidthIn = widthIn;
             idJob.LengthIn = lenIn;
 
@@ -65,10 +65,10 @@ namespace ImageFlowExpress6.PrintJobs
             }
         }
 
-        static PrintJob GetIdJob()
+        static PrintJob GetIdJob(string idFile)
         {
             // The index sheet is a single-quantity job with no destination file name.
-            return new PrintJob(1, string.Empty, 1) { DestFilename = string.Empty };
+            return new PrintJob(1, idFile, 1) { DestFilename = string.Empty };
         }
     }
 }
