@@ -9,7 +9,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using WinPrint;
 
 using Image = System.Windows.Controls.Image;
 
