@@ -48,7 +48,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
     private bool _isWatching;
 
     [ObservableProperty]
-    [NotifyCanExecuteChangedFor(nameof(CancelCommand), nameof(PriorityCommand), nameof(AdjustCommand),
+    [NotifyCanExecuteChangedFor(nameof(CancelJobCommand), nameof(PriorityCommand), nameof(AdjustCommand),
         nameof(RemoveCommand), nameof(HoldCommand), nameof(ReleaseCommand))]
     private PrintingJob? _selectedJob;
 
@@ -63,7 +63,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
     public JobsViewData()
     {
         _ = JobData.JobDataInstance;
-        _printProcessor = new PrintProcessor(RemoveCommand, CancelCommand, PriorityCommand, AdjustCommand);
+        _printProcessor = new PrintProcessor(RemoveCommand, CancelJobCommand, PriorityCommand, AdjustCommand);
     }
 
     #region Watching
@@ -185,7 +185,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
 
     public void Refresh()
     {
-        CancelCommand.NotifyCanExecuteChanged();
+        CancelJobCommand.NotifyCanExecuteChanged();
         PriorityCommand.NotifyCanExecuteChanged();
         AdjustCommand.NotifyCanExecuteChanged();
         RemoveCommand.NotifyCanExecuteChanged();
