@@ -7,5 +7,8 @@ public enum PcType
 {
     OrderController,
     SldController,
-    WinPrinter
+    WinPrinter,
+    Drylab,
+    Orbit2,
+    Other
 }
