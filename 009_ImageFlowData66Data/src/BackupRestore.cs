@@ -274,6 +274,7 @@ public class BackupRestore
         newHotFolder.SortMode = hotFolder.SortMode;
         newHotFolder.SortOrder = hotFolder.SortOrder;
         newHotFolder.WaitTime = hotFolder.WaitTime;
+        newHotFolder.Mode = hotFolder.Mode;
     }
 
     private async Task UpgradePdf(ImageFlowContext context, Pdf pdf)
@@ -461,6 +462,8 @@ public class BackupRestore
         orderController1.FilenameMode = orderController.FilenameMode;
         orderController1.IdPreset = orderController.IdPreset;
         orderController1.OrderIdMode = orderController.OrderIdMode;
+        orderController1.Monitor = orderController.Monitor;
+        orderController1.HasUpper = orderController.HasUpper;
     }
 
     /// <summary>
@@ -483,7 +486,7 @@ public class BackupRestore
     }
 
     /// <summary>
-    /// The pages are matched on Id and all fields except Id are copied. They are saved by the
+    /// The pages are matched on Id and all fields are copied. They are saved by the
     /// caller's per-output SaveChanges.
     /// </summary>
     private async Task UpgradeWinPrinterPage(ImageFlowContext targetContext, WinPrinter winPrinter)
@@ -496,7 +499,7 @@ public class BackupRestore
             {
                 newPage = new WinPrinterPage();
                 await targetContext.WinPrinterPages.AddAsync(newPage);
-                winPrinterPage.Id = winPrinter.OutputId;
+                newPage.Id = winPrinterPage.Id;
             }
 
             newPage.WinPrinterId = winPrinterPage.WinPrinterId;

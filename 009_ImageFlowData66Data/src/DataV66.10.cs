@@ -1,14 +1,7 @@
 using IfCommonData;
 using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
-using IfCommonData.Items;
 using IfCommonData.Minilabs;
-using IfCommonData.Minilabs.Fuji;
-using IfCommonData.Minilabs.Noritsu;
-using IfCommonData.Minilabs.Noritsu.Response;
-using IfCommonData.Printing;
-using IfCommonData.Technical;
-using IfCommonData.Web;
 using ImageFlowData66;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -95,7 +88,7 @@ namespace ImageFlowData66.Data
         /// Throws when the input has no Noritsu hot folder row; a missing archive mode or options
         /// value becomes the enum default or no flags.
         /// </summary>
-        public async Task<NoritsuHotFolderSettings> GetNoritsuHotFolderSettings(Guid id)
+        public async Task<NoritsuHotFolderSettings> GetNoritsuHotFolderSettingsAsync(Guid id)
         {
             NoritsuHotFolderSettings settings = new();
             using (ImageFlowContext db = new(null))
@@ -141,7 +134,7 @@ namespace ImageFlowData66.Data
         /// The order controller row must exist, or this throws; Output and its Printers are loaded
         /// eagerly because the fields below read them.
         /// </summary>
-        public async Task<SurelabSettings> GetSurelabSettings(Guid outputId)
+        public async Task<SurelabSettings> GetOrderController(Guid outputId)
         {
             SurelabSettings returnValue = new SurelabSettings();
             using (ImageFlowContext db = new(null))
@@ -197,7 +190,7 @@ namespace ImageFlowData66.Data
         /// A missing output or one without an order controller does not throw; it returns fixed
         /// defaults with local order ids and no grouping or reverse.
         /// </summary>
-        public async Task<OrderControllerSettings> GetOrderSettings(Guid outputId)
+        public async Task<OrderControllerSettings> GetOrderControllerPrintAsync(Guid outputId)
         {
             await using (ImageFlowContext db = new(null))
             {

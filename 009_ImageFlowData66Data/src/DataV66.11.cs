@@ -1,15 +1,10 @@
 using IfCommonData;
-using IfCommonData.Data;
 using IfCommonData.Enums;
-using IfCommonData.Heartbeat;
-using IfCommonData.LatestErrors;
 using IfCommonData.Pdf;
-using IfCommonData.Tips;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
 using System.IO.Compression;
-using static IfCommonData.Entities.IfCommonData;
 using static IfCommonData.Pdf.PdfCommonSettings;
 
 
@@ -17,19 +12,6 @@ namespace ImageFlowData66.Data
 {
     public partial class DataV66 : IImageflowData
     {
-        public async Task<OrderControllerSettings> GetOrderControllerSettingsAsync()
-        {
-            OrderControllerSettings res = new OrderControllerSettings();
-            await using ImageFlowContext db = new();
-            // First throws if the Generals table is empty; the hot folder must also be loaded or
-            // Folder would be read from null.
-            GeneralData gd = db.Generals
-                .Include(p => p.Hotfolder)
-                .First();
-            res.EngineerLibPath = gd.Hotfolder.Folder;
-            return res;
-        }
-
         public async Task<(string name, bool enable)?> CheckSaveToPath(Guid id)
         {
             await using ImageFlowContext db = new();
@@ -70,7 +52,7 @@ namespace ImageFlowData66.Data
                     , pdf.Dpi ?? 300);
         }
 
-        public async Task<PdfInputSettings> GetPdfInputSettingsAsync(Guid id)
+        public async Task<PdfInputSettings> GetPdfSettings(Guid id)
         {
             // A missing row throws inside GetNewPdfSettings, so callers get an exception rather
             // than null.

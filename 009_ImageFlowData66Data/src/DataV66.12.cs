@@ -3,10 +3,6 @@ using ServiceReferences;
 using System;
 using System.Linq;
 using IfCommonData;
-using IfCommonData.Input;
-using IfCommonData.Output;
-using IfCommonData.Events;
-using IfCommonData.Printer;
 using IfCommonData.InputOutputSettings;
 using IfCommonData.Enums;
 using IfCommonData.Minilabs;
@@ -14,7 +10,6 @@ using static IfCommonData.Minilabs.Minilab;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using static IfCommonData.IImageflowData;
-using IfCommonData.JobStates;
 using System.Threading.Tasks;
 
 namespace ImageFlowData66.Data
@@ -134,7 +129,7 @@ namespace ImageFlowData66.Data
         /// <summary>
         /// Get the windows printer settings from the database.
         /// </summary>
-        public async Task<WinPrintSetting?> GetWindowsPrinterAsync(Guid channelId)
+        public async Task<WinPrintSetting?> GetWinPrintSettings(Guid channelId)
         {
 
             await using var context = new ImageFlowContext(null);

@@ -1,6 +1,5 @@
 using IfCommonData;
 using IfCommonData.Sld;
-using IfCommonData.Sld._RC3;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;
@@ -14,7 +13,7 @@ namespace ImageFlowData66.Data
         /// Saves a D3000 station: its output row, one printer and that printer's pages. Returns
         /// false instead of throwing when any step fails.
         /// </summary>
-        public async Task<bool> SaveSldSettings(Sld3000Data sld3000Settings)
+        public async Task<bool> SaveSld3000Settings(Sld3000Data sld3000Settings)
         {
             await using (var db = new ImageFlowContext())
             {
@@ -99,72 +98,5 @@ namespace ImageFlowData66.Data
             }
         }
 
-        /// <summary>
-        /// Saves an Sld station: its output row and its list of printers. Returns false instead of
-        /// throwing when any step fails.
-        /// </summary>
-        public async Task<bool> SaveSldSettings(SldData sldSettings)
-        {
-            await using (var db = new ImageFlowContext())
-            {
-                await using var transaction = await db.Database.BeginTransactionAsync();
-
-                try
-                {
-                    var output = await db.Outputs.SingleOrDefaultAsync(p => p.Id == sldSettings.Id);
-                    if (output == null)
-                    {
-                        output = new Output
-                        {
-                            Id = sldSettings.Id,
-                        };
-                        db.Outputs.Add(output);
-                    }
-                    output.Name = sldSettings.Name;
-                    output.PcName = sldSettings.IpAddress;
-
-                    // Sld printers whose Id is absent from PrinterSettings are deleted, across all
-                    // outputs. The Any over the in-memory list must be translatable by the
-                    // provider.
-                    var extraPrinters = await db.Printers.Where(p => p.PrinterModel == "Sld" && !sldSettings.PrinterSettings.Any(p2 => p2.Id == p.Id)).ToListAsync();
-                    if (extraPrinters.Any())
-                    {
-                        db.Printers.RemoveRange(extraPrinters);
-                    }
-
-                    foreach (var printerSetting in sldSettings.PrinterSettings)
-                    {
-                        // A printer with a blank name is skipped but not deleted, because its Id
-                        // is still in the list.
-                        if (string.IsNullOrWhiteSpace(printerSetting.PrinterName))
-                            continue;
-
-                        var printer = await db.Printers.FirstOrDefaultAsync(p => p.Id ==  printerSetting.Id);
-                        if (printer == null)
-                        {
-                            printer = new Printer();
-                            printer.Id = printerSetting.Id;
-                            printer.OutputId = sldSettings.Id;
-                            printer.PrinterModel = "Sld";
-                            db.Printers.Add(printer);
-                        }
-
-                        // Unlike the D3000 path, name and speed are refreshed on existing printers
-                        // too.
-                        printer.PrinterName = printerSetting.PrinterName;
-                        printer.PrintSpeed = printerSetting.PrintSpeed;
-                    }
-
-                    await db.SaveChangesAsync();
-                    await transaction.CommitAsync();
-                    return true;
-                }
-                catch (Exception ex)
-                {
-                    await transaction.RollbackAsync();
-                    return false;
-                }
-            }
-        }
     }
 }

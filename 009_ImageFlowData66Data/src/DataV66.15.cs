@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ImageFlowData66.Migrations;
 using Microsoft.EntityFrameworkCore;
 
 
@@ -13,7 +12,7 @@ namespace ImageFlowData66.Data
 {
     public partial class DataV66 : IfCommonData.IImageflowData
     {      
-        public async Task<bool> SaveSldSetting(IfCommonData.Sld.SldData sldSettings)
+        public async Task<bool> SaveSldSettings(IfCommonData.Sld.SldData sldSettings)
         {           
             await using var db = new ImageFlowContext();
             await using var transaction = await db.Database.BeginTransactionAsync();
@@ -86,7 +85,7 @@ namespace ImageFlowData66.Data
             }
         }
 
-        public async Task<bool> UpdateHotFolderInput(Guid inputId, IfCommonData.InputOutputSettings.HotFolderSettings hotFolderSettings)
+        public async Task<bool> SetHotFolderSettingsAsync(Guid inputId, IfCommonData.InputOutputSettings.HotFolderSettings hotFolderSettings)
         {
             using var db = new ImageFlowContext();
             // Include loads Input, because its Name and ArchiveMode are changed below and saved in
@@ -112,10 +111,10 @@ namespace ImageFlowData66.Data
             }
         }
 
-        public async Task<bool> UpdateHotFolderSizeInput(Guid inputId, IfCommonData.InputOutputSettings.HotFolderSettings hotFolderSettings)
+        public async Task<bool> SetHotFolderSizeSettingsAsync(Guid inputId, IfCommonData.InputOutputSettings.HotFolderSettings hotFolderSettings)
         {
             using var db = new ImageFlowContext();
-            // Same steps as UpdateHotFolderInput, applied to the HotFolderSizes table.
+            // Same steps as SetHotFolderSettingsAsync, applied to the HotFolderSizes table.
             HotFolderSize? hot = await db.HotFolderSizes.Include(p => p.Input)
                 .SingleOrDefaultAsync(p => p.InputId == inputId);
             if (hot == null) { return false; }

@@ -1,12 +1,9 @@
 using System.Xml.Linq;
 using IfCommonData;
 using IfCommonData.InputOutputSettings;
-using IfCommonData.MachinePages;
 using IfCommonData.Matching;
-using IfCommonData.OrderData;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
-using OrderMessageControl;
 using System.Collections.Concurrent;
 using System.Text.Json;
 

@@ -13,7 +13,7 @@ namespace ImageFlowData66.Data
         /// exception. The output is looked up by surelabSettings.OutputId, while the controller is
         /// looked up by the outputId argument.
         /// </summary>
-        public async Task<bool> InsertUpdateSurelabOrderController(SurelabSettings surelabSettings, Guid outputId)
+        public async Task<bool> UpdateOrderControllerAsync(Guid outputId, SurelabSettings surelabSettings)
         {
             var ret = false;
             // Holds lockerSlim for the whole update; the finally block below is what releases it,
@@ -56,7 +56,7 @@ namespace ImageFlowData66.Data
                     int count = printers.Count();
                     if (count > 1)
                     {
-                        context.Printers.RemoveRange(printers);
+                        context.Printers.RemoveRange(printers.Skip(1));
                     }
                     var printer = printers.FirstOrDefault();
                     if (printer == null)
@@ -96,7 +96,7 @@ namespace ImageFlowData66.Data
             return ret;
         }
 
-        public async Task<Dictionary<string,string>> GetWinPrinters(Guid outputId)
+        public async Task<Dictionary<string,string>> WinPrinterChannels(Guid outputId)
         {
             using ImageFlowContext context = new();
             // Keys are page Ids as strings and values are page names. Pages are matched on

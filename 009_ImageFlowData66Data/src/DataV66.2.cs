@@ -152,145 +152,10 @@ public partial class DataV66 : IImageflowData
         }
     }
 
-    public async Task<SurelabSettings?> GetOrderController(Guid outputId)
-    {
-        using (var db = new ImageFlowContext(null))
-        {
-            var output = await db.Outputs.Where(p => p.Id == outputId).SingleOrDefaultAsync();
-            // A missing output throws instead of returning null, even though the return type
-            // allows null.
-            if (output == null) throw new NullReferenceException("Cannot get output");
-
-            // Type is stored as the decimal string of the MinilabType value, so comparisons must
-            // use that same string form.
-            if (output.Type != ((int)MinilabType.Surelab).ToString())
-                throw new Exception("Output type is not Surelab");
-
-            var surelabOutput = new SurelabSettings
-            {
-                Id = output.Id,
-                CopyCountPerOrder = output.CopyCountPerOrder,
-                CopyCountPerRoll = output.CopyCountPerRoll,
-                IpSuregistra = output.IpSuregistra,
-                IsEnabled= output.IsEnabled,
-                Name = output.Name,
-                Options = output.Options,
-                PortSuregistra= output.PortSuregistra,
-                CustomDecoder = output.CustomDecoder,
-                FileOutput= output.FileOutput,
-                OutputSite= output.OutputSite,
-                Type= output.Type,
-                Group = FlagsExtensions.IsSet((OutputOption)output.Options!, OutputOption.Group),
-                ReversePrint = FlagsExtensions.IsSet((OutputOption)output.Options!, OutputOption.ReversePrint)
-            };
-
-            if (output.GraphicsPageId != null)
-            {
-                var page = await db.GraphicsPages.Where(p => p.Id == output.GraphicsPageId).SingleOrDefaultAsync();
-                if (page != null)
-                {
-                    // Only one page is built, from the single GraphicsPageId. The graphics and
-                    // margin rectangles are fixed values, not read from the page row.
-                    surelabOutput.Pages ??= [];
-                    surelabOutput.Pages.Add(new()
-                    {
-                        Depth = page.Depth ?? 15,
-                        Height = page.Height ?? 527,
-                        Width = page.Width ?? 309,
-                        LeftGraphics = new() { H = 60, W = 120, X = 930, Y = 0 },
-                        LeftMargin = new() { H = 0, W = 0, X = 0, Y = 0 },
-                        Printer = page.Printer ?? "",
-                        RightGraphics = new() { H = 60, W = 120, X = 1180, Y = 0 },
-                        RightMargin = new() { H = 0, W = 0, X = 0, Y = 0 },
-                        SelFullL = page.SelFull?[0] != 0,
-                        SelFullR = page.SelFull?[1] != 0
-                    });
-                }
-            }
-
-            
-            return surelabOutput;
-        }
-
-
-    }
-    public async Task<Guid?> AddOrderControllerAsync(Guid id, SurelabSettings surelabSettings)
-    {
-        try
-        {
-            // The wait sits inside the try, so if WaitAsync itself throws, the finally still calls
-            // Release without the lock being held.
-            await lockerSlim!.WaitAsync();
-            using (var db = new ImageFlowContext(null))
-            {
-                using (var dbTransaction = await db.Database.BeginTransactionAsync())
-                {
-                    try
-                    {
-                        var output = await GetOutput(
-                            db,
-                            id,
-                            ((int)MinilabType.Surelab).ToString(),
-                            surelabSettings.Name,
-                            $"{surelabSettings.IpSuregistra},1092",
-                            JsonSerializer.Serialize(surelabSettings),
-                            (int)SetSurelabOptions(surelabSettings.Options, surelabSettings.Group, surelabSettings.ReversePrint),
-                            surelabSettings.Pages);
-                        output.OutputSite = surelabSettings.OutputSite;
-                        output.FileOutput = surelabSettings.FileOutput;
-
-                        await db.SaveChangesAsync();
-                        await dbTransaction.CommitAsync();
-                        return output.Id;
-                    }
-                    catch (Exception e)
-                    {
-                        await dbTransaction.RollbackAsync();
-                        throw new Exception("Error encountered while saving Surelab data", e);
-                    }
-                }
-            }
-        }
-        finally
-        {
-            lockerSlim!.Release();
-        }
-    }
-
     public async Task<MinilabOutput> AddSldControllerAsync(SldData sldSettings, string name)
     {
-        // Add and update share one path; add just supplies a fresh id.
-        return await UpdateSldControllerAsync(sldSettings, name, Guid.NewGuid());
-    }
-
-    public async Task<bool> UpdateOrderControllerAsync(Guid outputId, SurelabSettings surelabSettings)
-    {
-        try
-        {
-            await lockerSlim!.WaitAsync();
-            using (var db = new ImageFlowContext(null))
-            {
-                var output = await GetOutput(
-                    db,
-                    outputId,
-                    ((int)MinilabType.Surelab).ToString(),
-                    surelabSettings.Name,
-                    surelabSettings.IpSuregistra,
-                    JsonSerializer.Serialize(surelabSettings),
-                    (int)SetSurelabOptions(surelabSettings.Options, surelabSettings.Group, surelabSettings.ReversePrint),
-                    surelabSettings.Pages);
-
-                output.OutputSite = surelabSettings.OutputSite;
-                output.FileOutput = surelabSettings.FileOutput;
-                await db.SaveChangesAsync();
-                return true;
-            }
-
-        }
-        finally
-        {
-            lockerSlim!.Release();
-        }
+        // Adds the output under sldSettings.OutputId, the same path as AddSldMinilabAsync.
+        return (await AddSldMinilabAsync(sldSettings, name))!;
     }
 
     /// <summary>
@@ -323,33 +188,6 @@ public partial class DataV66 : IImageflowData
         return optionValue;   
     }
 
-    public async Task<OrderControllerSettings?> GetOrderControllerPrintAsync(Guid outputId)
-    {
-        using (var db = new ImageFlowContext(null))
-        {
-            // The output is not checked for null, so an unknown id throws a
-            // NullReferenceException.
-            var output = await db.Outputs.Where(p => p.Id == outputId).SingleOrDefaultAsync();
-
-
-            OrderControllerSettings orderControllerSettings = new()
-            {
-                Id = output!.Id,
-                CopyCountPerOrder = output.CopyCountPerOrder,
-                CopyCountPerRoll = output.CopyCountPerRoll,
-                DropFolder = output.DropFolder,
-                IpSuregistra = output.IpSuregistra,
-                IsEnabled = output.IsEnabled,
-                MaxCopies = output.MaxCopies,
-                MaxLenArea = output.MaxLenArea,
-                Name = output.Name,
-                Options = output.Options,
-            };
-
-            return orderControllerSettings;
-        }
-    }
-
     public async Task<Guid> AddSldSettingsAsync(Guid id, SldData sldSettings)
     {
         await lockerSlim!.WaitAsync();
@@ -361,9 +199,7 @@ public partial class DataV66 : IImageflowData
                 {
                     try
                     {
-                        // The Type is passed as the literal "7" here and "8" below. It must stay
-                        // equal to the MinilabType string that SaveSldSettings and
-                        // SaveSld3000Settings compare against.
+                        // The model type is passed as its seeded code, "7" here and "8" below.
                         var output = await GetOutput(db, id, "7", sldSettings.Name,
                             sldSettings.IpAddress, "", null, new List<Printer>());
 
@@ -417,125 +253,6 @@ public partial class DataV66 : IImageflowData
         }
     }
 
-    public async Task<bool> SaveSldSettings(SldData sldSettings)
-    {
-        try
-        {
-            await lockerSlim!.WaitAsync();
-            using (var db = new ImageFlowContext(null))
-            {
-                var output = await db.Outputs.Where(p => p.Id == sldSettings.OutputId).SingleOrDefaultAsync();
-                if (output == null)
-                    throw new Exception($"Sld id: {sldSettings.OutputId} not found");
-                if (output.Type != ((int)MinilabType.Sld).ToString())
-                    throw new Exception($"Output type is {output.Type}. Not the expected {((int)MinilabType.Sld).ToString()}");
-
-                output.FileOutput = sldSettings.FileOutput;
-                output.OutputSite = sldSettings.OutputSite;
-                output.PcName = sldSettings.IpAddress;
-                output.Name = sldSettings.Name;
-
-                foreach (var printer in sldSettings.SldPrinterSettings)
-                {
-                    var printerDb = await GetSldSinglePrinter(db, printer.Id);
-                    printerDb.PrinterModel = printer.PrinterModel;
-                    // The null test is on PrinterNameSave, but the value copied is PrinterName.
-                    if (printer.PrinterNameSave != null) printerDb.PrinterName = printer.PrinterName;
-                }
-
-                await db.SaveChangesAsync();
-
-                return true;
-            }
-        }
-        catch (Exception e)
-        {
-            throw new Exception("SaveSldSettings exception", e);
-        }
-        finally
-        {
-            lockerSlim!.Release();
-        }
-    }
-
-    public async Task<bool> SaveSld3000Settings(Sld3000Data sld3000Settings)
-    {
-        try
-        {
-            await lockerSlim!.WaitAsync();
-            using (var db = new ImageFlowContext(null))
-            {
-                var output = await db.Outputs.Where(p => p.Id == sld3000Settings.OutputId).SingleOrDefaultAsync();
-                if (output == null)
-                    throw new Exception($"Sld id: {sld3000Settings.OutputId} not found");
-                if (output.Type != ((int)MinilabType.Sld3000).ToString())
-                    throw new Exception($"Output type is {output.Type}. Not the expected {((int)MinilabType.Sld3000).ToString()}");
-
-                output.PcName = sld3000Settings.IpAddress;
-                output.Name = sld3000Settings.Name;
-
-                // Every printer of this output is marked for removal first. Those removals are
-                // only pending until SaveChanges, so the query below can still find one of them.
-                var printerObjectList = await db.Printers.Where(p => p.OutputId == output.Id).ToArrayAsync();
-                foreach (var printer in printerObjectList)
-                {
-                    db.Printers.Remove(printer);
-                }
-
-                // This query runs against the database, where the removed printers still exist.
-                // When any existed, printerObject is one of the rows just marked for deletion.
-                var printerObject = await db.Printers.FirstOrDefaultAsync(p => p.OutputId == sld3000Settings.OutputId);
-                if (printerObject == null)
-                {
-                    printerObject = new Printer
-                    {
-                        OutputId = sld3000Settings.OutputId
-                    };
-                    await db.Printers.AddAsync(printerObject);
-                }
-
-                var sldPageObjectsToDelete =
-                    await db.Sld3000Pages.Where(p => p.PrinterId == printerObject.Id).ToArrayAsync();
-                foreach (var page in sldPageObjectsToDelete)
-                {
-                    db.Sld3000Pages.Remove(page);
-                }
-
-                // Pages are only updated when their id already exists; unknown ids and lookup
-                // errors are skipped without notice. Pages marked for deletion above can be edited
-                // here as well.
-                foreach (var page in sld3000Settings.Sld3000PageList)
-                {
-                    Sld3000Page? pageObject;
-                    try
-                    {
-                        pageObject = await db.Sld3000Pages.Where(p => p.Id == page.Id).SingleOrDefaultAsync();
-                        if (pageObject == null) continue;
-
-                        pageObject.WidthIn = page.WidthIn;
-                        pageObject.LengthIn = page.HeightIn;
-                    }
-                    catch (Exception)
-                    {
-                        continue;
-                    }
-                }
-
-                await db.SaveChangesAsync();
-
-                return true;
-            }
-        }
-        catch (Exception e)
-        {
-            throw new Exception("SaveSldSettings exception", e);
-        }
-        finally
-        {
-            lockerSlim!.Release();
-        }
-    }
-
     public async Task<SldData> GetSldSettings(Guid id)
     {
         await using (var db = new ImageFlowContext(null))
@@ -579,13 +296,12 @@ public partial class DataV66 : IImageflowData
             var printer = output.Printers.FirstOrDefault();
             if(printer == null) return getSldData;
 
-            // This enumerates the query synchronously inside an async method. Every page entry
-            // takes the output id and name, not the page's own.
+            // This enumerates the query synchronously inside an async method.
             foreach (var page in db.Sld3000Pages.Where(p => p.PrinterId == printer.Id))
             {
                 getSldData.Sld3000PageList.Add(new IfCommonData.Sld.Sld3000Page
                 {
-                    Id = getSldData.Id, Name = getSldData.Name, WidthIn = page.WidthIn, HeightIn = page.LengthIn
+                    Id = page.Id, Name = page.Name, WidthIn = page.WidthIn, HeightIn = page.LengthIn, PageNumber = page.PageNumber
                 });
             }
 
@@ -660,11 +376,10 @@ public partial class DataV66 : IImageflowData
                 foreach (var item in result)
                 {
                     await dbImageFlow.ChannelLookups.AddAsync(item);
-                    // Count is raised once per added row and then again by the rows SaveChanges
-                    // writes. A successful save of n mappings usually returns about 2n, not n.
-                    count++;
                 }
                 count += await dbImageFlow.SaveChangesAsync();
+                // GetLookupsAsync refills the cache from the database on its next call.
+                CachedLookups = new();
                 return count;
             }
         }
@@ -678,6 +393,25 @@ public partial class DataV66 : IImageflowData
         {
             lockerSlim!.Release();
         }
+    }
+
+    /// <summary>
+    /// One row per match for the input and output with these names; SingleAsync throws when either
+    /// name is unknown.
+    /// </summary>
+    private async Task<IEnumerable<ChannelLookup>> BuildChannelLookupsToInsert(string inputName, string outputName,
+        IList<MatchChannelLookupBase> matchChannelLookups)
+    {
+        await using var db = new ImageFlowContext(null);
+        var inputId = await db.Inputs.Where(p => p.Name == inputName).Select(p => p.Id).SingleAsync();
+        var outputId = await db.Outputs.Where(p => p.Name == outputName).Select(p => p.Id).SingleAsync();
+        return matchChannelLookups.Select(p => new ChannelLookup
+        {
+            Id = p.Id, InputId = inputId, OutputId = outputId,
+            ChannelIn = p.SourceChannel, WidthIn = p.SourceWidthString, LengthIn = p.SourceLengthString, SurfaceIn = p.SourceSurface,
+            ChannelOut = p.DestChannel, WidthOut = p.DestWidthString, LengthOut = p.DestLengthString, SurfaceOut = p.DestSurface,
+            PrinterName = p.DestPrinter
+        }).ToList();
     }
 
     public async ValueTask<List<MatchChannelLookupBase>?> GetLookupsAsync(string inputName, string outputName)
@@ -780,12 +514,12 @@ public partial class DataV66 : IImageflowData
                     try
                     {
                         var output = await GetOutput(db, id,
-                            ((int)MinilabType.WinPrinter).ToString(),
+                            "W",
                             winPrinterSetting.MinilabName,
                             string.Empty,
                             JsonSerializer.Serialize(winPrinterSetting),
                             (int)OutputOption.LookForBestChannelMatched,
-                            new List<WinPrinterPageViewData> {});
+                            new List<Printer>());
 
                         // The lookup uses the id that was passed in, while the value assigned
                         // below is output.Id. If GetOutput returns a different id, the two can
@@ -813,7 +547,7 @@ public partial class DataV66 : IImageflowData
                         // rolls back the whole output.
                         foreach (var page in winPrinterSetting.Pages)
                         {
-                            await AddWinPrinterPages(db, page);
+                            await UpdateWinPrinterPages(db, page);
                         }
 
                         await db.SaveChangesAsync();

@@ -9,9 +9,7 @@ using IfCommonData;
 using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
 using IfCommonData.Matching;
-using IfCommonData.Payment;
 using IfCommonData.Pdf;
-using IfCommonData.Settings;
 using IfCommonData.Sld;
 using IfCommonData.WinPrinter;
 using Microsoft.EntityFrameworkCore;
@@ -30,7 +28,7 @@ public partial class DataV66 : IImageflowData
     /// </summary>
     /// <param name="id">Input Id</param>
     /// <exception cref="Exception"></exception>
-    public async Task<(bool archiveMode, string orderHeader)> GetFujiC8ParseSettings(Guid id)
+    public async Task<(bool deleteOnSuccess, string orderHeader)> GetFujiC8ParseSettings(Guid id)
     {
         try
         {
@@ -212,9 +210,9 @@ public partial class DataV66 : IImageflowData
         var imageFlowContext = new ImageFlowContext();
         try
         {
-            // Resolved before the lookup so that a missing "Fuji/C8" model fails the call even
+            // Resolved before the lookup so that a missing "F" model fails the call even
             // when only an update is needed.
-            var (modelId, _) = await GetMinilabModel(imageFlowContext, "Fuji/C8");
+            var (modelId, _) = await GetMinilabModel(imageFlowContext, "F");
 
             var fujiC8Input = await imageFlowContext.FujiC8Inputs
                 .Include(p => p.Input)
@@ -288,7 +286,7 @@ public partial class DataV66 : IImageflowData
         fujiC8Input.InputId = id;
         fujiC8Input.Input.Name = fujiC8Settings.Name;
         fujiC8Input.Input.Folder = fujiC8Settings.Folder;
-        fujiC8Input.Input.ArchiveMode = (fujiC8Settings.Delete == DeleteMode.Keep ? 0 : (byte?)1);
+        fujiC8Input.Input.ArchiveMode = (fujiC8Settings.Delete is DeleteMode.Keep or DeleteMode.Archive ? 0 : (byte?)1);
         fujiC8Input.OrderHeader = fujiC8Settings.OrderHeader;
         try
         {
@@ -300,132 +298,6 @@ public partial class DataV66 : IImageflowData
             return false;
         }
     }
-
-    /// <summary>
-    /// Gets pdf settings.
-    /// </summary>
-    public async Task<(PdfCrop pdfCrop, PdfCmMode pdfCmMode, int copies)> GetPdfPrintSettings(Guid id)
-    {
-        await using var imageFlowBasicEntities = new ImageFlowContext();
-        var input = await imageFlowBasicEntities.Pdfs
-            .FirstOrDefaultAsync(p => p.InputId == id);
-
-        // A missing row yields the enum defaults and one copy; a stored copy count below 1 or
-        // above 100 is also read as 1, e.g. 0 or 250 become 1, while 100 stays 100.
-        return input is null
-            ? (default, default, 1)
-            :
-            (input.Crop == 0 ? PdfCrop.Fit : PdfCrop.CropToFit,
-                input.CmMode switch
-                {
-                    1 => PdfCmMode.Off,
-                    2 => PdfCmMode.On,
-                    _ => PdfCmMode.Auto
-                }, input.Copies is < 1 or > 100 ? 1 : input.Copies);
-    }
-
-    /// <summary>
-    /// Gets pdf settings.
-    /// </summary>
-    public async Task<IfCommonData.Pdf.PdfCommonSettings.IPdfSettings> GetPdfSettings(Guid id)
-    {
-        await using var imageFlowBasicEntities = new ImageFlowContext();
-        var input = await imageFlowBasicEntities.Pdfs
-            .SingleOrDefaultAsync(p => p.InputId == id);
-
-        var settings = new PdfSettings();
-        return input is null
-            ? settings
-            : new IfCommonData.Pdf.PdfCommonSettings.IfAotPdfV2Settings(settings)
-            {
-                InputId = id,
-                CmMode = input.CmMode,
-                Crop = input.Crop,
-                IdMask = input.IdMask,
-                Copies = input.Copies,
-                FieldToUse = input.FieldToUse
-            };
-    }
-
-    /// <summary>
-    /// Adds PDF input settings.
-    /// </summary>
-    public async Task<Guid?> AddPdfSettings(Guid id, PdfInputSettings pdfSettings)
-    {
-        await using var imageFlowBasicEntities = new ImageFlowContext();
-        var minilabModel = await ModelsHelper.GetModelAsync(imageFlowBasicEntities, MlType.PdfPrint);
-        if (minilabModel is null)
-        {
-            throw new Exception("No model found");
-        }
-
-        // Any existing Input with this id, of any model type, makes this return null without
-        // adding anything.
-        var orders = imageFlowBasicEntities.Inputs.Any(p => p.Id == id);
-        if (orders) return null;
-
-        var pdfEntity = new Input
-        {
-            Id = id,
-            Name = pdfSettings.Name,
-            IsEnabled = true,
-            MinilabModelId = minilabModel.Id,
-            Folder = pdfSettings.Folder,
-            Options = 0,
-            ArchiveMode = pdfSettings.Archive ? (byte)1 : (byte)0,
-            Pdf = new Pdf
-            {
-                InputId = id,
-                Copies = pdfSettings.Copies,
-                Crop = (byte)pdfSettings.Crop,
-                CmMode = (byte)pdfSettings.CmMode,
-                FieldToUse = (byte)pdfSettings.IdFieldToUse,
-                IdMask = pdfSettings.IdMask ?? ""
-            }
-        };
-
-        imageFlowBasicEntities.Inputs.Add(pdfEntity);
-        await imageFlowBasicEntities.SaveChangesAsync();
-
-        return pdfEntity.Id;
-    }
-
-    /// <summary>
-    /// Settings to adjust for the PDF input.
-    /// </summary>
-    public async Task<bool> SavePdfSettings(Guid id, IfCommonData.Pdf.PdfCommonSettings.IPdfSettings pdfSettings)
-    {
-        await using var imageFlowBasicEntities = new ImageFlowContext();
-
-        var pdfInput = await imageFlowBasicEntities.Pdfs
-            .Include(p => p.Input)
-            .SingleOrDefaultAsync(p => p.InputId == id);
-
-        // Only an existing PDF row is updated; no record is created here.
-        if (pdfInput is null) return false;
-
-        pdfInput.InputId = id;
-        pdfInput.Copies = pdfSettings.Copies;
-        pdfInput.Crop = pdfSettings.Crop;
-        pdfInput.IdMask = pdfSettings.IdMask;
-        pdfInput.FieldToUse = pdfSettings.FieldToUse;
-        // Only the input name is updated on the base Input; its folder and archive mode are left
-        // as stored.
-        pdfInput.Input.Name = pdfSettings.Name;
-        pdfInput.CmMode = pdfSettings.CmMode;
-
-        try
-        {
-            await imageFlowBasicEntities.SaveChangesAsync();
-            return true;
-        }
-        catch (Exception exception)
-        {
-            Console.WriteLine(exception);
-            return false;
-        }
-    }
-
 
     private async Task<IList<MinilabModel>> GetMinilabModelsAsync()
     {
@@ -492,7 +364,7 @@ public partial class DataV66 : IImageflowData
     private static SemaphoreSlim lookupSemaphoreSlim = new SemaphoreSlim(1, 1);
     private static List<MatchChannelLookupBase> CachedLookups = new();
 
-    private static OrderController SettingsToSurelabController(Guid outputId, in IExportSurelabSettings surelabSettings)
+    private static OrderController CreateOrderController(Guid outputId, ref SurelabSettings surelabSettings)
     {
         return new OrderController
         {

@@ -2,13 +2,10 @@ namespace ImageFlowData66.Data;
 
 using IfCommonData;
 using IfCommonData.InputOutputSettings;
-using IfCommonData.RollerStretch;
-using IfCommonData.ImageSize;
 
 using Microsoft.EntityFrameworkCore;
 
 using System;
-using ServiceReferences.ImageFlowServer;
 
 using System.Text.Json;
 

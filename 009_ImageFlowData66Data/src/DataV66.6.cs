@@ -135,7 +135,7 @@ namespace ImageFlowData66.Data
                         {
                             // This folder kind stores no sort, wait or mode options; the save only
                             // updates the base input and keeps the folder row linked to it.
-                            var inputNew = await DataV66.GetInput(context, id, "X", noritsuHotFolderSettings.Name, noritsuHotFolderSettings.Folder, noritsuHotFolderSettings.OPTIONS, (byte?)noritsuHotFolderSettings.ArchiveMode, noritsuHotFolderSettings.ArchiveFolder);
+                            var inputNew = await DataV66.GetInput(context, id, "H", noritsuHotFolderSettings.Name, noritsuHotFolderSettings.Folder, (int?)noritsuHotFolderSettings.OPTIONS, (byte?)noritsuHotFolderSettings.ArchiveMode, noritsuHotFolderSettings.ArchiveFolder);
 
                             var noritsuHotFolder = await context.NHotFolders.FirstOrDefaultAsync(p => p.Input.Id == id);
                             if (noritsuHotFolder == null)

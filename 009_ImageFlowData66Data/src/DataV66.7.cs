@@ -1,9 +1,5 @@
-using IfCommonData.City;
 using IfCommonData.InputOutputSettings;
 using IfCommonData.Minilabs;
-using IfCommonData.SciCode;
-using IfCommonData.Utilities;
-using ImageFlowData66.City;
 using ImageFlowData66.DTO;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
@@ -147,7 +143,6 @@ namespace ImageFlowData66.Data
                             {
                                 Id = Guid.NewGuid(),
                                 PrinterName = item.PrinterName,
-                                PrinterNumber = item.PrinterNumber,
                                 PrinterModel = item.PrinterModel
                             };
                             printers.Add(printer);
@@ -155,7 +150,6 @@ namespace ImageFlowData66.Data
                         // The PC name is used as both the output's name and its PC name. The
                         // folder always comes from VarGlobal.targetfiles.
                         Output output = await GetOutput(db, id, "M", pcName, pcName, VarGlobal.targetfiles,printCount,  printers);
-                        output.RenameFile = true;
 
 
 
@@ -169,7 +163,7 @@ namespace ImageFlowData66.Data
                         return new MinilabOutput
                         {
                             Id = output.Id, 
-                            PcType = "M"
+                            PcType = pctype
                         };
                     }
                     catch (Exception)

@@ -1,6 +1,5 @@
 using IfCommonData;
 using IfCommonData.Enums;
-using IfCommonData.DataModels;
 using IfCommonData.InputOutputSettings;
 using IfCommonData.Minilabs;
 using IfCommonData.Sld;
@@ -8,9 +7,6 @@ using IfCommonData.WinPrinter;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using ServiceReferences;
-using ServiceReferences.LineCalibrationService;
-using ServiceReferences.MyFtp;
-using ServiceReferences.NewEpsonWcf;
 
 namespace ImageFlowData66.Data
 {
@@ -33,9 +29,8 @@ namespace ImageFlowData66.Data
 					MinilabModel? model = await db.MinilabModels.SingleOrDefaultAsync(p => p.Id == DataV66.ModelSldId);
 					if (model == null) throw new InvalidOperationException();
 
-					// sldSettings is passed by ref, so the caller's instance may be replaced by
-					// GetSldOutput.
-					Output o = GetSldOutput(model.Id, ref sldSettings);
+					// The output takes sldSettings.OutputId as its id and the IP address as its PC name.
+					Output o = SettingsToSldOutput(model.Id, sldSettings, name);
 					db.Outputs.Add(o);
 
 					await db.SaveChangesAsync();

@@ -1,6 +1,5 @@
 using IfCommonData.Minilabs;
 using IfCommonData;
-using IfCommonData.OrderControllers;
 using Microsoft.EntityFrameworkCore;
 using ServiceReferences;
 using System.Data;
@@ -57,7 +56,6 @@ namespace ImageFlowData66.Data
                     Name = pcName,
                     PrintCount = printCount,
                     PcName = pcName,
-                    PcType = (byte)pctype, 
                     Id = Guid.NewGuid()
                 };
 

@@ -225,8 +225,8 @@ namespace Upgrade
         /// Version 6.0 stored its versions under this older table name.
         /// </summary>
         public virtual DbSet<DBVersion> DBVersion { get; set; } // Version 6.0 version
-        public virtual DbSet<Input> Inputs { get; set; }  // Version 4.0 input table
-        public virtual DbSet<Output> Outputs { get; set; } // Version 4.0 output table
+        public virtual DbSet<VersionInput> Inputs { get; set; }  // Version 4.0 input table
+        public virtual DbSet<VersionOutput> Outputs { get; set; } // Version 4.0 output table
 
     }
     /// <summary>
@@ -248,9 +248,9 @@ namespace Upgrade
         public double Version { get; set; }
 
     }
-    public class Input
+    public class VersionInput
     {
-        public Input()
+        public VersionInput()
         {
 
 
@@ -299,9 +299,9 @@ namespace Upgrade
     /// No Key attribute is set, so the Id property is taken as the key by Entity Framework
     /// convention.
     /// </summary>
-    public class Output
+    public class VersionOutput
     {
-        public Output()
+        public VersionOutput()
         { }
         /// <summary>
         /// Id used to identify output

@@ -93,7 +93,7 @@ namespace Upgrade
                     await UpgradeFujiC8(context, fujiC8Input);
 
                     var nhf = await imageFlowVer4Context.NHotFolder.FirstOrDefaultAsync(p => p.InputId.ToString() == newinput.Id.ToString());
-                    await UpgradeNhf(context, input.NHotFolder);
+                    await UpgradeNhf(context, nhf);
                     var hotfolder = await imageFlowVer4Context.HotFolder.FirstOrDefaultAsync(p => p.InputId.ToString() == newinput.Id.ToString());
                     await UpgradeHotfolder(context, hotfolder);
                     var pdf = await imageFlowVer4Context.Pdfs.FirstOrDefaultAsync(p => p.InputId.ToString() == newinput.Id.ToString());
@@ -312,8 +312,8 @@ namespace Upgrade
                 await targetContext.WinPrinters.AddAsync(newWinprinter);
                 newWinprinter.OutputId = winPrinter.Output_Id;
                 newWinprinter.PrinterName = winPrinter.PrinterName;
-                winPrinter.OrderPrintType = winPrinter.OrderPrintType;
-                winPrinter.PrintMode = winPrinter.PrintMode;
+                newWinprinter.OrderPrintType = winPrinter.OrderPrintType;
+                newWinprinter.PrintMode = winPrinter.PrintMode;
             }
             try
             {

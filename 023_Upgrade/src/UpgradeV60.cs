@@ -66,6 +66,8 @@ namespace Upgrade
         private async Task<IList<UpgradeReport>> UpgradeContexts(ImageFlowData66.Data.ImageFlowContext imageFlowContextTarget, ImageFlowData60.Data.ImageFlowContext imageFlowContextSource)
         {
             var upgradeReports = new List<UpgradeReport>();
+            // Models first, so inputs and outputs find the models they refer to.
+            upgradeReports.AddRange(await UpgradeMinilabModels(imageFlowContextTarget, imageFlowContextSource));
             upgradeReports.AddRange(await UpgradeInputs(imageFlowContextTarget, imageFlowContextSource));
             upgradeReports.AddRange(await UpgradeOutputs(imageFlowContextTarget, imageFlowContextSource));
 
@@ -322,6 +324,8 @@ namespace Upgrade
             targetEntity.FilenameMode = orderController.FilenameMode;
             targetEntity.IdPreset = orderController.IdPreset;
             targetEntity.OrderIdMode = orderController.OrderIdMode;
+            targetEntity.Monitor = orderController.Monitor;
+            targetEntity.HasUpper = orderController.HasUpper;
         }
 
         /// <summary>
@@ -337,8 +341,8 @@ namespace Upgrade
             }
             newWinprinter.OutputId = winPrinter.OutputId;
             newWinprinter.PrinterName = winPrinter.PrinterName;
-            winPrinter.OrderPrintType = winPrinter.OrderPrintType;
-            winPrinter.PrintMode = winPrinter.PrintMode;
+            newWinprinter.OrderPrintType = winPrinter.OrderPrintType;
+            newWinprinter.PrintMode = winPrinter.PrintMode;
         }
 
         /// <summary>
@@ -357,11 +361,11 @@ namespace Upgrade
                     newPage.Id = winPrinterPage.Id;
                 }
                 newPage.WinPrinterId = winPrinterPage.WinPrinterId;
-                newPage.Borderless = winPrinterPage.Borderless;
+                newPage.Borderless = (int?)winPrinterPage.Borderless;
                 newPage.Description = winPrinterPage.Description;
                 newPage.DevModeBytes = winPrinterPage.DevModeBytes;
                 newPage.Dpi = winPrinterPage.Dpi;
-                newPage.Duplex = winPrinterPage.Duplex;
+                newPage.Duplex = (int?)winPrinterPage.Duplex;
                 newPage.Height96 = winPrinterPage.Height96;
                 newPage.ImageHeightIn = winPrinterPage.ImageHeightIn;
                 newPage.ImageWidthIn = winPrinterPage.ImageWidthIn;

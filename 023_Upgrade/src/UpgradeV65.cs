@@ -2,7 +2,7 @@ using ImageFlowData65.Data;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
 using Input = ImageFlowData66.Data.Input;
-using MinilabModel = ImageFlowData65.Data.MinilabModel;
+using MinilabModel = ImageFlowData66.Data.MinilabModel;
 using NHotFolder = ImageFlowData66.Data.NHotFolder;
 using OrderController = ImageFlowData65.Data.OrderController;
 using Output = ImageFlowData66.Data.Output;
@@ -58,6 +58,8 @@ public class UpgradeV65
     private async Task<IList<IfCommonData.Upgrade.UpgradeReport>> UpgradeContexts(ImageFlowData66.Data.ImageFlowContext imageFlowContextTarget, ImageFlowData65.Data.ImageFlowContext imageFlowContextSource)
     {
         var upgradeReports = new List<IfCommonData.Upgrade.UpgradeReport>();
+        // Models first, so inputs and outputs find the models they refer to.
+        upgradeReports.AddRange(await UpgradeMinilabModels(imageFlowContextTarget, imageFlowContextSource));
         upgradeReports.AddRange(await UpgradeInputs(imageFlowContextTarget, imageFlowContextSource));
         upgradeReports.AddRange(await UpgradeOutputs(imageFlowContextTarget, imageFlowContextSource));
         upgradeReports.Add(await UpgradePrinters(imageFlowContextTarget, imageFlowContextSource));
@@ -79,7 +81,7 @@ public class UpgradeV65
     /// Upserts minilab models by Id, then makes sure the HotfolderSize model exists. Everything is
     /// written in one save that yields a single report.
     /// </summary>
-    private async Task<IList<IfCommonData.Upgrade.UpgradeReport>> UpgradeMinilabModels(ImageFlowData65.Data.ImageFlowContext targetContext, ImageFlowData65.Data.ImageFlowContext imageFlowSourceContext)
+    private async Task<IList<IfCommonData.Upgrade.UpgradeReport>> UpgradeMinilabModels(ImageFlowData66.Data.ImageFlowContext targetContext, ImageFlowData65.Data.ImageFlowContext imageFlowSourceContext)
     {
         IList<IfCommonData.Upgrade.UpgradeReport> upgradeReports = new List<IfCommonData.Upgrade.UpgradeReport>();
         foreach (var minilabModel in await imageFlowSourceContext.MinilabModels.ToListAsync())
@@ -308,6 +310,8 @@ public class UpgradeV65
         existingOrderController.FilenameMode = orderController.FilenameMode;
         existingOrderController.IdPreset = orderController.IdPreset;
         existingOrderController.OrderIdMode = orderController.OrderIdMode;
+        existingOrderController.Monitor = orderController.Monitor;
+        existingOrderController.HasUpper = orderController.HasUpper;
 
     }
 
@@ -339,15 +343,15 @@ public class UpgradeV65
             {
                 newPage = new WinPrinterPage();
                 await targetContext.WinPrinterPages.AddAsync(newPage);
-                winPrinterPage.Id = winPrinter.OutputId;
+                newPage.Id = winPrinterPage.Id;
             }
 
             newPage.WinPrinterId = winPrinterPage.WinPrinterId;
-            newPage.Borderless = winPrinterPage.Borderless;
+            newPage.Borderless = (int?)winPrinterPage.Borderless;
             newPage.Description = winPrinterPage.Description;
             newPage.DevModeBytes = winPrinterPage.DevModeBytes;
             newPage.Dpi = winPrinterPage.Dpi;
-            newPage.Duplex = winPrinterPage.Duplex;
+            newPage.Duplex = (int?)winPrinterPage.Duplex;
             newPage.Height96 = winPrinterPage.Height96;
             newPage.ImageHeightIn = winPrinterPage.ImageHeightIn;
             newPage.ImageWidthIn = winPrinterPage.ImageWidthIn;
