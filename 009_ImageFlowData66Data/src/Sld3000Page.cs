@@ -19,9 +19,9 @@ public class Sld3000Page
 
     public string? Name { get; set; }
 
-    public double? WidthIn { get; set; }
+    public double WidthIn { get; set; }
 
-    public double? LengthIn { get; set; }
+    public double LengthIn { get; set; }
 
     public int PageNumber { get; set; }
 }

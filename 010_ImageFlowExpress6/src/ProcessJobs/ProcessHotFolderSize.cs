@@ -27,7 +27,7 @@ namespace ImageFlowExpress6.ProcessJobs
             // The delete mode and the sort order both come from the minilab's stored settings
             // before the file is read.
             minilabInput.FileDeleteMode = data.GetInputDelete(minilabInput.MinilabId);
-            string sort = await data.GetHotFolderSizeSort(minilabInput.MinilabId);
+            HotfolderSort sort = await data.GetHotFolderSizeSortMode(minilabInput.MinilabId);
             HotFolderSizeReader orderReader = new HotFolderSizeReader(sort, Log.Logger);
             try
             {

@@ -1502,7 +1502,7 @@ namespace ImageFlowExpress6.Settings
             }
 
             IImageflowData data = new DataV66();
-            if (await data.SaveNoritsuHotFolderSettings(MinilabId, dbSettings))
+            if (await data.UpdateHotFolderSettings(MinilabId, dbSettings))
             {
                 NoritsuNhfViewDataSettingsSaved = NoritsuNhfViewDataSettings.Copy();
                 return true;
