@@ -630,9 +630,9 @@ public partial class DataV66 : IImageflowData
         page.Height96 = winPrinterPageViewData.Height96;
         page.Width96 = winPrinterPageViewData.Width96;
         page.DevModeBytes = winPrinterPageViewData.DevModeBytes;
-        page.Borderless = winPrinterPageViewData.Borderless;
+        page.Borderless = (int?)winPrinterPageViewData.Borderless;
         page.Dpi = winPrinterPageViewData.Dpi;
-        page.Duplex = winPrinterPageViewData.Duplex;
+        page.Duplex = (int?)winPrinterPageViewData.Duplex;
         page.Schema = winPrinterPageViewData.Schema;
         page.RealHeight96 = winPrinterPageViewData.RealHeight96;
         page.RealWidth96 = winPrinterPageViewData.RealWidth96;

@@ -1,8 +1,6 @@
 using IfCommonData;
-using IfCommonData.Color;
 using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
-using IfCommonData.Printer;
 using IfCommonData.WinPrinter;
 using Microsoft.EntityFrameworkCore;
 
@@ -29,8 +27,8 @@ namespace ImageFlowData66.Data
                 Height96 = pageSetting.Height96,
                 RealWidth96 = pageSetting.RealWidth96,
                 RealHeight96 = pageSetting.RealHeight96,
-                Duplex = pageSetting.Duplex,
-                Borderless = pageSetting.Borderless,
+                Duplex = (System.Printing.Duplexing?)pageSetting.Duplex,
+                Borderless = (System.Printing.PageBorderless?)pageSetting.Borderless,
                 Dpi = pageSetting.Dpi,
                 PageNumber = pageSetting.PageNumber,
                 ImageHeightIn = pageSetting.ImageHeightIn,
@@ -139,8 +137,8 @@ namespace ImageFlowData66.Data
                 winprinterpage.Height96 = pageViewData.Height96;
                 winprinterpage.RealWidth96 = pageViewData.RealWidth96;
                 winprinterpage.RealHeight96 = pageViewData.RealHeight96;
-                winprinterpage.Borderless = pageViewData.Borderless;
-                winprinterpage.Duplex = pageViewData.Duplex;
+                winprinterpage.Borderless = (int?)pageViewData.Borderless;
+                winprinterpage.Duplex = (int?)pageViewData.Duplex;
                 winprinterpage.Dpi = pageViewData.Dpi;
                 winprinterpage.PageNumber = pageViewData.PageNumber;
                 winprinterpage.ImageHeightIn = pageViewData.ImageHeightIn;

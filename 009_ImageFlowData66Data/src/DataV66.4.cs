@@ -228,7 +228,7 @@ public partial class DataV66 : IImageflowData
                     MinilabModelId = modelId,
                     Options = 0,
                     Folder = fujiC8Settings.Folder,
-                    ArchiveMode = fujiC8Settings.Delete is DeleteMode.Keep ? 0 : (byte)1,
+                    ArchiveMode = fujiC8Settings.Delete is DeleteMode.Keep ? 0 : (byte?)1,
                     Name = fujiC8Settings.Name,
                     IsEnabled = true
                 };
@@ -248,7 +248,7 @@ public partial class DataV66 : IImageflowData
                 fujiC8Input.OrderHeader = fujiC8Settings.OrderHeader;
                 fujiC8Input.Input.Name = fujiC8Settings.Name;
                 fujiC8Input.Input.Folder = fujiC8Settings.Folder;
-                fujiC8Input.Input.ArchiveMode = fujiC8Settings.Delete == DeleteMode.Keep ? 0 : (byte)1;
+                fujiC8Input.Input.ArchiveMode = fujiC8Settings.Delete == DeleteMode.Keep ? 0 : (byte?)1;
             }
 
             await imageFlowContext.SaveChangesAsync();
@@ -363,6 +363,18 @@ public partial class DataV66 : IImageflowData
     private static SemaphoreSlim lockerSlim = new ( 1, 1 );
     private static SemaphoreSlim lookupSemaphoreSlim = new SemaphoreSlim(1, 1);
     private static List<MatchChannelLookupBase> CachedLookups = new();
+
+    private static OrderController CreateOrderController(Guid outputId, OrderControllerItem item)
+    {
+        return new OrderController
+        {
+            OutputId = outputId,
+            Delay = item.Delay,
+            IdPreset = item.IdPreset,
+            FilenameMode = item.FilenameMode,
+            OrderIdMode = item.OrderIdMode
+        };
+    }
 
     private static OrderController CreateOrderController(Guid outputId, ref SurelabSettings surelabSettings)
     {

@@ -101,8 +101,8 @@ public partial class DataV66 : IImageflowData
             winPrinterPage.Height96 = pageViewData.Height96;
             winPrinterPage.RealWidth96 = pageViewData.RealWidth96;
             winPrinterPage.RealHeight96 = pageViewData.RealHeight96;
-            winPrinterPage.Duplex = pageViewData.Duplex;
-            winPrinterPage.Borderless = pageViewData.Borderless;
+            winPrinterPage.Duplex = (int?)pageViewData.Duplex;
+            winPrinterPage.Borderless = (int?)pageViewData.Borderless;
             winPrinterPage.Dpi = pageViewData.Dpi;
             winPrinterPage.Schema = pageViewData.Schema;
             winPrinterPage.PageNumber = pageViewData.PageNumber;

@@ -565,7 +565,7 @@ namespace ImageFlowData66.Data
             var list = new List<MinilabOutput>();
             foreach (var output in outputs)
             {
-                list.Add(GetMinilabOutput(output));
+                list.Add(output);
             }
             return list;
         }
@@ -621,7 +621,7 @@ namespace ImageFlowData66.Data
 
         public async Task<IList<MinilabInput>> Inputs()
         {
-            return GetMinilabInputs(await GetInputsAsync());
+            return await GetInputsAsync();
         }
 
         /// <summary>
