@@ -26,10 +26,10 @@ namespace ImageFlowData66.Data
 
             // The Select projection already reads MinilabModel.Type. The stored archive mode is
             // cast straight to DeleteMode, so the stored numbers must line up with that enum's
-            // values.
+            // values; an input without one reads as None.
             var list = await  context.Inputs.Include(p => p.MinilabModel).Select(p => new MinilabInput(p.Folder, p.Id, p.Name, p.MinilabModel.Type)
             {
-                FileDeleteMode = (DeleteMode)p.ArchiveMode
+                FileDeleteMode = (DeleteMode)(p.ArchiveMode ?? 0)
             }
             ).ToListAsync();
 
