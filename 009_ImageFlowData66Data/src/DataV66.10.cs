@@ -1,7 +1,6 @@
 using IfCommonData;
 using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
-using IfCommonData.Minilabs;
 using ImageFlowData66;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -1,6 +1,5 @@
 using IfCommonData.InputOutputSettings;
 using static IfCommonData.Pdf.PdfCommonSettings;
-using IfCommonData.Sld;
 using Microsoft.EntityFrameworkCore;
 
 namespace ImageFlowData66.Data

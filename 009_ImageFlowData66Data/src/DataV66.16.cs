@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using IfCommonData;
-using IfCommonData.InputOutputSettings;
 using IfCommonData.Matching;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;

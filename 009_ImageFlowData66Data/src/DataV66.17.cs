@@ -1,6 +1,5 @@
 using IfCommonData;
 using IfCommonData.InputOutputSettings;
-using IfCommonData.Sld;
 using Microsoft.EntityFrameworkCore;
 
 namespace ImageFlowData66.Data

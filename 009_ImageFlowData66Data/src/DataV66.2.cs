@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using IfCommonData;
-using IfCommonData.InputOutputSettings;
 using IfCommonData.Matching;
 using IfCommonData.Minilabs;
 using IfCommonData.Sld;

@@ -9,7 +9,6 @@ using IfCommonData;
 using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
 using IfCommonData.Matching;
-using IfCommonData.Pdf;
 using IfCommonData.Sld;
 using IfCommonData.WinPrinter;
 using Microsoft.EntityFrameworkCore;

@@ -1,4 +1,3 @@
-using IfCommonData.Sld;
 using Microsoft.EntityFrameworkCore;
 
 namespace ImageFlowData66.Data
