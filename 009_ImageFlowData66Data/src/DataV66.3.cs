@@ -233,7 +233,7 @@ namespace ImageFlowData66.Data
             await using var db = new ImageFlowContext();
             // Options is read back through GetDpofIdEnum, so any value other than 1 reads as
             // Normal.
-            return await db.Outputs.Where(p => p.Id == id).Select(p => new DpofSettings { OutputId = p.Id, Name = p.Name, Folder = p.Folder, DpofId = GetDpofIdEnum(p.Options) })
+            return await db.Outputs.Where(p => p.Id == id).Select(p => new DpofSettings { OutputId = p.Id, Name = p.Name, Folder = p.Folder, DpofId = GetDpofIdEnum(p.Options), PrinterName = p.PcName })
             .FirstOrDefaultAsync();
         }
 

@@ -94,7 +94,8 @@ public class DataTests : IDisposable
 
         var dpof = Guid.NewGuid();
         await _data.AddDpofOutputAsync(dpof, new DpofSettings { Name = "dpof", Folder = "d", DpofId = DpofIdEnum.Extended, PrinterName = "n" });
-        Assert.Equal(DpofIdEnum.Extended, (await _data.GetDpofSettingsAsync(dpof))!.DpofId);
+        var dpofSettings = (await _data.GetDpofSettingsAsync(dpof))!;
+        Assert.Equal((DpofIdEnum.Extended, "n"), (dpofSettings.DpofId, dpofSettings.PrinterName));
 
         var sld = await data.AddSldSettingsAsync(Guid.NewGuid(), new SldData { Name = "sld", IpAddress = "127.0.0.1" });
         Assert.True(await _data.SaveSldSettings(new SldData
