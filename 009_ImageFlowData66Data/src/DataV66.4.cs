@@ -86,11 +86,11 @@ public partial class DataV66 : IImageflowData
             fujiC8Settings.Name = fujiC8Input.Input.Name;
             fujiC8Settings.Folder = fujiC8Input.Input.Folder;
 
-            // Both 0 and a null ArchiveMode mean Keep; any other stored value means Move, matching
-            // the 0/1 written by the save methods.
+            // Both 0 and a null ArchiveMode mean Archive; any other stored value means
+            // ArchiveAndDelete, the names the settings screen saves as 0 and 1.
             fujiC8Settings.Delete = fujiC8Input.Input.ArchiveMode is 0 or null
-                ? DeleteMode.Keep
-                : DeleteMode.Move;
+                ? DeleteMode.Archive
+                : DeleteMode.ArchiveAndDelete;
             // A null header is shown as "J" here, while GetFujiC8ParseSettings trusts OrderHeader
             // to be non-null.
             fujiC8Settings.OrderHeader = fujiC8Input.OrderHeader ?? "J";

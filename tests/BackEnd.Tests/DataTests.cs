@@ -57,7 +57,7 @@ public class DataTests : IDisposable
         Assert.True(await _data.SetFujiC8SettingsAsync(c8, new FujiC8Settings
             { Name = "c8", Folder = "f", OrderHeader = "K", Delete = DeleteMode.ArchiveAndDelete }));
         Assert.Equal((true, "K"), await _data.GetFujiC8ParseSettings(c8));
-        Assert.Equal(DeleteMode.Move, (await _data.GetFujiC8Settings(c8))!.Delete);
+        Assert.Equal(DeleteMode.ArchiveAndDelete, (await _data.GetFujiC8Settings(c8))!.Delete);
         await _data.SetFujiC8SettingsAsync(c8, new FujiC8Settings { Name = "c8", Folder = "f", OrderHeader = "K", Delete = DeleteMode.Archive });
         Assert.False((await _data.GetFujiC8ParseSettings(c8)).deleteOnSuccess);
 
