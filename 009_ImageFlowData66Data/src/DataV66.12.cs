@@ -3,18 +3,11 @@ using ServiceReferences;
 using System;
 using System.Linq;
 using IfCommonData;
-using IfCommonData.Input;
-using IfCommonData.Output;
-using IfCommonData.Events;
-using IfCommonData.Printer;
-using IfCommonData.InputOutputSettings;
 using IfCommonData.Enums;
 using IfCommonData.Minilabs;
-using static IfCommonData.Minilabs.Minilab;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using static IfCommonData.IImageflowData;
-using IfCommonData.JobStates;
 using System.Threading.Tasks;
 
 namespace ImageFlowData66.Data
@@ -31,10 +24,10 @@ namespace ImageFlowData66.Data
 
             // The Select projection already reads MinilabModel.Type. The stored archive mode is
             // cast straight to DeleteMode, so the stored numbers must line up with that enum's
-            // values.
+            // values; an input without one reads as None.
             var list = await  context.Inputs.Include(p => p.MinilabModel).Select(p => new MinilabInput(p.Folder, p.Id, p.Name, p.MinilabModel.Type)
             {
-                FileDeleteMode = (DeleteMode)p.ArchiveMode
+                FileDeleteMode = (DeleteMode)(p.ArchiveMode ?? 0)
             }
             ).ToListAsync();
 
@@ -134,7 +127,7 @@ namespace ImageFlowData66.Data
         /// <summary>
         /// Get the windows printer settings from the database.
         /// </summary>
-        public async Task<WinPrintSetting?> GetWindowsPrinterAsync(Guid channelId)
+        public async Task<WinPrintSetting?> GetWinPrintSettings(Guid channelId)
         {
 
             await using var context = new ImageFlowContext(null);

@@ -1,8 +1,6 @@
 using IfCommonData;
-using IfCommonData.Color;
 using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
-using IfCommonData.Printer;
 using IfCommonData.WinPrinter;
 using Microsoft.EntityFrameworkCore;
 
@@ -29,8 +27,8 @@ namespace ImageFlowData66.Data
                 Height96 = pageSetting.Height96,
                 RealWidth96 = pageSetting.RealWidth96,
                 RealHeight96 = pageSetting.RealHeight96,
-                Duplex = pageSetting.Duplex,
-                Borderless = pageSetting.Borderless,
+                Duplex = (System.Printing.Duplexing?)pageSetting.Duplex,
+                Borderless = (System.Printing.PageBorderless?)pageSetting.Borderless,
                 Dpi = pageSetting.Dpi,
                 PageNumber = pageSetting.PageNumber,
                 ImageHeightIn = pageSetting.ImageHeightIn,
@@ -139,8 +137,8 @@ namespace ImageFlowData66.Data
                 winprinterpage.Height96 = pageViewData.Height96;
                 winprinterpage.RealWidth96 = pageViewData.RealWidth96;
                 winprinterpage.RealHeight96 = pageViewData.RealHeight96;
-                winprinterpage.Borderless = pageViewData.Borderless;
-                winprinterpage.Duplex = pageViewData.Duplex;
+                winprinterpage.Borderless = (int?)pageViewData.Borderless;
+                winprinterpage.Duplex = (int?)pageViewData.Duplex;
                 winprinterpage.Dpi = pageViewData.Dpi;
                 winprinterpage.PageNumber = pageViewData.PageNumber;
                 winprinterpage.ImageHeightIn = pageViewData.ImageHeightIn;
@@ -226,86 +224,16 @@ namespace ImageFlowData66.Data
         }
 
 
-        public async Task<Dictionary<string, string>> WinPrinterChannels(Guid outputId)
-        {
-            await using ImageFlowContext sldDataEntities = new ImageFlowContext();
-
-            // Sizes are returned in the 96 units of the page, keyed by page number, and are
-            // converted to one string by LookupTableconverter.
-            var sizings = await sldDataEntities.WinPrinterPages
-                .Where(p => p.WinPrinterId == outputId)
-                .Select(p => new WinPrinterSizing
-                {
-                    PageNumber = p.PageNumber,
-                    Width = p.Width96,
-                    Height = p.Height96,
-                    RealHeight = p.RealHeight96,
-                    RealWidth = p.RealWidth96
-                }).ToListAsync();
-
-            // Each channel becomes ten pipe-separated fields in this fixed order: page number,
-            // channel, options, paper type, red, green, blue, hue, lightness, saturation. Readers
-            // split on the pipe by position, so the order must not change.
-            var colorPrintChannels = await sldDataEntities.ColorPrinttoChannels
-                .Where(p => p.OutputId == outputId)
-                .Select(p => $"{p.PageNumber}|{p.Channel}|{p.Options}|{p.PaperTypeNr}|{p.Red}|{p.Green}|{p.Blue}|{p.Hue}|{p.Lightness}|{p.Saturation}")
-                .ToListAsync();
-
-            // Channel entries are joined with semicolons under ChannelsKey. If the output has no
-            // channels, the value is the result of joining an empty list.
-            return new Dictionary<string, string> {
-        {PrintChannelKeys.ChannelsKey, colorPrintChannels.JoinSemicolon() },
-        { PrintChannelKeys.SizingsKey, LookupTableconverter.GetSizingsString(sizings) }
-    };
-
-        }
-
-        public async Task<IImageflowData.WinPrintSetting> GetWinPrintSettings(Guid channelId)
-        {
-            await using (ImageFlowContext sldDataEntities = new ImageFlowContext())
-            {
-                // PrintMode 1 means images are converted, and OrderPrintType 1 means horizontal
-                // printing. Every other value reads as false.
-                var winprintsettings = await sldDataEntities.WinPrinters.Where(p => p.OutputId == channelId)
-                .Select(p => new IImageflowData.WinPrintSetting
-                {
-                    NumberCopiesPerOrder = p.NumberCopiesPerOrder,
-                    DoConvertImages = p.PrintMode == 1,
-                    NumberOfOrders = p.NumberOfOrders,
-                    IsHorizontalPrint = p.OrderPrintType == 1,
-                    PrinterName = p.PrinterName,
-                    OutputName = p.Output.Name
-                }).FirstOrDefaultAsync();
-                // FirstOrDefaultAsync gives null when the output has no printer row.
-                return winprintsettings;
-            }
-        }
 
 
 
-
-        /// <summary>
-        /// Only the DPOF variant is stored, in Outputs.Options: 1 for Extended and 0 otherwise. The
-        /// name and folder in the settings are not written here.
-        /// </summary>
-        public async Task<Guid?> AddDpofOutputAsync(Guid id, DpofSettings dpofViewData)
-        {
-            await using var db = new ImageFlowContext();
-            var exist = await db.Outputs.FindAsync(id);
-            if (exist is null)
-                return null;
-            exist.Options = dpofViewData.DpofId == DpofIdEnum.Extended ? 1 : 0;
-            await db.SaveChangesAsync();
-            // Returns null when the output does not exist.
-            return exist.Id;
-        }
 
         public async Task<DpofSettings?> GetDpofSettingsAsync(Guid id)
         {
             await using var db = new ImageFlowContext();
             // Options is read back through GetDpofIdEnum, so any value other than 1 reads as
             // Normal.
-            return await db.Outputs.Where(p => p.Id == id).Select(p => new DpofSettings { OutputId = p.Id, Name = p.Name, Folder = p.Folder, DpofId = GetDpofIdEnum(p.Options) })
+            return await db.Outputs.Where(p => p.Id == id).Select(p => new DpofSettings { OutputId = p.Id, Name = p.Name, Folder = p.Folder, DpofId = GetDpofIdEnum(p.Options), PrinterName = p.PcName })
             .FirstOrDefaultAsync();
         }
 
@@ -462,232 +390,10 @@ namespace ImageFlowData66.Data
                 _ => DeleteMode.None,
             };
 
-        public async Task<bool> SetHotFolderSettingsAsync(Guid inputId, HotFolderSettings hotFolderSettings)
-        {
-            try
-            {
-                await using ImageFlowContext db = new();
-                var hotfolder = await db.HotFolders.FirstOrDefaultAsync(p => p.InputId == inputId);
-                // A missing row is inserted and saved first, so the settings are then written as
-                // an update of that new row.
-                if (hotfolder == null)
-                {
-                    hotfolder = new HotFolder { InputId = inputId };
-                    db.HotFolders.Add(hotfolder);
-                    db.SaveChanges();
-                }
-
-                // Only these fields are written. The colour and trailer fields stay as they are
-                // and are set by AddHotFolderSettings.
-                hotfolder.WaitTime = hotFolderSettings.WaitTime;
-                hotfolder.SupportJobTicket = hotFolderSettings.SupportJobticket;
-                hotfolder.SpecificJobticket = hotFolderSettings.SpecificJobticket;
-                hotfolder.JobTicket = hotFolderSettings.Jobticket;
-                hotfolder.FilterMedia = hotFolderSettings.FilterOnMedia;
-                hotfolder.AuditTrail = hotFolderSettings.AuditTrail;
-                hotfolder.Delete = hotFolderSettings.DeleteImages;
-                hotfolder.Barcode = hotFolderSettings.LastBarcode;
-                hotfolder.Season = hotFolderSettings.Season;
-                await db.SaveChangesAsync();
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-
-        }
-
-        public async Task<bool> SetHotFolderSizeSettingsAsync(Guid inputId, HotFolderSettings hotFolderSettings)
-        {
-            try
-            {
-                await using ImageFlowContext db = new();
-                // Same create-then-update order as SetHotFolderSettingsAsync, but on the size hot
-                // folder table, which also stores IgnoreLastBlock.
-                var hotfolder = await db.HotFolderSizes.FirstOrDefaultAsync(p => p.InputId == inputId);
-                if (hotfolder == null)
-                {
-                    hotfolder = new HotFolderSize { InputId = inputId };
-                    db.HotFolderSizes.Add(hotfolder);
-                    db.SaveChanges();
-                }
-
-                hotfolder.WaitTime = hotFolderSettings.WaitTime;
-                hotfolder.SupportJobTicket = hotFolderSettings.SupportJobticket;
-                hotfolder.SpecificJobticket = hotFolderSettings.SpecificJobticket;
-                hotfolder.JobTicket = hotFolderSettings.Jobticket;
-                hotfolder.FilterOnMedia = hotFolderSettings.FilterOnMedia;
-                hotfolder.AuditTrail = hotFolderSettings.AuditTrail;
-                hotfolder.Delete = hotFolderSettings.DeleteImages;
-                hotfolder.IgnoreLastblock = hotFolderSettings.IgnoreLastBlock;
-                await db.SaveChangesAsync();
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-
-        }
-
-
-        public async Task<Guid?> AddHotFolderSettings(Guid id, HotFolderSettings hotFolderSettings)
-        {
-            await using ImageFlowContext db = new();
-
-            // Takes the first hot folder of the input. Returns null when the input or its hot
-            // folder is missing, and never creates one.
-            HotFolder? hotFolder = (from p in db.Inputs
-                                    where p.Id == id
-                                    from u in p.HotFolders
-                                    select u).FirstOrDefault();
-            if (hotFolder is null)
-                return null;
-
-            hotFolder.WaitTime = hotFolderSettings.WaitTime;
-            hotFolder.SupportJobTicket = hotFolderSettings.SupportJobticket;
-            hotFolder.SpecificJobticket = hotFolderSettings.SpecificJobticket;
-            hotFolder.JobTicket = hotFolderSettings.Jobticket;
-            hotFolder.FilterMedia = hotFolderSettings.FilterOnMedia;
-            hotFolder.AuditTrail = hotFolderSettings.AuditTrail;
-            hotFolder.Delete = hotFolderSettings.DeleteImages;
-            hotFolder.Barcode = hotFolderSettings.LastBarcode;
-            hotFolder.Season = hotFolderSettings.Season;
-            hotFolder.Diffusion = hotFolderSettings.Diffusion;
-            hotFolder.Yellow = hotFolderSettings.Yellow;
-            hotFolder.Magenta = hotFolderSettings.Magenta;
-            hotFolder.Cyan = hotFolderSettings.Cyan;
-            hotFolder.ColorCorrection = hotFolderSettings.ColorCorrection;
-            hotFolder.AntiScratch = hotFolderSettings.AntiScratch;
-            hotFolder.TrailerCode = hotFolderSettings.TrailerCode;
-            // Plain hot folders always store IgnoreLastblock as false, whatever the settings say.
-            hotFolder.IgnoreLastblock = false;
-            await db.SaveChangesAsync();
-            return hotFolder.InputId;
-        }
-
-        public async Task<Guid?> AddHotFolderSizeSettings(Guid id, HotFolderSettings hotFolderSettings)
-        {
-            await using ImageFlowContext db = new();
-
-            // Returns null when the input has no size hot folder, and never creates one.
-            HotFolderSize? hotFolder = (from p in db.Inputs
-                                        where p.Id == id
-                                        from u in p.HotFolderSizes
-                                        select u).FirstOrDefault();
-            if (hotFolder is null)
-                return null;
-
-            hotFolder.WaitTime = hotFolderSettings.WaitTime;
-            hotFolder.SupportJobTicket = hotFolderSettings.SupportJobticket;
-            hotFolder.SpecificJobticket = hotFolderSettings.SpecificJobticket;
-            hotFolder.JobTicket = hotFolderSettings.Jobticket;
-            hotFolder.FilterOnMedia = hotFolderSettings.FilterOnMedia;
-            hotFolder.AuditTrail = hotFolderSettings.AuditTrail;
-            hotFolder.Delete = hotFolderSettings.DeleteImages;
-            hotFolder.IgnoreLastblock = hotFolderSettings.IgnoreLastBlock;
-            await db.SaveChangesAsync();
-            return hotFolder.InputId;
-        }
 
 
 
-        public async Task<HotFolderSettings?> GetHotFolderSettings(Guid id)
-        {
-            await using ImageFlowContext db = new();
 
-            // Builds one result per output of the input and keeps the output with the highest Id
-            // in Guid sort order. An input without any output gives null even when a hot folder
-            // row exists.
-            var setting = await (from p in db.Inputs
-                                 where p.Id == id
-                                 from u in p.Output
-                                 orderby u.Id descending
-                                 select new HotFolderSettings()
-                                 {
-                                     // Each SingleOrDefault assumes at most one hot folder per
-                                     // input. The null-forgiving operator only silences the
-                                     // compiler, and the database query decides what a missing row
-                                     // yields.
-                                     ChannelId = u.Id,
-                                     WaitTime = p.HotFolders.SingleOrDefault()!.WaitTime,
-                                     SupportJobticket = p.HotFolders.SingleOrDefault()!.SupportJobTicket,
-                                     SpecificJobticket = p.HotFolders.SingleOrDefault()!.SpecificJobticket,
-                                     Jobticket = p.HotFolders.SingleOrDefault()!.JobTicket,
-                                     FilterOnMedia = p.HotFolders.SingleOrDefault()!.FilterMedia,
-                                     AuditTrail = p.HotFolders.SingleOrDefault()!.AuditTrail,
-                                     DeleteImages = p.HotFolders.SingleOrDefault()!.Delete,
-                                     LastBarcode = p.HotFolders.SingleOrDefault()!.Barcode,
-                                     Season = p.HotFolders.SingleOrDefault()!.Season,
-                                     LiftCleanOutput = new HotFolderNameOutput
-                                     {
-                                         SelectedId = u.Id,
-                                         SelectedDeliveryContainer = u.DpLocation,
-                                         SelectedItem = u.PrintQueue,
-                                         SelectedOutputType = u.OutputType,
-                                     },
-                                     Diffusion = p.HotFolders.SingleOrDefault()!.Diffusion,
-                                     Yellow = p.HotFolders.SingleOrDefault()!.Yellow,
-                                     Magenta = p.HotFolders.SingleOrDefault()!.Magenta,
-                                     Cyan = p.HotFolders.SingleOrDefault()!.Cyan,
-                                     ColorCorrection = p.HotFolders.SingleOrDefault()!.ColorCorrection,
-                                     AntiScratch = p.HotFolders.SingleOrDefault()!.AntiScratch,
-                                     TrailerCode = p.HotFolders.SingleOrDefault()!.TrailerCode,
-                                     IgnoreLastBlock = false
-                                 }).FirstOrDefaultAsync();
-
-            return setting;
-        }
-
-
-
-        public async Task<HotFolderSettings?> GetHotFolderSizeSettings(Guid id)
-        {
-            await using ImageFlowContext db = new();
-
-            // Same output selection as GetHotFolderSettings, but the fields come from the size hot
-            // folder table.
-            var h = await (from p in db.Inputs
-                           where p.Id == id
-                           from u in p.Output
-                           orderby u.Id descending
-                           select new HotFolderSettings()
-                           {
-                               ChannelId = u.Id,
-                               WaitTime = p.HotFolderSizes.SingleOrDefault()!.WaitTime,
-                               SupportJobticket = p.HotFolderSizes.SingleOrDefault()!.SupportJobTicket,
-                               SpecificJobticket = p.HotFolderSizes.SingleOrDefault()!.SpecificJobticket,
-                               Jobticket = p.HotFolderSizes.SingleOrDefault()!.JobTicket,
-                               FilterOnMedia = p.HotFolderSizes.SingleOrDefault()!.FilterOnMedia,
-                               AuditTrail = p.HotFolderSizes.SingleOrDefault()!.AuditTrail,
-                               DeleteImages = p.HotFolderSizes.SingleOrDefault()!.Delete ?? false,
-                               IgnoreLastBlock = p.HotFolderSizes.SingleOrDefault()!.IgnoreLastblock,
-                               LiftCleanOutput = new HotFolderNameOutput
-                               {
-                                   SelectedId = u.Id,
-                                   SelectedDeliveryContainer = u.DpLocation,
-                                   SelectedItem = u.PrintQueue,
-                                   SelectedOutputType = u.OutputType,
-                               }
-                           }).FirstOrDefaultAsync();
-            return h;
-        }
-
-        public async Task<HotfolderSort> GetHotFolderSizeSort(Guid id)
-        {
-            byte items;
-            await using ImageFlowContext db = new();
-            // SingleOrDefault throws if the input has more than one size hot folder.
-            var h = await db.HotFolderSizes.Where(p => p.InputId == id).SingleOrDefaultAsync();
-            if (h is null)
-                return HotfolderSort.None;
-
-            items = h.SortOption ?? 0;
-            // SortOption 0 or null means None, 1 means Name, and any other value means
-            // CreationTime.
-            return items == 0 ? HotfolderSort.None : h.SortOption == 1 ? HotfolderSort.Name : HotfolderSort.CreationTime;
-        }
 
 
 
@@ -793,118 +499,7 @@ namespace ImageFlowData66.Data
 
 
 
-        public async Task<Guid?> AddNoritsuHotFolderSettings(Guid id, NoritsuHotFolderSettings noritsuHotFolderSettings)
-        {
-            await using ImageFlowContext db = new();
-            // Takes the first lab-device hot folder of the input. Returns null when it is missing,
-            // and never creates one.
-            var nhotfolder = await (from p in db.Inputs
-                                    where p.Id == id
-                                    from u in p.NHotFolders
-                                    select u).FirstOrDefaultAsync();
-            if (nhotfolder is null)
-                return null;
-            nhotfolder.Device1Active = noritsuHotFolderSettings.Device1Active;
-            nhotfolder.Device1Alternative = noritsuHotFolderSettings.Device1Alternative;
-            nhotfolder.Device1Hfs = noritsuHotFolderSettings.Device1Hfs;
-            nhotfolder.Device1Printer = noritsuHotFolderSettings.Device1Printer;
-            nhotfolder.Device1WaitOnBlock = noritsuHotFolderSettings.Device1WaitBlock;
-            nhotfolder.Device2Active = noritsuHotFolderSettings.Device2Active;
-            nhotfolder.Device2Alternative = noritsuHotFolderSettings.Device2Alternative;
-            nhotfolder.Device2Hfs = noritsuHotFolderSettings.Device2Hfs;
-            nhotfolder.Device2Printer = noritsuHotFolderSettings.Device2Printer;
-            nhotfolder.Device2WaitOnBlock = noritsuHotFolderSettings.Device2WaitBlock;
-            nhotfolder.Device3Active = noritsuHotFolderSettings.Device3Active;
-            nhotfolder.Device3Alternative = noritsuHotFolderSettings.Device3Alternative;
-            nhotfolder.Device3Hfs = noritsuHotFolderSettings.Device3Hfs;
-            nhotfolder.Device3Printer = noritsuHotFolderSettings.Device3Printer;
-            nhotfolder.Device3WaitOnBlock = noritsuHotFolderSettings.Device3WaitBlock;
-            nhotfolder.Device4Active = noritsuHotFolderSettings.Device4Active;
-            nhotfolder.Device4Alternative = noritsuHotFolderSettings.Device4Alternative;
-            nhotfolder.Device4Hfs = noritsuHotFolderSettings.Device4Hfs;
-            nhotfolder.Device4Printer = noritsuHotFolderSettings.Device4Printer;
-            nhotfolder.Device4WaitOnBlock = noritsuHotFolderSettings.Device4WaitBlock;
-            nhotfolder.DeliveryWaitOnBlock = noritsuHotFolderSettings.DeliveryWaitBlock;
-            nhotfolder.ReferToId = noritsuHotFolderSettings.ReferToOutputId;
-            nhotfolder.ReferToMedia = noritsuHotFolderSettings.ReferToMedia;
-            nhotfolder.FilterOnMedia = noritsuHotFolderSettings.FilterOnMedia;
-            nhotfolder.SupportJobTicket = noritsuHotFolderSettings.SupportJobTicket;
-            nhotfolder.SpecificJobTicket = noritsuHotFolderSettings.SpecificJobTicket;
-            // The job ticket text is replaced only when a specific job ticket is chosen. Otherwise
-            // the previously stored text is kept.
-            if (noritsuHotFolderSettings.SpecificJobTicket)
-                nhotfolder.JobTicket = noritsuHotFolderSettings.JobTicket;
-            nhotfolder.AuditTrail = noritsuHotFolderSettings.AuditTrail;
-            nhotfolder.WaitTime = noritsuHotFolderSettings.WaitTime;
-            await db.SaveChangesAsync();
-            return nhotfolder.InputId;
-        }
 
-
-
-        public async Task<bool> SaveNoritsuHotFolderSettings(Guid inputId, NoritsuHotFolderSettings? noritsuHotFolderSettings)
-        {
-            try
-            {
-                // A null settings object returns false before any database access.
-                if (noritsuHotFolderSettings is null)
-                    return false;
-
-                await using var db = new ImageFlowContext();
-                var nhotfolder = await (from p in db.NHotFolders
-                                        where p.InputId == inputId
-                                        select p)
-                                       .FirstOrDefaultAsync();
-                // A missing row is inserted and saved first, then filled in and saved again, so a
-                // failure after the first save leaves an empty row behind.
-                if (nhotfolder is null)
-                {
-                    nhotfolder = new NHotFolder { InputId = inputId };
-                    db.NHotFolders.Add(nhotfolder);
-                    db.SaveChanges();
-                }
-
-                nhotfolder.Device1Active = noritsuHotFolderSettings.Device1Active;
-                nhotfolder.Device1Alternative = noritsuHotFolderSettings.Device1Alternative;
-                nhotfolder.Device1Hfs = noritsuHotFolderSettings.Device1Hfs;
-                nhotfolder.Device1Printer = noritsuHotFolderSettings.Device1Printer;
-                nhotfolder.Device1WaitOnBlock = noritsuHotFolderSettings.Device1WaitBlock;
-                nhotfolder.Device2Active = noritsuHotFolderSettings.Device2Active;
-                nhotfolder.Device2Alternative = noritsuHotFolderSettings.Device2Alternative;
-                nhotfolder.Device2Hfs = noritsuHotFolderSettings.Device2Hfs;
-                nhotfolder.Device2Printer = noritsuHotFolderSettings.Device2Printer;
-                nhotfolder.Device2WaitOnBlock = noritsuHotFolderSettings.Device2WaitBlock;
-                nhotfolder.Device3Active = noritsuHotFolderSettings.Device3Active;
-                nhotfolder.Device3Alternative = noritsuHotFolderSettings.Device3Alternative;
-                nhotfolder.Device3Hfs = noritsuHotFolderSettings.Device3Hfs;
-                nhotfolder.Device3Printer = noritsuHotFolderSettings.Device3Printer;
-                nhotfolder.Device3WaitOnBlock = noritsuHotFolderSettings.Device3WaitBlock;
-                nhotfolder.Device4Active = noritsuHotFolderSettings.Device4Active;
-                nhotfolder.Device4Alternative = noritsuHotFolderSettings.Device4Alternative;
-                nhotfolder.Device4Hfs = noritsuHotFolderSettings.Device4Hfs;
-                nhotfolder.Device4Printer = noritsuHotFolderSettings.Device4Printer;
-                nhotfolder.Device4WaitOnBlock = noritsuHotFolderSettings.Device4WaitBlock;
-                nhotfolder.DeliveryWaitOnBlock = noritsuHotFolderSettings.DeliveryWaitBlock;
-                nhotfolder.ReferToId = noritsuHotFolderSettings.ReferToOutputId;
-                nhotfolder.ReferToMedia = noritsuHotFolderSettings.ReferToMedia;
-                nhotfolder.FilterOnMedia = noritsuHotFolderSettings.FilterOnMedia;
-                nhotfolder.SupportJobTicket = noritsuHotFolderSettings.SupportJobTicket;
-                nhotfolder.SpecificJobTicket = noritsuHotFolderSettings.SpecificJobTicket;
-                // As in AddNoritsuHotFolderSettings, the stored job ticket is only overwritten
-                // when SpecificJobTicket is true.
-                if (noritsuHotFolderSettings.SpecificJobTicket)
-                    nhotfolder.JobTicket = noritsuHotFolderSettings.JobTicket;
-                nhotfolder.AuditTrail = noritsuHotFolderSettings.AuditTrail;
-                nhotfolder.WaitTime = noritsuHotFolderSettings.WaitTime;
-                await db.SaveChangesAsync();
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-
-        }
 
 
 

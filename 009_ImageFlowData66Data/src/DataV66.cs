@@ -1,6 +1,5 @@
 using IfCommonData.Minilabs;
 using IfCommonData;
-using IfCommonData.OrderControllers;
 using Microsoft.EntityFrameworkCore;
 using ServiceReferences;
 using System.Data;
@@ -57,7 +56,6 @@ namespace ImageFlowData66.Data
                     Name = pcName,
                     PrintCount = printCount,
                     PcName = pcName,
-                    PcType = (byte)pctype, 
                     Id = Guid.NewGuid()
                 };
 
@@ -567,7 +565,7 @@ namespace ImageFlowData66.Data
             var list = new List<MinilabOutput>();
             foreach (var output in outputs)
             {
-                list.Add(GetMinilabOutput(output));
+                list.Add(output);
             }
             return list;
         }
@@ -623,7 +621,7 @@ namespace ImageFlowData66.Data
 
         public async Task<IList<MinilabInput>> Inputs()
         {
-            return GetMinilabInputs(await GetInputsAsync());
+            return await GetInputsAsync();
         }
 
         /// <summary>
