@@ -8,6 +8,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ImageFlowData66.Data;
 using ImageFlowExpress6.Main;
+using ImageFlowExpress6.Main.ViewModel;
 using ImageFlowExpress6.ViewData;
 using IfCommonData;
 using IfCommonData.Enums;
@@ -1034,7 +1035,7 @@ namespace ImageFlowExpress6.Settings
             Sld3000ViewDataSettings.Sld3000Name = sldData.Name;
             Sld3000ViewDataSettings.Id = sldData.Id;
             Sld3000ViewDataSettings.OutputId = sldData.OutputId;
-            foreach (Sld3000Page page in sldData.Sld3000PageList)
+            foreach (IfCommonData.Sld.Sld3000Page page in sldData.Sld3000PageList)
             {
                 Sld3000ViewDataSettings.D3000Pages.Add(page);
             }

@@ -19,8 +19,8 @@ public class SortableBindingList<T> : BindingList<T>
     protected override void ApplySortCore(PropertyDescriptor prop, ListSortDirection direction)
     {
         var sorted = direction == ListSortDirection.Ascending
-            ? Items.OrderBy(prop.GetValue).ToList()
-            : Items.OrderByDescending(prop.GetValue).ToList();
+            ? Items.OrderBy(p => prop.GetValue(p)).ToList()
+            : Items.OrderByDescending(p => prop.GetValue(p)).ToList();
         Items.Clear();
         foreach (var item in sorted)
         {

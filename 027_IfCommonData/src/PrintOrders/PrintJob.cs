@@ -61,6 +61,7 @@ public class PrintJob : IComparable<PrintJob>, IComparable
     public PageFill FitFill { get; set; }
     public AdjustValuesEventArgs? AdjustValues { get; set; }
     public bool Invert { get; set; }
+    public bool? Skip { get; set; }
 
     public int CompareTo(PrintJob? other)
     {
