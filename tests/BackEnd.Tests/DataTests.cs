@@ -130,7 +130,7 @@ public class DataTests : IDisposable
         await using var context = new ImageFlowContext();
         var model = context.MinilabModels.Single(p => p.Type == "W").Id;
         context.Outputs.Add(new Output { Id = output, MinilabModelId = model, Name = "win", Folder = "", IsEnabled = true });
-        context.WinPrinters.Add(new WinPrinter { OutputId = output, PrinterName = "HP" });
+        context.WinPrinters.Add(new ImageFlowData66.Data.WinPrinter { OutputId = output, PrinterName = "HP" });
         for (var number = 1; number <= pages.Length; number++)
         {
             context.WinPrinterPages.Add(new WinPrinterPage

@@ -1,0 +1,117 @@
+using IfCommonData.Enums;
+using IfCommonData.InputOutputSettings;
+using IfCommonData.Matching;
+using IfCommonData.Minilabs;
+using IfCommonData.PrintOrders;
+using ImageFlowData66.Data;
+using ImageFlowExpress6;
+using ImageFlowExpress6.Main;
+using ImageFlowExpress6.PrintJobs;
+using ImageFlowExpress6.Status;
+using ServiceReferences;
+
+namespace BackEnd.Tests;
+
+/// <summary>
+/// The program's own WPF-free paths: printer matching, the order states on disk, printer status.
+/// </summary>
+[Collection("data")]
+public class AppTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("app").FullName;
+
+    public AppTests() => AppDomain.CurrentDomain.SetData("DataDirectory", _dir);
+
+    public void Dispose()
+    {
+        MinilabOutputData.TargetOutputs.Clear();
+        Directory.Delete(_dir, true);
+    }
+
+    private static PrintingJob Job(MinilabInput input, params string[] channels)
+    {
+        var order = new PrintOrder("1001");
+        var line = 1;
+        foreach (var channel in channels)
+        {
+            var printJob = new PrintJob(line, $"img{line++}.jpg", 1);
+            printJob.Channels.Add(channel);
+            order.PrintJobs.Add(printJob);
+        }
+        return new PrintingJob(input, order, DateTime.Now, "", true, 1);
+    }
+
+    [Fact]
+    public async Task FindPrinterMatchesChannelsAndRecordsTheOnesItCannot()
+    {
+        var data = new DataV66();
+        var inputId = (await data.AddInputAsync("Z", "hot", _dir))!.Value;
+        var outputId = (await data.AddDpofOutputAsync(Guid.NewGuid(), new DpofSettings { Name = "lab", Folder = _dir, PrinterName = "lab" }))!.Value;
+        await data.UpdateLookupsAsync("hot", "lab",
+            [new MatchChannelLookupBase(Guid.NewGuid(), "hot", "4x6", null, null, null, "lab", "101", null, null, null, "p1")]);
+        var target = new MinilabOutput { MinilabId = outputId, MinilabName = "lab", MinilabType = "D", IsEnabled = true };
+        MinilabOutputData.TargetOutputs.Add(target);
+        var input = new MinilabInput(_dir, inputId, "hot", "Z");
+
+        var matched = Job(input, "4x6", "4x6");
+        var (minilab, _) = await FindPrinter.GetMinilab(matched, [target]);
+        Assert.Same(target, minilab);
+        Assert.All(matched.PrintOrder.PrintJobs, p => Assert.Equal(("101", "p1"), (p.Channel, p.PrinterName)));
+
+        var (none, message) = await FindPrinter.GetMinilab(Job(input, "4x6", "5x7"), [target]);
+        Assert.Null(none);
+        Assert.StartsWith("Cannot match 1", message);
+        Assert.Equal("5x7", Assert.Single(FindPrinter.MissingChannels).SourceChannel);
+    }
+
+    [Fact]
+    public void OrderMovesThroughItsStatesAndIsFoundAgainAfterARestart()
+    {
+        var order = Directory.CreateDirectory(Path.Combine(_dir, "order1")).FullName;
+        File.WriteAllText(Path.Combine(order, "a.jpg"), "a");
+        var input = new MinilabInput(_dir, Guid.NewGuid(), "hot", "Z") { Filename = order, WorkingFilename = order };
+
+        RenameHelper.RenameLoaded(input, JobStatus.Loaded);
+        Assert.True(File.Exists(Path.Combine(input.WorkingFilename, "a.jpg")));
+        Assert.False(Directory.Exists(order));
+        Assert.True(RenameHelper.IsStateFolder(Path.GetDirectoryName(input.WorkingFilename)!));
+
+        // A restart finds the queued order and moves it back where the watcher sees it.
+        var temp = Assert.Single(RenameHelper.GetTempOrders(_dir));
+        Assert.Equal(order, RenameHelper.RestoreTempOrder(temp));
+        Assert.Empty(RenameHelper.GetTempOrders(_dir));
+
+        input.WorkingFilename = order;
+        RenameHelper.RenameLoaded(input, JobStatus.Loaded);
+        var job = new PrintingJob(input, new PrintOrder("1"), DateTime.Now, "", true, 1);
+        RenameHelper.RenamePrinted(job, JobStatus.PrintJobComplete);
+        Assert.Equal(Path.Combine(_dir, nameof(JobStatus.PrintJobComplete), "order1"), input.WorkingFilename);
+        Assert.Empty(RenameHelper.GetTempOrders(_dir));
+        RenameHelper.DeleteHotfolderTempFolder(_dir);
+        Assert.False(Directory.Exists(Path.Combine(_dir, nameof(JobStatus.Loaded))));
+
+        // A source that deletes on success leaves nothing, and a failed move leaves no working file.
+        Directory.CreateDirectory(order);
+        input.WorkingFilename = order;
+        input.FileDeleteMode = DeleteMode.Success;
+        RenameHelper.RenamePrinted(job, JobStatus.PrintJobComplete);
+        Assert.False(Directory.Exists(order));
+        RenameHelper.RenamePrinted(job, JobStatus.ErrorProcessing);
+        Assert.Equal(string.Empty, input.WorkingFilename);
+    }
+
+    [Fact]
+    public void PrinterStatusUpdatesTheTargetOfThatPc()
+    {
+        var target = new MinilabOutput { MinilabName = "lab", PcName = "PC1" };
+        var other = new MinilabOutput { MinilabName = "other", PcName = "PC2" };
+        MinilabOutputData.TargetOutputs.Add(target);
+        MinilabOutputData.TargetOutputs.Add(other);
+
+        new StatusHandler().ServiceManageInstance_StatusUpdate(this,
+            new PrinterStatus(new PrinterId("pc1", PcType.OrderController, []), "p1", PrinterState.Busy, 1234, 5, ""));
+
+        Assert.Equal((PrinterState.Busy, 1234L), (target.PrinterStateStatus, target.ControllerSize));
+        Assert.Null(other.PrinterStateStatus);
+    }
+}
