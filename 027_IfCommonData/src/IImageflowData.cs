@@ -41,6 +41,7 @@ public interface IImageflowData
     DeleteMode GetInputDelete(Guid id);
 
     int? GetTotalPrintCount();
+    int? GetTotalPrintCount(string minilabName);
     Task<int> ChangePrintCountAsync(string minilabname, int count);
 
     Task<HotFolderSettings> GetHotFolderSettings(Guid id);

@@ -722,6 +722,7 @@ namespace ImageFlowExpress6.Settings
             MinilabId = _minilab.MinilabId;
             MinilabName = _minilab.MinilabName;
             ArchiveFolder = Properties.Settings.Default.ArchiveFolder;
+            PrintCount = new DataV66().GetTotalPrintCount(_minilab.MinilabName) ?? 0;
 
             var filename = FilenameMode.OrderNumber;
 
@@ -1205,9 +1206,9 @@ namespace ImageFlowExpress6.Settings
 
             if (_isTarget)
             {
-                // The print count is written only when it differs from the stored total; the
+                // The print count is written only when it differs from the stored count of this target; the
                 // stored result becomes the cached total.
-                int? printCount = data.GetTotalPrintCount();
+                int? printCount = data.GetTotalPrintCount(_minilab.MinilabName);
                 if (printCount != PrintCount)
                 {
                     var m = _minilab;
