@@ -69,7 +69,7 @@ public partial class MinilabSetup : Window
             var id = Guid.NewGuid();
             Guid? added = model.Type switch
             {
-                "S" => await _data.SetSurelabOutput(new SurelabSettings { Name = name, Folder = folder, PcName = Environment.MachineName }, id),
+                "S" => await _data.SetSurelabOutput(new SurelabSettings { Name = name, Folder = folder, PcName = Environment.MachineName, PrinterName = name }, id),
                 "D" => await _data.AddDpofOutputAsync(id, new DpofSettings { Name = name, Folder = folder, PrinterName = name }),
                 "W" => await _data.AddWinPrinterOutputAsync(id, new WinPrinterSetting { MinilabName = name }),
                 "7" => await _data.AddSldSettingsAsync(id, new SldData { Name = name, IpAddress = folder }),
