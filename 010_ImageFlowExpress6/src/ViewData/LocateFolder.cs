@@ -7,7 +7,7 @@ namespace ImageFlowExpress6.ViewData;
 /// </summary>
 public static class LocateFolder
 {
-    public static string GetFolder(string current, string title)
+    public static string? GetFolder(string? current, string title)
     {
         using var dlg = new FolderBrowserDialog();
         dlg.Description = title;

@@ -36,6 +36,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
     private readonly JobProcessor _jobProcessor = new();
     private readonly PrintProcessor _printProcessor;
     private Task? _printLoop;
+    private bool _disposed;
 
     public ILogger Logger { get; set; } = Serilog.Log.Logger;
     public bool canWatch { get; set; }
@@ -94,7 +95,15 @@ public partial class JobsViewData : ObservableObject, IDisposable
     private static List<string> GetInputFolders()
     {
         IImageflowData data = new DataV66();
-        return Task.Run(data.Inputs).Result.Where(p => !string.IsNullOrEmpty(p.Folder)).Select(p => p.Folder).ToList();
+        try
+        {
+            return Task.Run(data.Inputs).Result.Where(p => !string.IsNullOrEmpty(p.Folder)).Select(p => p.Folder!).ToList();
+        }
+        catch (Exception e)
+        {
+            Serilog.Log.Error(e, "{message}", "Cannot read inputs");
+            return [];
+        }
     }
 
     /// <summary>
@@ -108,6 +117,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
             {
                 PollerTimers.GetOrAdd(source.MinilabId, _ => new Timer(_ => _ = PollAsync(source.MinilabId), null,
                     TimeSpan.Zero, TimeSpan.FromSeconds(DefaultWaitTime)));
+                _ = SetWaitTimeAsync(source);
             }
             else if (PollerTimers.TryRemove(source.MinilabId, out var timer))
             {
@@ -116,6 +126,26 @@ public partial class JobsViewData : ObservableObject, IDisposable
         }
 
         StatusMessage = IsWatching ? "Watching" : "Stopped";
+    }
+
+    /// <summary>
+    /// Hot folders are polled with the wait time stored in their settings.
+    /// </summary>
+    private async Task SetWaitTimeAsync(MinilabInput source)
+    {
+        if (source.MinilabType is not ("Z" or "Y")) return;
+        try
+        {
+            IImageflowData data = new DataV66();
+            var settings = source.MinilabType == "Z"
+                ? await data.GetHotFolderSettings(source.MinilabId)
+                : await data.GetHotFolderSizeSettings(source.MinilabId);
+            SetPollerTimer(source.MinilabId, settings.WaitTime);
+        }
+        catch (Exception e)
+        {
+            Logger.Error(e, "{message} {input}", "Cannot read the wait time", source.MinilabName);
+        }
     }
 
     /// <summary>
@@ -169,9 +199,9 @@ public partial class JobsViewData : ObservableObject, IDisposable
     {
         _printLoop ??= Task.Run(async () =>
         {
-            while (Printing.IsRunning)
+            while (!_disposed)
             {
-                if (IsWatching && canWatch)
+                if (IsWatching && canWatch && Printing.IsRunning)
                 {
                     await _printProcessor.GetJobs();
                 }
@@ -323,12 +353,10 @@ public partial class JobsViewData : ObservableObject, IDisposable
     #region Screens
 
     [RelayCommand]
-    private async Task OpenSettings(Minilab? minilab)
+    private void OpenSettings(Minilab? minilab)
     {
-        minilab ??= SelectedTarget ?? SelectedSource;
         if (minilab is null) return;
         new Settings.Settings(minilab).ShowDialog();
-        await MinilabsData.LoadOutput(minilab.MinilabId);
     }
 
     [RelayCommand]
@@ -401,7 +429,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
 
     public void Dispose()
     {
-        Printing.IsRunning = false;
+        _disposed = true;
         foreach (var timer in PollerTimers.Values)
         {
             timer.Dispose();
