@@ -371,10 +371,9 @@ public partial class JobsViewData : ObservableObject, IDisposable
     }
 
     [RelayCommand]
-    private async Task MinilabSetup()
+    private void MinilabSetup()
     {
         new DialogService().ShowDialog(JobData.GetWaitingJobs().Any(), Logger);
-        await MinilabsData.LoadInputsOutputs(true);
         Watch();
     }
 
@@ -395,10 +394,17 @@ public partial class JobsViewData : ObservableObject, IDisposable
     {
         var dlg = new SaveFileDialog { Filter = "Backup (*.db)|*.db", FileName = "ImageFlowBackup.db" };
         if (dlg.ShowDialog() != true) return;
-        if (File.Exists(dlg.FileName)) File.Delete(dlg.FileName);
-        var report = await new ImageFlowData66.Data.BackupRestore().Backup(dlg.FileName);
-        await File.WriteAllTextAsync(dlg.FileName + ".json", JsonSerializer.Serialize(SettingsUpdate.GetSettings()));
-        ShowReport("Backup", report);
+        try
+        {
+            if (File.Exists(dlg.FileName)) File.Delete(dlg.FileName);
+            var report = await new ImageFlowData66.Data.BackupRestore().Backup(dlg.FileName);
+            await File.WriteAllTextAsync(dlg.FileName + ".json", JsonSerializer.Serialize(SettingsUpdate.GetSettings()));
+            ShowReport("Backup", report);
+        }
+        catch (Exception e)
+        {
+            ShowError("Backup", e);
+        }
     }
 
     /// <summary>
@@ -409,13 +415,26 @@ public partial class JobsViewData : ObservableObject, IDisposable
     {
         var dlg = new OpenFileDialog { Filter = "Backup (*.db)|*.db|All files (*.*)|*.*" };
         if (dlg.ShowDialog() != true) return;
-        var report = await new CheckUpgrade(Logger).Restore(dlg.FileName);
-        if (File.Exists(dlg.FileName + ".json"))
+        try
         {
-            SettingsUpdate.SetSettings(JsonSerializer.Deserialize<Dictionary<string, string>>(await File.ReadAllTextAsync(dlg.FileName + ".json"))!);
+            var report = await new CheckUpgrade(Logger).Restore(dlg.FileName);
+            if (File.Exists(dlg.FileName + ".json"))
+            {
+                SettingsUpdate.SetSettings(JsonSerializer.Deserialize<Dictionary<string, string>>(await File.ReadAllTextAsync(dlg.FileName + ".json"))!);
+            }
+            await MinilabsData.LoadInputsOutputs(true);
+            ShowReport("Restore", report);
         }
-        await MinilabsData.LoadInputsOutputs(true);
-        ShowReport("Restore", report);
+        catch (Exception e)
+        {
+            ShowError("Restore", e);
+        }
+    }
+
+    private void ShowError(string title, Exception e)
+    {
+        Logger.Error(e, "{error}", title);
+        MessageBox.Show(e.Message, title, MessageBoxButton.OK, MessageBoxImage.Error);
     }
 
     private static void ShowReport(string title, IList<IfCommonData.Upgrade.UpgradeReport> report)
