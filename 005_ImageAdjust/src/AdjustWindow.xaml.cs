@@ -44,6 +44,8 @@ namespace ImageAdjust
 
         private readonly JobStatus _d700PrintingStatus;
 
+        private readonly string _folder;
+
         public AdjustWindow(string folder, Guid id, PrintOrder d700Order, JobStatus d700PrintingStatus,
             AdjustValuesEventArgs adjustValues)
         {
@@ -56,6 +58,7 @@ namespace ImageAdjust
             _adjustEventArgs = adjustValues;
             _printJobs = d700Order.PrintJobs;
             _d700PrintingStatus = d700PrintingStatus;
+            _folder = folder;
             Title = "Adjust images for " + d700Order.OrderNumber;
         }
 
@@ -85,7 +88,7 @@ namespace ImageAdjust
         {
             foreach (var printJob in _printJobs)
             {
-                var thumbnail = new UserControlThumbnail(printJob.ImageFilename, printJob, printJob.Quantity, printJob.AdjustValues ?? _adjustEventArgs);
+                var thumbnail = new UserControlThumbnail(Path.Combine(_folder, printJob.ImageFilename), printJob, printJob.Quantity, printJob.AdjustValues ?? _adjustEventArgs);
                 thumbnail.imageClicked += UsercontrolThumbnail_imageClicked;
                 thumbnailViewData.PrintThumbnails.Add(thumbnail);
             }

@@ -98,6 +98,7 @@ namespace ImageFlowData66.Data
                     Prints = output.PrintCount ?? 0,
                     IsEnabled = output.IsEnabled,
                     OrderPause = output.OrderController?.Delay,
+                    IdPreset = output.OrderController?.IdPreset,
                     MonitorType = monitorType
                 };
                  

@@ -23,10 +23,12 @@ public static class RenameHelper
     }
 
     /// <summary>
-    /// Moves the order to the state it has reached; on failure it stays where it is.
+    /// Moves the order to the final state it has reached; while it prints it stays where its print
+    /// jobs point. On failure it stays where it is.
     /// </summary>
     public static void Rename(MinilabInput minilabInput, JobStatus jobStatus)
     {
+        if (!FinalStates.Contains(jobStatus)) return;
         try
         {
             minilabInput.WorkingFilename = Move(minilabInput.WorkingFilename, GetStatePath(minilabInput.Filename, jobStatus));
@@ -83,11 +85,12 @@ public static class RenameHelper
     }
 
     /// <summary>
-    /// True for a subfolder that holds orders in a state, which the watchers skip.
+    /// True for a subfolder named after a state (a member's name, not a number), which holds orders in
+    /// that state and which the watchers skip.
     /// </summary>
     public static bool IsStateFolder(string path)
     {
-        return Enum.TryParse<JobStatus>(Path.GetFileName(path), out _);
+        return Enum.GetNames<JobStatus>().Contains(Path.GetFileName(path));
     }
 
     /// <summary>
@@ -97,7 +100,7 @@ public static class RenameHelper
     {
         if (!Directory.Exists(folder)) return [];
         return Directory.GetDirectories(folder)
-            .Where(p => Enum.TryParse<JobStatus>(Path.GetFileName(p), out var state) && !FinalStates.Contains(state))
+            .Where(p => IsStateFolder(p) && !FinalStates.Contains(Enum.Parse<JobStatus>(Path.GetFileName(p))))
             .SelectMany(Directory.GetFileSystemEntries)
             .ToList();
     }

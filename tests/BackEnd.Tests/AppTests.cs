@@ -5,10 +5,12 @@ using IfCommonData.Minilabs;
 using IfCommonData.PrintOrders;
 using ImageFlowData66.Data;
 using ImageFlowExpress6;
+using ImageFlowExpress6.JobCollectionData;
 using ImageFlowExpress6.Main;
 using ImageFlowExpress6.PrintJobs;
 using ImageFlowExpress6.Status;
 using ServiceReferences;
+using TextFileReader;
 
 namespace BackEnd.Tests;
 
@@ -98,6 +100,45 @@ public class AppTests : IDisposable
         Assert.False(Directory.Exists(order));
         RenameHelper.RenamePrinted(job, JobStatus.ErrorProcessing);
         Assert.Equal(string.Empty, input.WorkingFilename);
+    }
+
+    [Fact]
+    public void NumericOrderFolderIsPolledAndNotMovedAsAStateFolder()
+    {
+        var order = Directory.CreateDirectory(Path.Combine(_dir, "10234")).FullName;
+        File.WriteAllText(Path.Combine(order, "a.jpg"), "a");
+
+        Assert.False(RenameHelper.IsStateFolder(order));
+        Assert.Empty(RenameHelper.GetTempOrders(_dir));
+        Assert.True(File.Exists(Path.Combine(order, "a.jpg")));
+    }
+
+    [Fact]
+    public void FujiC8OrderFindsItsImagesWhilePrinting()
+    {
+        var order = Directory.CreateDirectory(Path.Combine(_dir, "c8")).FullName;
+        File.WriteAllText(Path.Combine(order, "img1.jpg"), "a");
+        File.WriteAllText(Path.Combine(order, "condition.txt"), "[ImageList]\n1=img1.jpg\n[img1.jpg]\nPrintCnt=1\nSizeName=4x6\n");
+        var input = new MinilabInput(_dir, Guid.NewGuid(), "c8", "F") { Filename = order, WorkingFilename = order };
+
+        RenameHelper.RenameLoaded(input, JobStatus.Loaded);
+        var printOrder = new C8Reader().GetOrder(input.WorkingFilename, 3, out _)!;
+        RenameHelper.Rename(input, JobStatus.ProcessingImage);
+
+        Assert.True(File.Exists(Assert.Single(printOrder.PrintJobs).ImageFilename));
+    }
+
+    [Fact]
+    public void PrintedJobIsFoundAndRemoved()
+    {
+        var job = Job(new MinilabInput(_dir, Guid.NewGuid(), "hot", "Z"), "4x6");
+        job.JobStatusSetting = JobStatus.PrintJobComplete;
+        JobData.JobCollection.Add(job);
+
+        Assert.True(JobData.GetAnyPrintedJobs());
+        Assert.DoesNotContain(job, JobData.GetWaitingJobs());
+        JobData.RemoveJobsPrinted();
+        Assert.DoesNotContain(job, JobData.JobCollection);
     }
 
     [Fact]

@@ -83,7 +83,7 @@ public class DataTests : IDisposable
         var data = new DataV66();
         var oc = Guid.NewGuid();
         await data.SetSurelabOutput(new SurelabSettings
-            { Name = "oc", PcName = "pc", Folder = "o", PrinterName = "Order Controller", Delay = 5, Monitor = true }, oc);
+            { Name = "oc", PcName = "pc", Folder = "o", PrinterName = "Order Controller", Delay = 5, Monitor = true, IdPreset = "12" }, oc);
         var surelab = await _data.GetOrderController(oc);
         Assert.Equal((5, true, MonitorType.Hot_Folder__OC), (surelab.Delay, surelab.Monitor, surelab.MonitorType));
         surelab.Group = true;
@@ -117,6 +117,7 @@ public class DataTests : IDisposable
 
         var outputs = await _data.Outputs();
         Assert.Equal(new[] { "7", "8", "D", "S" }, outputs.Select(p => p.MinilabType).Order());
+        Assert.Equal("12", outputs.Single(p => p.Name == "oc").IdPreset);
     }
 
     /// <summary>

@@ -35,12 +35,15 @@ public class IfCommonDataTests
     }
 
     [Fact]
-    public void AJobWithItsOrderWaitsAndHoldTogglesExecutingAndPaused()
+    public void AJobWithItsOrderWaitsAndHoldPausesItWhilePrinting()
     {
         var job = NewJob(1);
         Assert.Equal(JobStatus.Waiting, job.JobStatusSetting);
+        job.HoldCommand.Execute(job.OrderId);
+        Assert.Equal(JobStatus.Waiting, job.JobStatusSetting);
 
-        job.JobStatusSetting = JobStatus.Executing;
+        job.TargetMinilab = new MinilabOutput();
+        job.JobStatusSetting = JobStatus.Printing;
         job.HoldCommand.Execute(job.OrderId);
         Assert.Equal(JobStatus.Paused, job.JobStatusSetting);
         job.HoldCommand.Execute(job.OrderId);

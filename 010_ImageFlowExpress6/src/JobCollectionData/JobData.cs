@@ -112,7 +112,7 @@ public class JobData
         lock (JobLock)
         {
             // Dispacted is used as the enum member is spelled.
-            return JobCollection.Where(p => p.JobStatusSetting != JobStatus.Completed && p.JobStatusSetting != JobStatus.Dispacted).ToList();
+            return JobCollection.Where(p => p.JobStatusSetting != JobStatus.PrintJobComplete && p.JobStatusSetting != JobStatus.Dispacted).ToList();
         }
     }
 
@@ -129,7 +129,7 @@ public class JobData
     {
         lock (JobLock)
         {
-            return JobCollection.Any(p => p.JobStatusSetting == JobStatus.Completed);
+            return JobCollection.Any(p => p.JobStatusSetting == JobStatus.PrintJobComplete);
         }
     }
 
@@ -137,7 +137,7 @@ public class JobData
     {
         lock (JobLock)
         {
-            var jobsToRemove = JobCollection.Where(p => p.JobStatusSetting == JobStatus.Completed).ToList();
+            var jobsToRemove = JobCollection.Where(p => p.JobStatusSetting == JobStatus.PrintJobComplete).ToList();
 
             foreach (var job in jobsToRemove)
             {
@@ -188,7 +188,7 @@ public class JobData
 
     public static void AddMessage2JobCollection(PrintingJob printingJob, string workingFile, PrintOrder order, string message = null)
     {
-        if (printingJob.JobStatusSetting == JobStatus.Completed)
+        if (printingJob.JobStatusSetting == JobStatus.PrintJobComplete)
         {
             Log.Information("{orderNumber}, {message}, {status}, {output}", order.OrderNumber, message, printingJob.JobStatusSetting, printingJob.TargetMinilab.Name);
         }

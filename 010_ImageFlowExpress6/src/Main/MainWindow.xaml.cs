@@ -81,6 +81,7 @@ namespace ImageFlowExpress6.Main
             // Connection strings that use |DataDirectory| resolve to this common application data
             // folder.
             AppDomain.CurrentDomain.SetData("DataDirectory", logFolderPath);
+            Directory.CreateDirectory(logFolderPath);
         }
 
         /// <summary>

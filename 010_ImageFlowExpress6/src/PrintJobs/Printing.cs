@@ -71,8 +71,8 @@ namespace ImageFlowExpress6.PrintJobs
                 }
                 await Task.Delay(1000);
             }
-            // Set before printing starts, so the input job file is renamed to the printing state
-            // once. NotifyAndRename does nothing if the status already matches.
+            // Set before printing starts; the order stays where its print jobs point until it ends.
+            // NotifyAndRename does nothing if the status already matches.
             NotifyAndRename(nextPrintingJob, JobStatus.ProcessingImage, "Printing...");
             try
             {
@@ -622,6 +622,9 @@ namespace ImageFlowExpress6.PrintJobs
             switch (printOrderStatus)
             {
                 case PrintingStatus.Finished:
+                case PrintingStatus.Done:
+                case PrintingStatus.ChannelIsRunning:
+                case PrintingStatus.Printed:
                     Log.Logger.Information("{order} {message} {count} prints", printingJob.PrintOrder.OrderNumber, msg, count);
                     RenameHelper.RenamePrinted(printingJob, JobStatus.PrintJobComplete);
                     printingJob.JobStatusSetting = JobStatus.PrintJobComplete;
@@ -656,6 +659,7 @@ namespace ImageFlowExpress6.PrintJobs
                     break;
 
                 case PrintingStatus.Error:
+                case PrintingStatus.Failed:
                     RenameHelper.RenamePrinted(printingJob, JobStatus.ErrorProcessing);
                     Log.Logger.Error("{order} {message}", printingJob.PrintOrder.OrderNumber, msg);
                     if (string.IsNullOrEmpty(printingJob.MinilabInputJob.WorkingFilename))

@@ -25,9 +25,9 @@ namespace OMInterfaces.Interfaces
         LastIndex =4,
 
         Conventional,
-        PreIncrement,
         No_index,
-        Begin,
+        PreIncrement,
+        Begin = PreIncrement,
         End
 
 

@@ -65,7 +65,7 @@ public partial class PrintingJob : ObservableObject, IComparable<PrintingJob>, I
     public CancellationTokenSource TokenSource { get; } = new();
 
     /// <summary>
-    /// Holds an executing job (status Paused) or releases a paused one (status Executing).
+    /// Holds a job while it prints (status Paused) or releases a paused one (status Executing).
     /// </summary>
     [RelayCommand]
     private void Hold(object? parameter)
@@ -74,7 +74,7 @@ public partial class PrintingJob : ObservableObject, IComparable<PrintingJob>, I
         {
             JobStatusSetting = JobStatus.Executing;
         }
-        else if (JobStatusSetting == JobStatus.Executing)
+        else if (TargetMinilab is not null && JobStatusSetting < JobStatus.Cancelling)
         {
             JobStatusSetting = JobStatus.Paused;
         }

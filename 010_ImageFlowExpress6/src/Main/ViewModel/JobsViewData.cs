@@ -174,7 +174,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
             switch (source.MinilabType)
             {
                 case "Z": if (folders.Any()) await _jobProcessor.GetHotFolder(source, folders); break;
-                case "Y": if (files.Any()) await _jobProcessor.GetHotFolderSize(source, files); break;
+                case "Y": if (folders.Any()) await _jobProcessor.GetHotFolderSize(source, folders); break;
                 case "H": if (folders.Any()) await _jobProcessor.GetNoritsuHotFolder(source, folders); break;
                 case "F": if (folders.Any()) await _jobProcessor.GetFujiC8(source, folders); break;
                 case "A": if (files.Any(p => p.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))) await _jobProcessor.GetPdf(source, [source.Folder]); break;
@@ -201,6 +201,8 @@ public partial class JobsViewData : ObservableObject, IDisposable
         {
             while (!_disposed)
             {
+                // Job statuses change on other threads, so the commands are re-checked on each pass.
+                await ParentDispatcher.InvokeAsync(Refresh);
                 if (IsWatching && canWatch && Printing.IsRunning)
                 {
                     await _printProcessor.GetJobs();
@@ -220,6 +222,8 @@ public partial class JobsViewData : ObservableObject, IDisposable
         AdjustCommand.NotifyCanExecuteChanged();
         RemoveCommand.NotifyCanExecuteChanged();
         RemovePrintedCommand.NotifyCanExecuteChanged();
+        HoldCommand.NotifyCanExecuteChanged();
+        StartWatchingCommand.NotifyCanExecuteChanged();
     }
 
     [RelayCommand(CanExecute = nameof(CanStartWatch))]
@@ -314,7 +318,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
         SelectedJob!.HoldCommand.Execute(SelectedJob.OrderId);
     }
 
-    private bool CanHold() => SelectedJob?.JobStatusSetting is JobStatus.Executing or JobStatus.Paused;
+    private bool CanHold() => SelectedJob is { TargetMinilab: not null, JobStatusSetting: < JobStatus.Cancelling };
 
     [RelayCommand(CanExecute = nameof(CanRelease))]
     private void Release()
