@@ -44,6 +44,7 @@ namespace ImageFlowData66.Data
                         ,
                         3 => PdfCrop.TrimBox
                         ,
+                        (int)PdfCrop.Bleed => PdfCrop.Bleed,
                         _ => PdfCrop.None,
                     }
                     , pdf.Cm == null
@@ -75,8 +76,8 @@ namespace ImageFlowData66.Data
             input.OPTIONS = pdf.Input.Options.GetValueOrDefault();
             input.Folder = pdf.Input.Folder;
             input.Name = pdf.Input.Name;
-            // Stored crop codes map as 1 AllBoxes, 2 CropBox, 3 TrimBox; null and any other value
-            // become None, so unknown codes never fail.
+            // Stored crop codes map as 1 AllBoxes, 2 CropBox, 3 TrimBox and Bleed's own value; null
+            // and any other value become None, so unknown codes never fail.
             input.Crop = pdf.Crop == null
                                 ? PdfCrop.None
                                 : pdf.Crop switch
@@ -87,6 +88,7 @@ namespace ImageFlowData66.Data
                     ,
                     3 => PdfCrop.TrimBox
                     ,
+                    (int)PdfCrop.Bleed => PdfCrop.Bleed,
                     _ => PdfCrop.None,
                 };
 #pragma warning disable CS8629 // Тип, допускающий значение NULL, может быть null.

@@ -294,6 +294,8 @@ public partial class DataV66 : IImageflowData
             };
             var printer = output.Printers.FirstOrDefault();
             if(printer == null) return getSldData;
+            getSldData.PrinterId = printer.Id;
+            getSldData.PrinterName = printer.PrinterName;
 
             // This enumerates the query synchronously inside an async method.
             foreach (var page in db.Sld3000Pages.Where(p => p.PrinterId == printer.Id))

@@ -361,7 +361,7 @@ public partial class DataV66 : IImageflowData
 
     private static SemaphoreSlim lockerSlim = new ( 1, 1 );
     private static SemaphoreSlim lookupSemaphoreSlim = new SemaphoreSlim(1, 1);
-    private static List<MatchChannelLookupBase> CachedLookups = new();
+    internal static List<MatchChannelLookupBase> CachedLookups = new();
 
     private static OrderController CreateOrderController(Guid outputId, OrderControllerItem item)
     {

@@ -195,7 +195,7 @@ namespace ImageFlowData66.Data
                 };
 
                 imageFlowContext.Inputs.Add(input);
-                // Types "H", "Z", "F" and "A" each need a settings row keyed by the same id as the
+                // Types "H", "Z", "Y", "F" and "A" each need a settings row keyed by the same id as the
                 // input. Any other known type gets only the Input row.
                 switch (type)
                 {
@@ -215,6 +215,9 @@ namespace ImageFlowData66.Data
                         var port = new FujiC8Input();
                         port.InputId = input.Id;
                         imageFlowContext.FujiC8Inputs.Add(port);
+                        break;
+                    case "Y":
+                        imageFlowContext.HotFolderSizes.Add(new HotFolderSize { InputId = input.Id, WaitTime = 10 });
                         break;
                     case "A":
                         var pdf = new Pdf();

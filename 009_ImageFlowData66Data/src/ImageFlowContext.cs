@@ -21,5 +21,28 @@ namespace ImageFlowData66.Data
             if (!File.Exists(_dataFile))            
                 Database.EnsureCreated();                       
         }
+
+        /// <summary>
+        /// DataV66 caches the lookups with the names of their input and output, so a saved change to
+        /// a lookup, an input or an output (a rename, a restore) empties that cache.
+        /// </summary>
+        public override int SaveChanges(bool acceptAllChangesOnSuccess)
+        {
+            var lookupsChanged = LookupsChanged();
+            var rows = base.SaveChanges(acceptAllChangesOnSuccess);
+            if (lookupsChanged) DataV66.CachedLookups = new();
+            return rows;
+        }
+
+        public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+        {
+            var lookupsChanged = LookupsChanged();
+            var rows = await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+            if (lookupsChanged) DataV66.CachedLookups = new();
+            return rows;
+        }
+
+        private bool LookupsChanged() => ChangeTracker.Entries()
+            .Any(p => p.Entity is Input or Output or ChannelLookup && p.State != EntityState.Unchanged);
     }
 }

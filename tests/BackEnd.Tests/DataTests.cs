@@ -39,8 +39,8 @@ public class DataTests : IDisposable
         Assert.Equal((HotfolderSortMode.Name, HotfolderSortOrder.Descending, DeleteMode.OneYear, 7),
             (hotSettings.SortMode, hotSettings.SortOrder, hotSettings.ArchiveMode, hotSettings.WaitTime));
 
-        var size = (await new DataV66().SaveHotFolderSizeSettings(Guid.NewGuid(), new HotFolderSettings
-            { Name = "size", Folder = "s", SortMode = HotfolderSortMode.Date, WaitTime = 3 }))!.Value;
+        var size = await AddInput("Y", "size");
+        Assert.Equal(10, (await _data.GetHotFolderSizeSettings(size)).WaitTime);
         Assert.True(await _data.SetHotFolderSizeSettingsAsync(size, new HotFolderSettings
             { Name = "size", SortMode = HotfolderSortMode.Name, SortOrder = HotfolderSortOrder.Descending, ArchiveMode = DeleteMode.Delete, WaitTime = 4 }));
         Assert.Equal(4, (await _data.GetHotFolderSizeSettings(size)).WaitTime);
@@ -112,7 +112,11 @@ public class DataTests : IDisposable
             Sld3000PageList = [new() { Id = Guid.NewGuid(), Name = "4x6", WidthIn = 4, HeightIn = 6, PageNumber = 1 },
                 new() { Id = Guid.NewGuid(), Name = "5x7", WidthIn = 5, HeightIn = 7, PageNumber = 2 }]
         }));
-        var pages = (await _data.GetSld3000Settings(sld3000)).Sld3000PageList;
+        // The settings screen saves what it loaded.
+        Assert.True(await _data.SaveSld3000Settings(await _data.GetSld3000Settings(sld3000)));
+        var saved = await _data.GetSld3000Settings(sld3000);
+        Assert.Equal("Crystal_1", saved.PrinterName);
+        var pages = saved.Sld3000PageList;
         Assert.Equal(new[] { ("4x6", 6.0), ("5x7", 7.0) }, pages.Select(p => (p.Name, p.HeightIn)).Order());
 
         var outputs = await _data.Outputs();
@@ -195,6 +199,23 @@ public class DataTests : IDisposable
         // An unknown input saves nothing and keeps the lookups there are.
         Assert.Null(await _data.UpdateLookupsAsync("unknown", "out", [Lookup("4", "D")]));
         Assert.Equal("3", _data.GetLookupsWithChannelsList("in", "out").Single().SourceChannel);
+    }
+
+    [Fact]
+    public async Task MatchingReadsTheStoredLookupsAfterARenameAndARestore()
+    {
+        await AddInput("Z", "in");
+        await new DataV66().SetSurelabOutput(new SurelabSettings { Name = "out", Folder = "o", PrinterName = "p" }, Guid.NewGuid());
+        await _data.UpdateLookupsAsync("in", "out", [Lookup("1", "A")]);
+        var backup = Path.Combine(_dir, "backup.db");
+        await new BackupRestore().Backup(backup);
+        Assert.Single((await _data.GetLookupsAsync("in", "out"))!);
+
+        Assert.True(await _data.RenameMinilabAsync(true, "in", "renamed"));
+        Assert.Single((await _data.GetLookupsAsync("renamed", "out"))!);
+
+        await new CheckUpgrade(Logger).Restore(backup);
+        Assert.Single((await _data.GetLookupsAsync("in", "out"))!);
     }
 
     [Fact]

@@ -101,9 +101,9 @@ namespace ImageFlowExpress6.ImportFormats
 
         private void OnData()
         {
-            // Every type except "OC" reads from Folder; with no folder the whole run is skipped,
-            // "OC" included.
-            if (string.IsNullOrEmpty(Folder))
+            // Every type except "OC" reads from Folder; with no folder their run is skipped, while
+            // "OC" picks its own file.
+            if (string.IsNullOrEmpty(Folder) && FileType != "OC")
             {
                 return;
             }

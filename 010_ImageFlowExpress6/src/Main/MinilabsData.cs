@@ -157,6 +157,7 @@ public sealed class MinilabsData
         targetOutput.MonitorType = updatedminilab.MonitorType;
         targetOutput.ControllerSize = updatedminilab.ControllerSize;
         targetOutput.OrderPause = updatedminilab.OrderPause;
+        targetOutput.IdPreset = updatedminilab.IdPreset;
         targetOutput.Monitor = updatedminilab.Monitor;
 
         // The printer list is cleared and refilled in place, so holders of the collection see the

@@ -1348,6 +1348,10 @@ namespace ImageFlowExpress6.Settings
                     default:
                         break;
                 }
+
+                // Hands the saved name and folder to the running source.
+                var input = (await data.Inputs()).FirstOrDefault(p => p.MinilabId == _minilab.MinilabId);
+                if (input is not null) MinilabsData.UpdateSourceMinilab(input);
             }
 
             // Runs even after per-type failures, so local values such as the queue size and order
@@ -1968,6 +1972,8 @@ namespace ImageFlowExpress6.Settings
         /// </summary>
         [ObservableProperty]
         private int _printCount;
+
+        partial void OnPrintCountChanged(int value) => _canSave = true;
 
         [ObservableProperty]
         private string? _archiveFolder;
