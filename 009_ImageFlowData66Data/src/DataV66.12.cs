@@ -51,11 +51,11 @@ namespace ImageFlowData66.Data
                 MonitorType monitorType = 0;
 
                 PcType pcType;
-                // Model type "7" is treated as a drylab: always monitored, with no queue
+                // Model type "7" is an SLD controller: always monitored, with no queue
                 // monitoring and MonitorType left at its default of 0.
                 if (output.MinilabModel.Type == "7")
                 {
-                    pcType = PcType.Drylab;
+                    pcType = PcType.SldController;
                     monitor = true;
                     monitorQueue = false;
                 }

@@ -42,10 +42,10 @@ public class RpcServiceTests : IDisposable
         client.ReportOrderStatusEvent += (_, s) => reports.Add(s);
         var order = Order("1001", 3);
 
-        Assert.Equal(PrintingStatus.Printed, await client.SendPageOrderAsync(Server, order, "test", CancellationToken.None));
+        Assert.Equal(PrintingStatus.Finished, await client.SendPageOrderAsync(Server, order, "test", CancellationToken.None));
         Assert.Equal(["1001-1.jpg", "1001-2.jpg", "1001-3.jpg"],
             Directory.GetFiles(Path.Combine(output, order.Id.ToString())).Select(Path.GetFileName).Order());
-        Assert.Equal([PrintingStatus.Preparing, PrintingStatus.IsPrinting, PrintingStatus.Printed],
+        Assert.Equal([PrintingStatus.Processing, PrintingStatus.Printing, PrintingStatus.Finished],
             reports.Select(r => r.PrintingStatus).Distinct());
         Assert.Equal(6, reports.Last().Printed);
 
@@ -74,7 +74,7 @@ public class RpcServiceTests : IDisposable
             var orderClient = new SldControllerOrderClient();
             await orderClient.RequestAllSettings(Server);
             var pc = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.Equal(("SLD-PC1", PcType.SldController, 2), (pc.PrinterId.PcName, pc.PrinterId.PcId, pc.PrinterSettings.Count));
+            Assert.Equal(("127.0.0.1", PcType.SldController, 2), (pc.PrinterId.PcName, pc.PrinterId.PcId, pc.PrinterSettings.Count));
 
             // An order running on the controller (sent as SendPrintOrderAsync sends it) is cancelled by id.
             var id = Guid.NewGuid();

@@ -1,5 +1,7 @@
 using ImageFlowExpress6.Main;
 using IfCommonData.Minilabs;
+using IfCommonData.Sld;
+using ImageFlowData66.Data;
 using Serilog;
 using ServiceReferences;
 
@@ -20,10 +22,28 @@ public class StatusHandler
         }
     }
 
-    public void SubmitOrderService_PcSettingReceived(object sender, PcSettings pcSettings)
+    public async void SubmitOrderService_PcSettingReceived(object sender, PcSettings pcSettings)
     {
         Log.Information("{message} {pc}: {printers}", "Printers", pcSettings.PrinterId.PcName,
             string.Join(", ", pcSettings.PrinterSettings.Select(p => p.PrinterName)));
+        try
+        {
+            var data = new DataV66();
+            foreach (var output in GetOutputs(pcSettings.PrinterId).Where(p => p.PcType == PcType.SldController))
+            {
+                var sld = await data.GetSldSettings(output.MinilabId);
+                sld.SldPrinterSettings = pcSettings.PrinterSettings.Select(p => new SldPrinterSetting
+                {
+                    Id = sld.SldPrinterSettings.FirstOrDefault(s => s.PrinterName == p.PrinterName)?.Id ?? Guid.NewGuid(),
+                    PrinterName = p.PrinterName, PrinterModel = p.PrinterModel, PaperSources = p.PaperSources
+                }).ToList();
+                await data.SaveSldSettings(sld);
+            }
+        }
+        catch (Exception e)
+        {
+            Log.Error(e, "{error}", "Cannot store the printers of " + pcSettings.PrinterId.PcName);
+        }
     }
 
     public void ServiceManageInstance_InkStatusUpdate(object sender, InkStatus inkStatus)

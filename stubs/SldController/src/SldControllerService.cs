@@ -80,15 +80,15 @@ namespace SldController
             {
                 var folder = Path.Combine(outputFolder, Path.GetFileName(orderId));
                 Directory.CreateDirectory(folder);
-                await stream.WriteAsync(Status(GPrintingStatus.Preparing, $"Preparing {prints.Count} images", 0, false));
+                await stream.WriteAsync(Status(GPrintingStatus.Processing, $"Preparing {prints.Count} images", 0, false));
                 foreach (var print in prints)
                 {
                     await Task.Delay(settings.PrintDelayMs, cts.Token);
                     await File.WriteAllBytesAsync(Path.Combine(folder, Path.GetFileName(print.Name)), print.Bytes.ToByteArray(), cts.Token);
                     printed += print.Quantity;
-                    await stream.WriteAsync(Status(GPrintingStatus.IsPrinting, $"Printing {print.Name}", printed, false));
+                    await stream.WriteAsync(Status(GPrintingStatus.Printing, $"Printing {print.Name}", printed, false));
                 }
-                await stream.WriteAsync(Status(GPrintingStatus.Printed, $"Printed {printed}", printed, true));
+                await stream.WriteAsync(Status(GPrintingStatus.Finished, $"Printed {printed}", printed, true));
             }
             catch (OperationCanceledException) when (!callToken.IsCancellationRequested)
             {
