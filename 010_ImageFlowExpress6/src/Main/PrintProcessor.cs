@@ -34,14 +34,6 @@ public class PrintProcessor
     /// </summary>
     public async Task GetJobs()
     {
-        // A job cancelled before it started ends as a cancelled job does.
-        foreach (var cancelled in JobData.GetCancelling().Where(p => p.TargetMinilab is null))
-        {
-            await new Printing().CleanUp(cancelled, PrintingStatus.Cancelled, 0, "Cancelled");
-            cancelled.JobStatusSetting = JobStatus.CancelQueue;
-            cancelled.Message = "Cancelled";
-        }
-
         var printingJobsToDo = JobData.GetLoadedJobs();
 
         if (printingJobsToDo.Any())

@@ -115,22 +115,29 @@ namespace SldController
 
         /// <summary>
         /// Sends this controller's printers to the program's status service, which speaks gRPC-Web.
+        /// The program asks before it starts that service, so a send that fails is tried again each
+        /// second for 30 seconds.
         /// </summary>
         public async Task SendPcSettingsAsync()
         {
-            try
+            for (var attempt = 1; attempt <= 30; attempt++)
             {
-                var handler = new GrpcWebHandler(GrpcWebMode.GrpcWeb, new HttpClientHandler());
-                using var channel = GrpcChannel.ForAddress($"http://{settings.AppHost}:{settings.AppPort}",
-                    new GrpcChannelOptions { HttpHandler = handler, HttpVersion = HttpVersion.Version11 });
-                var client = new ImageflowStatusService.ImageflowStatusServiceClient(channel);
-                var pcSettings = new GPcSettings { PrinterId = GetPrinterId(), PrinterSettings = { GetPrinterSettings() } };
-                var response = await client.SetPcSettingAsync(pcSettings, deadline: DateTime.UtcNow.AddSeconds(10));
-                Console.WriteLine($"PC settings sent to {settings.AppHost}:{settings.AppPort}: {response.Success}");
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine($"PC settings not sent: {e.Message}");
+                try
+                {
+                    var handler = new GrpcWebHandler(GrpcWebMode.GrpcWeb, new HttpClientHandler());
+                    using var channel = GrpcChannel.ForAddress($"http://{settings.AppHost}:{settings.AppPort}",
+                        new GrpcChannelOptions { HttpHandler = handler, HttpVersion = HttpVersion.Version11 });
+                    var client = new ImageflowStatusService.ImageflowStatusServiceClient(channel);
+                    var pcSettings = new GPcSettings { PrinterId = GetPrinterId(), PrinterSettings = { GetPrinterSettings() } };
+                    var response = await client.SetPcSettingAsync(pcSettings, deadline: DateTime.UtcNow.AddSeconds(10));
+                    Console.WriteLine($"PC settings sent to {settings.AppHost}:{settings.AppPort}: {response.Success}");
+                    return;
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine($"PC settings not sent (try {attempt}): {e.Message}");
+                    await Task.Delay(1000);
+                }
             }
         }
     }

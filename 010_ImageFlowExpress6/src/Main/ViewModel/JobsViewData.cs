@@ -248,8 +248,16 @@ public partial class JobsViewData : ObservableObject, IDisposable
 
     public async Task Cancel(PrintingJob printingJob)
     {
+        var waiting = printingJob.JobStatusSetting == JobStatus.Waiting;
         printingJob.JobStatusSetting = JobStatus.Cancelling;
         await printingJob.TokenSource.CancelAsync();
+        // A job that has not started ends here as a cancelled job does; a printing one ends in Printing.
+        if (waiting)
+        {
+            await new Printing().CleanUp(printingJob, RpcService.PrintingStatus.Cancelled, 0, "Cancelled");
+            printingJob.JobStatusSetting = JobStatus.CancelQueue;
+            printingJob.Message = "Cancelled";
+        }
     }
 
     public void Cancel()
