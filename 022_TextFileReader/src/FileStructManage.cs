@@ -25,14 +25,12 @@ internal class FileStructManage
     public List<PrintJob> ParseFileStructs(HotfolderSort hotfolderSort)
     {
         var printJobs = new List<PrintJob>();
-        // Carries over from one file to the next: once a folder name has given a quantity, every
-        // later file without its own "(n)" gets that quantity too, even in another folder.
-        int? qtyRemoteFromFilename = null;
         
         SortFileStructs(hotfolderSort);
 
         foreach (var fileStruct in _fileStructs)
         {
+            int? qtyRemoteFromFilename = null;
             // Never changes, so every job is created with number 1.
             var job = 0;
             var qty = 1; //default qty to 1

@@ -220,7 +220,7 @@ namespace Upgrade
         }
         protected override void OnConfiguring(DbContextOptionsBuilder options)
             => options.UseSqlite($"Data Source=" + _dataFile);
-        public virtual DbSet<DBVersion> DBVersions { get; set; }
+        public virtual DbSet<ImageFlowData4.DBVersion> DBVersions { get; set; } // Version 4.0 version
         /// <summary>
         /// Version 6.0 stored its versions under this older table name.
         /// </summary>

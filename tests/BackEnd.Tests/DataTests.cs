@@ -234,6 +234,25 @@ public class DataTests : IDisposable
         Assert.Equal(("Invalid file", false), (report.Item, report.Success));
     }
 
+    /// <summary>
+    /// Restore's version check reads the newest DBVersions row through ImageFlowVersionContext; the V4
+    /// upgrade that follows writes through the 6.5 model, which loads only on Windows.
+    /// </summary>
+    [Fact]
+    public async Task VersionCheckReadsAVersion4File()
+    {
+        var file = Path.Combine(_dir, "ImageFlowExpress4.db");
+        await using (var context = new ImageFlowData4.ImageFlowVer4Context(file))
+        {
+            await context.Database.EnsureCreatedAsync();
+            context.DBVersions.Add(new ImageFlowData4.DBVersion { Id = 1, Date = DateTime.Now, Version = 4 });
+            await context.SaveChangesAsync();
+        }
+
+        await using var versions = new ImageFlowVersionContext(file);
+        Assert.Equal(4, versions.DBVersions.OrderByDescending(p => p.Date).First().Version);
+    }
+
     [Fact]
     public async Task CheckIfUpgradeCreatesTheDatabaseOrLeavesAFilledOneAlone()
     {

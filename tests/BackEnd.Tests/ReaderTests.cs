@@ -40,6 +40,19 @@ public class ReaderTests : IDisposable
     }
 
     [Fact]
+    public void HotFolderQuantityStaysInItsFolder()
+    {
+        Write("hot/ORDER1/4x6(2)/a.jpg");
+        Write("hot/ORDER1/5x7/c.jpg");
+
+        var sort = new HotfolderSort { SortMode = HotfolderSortMode.Name, SortOrder = HotfolderSortOrder.Ascending };
+        var jobs = new HotFolderReader(sort).GetOrder(Path.Combine(_root, "hot")).SelectMany(o => o.PrintJobs).ToList();
+
+        Assert.Equal(2, jobs.Single(j => j.ImageFilename.EndsWith("a.jpg")).Quantity);
+        Assert.Equal(1, jobs.Single(j => j.ImageFilename.EndsWith("c.jpg")).Quantity);
+    }
+
+    [Fact]
     public void FujiC8FolderReadsConditionTxt()
     {
         Write("c8/img1.jpg");
