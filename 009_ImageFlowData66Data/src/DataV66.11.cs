@@ -103,6 +103,7 @@ namespace ImageFlowData66.Data
             else
                 input.Cm.PdfCmMode = (PdfCmMode)pdf.Cm;
             input.Dpi = pdf.Dpi ?? 300;
+            input.Cm.IccFile = pdf.Profile;
             return input;
         }
     }

@@ -20,12 +20,6 @@ namespace OMInterfaces
         Creating,
         Confirmed,
         Unverified,
-        Ok,
-        Running,
-        Cancel,
-        Fail,
-        TimeError,
-        Printing,
         
     }
 }

@@ -23,8 +23,8 @@ namespace Upgrade
         public Dictionary<string, string> SettingsDictionary = new Dictionary<string, string>();
         /// <summary>
         /// The order is fixed: inputs and outputs are rebuilt before the channel mappings, which
-        /// refer to their Ids, and settings come last. Each step saves on its own, so an earlier
-        /// step's writes stay in place if a later one fails.
+        /// refer to their Ids, then settings and, last, the Windows printers and their pages. Each
+        /// step saves on its own, so an earlier step's writes stay in place if a later one fails.
         /// </summary>
         public async Task<IList<UpgradeReport>> UpgradeV4File(string sourceFile, string targetFile)
         {
@@ -39,6 +39,8 @@ namespace Upgrade
             upgradeReports.Add(channelUpgradeReport);
             var settingsUpgradeReport = await Upgrade4Settings(imageFlowContextTarget, imageFlowContextSource);
             upgradeReports.Add(settingsUpgradeReport);
+            upgradeReports.Add(await UpgradeWinPrinters(imageFlowContextTarget, imageFlowContextSource));
+            upgradeReports.Add(await UpgradeWinPrinterPages(imageFlowContextTarget, imageFlowContextSource));
             return upgradeReports;
         }
 
@@ -339,7 +341,7 @@ namespace Upgrade
                 var newWinprinter = new ImageFlowData65.Data.WinPrinterPage();
                 await targetContext.WinPrinterPages.AddAsync(newWinprinter);
                 newWinprinter.Id = winPrinter.Id;
-                newWinprinter.WinPrinterId = winPrinter.Id;
+                newWinprinter.WinPrinterId = winPrinter.OutputId;
                 newWinprinter.DevModeBytes = winPrinter.DevMode;
                 newWinprinter.Name = winPrinter.Name;
                 newWinprinter.Schema = winPrinter.SchemaNumber;

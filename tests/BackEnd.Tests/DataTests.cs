@@ -78,6 +78,16 @@ public class DataTests : IDisposable
     }
 
     [Fact]
+    public async Task PdfInputProfileReachesTheColourSettings()
+    {
+        var id = Guid.NewGuid();
+        Assert.Equal(id, await new DataV66().SetPdfInput(id, new PdfInputSettings
+            { Name = "pdf", Folder = "p", Cm = new PdfCm { PdfCmMode = PdfCmMode.UseDirectDeviceIndependtColorSpaces }, Profile = "lab.icc" }));
+
+        Assert.Equal("lab.icc", (await _data.GetPdfSettings(id)).Cm.IccFile);
+    }
+
+    [Fact]
     public async Task OutputsOfEachKindKeepTheirSettings()
     {
         var data = new DataV66();

@@ -119,14 +119,14 @@ namespace ImageFlowExpress6.PrintJobs
             {
                 var result = await epsonDpofOutput.PrintJobAsync(dpofPrintOrder, printingJob.TokenSource.Token);
 
-                if (result == SuccessStatus.Ok)
+                if (result == SuccessStatus.Confirmed || result == SuccessStatus.Printed)
                 {
                     return (PrintingStatus.Done, "OK");
                 }
 
-                if (result == SuccessStatus.Running)
+                if (result == SuccessStatus.Unverified)
                 {
-                    // Running is treated as a non-failure and reported as no response rather than
+                    // Unverified is treated as a non-failure and reported as no response rather than
                     // retried.
                     return (PrintingStatus.ChannelIsRunning, "OK");
                 }
@@ -148,15 +148,15 @@ namespace ImageFlowExpress6.PrintJobs
 
             void PrintStatus(object? sender, PrintingSuccess e)
             {
-                // Maps output events to job statuses; any unlisted SuccessStatus is reported as
-                // Error.
+                // Maps output events to job statuses; the progress events stay before Completed, so
+                // the target is busy until the print loop ends the job.
                 var jobStatus = e.Status switch
                 {
-                    SuccessStatus.Ok => JobStatus.PrintDone,
-                    SuccessStatus.Cancel => JobStatus.PrintCommandCancelled,
-                    SuccessStatus.Fail => JobStatus.PrintFailed,
-                    SuccessStatus.TimeError => JobStatus.PrintTimeError,
-                    SuccessStatus.Printing => JobStatus.Printing,
+                    SuccessStatus.Confirmed or SuccessStatus.Printed => JobStatus.Printing,
+                    SuccessStatus.Cancelled => JobStatus.PrintCommandCancelled,
+                    SuccessStatus.Error => JobStatus.PrintFailed,
+                    SuccessStatus.Unverified => JobStatus.NoResponse,
+                    SuccessStatus.Creating => JobStatus.Printing,
                     _ => JobStatus.Error,
                 };
 
