@@ -152,11 +152,10 @@ namespace ImageFlowExpress6.PrintJobs
                 // the target is busy until the print loop ends the job.
                 var jobStatus = e.Status switch
                 {
-                    SuccessStatus.Confirmed or SuccessStatus.Printed => JobStatus.Printing,
+                    SuccessStatus.Creating or SuccessStatus.Confirmed or SuccessStatus.Printed => JobStatus.Printing,
                     SuccessStatus.Cancelled => JobStatus.PrintCommandCancelled,
                     SuccessStatus.Error => JobStatus.PrintFailed,
                     SuccessStatus.Unverified => JobStatus.NoResponse,
-                    SuccessStatus.Creating => JobStatus.Printing,
                     _ => JobStatus.Error,
                 };
 
