@@ -1,6 +1,7 @@
 using IfCommonData.Enums;
 using IfCommonData.Minilabs;
 using IfCommonData.PrintOrders;
+using ImageFlowExpress6.JobCollectionData;
 using Serilog;
 
 namespace ImageFlowExpress6;
@@ -41,11 +42,13 @@ public static class RenameHelper
 
     /// <summary>
     /// Ends the order on disk: deleted when it printed and its input deletes on success, else moved to
-    /// its final state. WorkingFilename is empty when that fails.
+    /// its final state. WorkingFilename is empty when that fails. The orders of one hot folder share
+    /// its input, so it stays until the last of their jobs has ended.
     /// </summary>
     public static void RenamePrinted(PrintingJob printingJob, JobStatus jobStatus)
     {
         var minilabInput = printingJob.MinilabInputJob;
+        if (JobData.AnyOtherOpenJob(printingJob)) return;
         try
         {
             if (jobStatus == JobStatus.PrintJobComplete && minilabInput.FileDeleteMode == DeleteMode.Success)
@@ -121,9 +124,18 @@ public static class RenameHelper
         return Path.Combine(stateFolder, Path.GetFileName(filename));
     }
 
+    /// <summary>
+    /// Moves to a free name, keeping the extension, when the name is taken: order1 (1) after order1.
+    /// </summary>
     private static string Move(string from, string to)
     {
         if (from == to) return to;
+        var name = Path.Combine(Path.GetDirectoryName(to)!, Path.GetFileNameWithoutExtension(to));
+        var extension = Path.GetExtension(to);
+        for (var n = 1; Path.Exists(to); n++)
+        {
+            to = $"{name} ({n}){extension}";
+        }
         if (Directory.Exists(from))
         {
             Directory.Move(from, to);

@@ -1,3 +1,4 @@
+using IfCommonData;
 using IfCommonData.Enums;
 using IfCommonData.InputOutputSettings;
 using IfCommonData.Matching;
@@ -9,6 +10,7 @@ using ImageFlowExpress6.JobCollectionData;
 using ImageFlowExpress6.Main;
 using ImageFlowExpress6.PrintJobs;
 using ImageFlowExpress6.Status;
+using RpcService;
 using ServiceReferences;
 using TextFileReader;
 
@@ -27,6 +29,7 @@ public class AppTests : IDisposable
     public void Dispose()
     {
         MinilabOutputData.TargetOutputs.Clear();
+        JobData.JobCollection.Clear();
         Directory.Delete(_dir, true);
     }
 
@@ -100,6 +103,43 @@ public class AppTests : IDisposable
         Assert.False(Directory.Exists(order));
         RenameHelper.RenamePrinted(job, JobStatus.ErrorProcessing);
         Assert.Equal(string.Empty, input.WorkingFilename);
+    }
+
+    [Fact]
+    public async Task OrdersOfOneHotFolderKeepItUntilTheLastEnds()
+    {
+        var order = Path.Combine(_dir, "ORDER1");
+        foreach (var channel in new[] { "4x6(2)", "5x7" })
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(order, channel)).FullName, "a.jpg"), "a");
+        }
+        var input = new MinilabInput(_dir, Guid.NewGuid(), "hot", "Z") { Filename = order, WorkingFilename = order };
+        RenameHelper.RenameLoaded(input, JobStatus.Loaded);
+        var sort = new HotfolderSort { SortMode = HotfolderSortMode.Name, SortOrder = HotfolderSortOrder.Ascending };
+        var jobs = new HotFolderReader(sort).GetOrder(input.WorkingFilename)
+            .Select(o => new PrintingJob(input, o, DateTime.Now, "", true, 1)).ToList();
+        jobs.ForEach(JobData.JobCollection.Add);
+
+        await new Printing().CleanUp(jobs[0], PrintingStatus.Finished, 2, "");
+        Assert.True(File.Exists(jobs[1].PrintOrder.PrintJobs[0].ImageFilename));
+
+        await new Printing().CleanUp(jobs[1], PrintingStatus.Finished, 1, "");
+        Assert.Equal(Path.Combine(_dir, nameof(JobStatus.PrintJobComplete), "ORDER1"), input.WorkingFilename);
+        Assert.Empty(RenameHelper.GetTempOrders(_dir));
+    }
+
+    [Fact]
+    public void OrderWhoseNameIsTakenReachesItsStateUnderAFreeName()
+    {
+        Directory.CreateDirectory(Path.Combine(_dir, nameof(JobStatus.PrintJobComplete), "order1.r"));
+        var order = Directory.CreateDirectory(Path.Combine(_dir, "order1.r")).FullName;
+        var input = new MinilabInput(_dir, Guid.NewGuid(), "nhf", "H") { Filename = order, WorkingFilename = order };
+
+        RenameHelper.RenameLoaded(input, JobStatus.Loaded);
+        RenameHelper.RenamePrinted(new PrintingJob(input, new PrintOrder("1"), DateTime.Now, "", true, 1), JobStatus.PrintJobComplete);
+
+        Assert.Equal(Path.Combine(_dir, nameof(JobStatus.PrintJobComplete), "order1 (1).r"), input.WorkingFilename);
+        Assert.True(Directory.Exists(input.WorkingFilename));
     }
 
     [Fact]

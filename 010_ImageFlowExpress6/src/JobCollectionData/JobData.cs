@@ -101,9 +101,21 @@ public class JobData
         lock (JobLock)
         {
             // Completed and later statuses are left out by enum order, so this relies on the order
-            // of JobStatus values. The query is run lazily, after the lock is released.
+            // of JobStatus values. The list is taken while the lock is held.
             return JobCollection.Where(p => p.TargetMinilab != null && p.JobStatusSetting < JobStatus.Completed)
-                .Select(p => p.TargetMinilab);
+                .Select(p => p.TargetMinilab).ToList();
+        }
+    }
+
+    /// <summary>
+    /// True while another job of the same input, such as another order of one hot folder, has not ended.
+    /// </summary>
+    public static bool AnyOtherOpenJob(PrintingJob printingJob)
+    {
+        lock (JobLock)
+        {
+            return JobCollection.Any(p => p != printingJob && p.MinilabInputJob == printingJob.MinilabInputJob
+                                          && p.JobStatusSetting < JobStatus.Completed);
         }
     }
 
@@ -125,12 +137,13 @@ public class JobData
     }
 
 
+    /// <summary>
+    /// Read on the UI thread, which alone changes the collection, without JobLock: Add2JobCollection
+    /// holds that lock while it waits on the UI thread.
+    /// </summary>
     public static bool GetAnyPrintedJobs()
     {
-        lock (JobLock)
-        {
-            return JobCollection.Any(p => p.JobStatusSetting == JobStatus.PrintJobComplete);
-        }
+        return JobCollection.Any(p => p.JobStatusSetting == JobStatus.PrintJobComplete);
     }
 
     public static void RemoveJobsPrinted()

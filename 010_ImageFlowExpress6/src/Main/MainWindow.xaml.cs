@@ -442,15 +442,14 @@ namespace ImageFlowExpress6.Main
                                           MessageBoxResult.No);
                 if (response == MessageBoxResult.Cancel)
                 {
+                    // Set before the first await, while the window still reads it.
+                    e.Cancel = true;
                     Printing.IsRunning = false;
                     foreach (var job in orders)
                     {
                         await _jobsViewData.Cancel(job);
                     }
                     _jobsViewData.RemoveCancelled();
-
-                    e.Cancel = true;
-
                 }
                 if (response == MessageBoxResult.Yes)
                 {

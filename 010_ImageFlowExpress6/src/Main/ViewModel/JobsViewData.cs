@@ -175,7 +175,8 @@ public partial class JobsViewData : ObservableObject, IDisposable
             {
                 case "Z": if (folders.Any()) await _jobProcessor.GetHotFolder(source, folders); break;
                 case "Y": if (folders.Any()) await _jobProcessor.GetHotFolderSize(source, folders); break;
-                case "H": if (folders.Any()) await _jobProcessor.GetNoritsuHotFolder(source, folders); break;
+                // Only the folders the Noritsu hot folder model's filter (*.r) names are ready.
+                case "H": if (Directory.GetDirectories(source.Folder, "*.r") is { Length: > 0 } ready) await _jobProcessor.GetNoritsuHotFolder(source, ready); break;
                 case "F": if (folders.Any()) await _jobProcessor.GetFujiC8(source, folders); break;
                 case "A": if (files.Any(p => p.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))) await _jobProcessor.GetPdf(source, [source.Folder]); break;
                 case "N": if (folders.Any()) _jobProcessor.GetNoritsu(source, folders); break;
@@ -201,14 +202,22 @@ public partial class JobsViewData : ObservableObject, IDisposable
         {
             while (!_disposed)
             {
-                // Job statuses change on other threads, so the commands are re-checked on each pass.
-                await ParentDispatcher.InvokeAsync(Refresh);
-                if (IsWatching && canWatch && Printing.IsRunning)
+                try
                 {
-                    await _printProcessor.GetJobs();
+                    // Job statuses change on other threads, so the commands are re-checked on each pass.
+                    await ParentDispatcher.InvokeAsync(Refresh);
+                    if (IsWatching && canWatch && Printing.IsRunning)
+                    {
+                        await _printProcessor.GetJobs();
+                    }
+                    else
+                    {
+                        await Task.Delay(1000);
+                    }
                 }
-                else
+                catch (Exception e)
                 {
+                    Logger.Error(e, "{message}", "Print loop pass failed");
                     await Task.Delay(1000);
                 }
             }
@@ -223,6 +232,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
         RemoveCommand.NotifyCanExecuteChanged();
         RemovePrintedCommand.NotifyCanExecuteChanged();
         HoldCommand.NotifyCanExecuteChanged();
+        ReleaseCommand.NotifyCanExecuteChanged();
         StartWatchingCommand.NotifyCanExecuteChanged();
     }
 
@@ -408,6 +418,8 @@ public partial class JobsViewData : ObservableObject, IDisposable
         if (dlg.ShowDialog() != true) return;
         try
         {
+            // A previous backup's pooled connection still holds the file.
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             if (File.Exists(dlg.FileName)) File.Delete(dlg.FileName);
             var report = await new ImageFlowData66.Data.BackupRestore().Backup(dlg.FileName);
             await File.WriteAllTextAsync(dlg.FileName + ".json", JsonSerializer.Serialize(SettingsUpdate.GetSettings()));
@@ -435,6 +447,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
                 SettingsUpdate.SetSettings(JsonSerializer.Deserialize<Dictionary<string, string>>(await File.ReadAllTextAsync(dlg.FileName + ".json"))!);
             }
             await MinilabsData.LoadInputsOutputs(true);
+            Watch();
             ShowReport("Restore", report);
         }
         catch (Exception e)
