@@ -33,9 +33,8 @@ namespace ImageFlowData66.Data
                     output.Name = sld3000Settings.Name;
                     output.PcName = sld3000Settings.IpAddress;
 
-                    // Every D3000 printer except the given PrinterId is deleted, across all
-                    // outputs, not just this one.
-                    var extraPrinters = await db.Printers.Where(p => p.PrinterModel == "D3000" && p.Id != sld3000Settings.PrinterId).ToListAsync();
+                    // Every D3000 printer of this output except the given PrinterId is deleted.
+                    var extraPrinters = await db.Printers.Where(p => p.PrinterModel == "D3000" && p.OutputId == output.Id && p.Id != sld3000Settings.PrinterId).ToListAsync();
                     if (extraPrinters.Any())
                     {
                         db.Printers.RemoveRange(extraPrinters);

@@ -119,10 +119,8 @@ namespace ImageFlowData66.Data
                 if (winprinter == null)
                     return false;
 
-                // An existing page is found by Name across all printers, not only this output's
-                // printer. A page with the same name under another printer is updated in place and
-                // is not moved.
-                var winprinterpage = await db.WinPrinterPages.FirstOrDefaultAsync(p => p.Name == pageViewData.Name);
+                // An existing page is found by Name within this output's printer.
+                var winprinterpage = await db.WinPrinterPages.FirstOrDefaultAsync(p => p.Name == pageViewData.Name && p.WinPrinterId == outputId);
                 if (winprinterpage == null)
                 {
                     // Id and Name are set only when the page is created. Editing an existing page
@@ -182,8 +180,8 @@ namespace ImageFlowData66.Data
                 var winprinter = await db.WinPrinters.SingleOrDefaultAsync(p => p.OutputId == id);
                 if (winprinter is null)
                     return false;
-                // The page is found by Name alone, as in AddEditWinPrinterPageAsync, so the output
-                // id only checks that the printer exists.
+                // The page is found by Name alone, so the output id only checks that the printer
+                // exists.
                 var winprinterpage = await db.WinPrinterPages.FirstOrDefaultAsync(p => p.Name == pageViewData.Name);
                 if (winprinterpage is null)
                     return false;

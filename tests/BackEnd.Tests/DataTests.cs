@@ -134,6 +134,32 @@ public class DataTests : IDisposable
         Assert.Equal("12", outputs.Single(p => p.Name == "oc").IdPreset);
     }
 
+    [Fact]
+    public async Task Sld3000TargetsKeepTheirOwnPrinters()
+    {
+        var data = new DataV66();
+        var targets = new[] { "Crystal_1", "Crystal_2" };
+        var ids = new List<Guid>();
+        foreach (var printer in targets)
+        {
+            var id = await data.AddSld3000SettingsAsync(Guid.NewGuid(), new Sld3000Data { Name = printer, IpAddress = "127.0.0.1" });
+            Assert.True(await _data.SaveSld3000Settings(new Sld3000Data
+            {
+                Id = id, OutputId = id, Name = printer, IpAddress = "127.0.0.1", PrinterId = Guid.NewGuid(), PrinterName = printer,
+                Sld3000PageList = [new() { Id = Guid.NewGuid(), Name = "4x6", WidthIn = 4, HeightIn = 6, PageNumber = 1 }]
+            }));
+            ids.Add(id);
+        }
+        // The settings screen saves each target with the printer id it loaded.
+        foreach (var id in ids) Assert.True(await _data.SaveSld3000Settings(await _data.GetSld3000Settings(id)));
+
+        foreach (var (id, printer) in ids.Zip(targets))
+        {
+            var saved = await _data.GetSld3000Settings(id);
+            Assert.Equal((printer, "4x6"), (saved.PrinterName, saved.Sld3000PageList.Single().Name));
+        }
+    }
+
     /// <summary>
     /// The printer settings and page view data carry System.Printing types, which load only on
     /// Windows, so the printer and its pages are stored here as the settings screen stores them;

@@ -152,6 +152,9 @@ public sealed class MinilabsData
     private static void UpdateMinilabOutput(MinilabOutput targetOutput, MinilabOutput updatedminilab)
     {
         targetOutput.MinilabName = updatedminilab.MinilabName;
+        targetOutput.Name = updatedminilab.Name;
+        targetOutput.Prints = updatedminilab.Prints;
+        targetOutput.PcType = updatedminilab.PcType;
         targetOutput.PcName = updatedminilab.PcName;
         targetOutput.MonitorQueue = updatedminilab.MonitorQueue;
         targetOutput.MonitorType = updatedminilab.MonitorType;

@@ -43,6 +43,7 @@ public sealed partial class ChannelMatch
     private async void Window_Loaded(object sender, RoutedEventArgs e)
     {
         _channelMatchViewData.SelectedTargetMinilab = this._selectedTargetMinilab;
+        _channelMatchViewData.ImportSurelabCommand.NotifyCanExecuteChanged();
         _channelMatchViewData.SelectedSourceMinilab = this._selectedSourceMinilab;
         await _channelMatchViewData.GetDataAsync();
         _channelMatchViewData.ChannelModeTarget = _selectedTargetMinilab.ChannelMode;

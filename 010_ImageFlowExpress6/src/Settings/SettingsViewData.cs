@@ -1036,6 +1036,8 @@ namespace ImageFlowExpress6.Settings
             Sld3000ViewDataSettings.Sld3000Name = sldData.Name;
             Sld3000ViewDataSettings.Id = sldData.Id;
             Sld3000ViewDataSettings.OutputId = sldData.OutputId;
+            Sld3000ViewDataSettings.PrinterId = sldData.PrinterId;
+            Sld3000ViewDataSettings.PrinterName = sldData.PrinterName;
             foreach (IfCommonData.Sld.Sld3000Page page in sldData.Sld3000PageList)
             {
                 Sld3000ViewDataSettings.D3000Pages.Add(page);
@@ -1472,6 +1474,7 @@ namespace ImageFlowExpress6.Settings
         {
             Sld3000Data sldData = new Sld3000Data
             {
+                PrinterId = Sld3000ViewDataSettings.PrinterId,
                 PrinterName = Sld3000ViewDataSettings.PrinterName,
                 IpAddress = Sld3000ViewDataSettings.IpAddress,
                 Name = Sld3000ViewDataSettings.Sld3000Name,

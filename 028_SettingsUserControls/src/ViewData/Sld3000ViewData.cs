@@ -61,6 +61,9 @@ namespace SettingsUserControls.ViewData
         private Guid _outputId;
 
         [ObservableProperty]
+        private Guid _printerId;
+
+        [ObservableProperty]
         private string? _printerName;
 
         public ObservableCollection<Sld3000Page> D3000Pages { get; } = new ObservableCollection<Sld3000Page>();
