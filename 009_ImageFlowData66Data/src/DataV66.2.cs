@@ -293,6 +293,8 @@ public partial class DataV66 : IImageflowData
                 IpAddress = output.PcName ?? string.Empty
             };
             var printer = output.Printers.FirstOrDefault();
+            // A target without a printer yet gets a new id for the one its screen saves.
+            getSldData.PrinterId = Guid.NewGuid();
             if(printer == null) return getSldData;
             getSldData.PrinterId = printer.Id;
             getSldData.PrinterName = printer.PrinterName;

@@ -137,17 +137,16 @@ public class DataTests : IDisposable
     [Fact]
     public async Task Sld3000TargetsKeepTheirOwnPrinters()
     {
-        var data = new DataV66();
         var targets = new[] { "Crystal_1", "Crystal_2" };
         var ids = new List<Guid>();
         foreach (var printer in targets)
         {
-            var id = await data.AddSld3000SettingsAsync(Guid.NewGuid(), new Sld3000Data { Name = printer, IpAddress = "127.0.0.1" });
-            Assert.True(await _data.SaveSld3000Settings(new Sld3000Data
-            {
-                Id = id, OutputId = id, Name = printer, IpAddress = "127.0.0.1", PrinterId = Guid.NewGuid(), PrinterName = printer,
-                Sld3000PageList = [new() { Id = Guid.NewGuid(), Name = "4x6", WidthIn = 4, HeightIn = 6, PageNumber = 1 }]
-            }));
+            // Added in setup, then given its printer and a page on the settings screen.
+            var id = await new DataV66().AddSld3000SettingsAsync(Guid.NewGuid(), new Sld3000Data { Name = printer, IpAddress = "127.0.0.1" });
+            var settings = await _data.GetSld3000Settings(id);
+            settings.PrinterName = printer;
+            settings.Sld3000PageList.Add(new() { Id = Guid.NewGuid(), Name = "4x6", WidthIn = 4, HeightIn = 6, PageNumber = 1 });
+            Assert.True(await _data.SaveSld3000Settings(settings));
             ids.Add(id);
         }
         // The settings screen saves each target with the printer id it loaded.
