@@ -134,6 +134,31 @@ public class DataTests : IDisposable
         Assert.Equal("12", outputs.Single(p => p.Name == "oc").IdPreset);
     }
 
+    [Fact]
+    public async Task Sld3000TargetsKeepTheirOwnPrinters()
+    {
+        var targets = new[] { "Crystal_1", "Crystal_2" };
+        var ids = new List<Guid>();
+        foreach (var printer in targets)
+        {
+            // Added in setup, then given its printer and a page on the settings screen.
+            var id = await new DataV66().AddSld3000SettingsAsync(Guid.NewGuid(), new Sld3000Data { Name = printer, IpAddress = "127.0.0.1" });
+            var settings = await _data.GetSld3000Settings(id);
+            settings.PrinterName = printer;
+            settings.Sld3000PageList.Add(new() { Id = Guid.NewGuid(), Name = "4x6", WidthIn = 4, HeightIn = 6, PageNumber = 1 });
+            Assert.True(await _data.SaveSld3000Settings(settings));
+            ids.Add(id);
+        }
+        // The settings screen saves each target with the printer id it loaded.
+        foreach (var id in ids) Assert.True(await _data.SaveSld3000Settings(await _data.GetSld3000Settings(id)));
+
+        foreach (var (id, printer) in ids.Zip(targets))
+        {
+            var saved = await _data.GetSld3000Settings(id);
+            Assert.Equal((printer, "4x6"), (saved.PrinterName, saved.Sld3000PageList.Single().Name));
+        }
+    }
+
     /// <summary>
     /// The printer settings and page view data carry System.Printing types, which load only on
     /// Windows, so the printer and its pages are stored here as the settings screen stores them;
