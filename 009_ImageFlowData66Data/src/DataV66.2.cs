@@ -294,9 +294,8 @@ public partial class DataV66 : IImageflowData
             };
             var printer = output.Printers.FirstOrDefault();
             // A target without a printer yet gets a new id for the one its screen saves.
-            getSldData.PrinterId = Guid.NewGuid();
+            getSldData.PrinterId = printer?.Id ?? Guid.NewGuid();
             if(printer == null) return getSldData;
-            getSldData.PrinterId = printer.Id;
             getSldData.PrinterName = printer.PrinterName;
 
             // This enumerates the query synchronously inside an async method.

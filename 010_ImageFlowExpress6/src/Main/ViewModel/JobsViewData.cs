@@ -176,7 +176,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
                 case "Z": if (folders.Any()) await _jobProcessor.GetHotFolder(source, folders); break;
                 case "Y": if (folders.Any()) await _jobProcessor.GetHotFolderSize(source, folders); break;
                 // Only the folders the Noritsu hot folder model's filter (*.r) names are ready.
-                case "H": if (Directory.GetDirectories(source.Folder, "*.r") is { Length: > 0 } ready) await _jobProcessor.GetNoritsuHotFolder(source, ready); break;
+                case "H": if (folders.Where(p => p.EndsWith(".r", StringComparison.OrdinalIgnoreCase)).ToList() is { Count: > 0 } ready) await _jobProcessor.GetNoritsuHotFolder(source, ready); break;
                 case "F": if (folders.Any()) await _jobProcessor.GetFujiC8(source, folders); break;
                 case "A": if (files.Any(p => p.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))) await _jobProcessor.GetPdf(source, [source.Folder]); break;
                 case "N": if (folders.Any()) _jobProcessor.GetNoritsu(source, folders); break;
