@@ -70,6 +70,48 @@ public class AppTests : IDisposable
     }
 
     [Fact]
+    public async Task SizeSourcesMatchByTheirSizesAndEachSurfaceIsOfferedApart()
+    {
+        var data = new DataV66();
+        var outputId = (await data.AddDpofOutputAsync(Guid.NewGuid(), new DpofSettings { Name = "lab", Folder = _dir, PrinterName = "lab" }))!.Value;
+        var target = new MinilabOutput { MinilabId = outputId, MinilabName = "lab", MinilabType = "D", IsEnabled = true };
+        MinilabOutputData.TargetOutputs.Add(target);
+
+        // An XML source matches by inch size, as its own import makes its rows.
+        Assert.Equal((ChannelMode.Size, "inch"), (ChannelSetting.FromMinilabType("M").Channel, ChannelSetting.FromMinilabType("M").Header));
+        var xmlId = (await data.AddInputAsync("M", "xml", _dir))!.Value;
+        await data.UpdateLookupsAsync("xml", "lab", [new MatchChannelLookupBase(Guid.NewGuid(), "xml", null, "4", "6", null, "lab", "101", null, null, null, "p1")]);
+        var xmlJob = Job(new MinilabInput(_dir, xmlId, "xml", "M"));
+        xmlJob.PrintOrder.PrintJobs.Add(new PrintJob(1, "a.jpg", 1) { WidthIn = 4, LengthIn = 6 });
+        Assert.Same(target, (await FindPrinter.GetMinilab(xmlJob, [target])).Item1);
+
+        // One size on two surfaces is offered twice.
+        var nhfId = (await data.AddInputAsync("H", "nhf", _dir))!.Value;
+        var nhfJob = Job(new MinilabInput(_dir, nhfId, "nhf", "H"));
+        foreach (var surface in new[] { "G", "L" })
+        {
+            nhfJob.PrintOrder.PrintJobs.Add(new PrintJob(1, "a.jpg", 1) { WidthMm = 102, LengthMm = 152, SurfaceIn = surface });
+        }
+        Assert.Null((await FindPrinter.GetMinilab(nhfJob, [target])).Item1);
+        Assert.Equal(["G", "L"], FindPrinter.MissingChannels.Select(p => p.SourceSurface).Order());
+    }
+
+    [Fact]
+    public async Task FailedPrintEndsItsJobAndFreesItsPrinter()
+    {
+        var order = Directory.CreateDirectory(Path.Combine(_dir, "order1")).FullName;
+        var job = Job(new MinilabInput(_dir, Guid.NewGuid(), "hot", "Z") { Filename = order, WorkingFilename = order }, "4x6");
+        job.TargetMinilab = new MinilabOutput { MinilabName = "win", MinilabType = "W" };
+        job.JobStatusSetting = JobStatus.Processing;
+        JobData.JobCollection.Add(job);
+
+        await new Printing().CleanUp(job, PrintingStatus.Failed, 0, null!);
+
+        Assert.True(job.JobStatusSetting > JobStatus.Completed);
+        Assert.Empty(JobData.GetBusyMinilabs());
+    }
+
+    [Fact]
     public void OrderMovesThroughItsStatesAndIsFoundAgainAfterARestart()
     {
         var order = Directory.CreateDirectory(Path.Combine(_dir, "order1")).FullName;

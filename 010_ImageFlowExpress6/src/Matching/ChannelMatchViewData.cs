@@ -464,6 +464,7 @@ public partial class ChannelMatchViewData : ObservableObject
 
     /// <summary>
     /// A row matches on SourceChannel in channel mode, and on length, width and surface otherwise.
+    /// An imported row is a new row of this pair, so it gets an empty Id and a new one on save.
     /// In channel mode only a non-empty DestChannel overwrites an existing row. In size mode every
     /// field of the matching row is replaced.
     /// </summary>
@@ -474,7 +475,7 @@ public partial class ChannelMatchViewData : ObservableObject
             var existingMatch = MatchChannelLookups.Where(p => p.SourceChannel == matchChannelLookupBase.SourceChannel).FirstOrDefault();
             if (existingMatch == null)
             {
-                MatchChannelLookup matchChannel = new MatchChannelLookup(matchChannelLookupBase);
+                MatchChannelLookup matchChannel = new MatchChannelLookup(matchChannelLookupBase) { Id = Guid.Empty };
                 MatchChannelLookups.Add(matchChannel);
             }
             else
@@ -490,7 +491,7 @@ public partial class ChannelMatchViewData : ObservableObject
             var existingMatch = MatchChannelLookups.Where(p => p.SourceLengthString == matchChannelLookupBase.SourceLengthString && p.SourceWidthString == matchChannelLookupBase.SourceWidthString && p.SourceSurface == matchChannelLookupBase.SourceSurface).FirstOrDefault();
             if (existingMatch == null)
             {
-                MatchChannelLookup matchChannel = new MatchChannelLookup(matchChannelLookupBase);
+                MatchChannelLookup matchChannel = new MatchChannelLookup(matchChannelLookupBase) { Id = Guid.Empty };
                 MatchChannelLookups.Add(matchChannel);
             }
             else
@@ -520,7 +521,8 @@ public partial class ChannelMatchViewData : ObservableObject
 
     /// <summary>
     /// New rows are built only from the source fields and DestChannel, with the destination size,
-    /// surface and printer left null. An existing match with an empty incoming DestChannel is
+    /// surface and printer left null. The source channel is kept only when the source matches by
+    /// channel; a size source's row has none, or it would be matched by channel. An existing match with an empty incoming DestChannel is
     /// reported through isDup and left unchanged.
     /// </summary>
     private void AddMatchChannelLookup(MatchChannelLookupBase newchannel, out bool isDup)
@@ -539,7 +541,7 @@ public partial class ChannelMatchViewData : ObservableObject
         {
             // This takes SourceLength and SourceWidth, not the string forms used for matching, so
             // their ToString output decides whether later imports match this row.
-            MatchChannelLookup matchChannel = new MatchChannelLookup(newchannel.SourceLength.ToString(), newchannel.SourceWidth.ToString(), newchannel.SourceSurface, newchannel.SourceChannel, newchannel.DestChannel, null, null, null, null);
+            MatchChannelLookup matchChannel = new MatchChannelLookup(newchannel.SourceLength.ToString(), newchannel.SourceWidth.ToString(), newchannel.SourceSurface, SourceChannelEnabled ? newchannel.SourceChannel : null, newchannel.DestChannel, null, null, null, null);
             MatchChannelLookups.Add(matchChannel);
         }
         else

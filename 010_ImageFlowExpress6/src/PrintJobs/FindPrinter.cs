@@ -413,12 +413,13 @@ namespace ImageFlowExpress6.PrintJobs
         {
             foreach (var matchChannelLookup in missingChannels)
             {
-                // A miss is deduplicated on source, channel, width and length only. Surface is
-                // ignored, so two surfaces of one size are recorded once.
+                // A miss is deduplicated on source, channel, width, length and surface, so two
+                // surfaces of one size are recorded apart.
                 if (!MissingChannels.Where(p => p.MinilabSource == matchChannelLookup.MinilabSource
                                                && p.SourceChannel == matchChannelLookup.SourceChannel
                                                && p.SourceWidth.Equals(matchChannelLookup.SourceWidth)
-                                               && p.SourceLength.Equals(matchChannelLookup.SourceLength))
+                                               && p.SourceLength.Equals(matchChannelLookup.SourceLength)
+                                               && p.SourceSurface == matchChannelLookup.SourceSurface)
                         .Any())
                 {
                     MissingChannels.Add(matchChannelLookup);

@@ -666,6 +666,12 @@ namespace ImageFlowExpress6.PrintJobs
                     {
                         Notify(printingJob, JobStatus.ErrorPrinting, "Cannot rename job file");
                     }
+                    else if (printingJob.JobStatusSetting < JobStatus.Completed)
+                    {
+                        // A failure that left the job open, as a Windows printer's does, ends it
+                        // here with its last message, so its printer is free again.
+                        Notify(printingJob, JobStatus.ErrorPrinting, printingJob.Message);
+                    }
                     break;
                 case PrintingStatus.Cancelled:
                     RenameHelper.RenamePrinted(printingJob, JobStatus.CancelQueue);

@@ -26,18 +26,18 @@ public class ChannelSetting
 
     /// <summary>
     /// The channel setting of a minilab model type. Inputs that name their channels ("F", "N",
-    /// "D", "Z", "M") match by channel; "H" and "A" by size in mm ("H" also by surface), "Y" by
-    /// size in inches. Outputs: "S" takes a preset channel, "8" and "W" a page from their list,
+    /// "D", "Z") match by channel; "H" and "A" by size in mm ("H" also by surface), "Y" and the
+    /// XML source "M" by size in inches. Outputs: "S" takes a preset channel, "8" and "W" a page from their list,
     /// "7" a width from its list with length, surface and printer.
     /// </summary>
     public static ChannelSetting FromMinilabType(string? minilabType)
     {
         return minilabType switch
         {
-            "F" or "N" or "D" or "Z" or "M" => new ChannelSetting { Channel = ChannelMode.Channel, Header = "Channel" },
+            "F" or "N" or "D" or "Z" => new ChannelSetting { Channel = ChannelMode.Channel, Header = "Channel" },
             "H" => new ChannelSetting { Channel = ChannelMode.Size, IsSurface = true, Header = "mm" },
             "A" => new ChannelSetting { Channel = ChannelMode.Size, Header = "mm" },
-            "Y" => new ChannelSetting { Channel = ChannelMode.Size, Header = "inch" },
+            "Y" or "M" => new ChannelSetting { Channel = ChannelMode.Size, Header = "inch" },
             "S" => new ChannelSetting { Channel = ChannelMode.Channel, Header = "Preset" },
             "8" or "W" => new ChannelSetting { Channel = ChannelMode.ChannelList, Header = "Page" },
             "7" => new ChannelSetting
