@@ -522,8 +522,8 @@ public partial class ChannelMatchViewData : ObservableObject
     /// <summary>
     /// New rows are built only from the source fields and DestChannel, with the destination size,
     /// surface and printer left null. The source channel is kept only when the source matches by
-    /// channel; a size source's row has none, or it would be matched by channel. An existing match with an empty incoming DestChannel is
-    /// reported through isDup and left unchanged.
+    /// channel; a size source's row has none, or it would be matched by channel. An existing match
+    /// with an empty incoming DestChannel is reported through isDup and left unchanged.
     /// </summary>
     private void AddMatchChannelLookup(MatchChannelLookupBase newchannel, out bool isDup)
     {

@@ -27,8 +27,8 @@ public class ChannelSetting
     /// <summary>
     /// The channel setting of a minilab model type. Inputs that name their channels ("F", "N",
     /// "D", "Z") match by channel; "H" and "A" by size in mm ("H" also by surface), "Y" and the
-    /// XML source "M" by size in inches. Outputs: "S" takes a preset channel, "8" and "W" a page from their list,
-    /// "7" a width from its list with length, surface and printer.
+    /// XML source "M" by size in inches. Outputs: "S" takes a preset channel, "8" and "W" a page
+    /// from their list, "7" a width from its list with length, surface and printer.
     /// </summary>
     public static ChannelSetting FromMinilabType(string? minilabType)
     {
