@@ -170,7 +170,6 @@ public partial class JobsViewData : ObservableObject, IDisposable
         try
         {
             var folders = Directory.GetDirectories(source.Folder).Where(p => !RenameHelper.IsStateFolder(p)).ToList();
-            var files = Directory.GetFiles(source.Folder).ToList();
             switch (source.MinilabType)
             {
                 case "Z": if (folders.Any()) await _jobProcessor.GetHotFolder(source, folders); break;
@@ -178,7 +177,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
                 // Only the folders the Noritsu hot folder model's filter (*.r) names are ready.
                 case "H": if (folders.Where(p => p.EndsWith(".r", StringComparison.OrdinalIgnoreCase)).ToList() is { Count: > 0 } ready) await _jobProcessor.GetNoritsuHotFolder(source, ready); break;
                 case "F": if (folders.Any()) await _jobProcessor.GetFujiC8(source, folders); break;
-                case "A": if (files.Any(p => p.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))) await _jobProcessor.GetPdf(source, [source.Folder]); break;
+                case "A": if (Directory.GetFiles(source.Folder).Any(p => p.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))) await _jobProcessor.GetPdf(source, [source.Folder]); break;
                 case "N": if (folders.Any()) _jobProcessor.GetNoritsu(source, folders); break;
                 case "M": if (folders.Any()) await _jobProcessor.GetXml(source, folders); break;
             }
