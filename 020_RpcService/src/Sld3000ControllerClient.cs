@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Grpc.Core;
 using IfCommonData.PrintOrders;
 using IfCommonData.Sld;
@@ -7,22 +8,18 @@ using static ProtoLibrary.ImageflowServices.ImageflowStatusService;
 namespace RpcService
 {
     /// <summary>
-    /// Opens a new insecure channel per call on port 9943 and shuts it down after the first
-    /// request; only the most recent channel is held.
+    /// Opens a new insecure channel per call on port 9943 and shuts it down when that call ends.
     /// </summary>
     public class Sld3000ControllerClient
     {
-        private Channel _gRpcChannel;
-
         public event ReportOrderStatus ReportOrderStatusEvent;
         public event ReportError ReportErrorEvent;
         private static readonly string port = "9943";
 
         /// <summary>
-        /// Last known status per order id, written by every status event; not synchronized, so
-        /// concurrent orders share one plain dictionary.
+        /// Last known status per order id, written by every status event of the concurrent orders.
         /// </summary>
-        public Dictionary<Guid, PrintingStatus> PrintingStatuses = new Dictionary<Guid, PrintingStatus>();
+        public ConcurrentDictionary<Guid, PrintingStatus> PrintingStatuses = new ConcurrentDictionary<Guid, PrintingStatus>();
 
         /// <summary>
         /// Returns the printer name and its page sizes; on any request failure returns an empty
@@ -31,7 +28,7 @@ namespace RpcService
         public async Task<(string, IList<Sld3000Page>)> GetSld3000PageSettingAsync(string server)
         {
             IList<Sld3000Page> sld3000Pages = new List<Sld3000Page>(20);
-            var client = GetClient(server);
+            var client = GetClient(server, out var channel);
             GPageSpecifications response;
             try
             {
@@ -45,9 +42,7 @@ namespace RpcService
             }
             finally
             {
-                // Shutdown is not awaited, and with overlapping calls it closes whichever channel
-                // GetClient created last, not necessarily this call's.
-                _gRpcChannel?.ShutdownAsync();
+                await channel.ShutdownAsync();
             }
 
             // Guid.Parse throws on an id that is not a GUID; that exception is outside the try and
@@ -68,13 +63,12 @@ namespace RpcService
             return (response.Printer, sld3000Pages);
         }
 
-        private ImageflowStatusServiceClient GetClient(string server)
+        private ImageflowStatusServiceClient GetClient(string server, out Channel channel)
         {
-            // Replaces the shared channel field on every call, so the previous channel reference
-            // is dropped.
-            _gRpcChannel = new Channel(server + ":" + port, ChannelCredentials.Insecure);
+            // Each call gets its own channel, so overlapping calls shut down only their own.
+            channel = new Channel(server + ":" + port, ChannelCredentials.Insecure);
             ImageflowStatusServiceClient client =
-                new ImageflowStatusServiceClient(_gRpcChannel);
+                new ImageflowStatusServiceClient(channel);
             return client;
         }
 
@@ -92,7 +86,7 @@ namespace RpcService
             // Reads every image file synchronously; a missing file throws here, before the try,
             // and reaches the caller.
             var gPageOrder = GetGPageOrder(printOrder, sender);
-            var client = GetClient(server);
+            var client = GetClient(server, out var channel);
             try
             {
                 using var call = client.SendSldPageOrder(gPageOrder, null, null ,token);
@@ -136,6 +130,10 @@ namespace RpcService
             {
                 OnReportOrderStatusEvent(new OrderStatus(printOrder, PrintingStatus.Cancelled, "Cancelled", 0));
                 printingStatus = PrintingStatus.Cancelled;
+            }
+            finally
+            {
+                await channel.ShutdownAsync();
             }
 
             return printingStatus;

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using IfCommonData.PrintOrders;
 using ProtoLibrary.ImageflowServices;
@@ -54,6 +55,18 @@ public class RpcServiceTests : IDisposable
         var cancelled = Order("1002", 3);
         Assert.Equal(PrintingStatus.Cancelled, await client.SendPageOrderAsync(Server, cancelled, "test", cts.Token));
         Assert.Equal(PrintingStatus.Cancelled, client.PrintingStatuses[cancelled.Id]);
+    }
+
+    [Fact]
+    public async Task Sld3000CallsThatOverlapEachShutDownTheirOwnChannel()
+    {
+        await using var sld = await SldController.Program.StartAsync(["--output", Path.Combine(_dir, "out")]);
+        var client = new Sld3000ControllerClient();
+
+        var settings = await Task.WhenAll(client.GetSld3000PageSettingAsync(Server), client.GetSld3000PageSettingAsync(Server));
+        Assert.All(settings, s => Assert.NotEmpty(s.Item2));
+        Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+            c => c.RemoteEndPoint.Port == 9943 && c.State == TcpState.Established);
     }
 
     [Fact]
