@@ -162,8 +162,8 @@ public class PdfManage : IPdfManage
 			pdfPrintJobs.Add(new PdfPrintJob
 			{
 				ImageFilename = imageFilename,
-				LengthIn = fsRect.Width / 72f,
-				WidthIn = fsRect.Height / 72f,
+				WidthIn = fsRect.Width / 72f,
+				LengthIn = fsRect.Height / 72f,
 				Quantity = 1
 			});
 			page.Dispose();
@@ -172,13 +172,17 @@ public class PdfManage : IPdfManage
 	}
 	private System.Drawing.Bitmap GetBitMap(PdfPage docPage, FS_RECTF trimBox)
 	{
-		// The offset is not applied here. The whole page is rendered at (0,0), scaled to the box's
-		// pixel size.
-		var (point, size) = GetPointSize1(trimBox, _dpi);
-		var newSize = new System.Drawing.Size(size.Width, size.Height);
+		// The page renders its visible area (CropBox, else MediaBox) into the given size, so that
+		// area is drawn at the box's scale and shifted by the box's place in it (y runs down), and
+		// the bitmap holds the box cut out of the page.
+		var (_, size) = GetPointSize1(trimBox, _dpi);
+		var area = GetArray(docPage.Dictionary, "CropBox") ?? GetArray(docPage.Dictionary, "MediaBox") ?? trimBox;
+		float scale = size.Width / trimBox.Width;
+		var point = new System.Drawing.Point((int)Math.Round((area.left - trimBox.left) * scale), (int)Math.Round((trimBox.top - area.top) * scale));
+		var newSize = new System.Drawing.Size((int)Math.Round(area.Width * scale), (int)Math.Round(area.Height * scale));
 		var gdiBitmap = new System.Drawing.Bitmap(size.Width, size.Height);
 		using (var graph = System.Drawing.Graphics.FromImage(gdiBitmap))
-			docPage.Render(graph, new System.Drawing.Point(0, 0), newSize, PageRotate.Normal, RenderFlags.None);
+			docPage.Render(graph, point, newSize, PageRotate.Normal, RenderFlags.None);
 		return gdiBitmap;
 	}
 	private System.Drawing.Bitmap GetBitMap(PdfPage docPage, FS_RECTF trimBox, int pixelWidth)
@@ -202,9 +206,8 @@ public class PdfManage : IPdfManage
 			rectangle = GetArray(pdfPage.Dictionary, "MediaBox");
 		if (rectangle == null) return null;
 		var trimBox = rectangle.Value;
-		var pdfBitmap =
-			GetBitMap(pdfPage, trimBox)
-			.FromBitmap();
+		using var gdiBitmap = GetBitMap(pdfPage, trimBox);
+		var pdfBitmap = gdiBitmap.FromBitmap();
 		return CreateGdiBitmap(pdfBitmap);
 	}
 	private BitmapSource? GetPageImage(PdfPage pdfPage, PdfCrop pdfCrop, int pixels)
@@ -214,9 +217,8 @@ public class PdfManage : IPdfManage
 			rectangle = GetArray(pdfPage.Dictionary, "MediaBox");
 		if (rectangle == null) throw new NullReferenceException("Cannot get Media box size");
 		var trimBox = rectangle.Value;
-		var pdfBitmap =
-			GetBitMap(pdfPage, trimBox, pixels)
-			.FromBitmap();
+		using var gdiBitmap = GetBitMap(pdfPage, trimBox, pixels);
+		var pdfBitmap = gdiBitmap.FromBitmap();
 		return CreateGdiBitmap(pdfBitmap);
 	}
 	private (BitmapSource, FS_RECTF) GetPageImageAndSize(PdfPage pdfPage, PdfCrop pdfCrop, int dpi)
@@ -227,9 +229,8 @@ public class PdfManage : IPdfManage
 		if (rectangle == null) throw new Exception("Invalid image size");
 		var trimBox = rectangle.Value;
 
-		var pdfBitmap =
-			GetBitMap(pdfPage, trimBox)
-			.FromBitmap();
+		using var gdiBitmap = GetBitMap(pdfPage, trimBox);
+		var pdfBitmap = gdiBitmap.FromBitmap();
 		return (CreateGdiBitmap(pdfBitmap), (FS_RECTF)rectangle);
 	}
 	/// <summary>
@@ -495,10 +496,10 @@ public class PdfManage : IPdfManage
 			// Text is written into the media margin, so it is only drawn when that margin exists.
 			if (mediaGapPt > 0)
 				InsertText(page, orderNumber,
-					fontSize,
+					txtOffset,
 					mediaSizePtWidth, mediaSizePtHeight,
 					CreateCalibry(doc),
-					FS_COLOR.Black, txtOffset);
+					FS_COLOR.Black, fontSize);
 
 			var pdfForm = PdfFormObject.Create(page);
 			page.PageObjects.Add(pdfForm);

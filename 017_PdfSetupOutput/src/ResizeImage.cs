@@ -338,12 +338,14 @@ internal class ResizeImage
     {
         var pixels = GetPixels(image, out var stride);
         var bpp    = (image.Format.BitsPerPixel) / 8;
+        // White is no ink (0) in CMYK and full value (255) in the other formats. Only the first
+        // three bytes of a pixel are set, or its one byte in gray.
+        var white  = image.Format == PixelFormats.Cmyk32 ? (byte)0 : (byte)255;
 
         for (var index = 0; index < pixels.Length; index += bpp)
         {
-            pixels[index]     = 255;
-            pixels[index + 1] = 255;
-            pixels[index + 2] = 255;
+            for (var channel = 0; channel < Math.Min(bpp, 3); channel++)
+                pixels[index + channel] = white;
         }
 
         var destRect = new Int32Rect(0, 0, image.PixelWidth, image.PixelHeight);
