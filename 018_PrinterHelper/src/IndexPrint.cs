@@ -30,7 +30,7 @@ public class IndexPrint
     public static string SaveIdPrint(Size printSize, string orderNumber, string kioskId, string customerName,
         string size, int quantity, string folder)
     {
-        RotateSize(printSize);
+        RotateSize(ref printSize);
         var drawingVisual = GetDvOrderPrint(printSize, orderNumber, kioskId, customerName, size, quantity);
         // The file name comes only from the order number, so saving the same order twice into one
         // folder replaces the earlier file.
@@ -46,9 +46,9 @@ public class IndexPrint
     public static List<string> SaveIdPrint(Size printSize, string orderNumber, string customerName, string kioskId,
         string size, int quantity, List<BitmapSource> images, string folder)
     {
-        RotateSize(printSize);
+        RotateSize(ref printSize);
         List<string> list = new List<string>();
-        List<DrawingVisual> idPrints = GetDvOrderPrint(printSize, orderNumber, customerName, kioskId, size, quantity, images);
+        List<DrawingVisual> idPrints = GetDvOrderPrint(printSize, orderNumber, kioskId, customerName, size, quantity, images);
         int page = 0;
         foreach (var visual in idPrints)
         {
@@ -62,7 +62,7 @@ public class IndexPrint
         return list;
     }
 
-    private static void RotateSize(Size size)
+    private static void RotateSize(ref Size size)
     {
         if (size.Width > size.Height)
         {
@@ -75,7 +75,8 @@ public class IndexPrint
 
     /// <summary>
     /// Draws a strip of text 35 units high, then lays out thumbnails in 110-unit cells. Each image
-    /// is scaled to fit 100 units and centred in its cell.
+    /// is scaled to fit 100 units and centred in its cell; a row that would pass the page bottom
+    /// starts a new page with the same strip.
     /// </summary>
     private static List<DrawingVisual> GetDvOrderPrint(Size printSize,
         string orderNumber,
@@ -102,12 +103,23 @@ public class IndexPrint
         imageRect.Offset(border, offsetIndex);
         foreach (var image in images)
         {
-            // A row wraps as soon as the next cell would pass the right edge. Rows keep growing
-            // downward with no check against the page height.
+            // A row wraps as soon as the next cell would pass the right edge.
             if (imageRect.X + imageRect.Width > printSize.Width)
             {
                 imageRect.X = border;
                 imageRect.Y += imageRect.Height;
+            }
+
+            if (imageRect.Y + imageRect.Height > printSize.Height)
+            {
+                dc.Close();
+                list.Add(visual);
+                visual = new DrawingVisual();
+                dc = visual.RenderOpen();
+                dc.DrawRectangle(Brushes.White, null, rect);
+                WriteOrderPrint(ref dc, new Size(printSize.Width, offsetIndex), orderNumber, kioskId, customerName, size,
+                    quantity);
+                imageRect.Location = new Point(border, offsetIndex);
             }
 
             Size imageBitmap = GetImageSize(image, imageSize);

@@ -161,9 +161,9 @@ namespace WinPrinter
         }
 
         /// <summary>
-        /// Each resolution entry takes 4 bytes, and only the first 2-byte value of each entry is
-        /// read. For example, 3 resolutions need a 12-byte buffer and reads happen at offsets 0, 4
-        /// and 8.
+        /// Each resolution entry is a pair of 4-byte LONGs (x, y), and the x value of each entry is
+        /// read. For example, 3 resolutions need a 24-byte buffer and reads happen at offsets 0, 8
+        /// and 16.
         /// </summary>
         private static bool GetDpi(string strDeviceName, string strPort, out ArrayList dpis, out string strError)
         {
@@ -174,7 +174,7 @@ namespace WinPrinter
             // The first call with a null buffer returns the entry count, which sizes the buffer
             // for the second call.
             iRet = DeviceCapabilities(strDeviceName, strPort, DeviceCapabilitiesFlags.DC_ENUMRESOLUTIONS, IntPtr.Zero, IntPtr.Zero);
-            IntPtr ptr = Marshal.AllocHGlobal(iRet * 4);
+            IntPtr ptr = Marshal.AllocHGlobal(iRet * 8);
             iRet = DeviceCapabilities(strDeviceName, strPort, DeviceCapabilitiesFlags.DC_ENUMRESOLUTIONS, ptr, IntPtr.Zero);
 
             if (iRet < 0) 
@@ -186,7 +186,7 @@ namespace WinPrinter
             long lPtr = ptr.ToInt64();
             for (int i = 0; i < iRet; i++)
             {
-                dpis.Add(Marshal.ReadInt16(new IntPtr(lPtr + (i * 4))));
+                dpis.Add(Marshal.ReadInt32(new IntPtr(lPtr + (i * 8))));
             }
 
             Marshal.FreeHGlobal(ptr);    

@@ -12,7 +12,8 @@ public static class Helper
     /// <summary>
     /// Fit uses the smaller scale so the whole image fits. Fill uses the larger so the box is
     /// covered. Image 200x100 in box 100x100 gives 100x50 fitted and 200x100 filled. A zero image
-    /// side gives a scale of 0 on that axis. Sizes are truncated to whole units.
+    /// side gives a scale of 0 on that axis. Sizes are truncated to whole units, and the result is
+    /// centred in the box.
     /// </summary>
     public static Rect FitFilltoBound(Size image, Size boundingBox, bool fit)
     {
@@ -39,7 +40,7 @@ public static class Helper
             
 
         Size bmp = new Size((double)(int)(image.Width * ratio), (double)(int)(image.Height * ratio));
-        return new Rect(new Point(bmp.Width - image.Width, bmp.Height - bmp.Height), bmp);
+        return new Rect(new Point((boundingBox.Width - bmp.Width) / 2, (boundingBox.Height - bmp.Height) / 2), bmp);
     }
 
     /// <summary>
