@@ -346,12 +346,12 @@ namespace DpofOutput.Dpof
 
             string destFile = Path.Combine(OrderFolderPath.ImageFolder, newFileName);
             int i = 0;
-            // A clash appends the counter after the extension, for example "a.jpg" becomes
-            // "a.jpg1", then "a.jpg2".
+            // A clash appends the counter to the name before the extension, for example "a.jpg"
+            // becomes "a1.jpg", then "a2.jpg".
             while (File.Exists(destFile))
             {
                 i++;
-                destFile = Path.Combine(OrderFolderPath.ImageFolder, newFileName + i);
+                destFile = Path.Combine(OrderFolderPath.ImageFolder, sourceFileName + i + extention);
             }
 
             return destFile;

@@ -5,13 +5,13 @@ namespace DpofOutput.Converter
     internal class RegexConverter
     {
         /// <summary>
-        /// Drops every non-ASCII character. The check is on the input, so an input that is all
-        /// non-ASCII gives an empty result, not "filename".
+        /// Drops every non-ASCII character. A null input, or one left empty or blank, gives
+        /// "filename".
         /// </summary>
         public static string AsciiString(string s)
         {
-            string result = Regex.Replace(s, @"[^\x00-\x7F]", string.Empty);
-            if (string.IsNullOrWhiteSpace(s))
+            string result = Regex.Replace(s ?? string.Empty, @"[^\x00-\x7F]", string.Empty);
+            if (string.IsNullOrWhiteSpace(result))
                 result = "filename";
             return result;
         }
