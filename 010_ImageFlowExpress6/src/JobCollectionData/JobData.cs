@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Data;
-using ImageFlowExpress6.Main;
 using IfCommonData.Enums;
 using IfCommonData.Minilabs;
 using IfCommonData.PrintOrders;
@@ -137,13 +136,12 @@ public class JobData
     }
 
 
-    /// <summary>
-    /// Read on the UI thread, which alone changes the collection, without JobLock: Add2JobCollection
-    /// holds that lock while it waits on the UI thread.
-    /// </summary>
     public static bool GetAnyPrintedJobs()
     {
-        return JobCollection.Any(p => p.JobStatusSetting == JobStatus.PrintJobComplete);
+        lock (JobLock)
+        {
+            return JobCollection.Any(p => p.JobStatusSetting == JobStatus.PrintJobComplete);
+        }
     }
 
     public static void RemoveJobsPrinted()
@@ -174,12 +172,16 @@ public class JobData
 
 
     /// <summary>
-    /// No lock is taken here; the list is copied before the loop so that hold commands changing a
-    /// status don't alter it mid-loop.
+    /// The list is copied under the lock before the loop, so hold commands changing a status don't
+    /// alter it mid-loop.
     /// </summary>
     public static void HoldJobsPrinting()
     {
-        var jobsToHold = JobCollection.Where(p => p.JobStatusSetting == JobStatus.Executing).ToList();
+        List<PrintingJob> jobsToHold;
+        lock (JobLock)
+        {
+            jobsToHold = JobCollection.Where(p => p.JobStatusSetting == JobStatus.Executing).ToList();
+        }
 
         foreach (var job in jobsToHold)
         {
@@ -191,7 +193,11 @@ public class JobData
 
     public static void UnHoldJobsPaused()
     {
-        var jobsToUnHold = JobCollection.Where(p => p.JobStatusSetting == JobStatus.Paused).ToList();
+        List<PrintingJob> jobsToUnHold;
+        lock (JobLock)
+        {
+            jobsToUnHold = JobCollection.Where(p => p.JobStatusSetting == JobStatus.Paused).ToList();
+        }
 
         foreach (var job in jobsToUnHold)
         {
@@ -312,9 +318,9 @@ public class JobData
             var newjob = new PrintingJob(minilabInputJob, printOrder, DateTime.Now,
                 "Waiting for release", autoPrint, sequence);
             printOrder.printingJob = newjob;
-            // The add runs on the UI dispatcher while JobLock is held; the UI thread must not need
-            // JobLock at that moment, or the two threads block each other.
-            MainWindow.ThisDispatcher.Invoke(() => { JobCollection.Add(newjob); });
+            // Added here under JobLock, which bound views take too; waiting on the UI thread while
+            // holding it would deadlock with a UI thread waiting for the lock.
+            JobCollection.Add(newjob);
             Log.Write(LogEventLevel.Information, "{orderNumber}: Adding {minilab}", newjob.OrderId, minilabInputJob.MinilabName);
         
             return newjob;
@@ -341,7 +347,7 @@ public class JobData
             var newjob = new PrintingJob(minilabInputJob, created,
                 "Waiting for release", "???", autoPrint, sequence);
 
-            MainWindow.ThisDispatcher.Invoke(() => { JobCollection.Add(newjob); });
+            JobCollection.Add(newjob);
             Log.Write(LogEventLevel.Information, "{minilab} Adding: {message}", newjob.SourceMinilabName, newjob.Message);
         
             return newjob;
@@ -370,7 +376,10 @@ public class JobData
 
     private static bool IsInCollection(string filename)
     {
-        return JobCollection.Where(p => p.MinilabInputJob.Filename == filename).Any();
+        lock (JobLock)
+        {
+            return JobCollection.Where(p => p.MinilabInputJob.Filename == filename).Any();
+        }
     }
 
     private record LastMessageRecord(string OrderNumber, string message);

@@ -627,7 +627,7 @@ namespace ImageFlowExpress6.Main
 
         private List<PrintingJob> JobsInProgress()
         {
-            return JobCollectionData.JobData.JobCollection
+            return JobCollectionData.JobData.GetWaitingJobs()
                   .Where(p => p.JobStatusSetting == JobStatus.Printing || p.JobStatusSetting == JobStatus.Identified).ToList();
         }
     }

@@ -276,7 +276,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
 
     public void RemoveCancelled()
     {
-        foreach (var job in JobData.JobCollection.Where(p => p.JobStatusSetting is JobStatus.Cancelled or JobStatus.CancelQueue).ToList())
+        foreach (var job in JobData.GetWaitingJobs().Where(p => p.JobStatusSetting is JobStatus.Cancelled or JobStatus.CancelQueue))
         {
             JobData.RemoveJob(job.JobPrintingId);
         }
