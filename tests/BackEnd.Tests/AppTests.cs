@@ -112,6 +112,27 @@ public class AppTests : IDisposable
     }
 
     [Fact]
+    public async Task GroupedSurelabOrderIsSplitOncePerChannelAndGroupInJobOrder()
+    {
+        var data = new DataV66();
+        var oc = Guid.NewGuid();
+        await data.SetSurelabOutput(new SurelabSettings { Name = "oc", Folder = _dir, PrinterName = "p" }, oc);
+        var surelab = await data.GetOrderController(oc);
+        (surelab.Group, surelab.OrderIdMode) = (true, OrderMode.Backprint1);
+        Assert.True(await data.UpdateOrderControllerAsync(oc, surelab));
+        var order = new PrintOrder("1");
+        for (var i = 0; i < 40; i++)
+        {
+            order.PrintJobs.Add(new PrintJob(i, $"img{i}.jpg", 1) { Channel = "101", BackprintLine1 = i < 20 ? "a" : "b" });
+        }
+
+        var splits = await SplitOrderHelper.GetSplitOrderList(new MinilabOutput { MinilabId = oc, MinilabType = "S" }, order);
+
+        Assert.Equal(["a", "b"], splits.Select(p => p.OrderNumber));
+        Assert.Equal(Enumerable.Range(0, 40), splits.SelectMany(p => p.PrintJobs).Select(p => p.Id));
+    }
+
+    [Fact]
     public void OrderMovesThroughItsStatesAndIsFoundAgainAfterARestart()
     {
         var order = Directory.CreateDirectory(Path.Combine(_dir, "order1")).FullName;

@@ -176,6 +176,8 @@ public class JobProcessor
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "{error}", "Error");
+                job.JobStatusSetting = JobStatus.OrderError;
+                JobData.JobDataInstance.AddMessage2JobCollection(job, "Invalid order file");
             }
 
         }
@@ -375,8 +377,13 @@ public class JobProcessor
 
         NoritsuMrkReader reader = new();
         PrintOrder? order = reader.GetOrder(minilabInput.WorkingFilename, out _);
-        // A null order leaves the job queued with no message.
-        if (order == null) return;
+        // A missing or unreadable order file ends the job as an order error.
+        if (order == null)
+        {
+            job.JobStatusSetting = JobStatus.OrderError;
+            JobData.JobDataInstance.AddMessage2JobCollection(job, "Invalid order file");
+            return;
+        }
 
         if (order.PrintJobs.Any())
         {

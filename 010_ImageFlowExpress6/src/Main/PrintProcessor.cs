@@ -161,12 +161,12 @@ public class PrintProcessor
     private async Task PrintJobAsync(PrintingJob printingJob, MinilabOutput minilab)
     {
         Printing printing = new();
-        // Cleanup runs for a job cancelled after selection, yet printing still goes on below with
-        // the status set back to executing.
+        // A job cancelled after selection is cleaned up as a cancelled order and not printed.
         if (printingJob.TokenSource.IsCancellationRequested && printingJob.JobStatusSetting != JobStatus.Cancelled)
         {
-            await printing.CleanUp(printingJob, PrintingStatus.Stopped, 0, "Cancelled");
+            await printing.CleanUp(printingJob, PrintingStatus.Cancelled, 0, "Cancelled");
             printingJob.JobStatusSetting = JobStatus.Cancelled;
+            return;
         }
 
         // The handler is detached after the print so the short-lived Printing object does not stay

@@ -136,9 +136,10 @@ internal static class SplitOrderHelper
         var currentGroup = "";
         if (groupChannels)
         {
-            // Sorts descending by channel, ignoring case, so each channel's jobs become adjacent.
-            // List.Sort is unstable, so job order within a channel is not kept.
-            order.PrintJobs.Sort((x, y) => string.Compare(y.Channel, x.Channel, StringComparison.InvariantCultureIgnoreCase));
+            // Sorts descending by channel, ignoring case, then by group, so the jobs of each channel
+            // and group become adjacent. The sort is stable, so job order within a group is kept.
+            order.PrintJobs = order.PrintJobs.OrderByDescending(p => p.Channel, StringComparer.InvariantCultureIgnoreCase)
+                .ThenBy(p => p.Group, StringComparer.Ordinal).ToList();
         }
 
         PrintOrder currentOrder = new PrintOrder(order, false);
