@@ -44,11 +44,11 @@ internal static class LogsView
 
     /// <summary>
     /// Reads the "logs" folder relative to the working directory; the newest file is picked by
-    /// creation time, and null is returned when the folder has no files.
+    /// creation time, and null is returned when the folder is missing or has no files.
     /// </summary>
     private static string? LastLogFile()
     {
-
+        if (!Directory.Exists("logs")) return null;
         IEnumerable<string> fileNames = Directory.EnumerateFiles("logs");
         IList<FileInfo> logFiles = new List<FileInfo>();
         foreach (string fileName in fileNames)

@@ -451,12 +451,11 @@ public partial class ChannelMatchViewData : ObservableObject
     }
 
     /// <summary>
-    /// Every missing channel is added regardless of MinilabSource, even though CanExecute filters
-    /// by it.
+    /// Only the missing channels of the current source are added, as CanExecute counts them.
     /// </summary>
     private void OnImportMissingChannels()
     {
-        foreach (var missingChannel in MissingChannels)
+        foreach (var missingChannel in MissingChannels.Where(p => p.MinilabSource == SelectedSourceMinilab?.MinilabName))
         {
             AddMatchChannelLookup(missingChannel, out bool isDup);
         }

@@ -747,6 +747,11 @@ namespace ImageFlowExpress6.Settings
                 case "D": //Dci
                 {
                     await GetDpofSettings(MinilabId);
+                    if (DpofViewDatas == null)
+                    {
+                        MessageBox.Show("Cannot access settings", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     DpofViewDatas.PropertyChanged += DpofSettings_PropertyChanged;
                     break;
                 }
@@ -891,7 +896,15 @@ namespace ImageFlowExpress6.Settings
                 case "W":
                 {
                     Title = "Win printer";
-                    await GetWinPrinterSettingsAsync();
+                    try
+                    {
+                        await GetWinPrinterSettingsAsync();
+                    }
+                    catch (Exception e)
+                    {
+                        MessageBox.Show("Cannot access settings " + e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     break;
                 }
                 case "A":
@@ -1062,7 +1075,7 @@ namespace ImageFlowExpress6.Settings
         }
 
         /// <summary>
-        /// Throws when the database has no row for this printer; LoadSettings does not catch it.
+        /// Throws when the database has no row for this printer; LoadSettings shows it as an error.
         /// </summary>
         private async Task GetWinPrinterSettingsAsync()
         {
@@ -1402,9 +1415,7 @@ namespace ImageFlowExpress6.Settings
             if (await data.UpdateOrderControllerAsync(MinilabId, SurelabSettingsViewData.GetSurelabSettings()))
             {
                 UpdateFolder(SurelabSettingsViewData.Folder);
-                // The snapshot is the live instance, not a copy, so later edits also change it and
-                // compare as equal.
-                SurelabSettingsSaved = SurelabSettingsViewData;
+                SurelabSettingsSaved = SurelabSettingsViewData.Copy();
                 return true;
             }
 
@@ -1462,8 +1473,7 @@ namespace ImageFlowExpress6.Settings
             IImageflowData data = new DataV66();
             if (await data.SaveSldSettings(sldData))
             {
-                // The snapshot becomes the live instance rather than a copy.
-                SldViewDataSettingsSaved = SldViewDataSettings;
+                SldViewDataSettingsSaved = SldViewDataSettings.Copy();
                 return true;
             }
 
@@ -1486,7 +1496,7 @@ namespace ImageFlowExpress6.Settings
             IImageflowData data = new DataV66();
             if (await data.SaveSld3000Settings(sldData))
             {
-                Sld3000ViewDataSettingsSaved = Sld3000ViewDataSettings;
+                Sld3000ViewDataSettingsSaved = Sld3000ViewDataSettings.Copy();
                 return true;
             }
 
@@ -1560,7 +1570,7 @@ namespace ImageFlowExpress6.Settings
             IImageflowData data = new DataV66();
             if (await data.SetFujiC8SettingsAsync(MinilabId, settings))
             {
-                C8ViewDataSaved = C8ViewData;
+                C8ViewDataSaved = C8ViewData.Copy();
                 return true;
             }
 
