@@ -48,7 +48,9 @@ internal class FileStructManage
                 var p = fileStruct.FolderWithQty(folderName);
                 if (p == null) continue;
                 pjob.Channels.Add(p.Value.Item1);
-                qtyRemoteFromFilename = p.Value.Item2;
+                // A name without a count comes back unchanged and keeps the quantity of the folders
+                // above it.
+                if (p.Value.Item1 != folderName) qtyRemoteFromFilename = p.Value.Item2;
             }
                     
             // A quantity from the folder only replaces the default of 1. A file that says "(1)" is

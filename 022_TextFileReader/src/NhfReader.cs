@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -261,11 +262,11 @@ namespace TextFileReader
             printJob.BackprintLine2 = backprintLine2;
 
             printJob.DestFilename = printJob.ImageFilename;
-            // Parsing uses the current culture, so decimal separators follow the machine's locale.
+            // Parsing uses the invariant culture, so the decimal separator is a dot on any machine.
             // A failed parse gives 0 mm.
-            double.TryParse(pairs.Where(p => p.Key.ToLower() == "paperlength").Select(p => p.Value).FirstOrDefault(), out var length);
+            double.TryParse(pairs.Where(p => p.Key.ToLower() == "paperlength").Select(p => p.Value).FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out var length);
             printJob.LengthMm = length;
-            double.TryParse(pairs.Where(p => p.Key.ToLower() == "paperwidth").Select(p => p.Value).FirstOrDefault(), out var width);
+            double.TryParse(pairs.Where(p => p.Key.ToLower() == "paperwidth").Select(p => p.Value).FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out var width);
             printJob.WidthMm = width;
             var s = pairs.Where(p => p.Key.ToLower() == "surface").Select(p => p.Value).FirstOrDefault();
             // A blank surface keeps whatever SurfaceIn the PrintJob constructor set.

@@ -116,10 +116,10 @@ namespace TextFileReader
                 var items = line.Split('=');
                 if (items.Length == 2)
                 {
-                    // VUQ RGN keys are skipped, so repeats of them cannot throw; any other key
-                    // repeated within the section makes Dictionary.Add throw.
+                    // VUQ RGN keys are skipped; of any other key repeated within the section the
+                    // first value is kept.
                     if (items[0].ToUpper().Trim() != "VUQ RGN")
-                        dic.Add(items[0].Trim(), items[1].Trim());
+                        dic.TryAdd(items[0].Trim(), items[1].Trim());
                 }
             }
 
@@ -183,10 +183,11 @@ namespace TextFileReader
                 // kind.
                 if (Helper.IsHeader(line))
                 {
-                    // A frame is added again at every later header because Frame is only reset on
-                    // [JOB]; a non-job header after a job repeats that job.
                     if (Frame.Any())
+                    {
                         Jobs.Add(GetFrame(printOrder, Frame));
+                        Frame = new List<string>();
+                    }
 
                     if (line.ToUpper().Contains("[JOB]"))
                     {
@@ -233,7 +234,7 @@ namespace TextFileReader
                 if (items.Length == 2)
                 {
                     if (items[0].ToUpper().Trim() != "VUQ RGN")
-                        dic.Add(items[0].Trim(), items[1].Trim());
+                        dic.TryAdd(items[0].Trim(), items[1].Trim());
                 }
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -64,8 +65,8 @@ namespace TextFileReader
             var both = input.Replace("mm", "").Split('x');
             if (both.Length == 2)
             {
-                double.TryParse(both[0], out length);
-                double.TryParse(both[1], out width);
+                double.TryParse(both[0], NumberStyles.Float, CultureInfo.InvariantCulture, out length);
+                double.TryParse(both[1], NumberStyles.Float, CultureInfo.InvariantCulture, out width);
             }
             else
             {

@@ -53,6 +53,17 @@ public class ReaderTests : IDisposable
     }
 
     [Fact]
+    public void HotFolderPlainSubfolderKeepsItsParentsQuantity()
+    {
+        Write("hot/ORDER1(3)/4x6/a.jpg");
+
+        var sort = new HotfolderSort { SortMode = HotfolderSortMode.Name, SortOrder = HotfolderSortOrder.Ascending };
+        var job = Assert.Single(Assert.Single(new HotFolderReader(sort).GetOrder(Path.Combine(_root, "hot"))).PrintJobs);
+
+        Assert.Equal(3, job.Quantity);
+    }
+
+    [Fact]
     public void FujiC8FolderReadsConditionTxt()
     {
         Write("c8/img1.jpg");
@@ -129,6 +140,33 @@ public class ReaderTests : IDisposable
     }
 
     [Fact]
+    public void NoritsuMrkReadsRepeatedKeysAndEachJobOnce()
+    {
+        Write("CARD02/a.jpg");
+        Write("CARD02/MISC/AUTPRINT.MRK", """
+            [HDR]
+            USR ADR = "1 High St"
+            USR ADR = "Town"
+            PRT PCH = 100
+
+            [JOB]
+            PRT PID = 001
+            PRT QTY = 2
+            <IMG SRC = "../a.jpg">
+            PRT CVP1 = 1 -STR "ORD43"
+            PRT CVP1 = 1 -STR "again"
+
+            [EXT]
+            NOTE = 1
+            """);
+
+        var order = new NoritsuMrkReader().GetOrder(Path.Combine(_root, "CARD02"), out _);
+
+        Assert.NotNull(order);
+        Assert.Equal("ORD43", Assert.Single(order.PrintJobs).BackprintLine1);
+    }
+
+    [Fact]
     public void NhfFolderReadsFramesInFrameOrderAndNeedsCommandNhf()
     {
         Write("order1.c/command.nhf", """
@@ -162,6 +200,27 @@ public class ReaderTests : IDisposable
         Assert.Equal((152d, 102d), (order.PrintJobs[1].LengthMm!.Value, order.PrintJobs[1].WidthMm!.Value));
         Assert.Equal("order1", new NhfReader(OrderNameMode.None).GetOrder(Path.Combine(_root, "order1.c"), out _).OrderNumber);
         Assert.ThrowsAny<Exception>(() => new NhfReader(OrderNameMode.OrderId).GetOrder(Path.Combine(_root, "order2.c"), out _));
+    }
+
+    [Fact]
+    public void PaperSizesReadTheDotAsDecimalPointInAnyCulture()
+    {
+        Write("order3.c/command.nhf", "[Order]\nJobID=J101\n[Frame]\nFrameNum=1\nFileName=a.jpg\nRepeatNum=1\nPaperLength=152.4\nPaperWidth=101.6\n");
+        string nto = Write("ORD8.nto", "[ATT001]\nFILENAME=a.jpg\nCOPY=1\nPRINTSIZE=152.4x101.6mm\nCH=10\nSURFASE=G\nCVP1=\nCVP2=\n");
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var nhfJob = new NhfReader(OrderNameMode.OrderId).GetOrder(Path.Combine(_root, "order3.c"), out _).PrintJobs.Single();
+            var ntoJob = new NtoReader().GetOrder(nto, out _).PrintJobs.Single();
+
+            Assert.Equal((152.4, 101.6), (nhfJob.LengthMm!.Value, nhfJob.WidthMm!.Value));
+            Assert.Equal((152.4, 101.6), (ntoJob.LengthMm!.Value, ntoJob.WidthMm!.Value));
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
