@@ -159,7 +159,7 @@ namespace ImageAdjust
             // The title shows the file name and the Format of the entry at the current index.
             this.Title = Path.GetFileName(_fileNameFull) + " (" + PopupFiles[_currentIndex].Format + ")";
 
-            if (!string.IsNullOrEmpty(fileName))
+            if (!string.IsNullOrEmpty(fileName) && originalImage != null)
             {
                 if (UcColorAdjust.AdjustValues != null)
                 {
@@ -173,8 +173,10 @@ namespace ImageAdjust
             }
             else { 
 
-               // An empty file name leaves no image and shows "Invalid image" in place of any
-               // customer message.
+               // An empty file name, or a file that is gone or unreadable, leaves no image and shows
+               // "Invalid image" in place of any customer message. With no working bitmap an
+               // adjustment has nothing to redraw.
+               workingImage = null;
                _popupViewData.Image = null;
                _popupViewData.Message = "Invalid image";
            }
@@ -512,10 +514,13 @@ namespace ImageAdjust
                     return;
                 }
 
-                UcColorAdjust.AdjustValues = CopiedEventArgs;
+                // The pasted values are a copy that keeps this image's rotation, the one its
+                // bitmaps show.
+                UcColorAdjust.AdjustValues = CopiedEventArgs.Copy();
+                UcColorAdjust.AdjustValues.Rotation = _rotation;
                 // Paste runs the same path as a slider change, so the image is redrawn and the
                 // host is told about the new values.
-                ucColorAdjust_adjust(this, CopiedEventArgs);
+                ucColorAdjust_adjust(this, UcColorAdjust.AdjustValues);
                 return;
             }
 
@@ -683,8 +688,9 @@ namespace ImageAdjust
                 return;
             }
 
-            UcColorAdjust.AdjustValues = CopiedEventArgs;
-            ucColorAdjust_adjust(this, CopiedEventArgs);
+            UcColorAdjust.AdjustValues = CopiedEventArgs.Copy();
+            UcColorAdjust.AdjustValues.Rotation = _rotation;
+            ucColorAdjust_adjust(this, UcColorAdjust.AdjustValues);
         }
 
         /// <summary>

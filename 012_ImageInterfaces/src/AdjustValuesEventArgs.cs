@@ -49,7 +49,7 @@ public class AdjustValuesEventArgs : EventArgs
         Increment = increment;
     }
 
-    public AdjustValuesEventArgs(string adjustString)
+    public AdjustValuesEventArgs(string adjustString) : this()
     {
         SetValues(adjustString);
     }
@@ -71,7 +71,6 @@ public class AdjustValuesEventArgs : EventArgs
 
     public AdjustValuesEventArgs Copy()
     {
-        // Rotation and IsMonochrome are not copied and keep their defaults in the copy.
         return new AdjustValuesEventArgs
         {
             Blue = Blue,
@@ -81,7 +80,9 @@ public class AdjustValuesEventArgs : EventArgs
             Increment = Increment,
             Red = Red,
             Contrast = Contrast,
-            Reset = Reset
+            Reset = Reset,
+            Rotation = Rotation,
+            IsMonochrome = IsMonochrome
         };
     }
 
@@ -201,13 +202,14 @@ public class AdjustValuesEventArgs : EventArgs
     /// <param name="adjustValues">The object with values to set this object's values to.</param>
     public void SetValues(AdjustValuesEventArgs adjustValues)
     {
-        // IsMonochrome and Reset are not copied from the source.
+        // Reset is not copied from the source.
         Red = adjustValues.Red;
         Green = adjustValues.Green;
         Blue = adjustValues.Blue;
         Density = adjustValues.Density;
         Contrast = adjustValues.Contrast;
         Rotation = adjustValues.Rotation;
+        IsMonochrome = adjustValues.IsMonochrome;
         Hold = adjustValues.Hold;
         Increment = adjustValues.Increment;
     }

@@ -74,7 +74,10 @@ public partial class ImageView
 
     private void ButtonRotate_OnClick(object sender, RoutedEventArgs e)
     {
-        // Each click turns the currently shown bitmap a further 90 degrees.
+        // Each click turns the currently shown bitmap a further 90 degrees; with no bitmap loaded
+        // there is nothing to turn.
+        if (_image == null)
+            return;
         _image = ImageWriter.GetTransformedBitmap(_image, 90).Clone();
         _rotation += 90;
         // Wraps so the angle never leaves the 0–270 range. For example, 270 + 90 gives 360, which

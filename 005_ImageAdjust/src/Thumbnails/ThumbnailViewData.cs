@@ -91,7 +91,8 @@ public partial class ThumbnailViewData : ObservableObject
     {
         get
         {
-            // Read once on first access and then kept; any load message goes to ErrorMessage.
+            // Read on first access and kept until FileName or ImageRotation changes; any load
+            // message goes to ErrorMessage.
             if (_OriginalBitmapImage == null)
             {
                 var bmpInd = ImageWriter.GetBitmap(FileName, ImageRotation, out var msg, 200);
@@ -106,8 +107,9 @@ public partial class ThumbnailViewData : ObservableObject
     {
         get
         {
-            // Created from the original on first read, so FileName must be set beforehand.
-            _writeableImage ??= new WriteableBitmap(OriginalBitmapImage);
+            // Created from the original on first read, so FileName must be set beforehand. A file
+            // that can't be decoded gives no bitmap.
+            _writeableImage ??= OriginalBitmapImage == null ? null : new WriteableBitmap(OriginalBitmapImage);
             return _writeableImage;
         }
         set
@@ -140,6 +142,8 @@ public partial class ThumbnailViewData : ObservableObject
             if (value == _fileName)
                 return;
             _fileName = value;
+            _OriginalBitmapImage = null;
+            _writeableImage = null;
 
             ToolTip = _fileName;
             OnPropertyChanged();
@@ -158,6 +162,8 @@ public partial class ThumbnailViewData : ObservableObject
             if (value == _imageRotation)
                 return;
             _imageRotation = value;
+            _OriginalBitmapImage = null;
+            _writeableImage = null;
             OnPropertyChanged(nameof(ImageSource));
         }
     }
