@@ -439,6 +439,6 @@ public static class FileHelper
 			basePath += "\\";
 		var baseUri = new Uri(basePath);
 		var fileUri = new Uri(fullPath);
-		return baseUri.MakeRelativeUri(fileUri).ToString().Replace("/", "\\");
+		return Uri.UnescapeDataString(baseUri.MakeRelativeUri(fileUri).ToString()).Replace("/", "\\");
 	}
 }

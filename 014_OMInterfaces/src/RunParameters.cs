@@ -20,7 +20,7 @@ public struct MessageItem
 
 public static class MessageItemHelper
 {
-	public static void AddMessages(IMessageLog messageLog, string message, MessageStatus status = MessageStatus.Ok) => messageLog.AddMessage(message);
+	public static void AddMessages(IMessageLog messageLog, string message, MessageStatus status = MessageStatus.Ok) => messageLog.AddMessage(message, status);
 
 	/// <summary>
 	/// Sends the same text to every log in list order; an empty list does nothing.
@@ -28,6 +28,6 @@ public static class MessageItemHelper
 	public static void AddMessages(List<IMessageLog> messageLogs, string message, MessageStatus status = MessageStatus.Ok)
 	{
 		foreach (var messageLog in messageLogs)
-			messageLog.AddMessage(message);
+			messageLog.AddMessage(message, status);
 	}
 }

@@ -271,7 +271,7 @@ namespace OMPrintInterfaces
 
                 var mess = new System.Text.StringBuilder();
                 foreach (var drive in spacedrivelist)
-                    mess.AppendLine($"{drive.Key}: {drive.Value:F2}GB");
+                    mess.AppendLine($"{drive.Key}: {drive.Value / (1024 * 1024 * 1024.0):F2}GB");
 
 
                 // With ConfigureAwait(false) above, this message box may be shown from a
@@ -458,11 +458,11 @@ namespace OMPrintInterfaces
             var baseUri = new Uri(basePath);
             var fullUri = new Uri(fullPath);
 
-            // MakeRelativeUri escapes characters such as spaces as %20. Only the slashes are
-            // converted back here, so escaped characters remain in the result.
+            // MakeRelativeUri escapes characters such as spaces as %20, so the result is unescaped
+            // before the slashes are converted back.
             return
-                baseUri.MakeRelativeUri(
-                    fullUri).ToString().Replace("/", "\\");
+                Uri.UnescapeDataString(baseUri.MakeRelativeUri(
+                    fullUri).ToString()).Replace("/", "\\");
         }
     }
 }
