@@ -369,9 +369,10 @@ public partial class DataV66 : IImageflowData
             {
                 int count = 0;
 
-                // ExecuteDeleteAsync runs at once, outside SaveChanges and with no transaction. If
-                // the inserts below fail, the old mappings are already gone and the method returns
-                // null.
+                // ExecuteDeleteAsync runs at once, outside SaveChanges, so the delete and the
+                // inserts below share one transaction: if the inserts fail, the old mappings stay
+                // and the method returns null.
+                await using var transaction = await dbImageFlow.Database.BeginTransactionAsync();
                 await dbImageFlow.ChannelLookups.Where(x => x.Input.Name == inputName && x.Output.Name == outputName)
                     .ExecuteDeleteAsync();
 
@@ -380,6 +381,7 @@ public partial class DataV66 : IImageflowData
                     await dbImageFlow.ChannelLookups.AddAsync(item);
                 }
                 count += await dbImageFlow.SaveChangesAsync();
+                await transaction.CommitAsync();
                 // GetLookupsAsync refills the cache from the database on its next call.
                 CachedLookups = new();
                 return count;
@@ -387,8 +389,7 @@ public partial class DataV66 : IImageflowData
         }
         catch(Exception)
         {
-            // Every failure comes back as null. A null result does not tell the caller whether the
-            // old mappings were deleted.
+            // Every failure comes back as null, with the old mappings kept.
             return null;
         }
         finally

@@ -180,9 +180,8 @@ namespace ImageFlowData66.Data
                 var winprinter = await db.WinPrinters.SingleOrDefaultAsync(p => p.OutputId == id);
                 if (winprinter is null)
                     return false;
-                // The page is found by Name alone, so the output id only checks that the printer
-                // exists.
-                var winprinterpage = await db.WinPrinterPages.FirstOrDefaultAsync(p => p.Name == pageViewData.Name);
+                // The page is found by Name within this output's printer.
+                var winprinterpage = await db.WinPrinterPages.FirstOrDefaultAsync(p => p.Name == pageViewData.Name && p.WinPrinterId == id);
                 if (winprinterpage is null)
                     return false;
                 db.WinPrinterPages.Remove(winprinterpage);
@@ -578,9 +577,9 @@ namespace ImageFlowData66.Data
             }
             input.Name = xMlSettings.XmlName;
             input.Folder = xMlSettings.XmlFolder;
-            // This method stores 2 for delete. GetImageFlowXmlSettings reads only 1 as delete, so
-            // a value saved here reads back as false there.
-            input.ArchiveMode = (byte)(xMlSettings.DeleteMode ? 2 : 0);
+            // Stores 1 for delete, the value GetImageFlowXmlSettings and GetInputDelete read as
+            // delete.
+            input.ArchiveMode = (byte)(xMlSettings.DeleteMode ? 1 : 0);
             try
             {
                 await db.SaveChangesAsync();

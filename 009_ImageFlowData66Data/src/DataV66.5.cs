@@ -23,41 +23,44 @@ public partial class DataV66 : IImageflowData
     {
         // The wait sits outside the try, so Release in finally only runs once the lock is held.
         await lockerSlim.WaitAsync();
-        await using ImageFlowContext dbContext = new();
-
-        await using IDbContextTransaction transaction = await dbContext.Database.BeginTransactionAsync();
-        int saveCount = 0;
         try
         {
-            // "F" is passed as the input kind, and Delete is narrowed to a byte for storage.
-            var input = await GetInput(dbContext, id, "F", fujiC8Settings.Name, fujiC8Settings.Folder, fujiC8Settings.OPTIONS, (byte)fujiC8Settings.Delete, fujiC8Settings.ArchiveFolder);
+            await using ImageFlowContext dbContext = new();
 
-            FujiC8Input? fujiC8Input = await dbContext.FujiC8Inputs.SingleOrDefaultAsync(p => p.InputId == id);
-
-            if (fujiC8Input is null)
+            await using IDbContextTransaction transaction = await dbContext.Database.BeginTransactionAsync();
+            int saveCount = 0;
+            try
             {
-                fujiC8Input = new()
+                // "F" is passed as the input kind, and Delete is narrowed to a byte for storage.
+                var input = await GetInput(dbContext, id, "F", fujiC8Settings.Name, fujiC8Settings.Folder, fujiC8Settings.OPTIONS, (byte)fujiC8Settings.Delete, fujiC8Settings.ArchiveFolder);
+
+                FujiC8Input? fujiC8Input = await dbContext.FujiC8Inputs.SingleOrDefaultAsync(p => p.InputId == id);
+
+                if (fujiC8Input is null)
                 {
-                    InputId = input.Id,
-                    OrderHeader = fujiC8Settings.OrderHeader
-                };
-                await dbContext.FujiC8Inputs.AddAsync(fujiC8Input);
+                    fujiC8Input = new()
+                    {
+                        InputId = input.Id,
+                        OrderHeader = fujiC8Settings.OrderHeader
+                    };
+                    await dbContext.FujiC8Inputs.AddAsync(fujiC8Input);
+                }
+
+                // Reapplied so an existing row is updated as well as a new one.
+                fujiC8Input.OrderHeader = fujiC8Settings.OrderHeader;
+
+                saveCount = await dbContext.SaveChangesAsync();
+
+                await transaction.CommitAsync();
+
+                return fujiC8Input.InputId;
             }
-
-            // Reapplied so an existing row is updated as well as a new one.
-            fujiC8Input.OrderHeader = fujiC8Settings.OrderHeader;
-
-            saveCount = await dbContext.SaveChangesAsync();
-
-            await transaction.CommitAsync();
-
-            return fujiC8Input.InputId;
-        }
-        catch (Exception ex)
-        {
-            await transaction.RollbackAsync();
-            // The original exception is kept as the inner exception for callers.
-            throw new Exception("Error encountered while saving C8 data", ex);
+            catch (Exception ex)
+            {
+                await transaction.RollbackAsync();
+                // The original exception is kept as the inner exception for callers.
+                throw new Exception("Error encountered while saving C8 data", ex);
+            }
         }
         finally
         {

@@ -25,11 +25,11 @@ namespace ImageFlowData66.Data
             // Only one save runs at a time. The finally block below releases this semaphore on
             // every return path once the try is entered.
             await lockerSlim.WaitAsync();
-            await using ImageFlowContext db = new(null);
-
-            await using (IDbContextTransaction transaction = await db.Database.BeginTransactionAsync())
+            try
             {
-                try
+                await using ImageFlowContext db = new(null);
+
+                await using (IDbContextTransaction transaction = await db.Database.BeginTransactionAsync())
                 {
                     try
                     {
@@ -61,11 +61,11 @@ namespace ImageFlowData66.Data
                         return null;
                     }
                 }
-                finally
-                {
-                    // Release the semaphore
-                    lockerSlim.Release();
-                }
+            }
+            finally
+            {
+                // Release the semaphore
+                lockerSlim.Release();
             }
         }
 

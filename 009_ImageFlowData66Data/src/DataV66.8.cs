@@ -19,19 +19,20 @@ public partial class DataV66 : IImageflowData
         await using var transaction = await context.Database.BeginTransactionAsync();
         try
         {
-            // Reuses the output with this name, or builds a new one with a fresh Guid, empty
-            // folder and enabled flag. Two outputs sharing the name make SingleOrDefault throw,
-            // which lands in the rollback.
+            // Reuses the output with this name, or adds a new one on the "S" model, as AddOutput
+            // does, with a fresh Guid, empty folder and enabled flag. Two outputs sharing the name
+            // make SingleOrDefault throw, which lands in the rollback.
             var newOutput = (await context.Outputs.Include(p => p.Printers)
                 .Include(p => p.OrderController)
-                .SingleOrDefaultAsync(p => p.Name == pcName)) ?? new Output()
+                .SingleOrDefaultAsync(p => p.Name == pcName)) ?? context.Outputs.Add(new Output()
             {
                 Id = Guid.NewGuid(),
+                MinilabModelId = (await GetMinilabModel(context, "S")).id,
                 Folder = "",
                 Name = pcName,
                 PrintCount = printCount,
                 IsEnabled = true
-            };
+            }).Entity;
             await AddPrinters(context, printerItems, newOutput.Id);
             await AddOrderControllers(context, orderControllerItems);
             await context.SaveChangesAsync();
@@ -56,10 +57,10 @@ public partial class DataV66 : IImageflowData
         // Serialises every SetPdfInput call. The finally block releases it on every path,
         // including the rollback that returns null.
         await lockerSlim.WaitAsync();
-        await using var context = new ImageFlowContext();
-        await using var transaction = await context.Database.BeginTransactionAsync();
         try
         {
+            await using var context = new ImageFlowContext();
+            await using var transaction = await context.Database.BeginTransactionAsync();
             try
             {
                 var input = await GetInput(context, id, "A", pdfSettings.Name, pdfSettings.Folder,

@@ -96,8 +96,7 @@ namespace ImageFlowData66.Data
 					win.PrinterName = winPrinterSetting.PrinterName;
 					await db.WinPrinters.AddAsync(win);
 				}
-				// Runs on both paths, so the stored printer name is always empty after this call.
-				win.PrinterName = string.Empty;
+				win.PrinterName = winPrinterSetting.PrinterName;
 				win.OrderPrintType = winPrinterSetting.OrderPrintType;
 				win.PrintMode = winPrinterSetting.PrintMode;
 

@@ -12,7 +12,7 @@ namespace ImageFlowData66.Data
         public ImageFlowContext(string? dataFile= null)
         {
             if (string.IsNullOrWhiteSpace(dataFile))            
-                _dataFile = Path.Combine($" {AppDomain.CurrentDomain.GetData("DataDirectory")}", DataFile);            
+                _dataFile = Path.Combine($"{AppDomain.CurrentDomain.GetData("DataDirectory")}", DataFile);            
             else
                 _dataFile = dataFile;
 

@@ -5,6 +5,7 @@ using IfCommonData.Matching;
 using IfCommonData.Pdf;
 using IfCommonData.Sld;
 using ImageFlowData66.Data;
+using Microsoft.Data.Sqlite;
 using Serilog;
 using Upgrade;
 
@@ -70,7 +71,8 @@ public class DataTests : IDisposable
 
         var xml = await AddInput("M", "xml");
         Assert.True(await _data.SaveImageFlowXmlSettingsAsync(xml, new XMlSettings { XmlName = "xml", XmlFolder = "x", DeleteMode = true }));
-        Assert.True(_data.GetInputDelete(xml) > 0);
+        Assert.Equal(DeleteMode.Delete, _data.GetInputDelete(xml));
+        Assert.True(new DataV66().GetImageFlowXmlSettings(xml, out var xmlDelete, out _) && xmlDelete);
         Assert.Equal("x", await _data.GetInputFolderAsync(xml));
 
         var inputs = await _data.Inputs();
@@ -85,6 +87,21 @@ public class DataTests : IDisposable
             { Name = "pdf", Folder = "p", Cm = new PdfCm { PdfCmMode = PdfCmMode.UseDirectDeviceIndependtColorSpaces }, Profile = "lab.icc" }));
 
         Assert.Equal("lab.icc", (await _data.GetPdfSettings(id)).Cm.IccFile);
+    }
+
+    [Fact]
+    public async Task SavesThatFailToOpenTheDatabaseLeaveLaterSavesFree()
+    {
+        // A data folder that is missing fails each save as it opens the database.
+        AppDomain.CurrentDomain.SetData("DataDirectory", Path.Combine(_dir, "missing"));
+        var data = new DataV66();
+        var wait = TimeSpan.FromSeconds(10);
+        await Assert.ThrowsAsync<SqliteException>(() => data.SetPdfInput(Guid.NewGuid(), new PdfInputSettings { Name = "pdf", Folder = "p" }).WaitAsync(wait));
+        await Assert.ThrowsAsync<SqliteException>(() => data.CreateFujiC8InputAsync(Guid.NewGuid(), new FujiC8Settings { Name = "c8", Folder = "f" }).WaitAsync(wait));
+        await Assert.ThrowsAsync<SqliteException>(() => data.SetNoritsuHotfolderInput(new NoritsuHotFolderSettings { Name = "nhf", Folder = "n" }, Guid.NewGuid()).WaitAsync(wait));
+        AppDomain.CurrentDomain.SetData("DataDirectory", _dir);
+
+        Assert.NotNull(await data.AddInputAsync("Z", "hot", "h").WaitAsync(wait));
     }
 
     [Fact]
@@ -157,6 +174,15 @@ public class DataTests : IDisposable
             var saved = await _data.GetSld3000Settings(id);
             Assert.Equal((printer, "4x6"), (saved.PrinterName, saved.Sld3000PageList.Single().Name));
         }
+    }
+
+    [Fact]
+    public async Task ANewMinilabKeepsItsPrinters()
+    {
+        var data = new DataV66();
+        Assert.NotNull(await data.CreateMinilab("lab", 0, [new PrinterItem(Guid.NewGuid(), "Fuji_1", "Sld")], [], ServiceReferences.PcType.Orbit2));
+        var lab = (await _data.Outputs()).Single(p => p.Name == "lab").MinilabId;
+        Assert.Equal("Fuji_1", Assert.Single(await data.GetSldPrinters(lab)));
     }
 
     /// <summary>
@@ -234,6 +260,12 @@ public class DataTests : IDisposable
         // An unknown input saves nothing and keeps the lookups there are.
         Assert.Null(await _data.UpdateLookupsAsync("unknown", "out", [Lookup("4", "D")]));
         Assert.Equal("3", _data.GetLookupsWithChannelsList("in", "out").Single().SourceChannel);
+        // So does a row whose id another pair holds.
+        await new DataV66().SetSurelabOutput(new SurelabSettings { Name = "out2", Folder = "o2", PrinterName = "q" }, Guid.NewGuid());
+        var taken = _data.GetLookupsWithChannelsList("in", "out").Single();
+        await _data.UpdateLookupsAsync("in", "out2", [Lookup("5", "E")]);
+        Assert.Null(await _data.UpdateLookupsAsync("in", "out2", [taken]));
+        Assert.Equal("5", _data.GetLookupsWithChannelsList("in", "out2").Single().SourceChannel);
     }
 
     [Fact]
