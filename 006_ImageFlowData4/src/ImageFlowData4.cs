@@ -244,6 +244,7 @@ namespace ImageFlowData4
         public bool? IsSelected { get; set; }
 
         public virtual D700 D700 { get; set; }
+        [ForeignKey("D700SizeId")]
         public virtual D700Sizes D700Sizes { get; set; }
         public virtual D700Media D700Media { get; set; }
     }
@@ -428,10 +429,10 @@ namespace ImageFlowData4
         [ForeignKey("OutputId")]
         public virtual Output Output { get; set; }
         /// <summary>
-        /// No ForeignKey attribute ties this navigation to OutputId. EF Core pairs it with
-        /// WinPrinter.WinPrinterPages by convention, so the page's Output and its WinPrinter are
-        /// separate links.
+        /// A WinPrinter's key is its Output_Id, so OutputId links the page to its WinPrinter as
+        /// well as to its Output.
         /// </summary>
+        [ForeignKey("OutputId")]
         public virtual WinPrinter WinPrinter { get; set; }
     }
 

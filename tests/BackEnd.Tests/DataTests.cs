@@ -6,6 +6,7 @@ using IfCommonData.Pdf;
 using IfCommonData.Sld;
 using ImageFlowData66.Data;
 using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
 using Serilog;
 using Upgrade;
 
@@ -340,6 +341,24 @@ public class DataTests : IDisposable
 
         await using var versions = new ImageFlowVersionContext(file);
         Assert.Equal(4, versions.DBVersions.OrderByDescending(p => p.Date).First().Version);
+    }
+
+    [Fact]
+    public async Task Version4PagesAndLookupsLinkThroughTheirStoredKeys()
+    {
+        await using var context = new ImageFlowData4.ImageFlowVer4Context(Path.Combine(_dir, "ImageFlowExpress4.db"));
+        await context.Database.EnsureCreatedAsync();
+        var output = new ImageFlowData4.Output { Id = Guid.NewGuid() };
+        var size = new ImageFlowData4.D700Sizes { Id = Guid.NewGuid(), Width = 152 };
+        context.AddRange(output, size, new ImageFlowData4.WinPrinter { Output_Id = output.Id },
+            new ImageFlowData4.WinPrinterPage { Id = Guid.NewGuid(), OutputId = output.Id, Name = "4x6" },
+            new ImageFlowData4.D700Lookup { Id = Guid.NewGuid(), D700SizeId = size.Id,
+                D700 = new() { Id = Guid.NewGuid(), OutputId = output.Id }, D700Media = new() { Id = Guid.NewGuid(), Surface = "G" } });
+        await context.SaveChangesAsync();
+        context.ChangeTracker.Clear();
+
+        Assert.Equal("4x6", (await context.WinPrinters.Include(p => p.WinPrinterPages).SingleAsync()).WinPrinterPages.Single().Name);
+        Assert.Equal(152, (await context.D700Lookup.Include(p => p.D700Sizes).SingleAsync()).D700Sizes.Width);
     }
 
     [Fact]
