@@ -135,8 +135,8 @@ public class BackupRestore
 
 
         // Each input is saved on its own, so a failure yields a false report for that input only,
-        // and the loop goes on. Its entity may stay tracked and can make later saves on this
-        // context fail too.
+        // and the loop goes on. Its failed rows are dropped from tracking, so later saves on this
+        // context do not retry them.
         foreach (var input in imageFlowSourceContext.Inputs)
         {
             var newInput = new Input();
@@ -205,6 +205,7 @@ public class BackupRestore
             }
             catch (Exception)
             {
+                targetContext.ChangeTracker.Clear();
                 upgradeReports.Add(new UpgradeReport("Input: " + input.Name, false));
             }
         }
@@ -359,6 +360,7 @@ public class BackupRestore
             }
             catch (Exception)
             {
+                targetContext.ChangeTracker.Clear();
                 upgradeReports.Add(new UpgradeReport("Output: " + output.Name, false));
             }
         }
@@ -467,8 +469,8 @@ public class BackupRestore
     }
 
     /// <summary>
-    /// This upsert is keyed on OutputId, with the target's own key left as generated. It is saved
-    /// by the caller.
+    /// This upsert is keyed on OutputId, which is also the WinPrinter's key, so the copied pages'
+    /// WinPrinterId finds it. It is saved by the caller.
     /// </summary>
     private async Task UpgradeWinPrinter(ImageFlowContext targetContext, WinPrinter winPrinter)
     {

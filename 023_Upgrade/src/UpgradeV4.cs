@@ -101,8 +101,8 @@ namespace Upgrade
                     var pdf = await imageFlowVer4Context.Pdfs.FirstOrDefaultAsync(p => p.InputId.ToString() == newinput.Id.ToString());
                     await UpgradePdf(context, pdf);
                     // Each input is saved on its own, so one failing input is reported as failed
-                    // and does not stop the others. Its pending changes stay tracked, though, and
-                    // the next save tries them again.
+                    // and does not stop the others. Its failed rows are dropped from tracking, so
+                    // the next save does not try them again.
                     try
                     {
                         await context.SaveChangesAsync();
@@ -110,6 +110,7 @@ namespace Upgrade
                     }
                     catch (Exception ex)
                     {
+                        context.ChangeTracker.Clear();
                         upgradeReports.Add(new UpgradeReport(input.Name, false));
                     }
                 }
@@ -273,6 +274,7 @@ namespace Upgrade
                 }
                 catch (Exception ex)
                 {
+                    context.ChangeTracker.Clear();
                     upgradeReports.Add(new UpgradeReport(output1.Name, false));
                 }
             }
@@ -442,10 +444,9 @@ namespace Upgrade
                 }
                 setting.Value = setting1.Value;
                 setting.Setting1 = setting1.Setting1;
-                // Dictionary.Add throws on a repeated name, including a name already added by an
-                // earlier run on this same instance. That exception escapes before the save and is
-                // not turned into a report.
-                SettingsDictionary.Add(setting1.Setting1, setting1.Value);
+                // A repeated name, or one added by an earlier run on this same instance, takes the
+                // later value.
+                SettingsDictionary[setting1.Setting1] = setting1.Value;
             }
             try
             {

@@ -42,7 +42,9 @@ namespace Upgrade
             var targetFile = Path.GetTempFileName();
 
             var targetContext = new ImageFlowData66.Data.ImageFlowContext(targetFile);
-            
+            // GetTempFileName has created the file empty, so the context does not build the schema.
+            await targetContext.Database.EnsureCreatedAsync();
+
             var sourceContext = new ImageFlowData60.Data.ImageFlowContext(sourceFile);
             var reports = await UpgradeContexts(targetContext, sourceContext);
 
@@ -225,6 +227,8 @@ namespace Upgrade
                 }
                 catch (Exception)
                 {
+                    // Failed rows are dropped from tracking, so the next save does not retry them.
+                    targetContext.ChangeTracker.Clear();
                     upgradeReports.Add(new UpgradeReport($"Input: {input.Name}", false));
                 }
             }
@@ -297,6 +301,7 @@ namespace Upgrade
                 }
                 catch (Exception)
                 {
+                    targetContext.ChangeTracker.Clear();
                     upgradeReports.Add(new UpgradeReport($"Output: {output.Name}", false));
                 }
             }

@@ -34,10 +34,11 @@ public class UpgradeV65
     public async Task<string?> UpgradeV65File(string sourceFile)
     {
         // GetTempFileName creates an empty file and returns its path, and the target context opens
-        // that path.
+        // that path. The file exists, so the context does not build the schema; it is built here.
         var targetFile = Path.GetTempFileName();
 
         var targetContext = new ImageFlowData66.Data.ImageFlowContext(targetFile);
+        await targetContext.Database.EnsureCreatedAsync();
         var sourceContext = new ImageFlowData65.Data.ImageFlowContext(sourceFile);
         var reports = await UpgradeContexts(targetContext, sourceContext);
 
@@ -216,6 +217,8 @@ public class UpgradeV65
             }
             catch (Exception e)
             {
+                // Failed rows are dropped from tracking, so the next save does not retry them.
+                targetContext.ChangeTracker.Clear();
                 upgradeReports.Add(new IfCommonData.Upgrade.UpgradeReport("Input: " + input.Name, false));
             }
         }
@@ -282,6 +285,7 @@ public class UpgradeV65
             }
             catch (Exception e)
             {
+                targetContext.ChangeTracker.Clear();
                 upgradeReports.Add(new IfCommonData.Upgrade.UpgradeReport("Output: " + output.Name, false));
             }
         }
