@@ -26,7 +26,7 @@ namespace ImageFlowData65.Data
             // A null, empty or whitespace argument means the default database file in the
             // AppDomain "DataDirectory" folder.
             if (string.IsNullOrWhiteSpace(dataFile))
-                _dataFile = Path.Combine($" {AppDomain.CurrentDomain.GetData("DataDirectory")}", "ImageFlowExpress65.db");
+                _dataFile = Path.Combine($"{AppDomain.CurrentDomain.GetData("DataDirectory")}", "ImageFlowExpress65.db");
             else
                 _dataFile = dataFile;
             if (!DataFiles.Contains(_dataFile))

@@ -12,13 +12,13 @@ namespace ImageFlowData66.Data
         /// </summary>
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
-            // A single version row with Id 1, recording version 6.6. Its date is fixed, so every
-            // build of the model seeds the same row.
+            // A single version row with Id 1, recording version 6.6 and the time the model was
+            // built.
             modelBuilder.Entity<DBVersion>().HasData(new DBVersion
                                                          {
                                                              Id = 1,
                                                              Version = 6.6,
-                                                             Date = DateTime.MinValue
+                                                             Date = DateTime.Now
                                                          });
 
             // Each model carries a FolderFilter file pattern, a Mode of 1 or 2, and a

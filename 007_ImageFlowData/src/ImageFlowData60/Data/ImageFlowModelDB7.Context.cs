@@ -39,12 +39,12 @@ namespace ImageFlowData60.Data
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             // HasData requires the key to be set explicitly; row 1 is the seeded version row of a
-            // new database. Its date is fixed, so every build of the model seeds the same row.
+            // new database.
             modelBuilder.Entity<DBVersion>().HasData(new DBVersion
                 {
                     Id = 1,
                     Version = 6.0,
-                    Date = DateTime.MinValue
+                    Date = DateTime.Now
                 }
             );
         }
