@@ -1,4 +1,4 @@
-// In namespace System so that every file sees it without a using (002 DpofHdr, 010 SplitOrderHelper).
+// In namespace System so that every file sees it without a using (DpofOutput DpofHdr, ImageFlowExpress6 SplitOrderHelper).
 namespace System;
 
 public static class StringExtensions

@@ -1,4 +1,4 @@
-// Stand-in for the licensing/error-report web API that 003 ErrorReporter posts to (ApiData.Url), for runs and tests
+// Stand-in for the licensing/error-report web API that ErrorReporter posts to (ApiData.Url), for runs and tests
 // on this machine. It appends each error and event it receives to a file, one JSON line each, and as a licence
 // server it always refuses: no activation, no reset.
 // Start: dotnet run --project stubs/LicenceApi -- <port> [file]   (127.0.0.1 only; file defaults to LicenceApi.jsonl in temp)

@@ -1,4 +1,4 @@
-// Stand-in for the PDF SDK (Patagames.Pdf.*): the exception 017 catches.
+// Stand-in for the PDF SDK (Patagames.Pdf.*): the exception PdfSetupOutput catches.
 namespace Patagames.Pdf.Net.Exceptions;
 
 /// <summary>

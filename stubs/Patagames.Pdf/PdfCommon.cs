@@ -12,7 +12,7 @@ public static class PdfCommon
     public static void Initialize(string license)
     {
         // PDFsharp's own font lookup knows only a few families; text in other installed fonts
-        // (017 writes in Calibri) is found through the system font list.
+        // (PdfSetupOutput writes in Calibri) is found through the system font list.
         if (GlobalFontSettings.FontResolver == null)
             GlobalFontSettings.FontResolver = new SystemFontResolver();
     }

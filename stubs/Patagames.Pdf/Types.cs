@@ -1,4 +1,4 @@
-// Stand-in for the PDF SDK (Patagames.Pdf.*): the value types and enums 017 uses.
+// Stand-in for the PDF SDK (Patagames.Pdf.*): the value types and enums PdfSetupOutput uses.
 namespace Patagames.Pdf.Net;
 
 /// <summary>

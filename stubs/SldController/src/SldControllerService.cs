@@ -1,5 +1,5 @@
 // Stand-in for the SLD/SLD3000 controller devices: serves the rpcs the program's controller
-// clients (020 RpcService) call. Printers, page channels and page sizes come from its settings
+// clients (RpcService) call. Printers, page channels and page sizes come from its settings
 // file; the images of each order are written into the output folder, one folder per order id.
 using System.Collections.Concurrent;
 using System.Net;
