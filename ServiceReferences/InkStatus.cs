@@ -1,13 +1,13 @@
 namespace ServiceReferences;
 
 public class InkStatus(
-    PrinterId printerId1,
+    PrinterId printerId,
     string printerName,
     InkState inkState,
     InkColor color,
     int percent)
 {
-    public PrinterId PrinterId1 { get; } = printerId1;
+    public PrinterId PrinterId { get; } = printerId;
     public string PrinterName { get; } = printerName;
 
     /// <summary>

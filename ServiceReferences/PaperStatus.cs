@@ -1,7 +1,7 @@
 namespace ServiceReferences;
 
 public class PaperStatus(
-    PrinterId printerId1,
+    PrinterId printerId,
     string printerName,
     string sourceName,
     PaperSource paperSource,
@@ -14,7 +14,7 @@ public class PaperStatus(
     /// Tray name as text, kept alongside the PaperSource enum value.
     /// </summary>
     public string SourceName { get; } = sourceName;
-    public PrinterId PrinterId1 { get; } = printerId1;
+    public PrinterId PrinterId { get; } = printerId;
     public string PrinterName { get; } = printerName;
     public PaperSource PaperSource { get; } = paperSource;
 

@@ -1,7 +1,7 @@
 namespace ServiceReferences;
 
 public class PrinterStatus(
-    PrinterId printerId1,
+    PrinterId printerId,
     string printerName,
     PrinterState? state,
     long orderControllerSize,
@@ -12,7 +12,7 @@ public class PrinterStatus(
     /// Same computer identity type as the other status records, so they can be grouped per
     /// computer.
     /// </summary>
-    public PrinterId PrinterId1 { get; } = printerId1;
+    public PrinterId PrinterId { get; } = printerId;
     public string PrinterName { get; } = printerName;
     /// <summary>
     /// Nullable: a status may be sent without a known printer state.

@@ -15,7 +15,7 @@ public class StatusHandler
 {
     public void ServiceManageInstance_StatusUpdate(object sender, PrinterStatus printerStatus)
     {
-        foreach (var output in GetOutputs(printerStatus.PrinterId1))
+        foreach (var output in GetOutputs(printerStatus.PrinterId))
         {
             output.PrinterStateStatus = printerStatus.State;
             output.ControllerSize = printerStatus.OrderControllerSize;
@@ -53,7 +53,7 @@ public class StatusHandler
 
     public void ServiceManageInstance_MaintStatusUpdate(object sender, MaintStatus maintStatus)
     {
-        Log.Information("{printer} maintenance {state} {usage}", maintStatus.PrinterId, maintStatus.InkState, maintStatus.Usage);
+        Log.Information("{printer} maintenance {state} {usage}", maintStatus.PrinterName, maintStatus.InkState, maintStatus.Usage);
     }
 
     public void ServiceManageInstance_PaperStatusUpdate(object sender, PaperStatus paperStatus)
