@@ -12,5 +12,5 @@ public class PrinterId(
 {
     public string PcName { get; } = pcName;
     public IList<string> PcIps { get; } = pcIps;
-    public PcType PcId { get; } = pcType;
+    public PcType PcType { get; } = pcType;
 }

@@ -47,7 +47,7 @@ public class GrpcTests
         await client.SetPcSettingAsync(new GPcSettings
             { PrinterId = id, PrinterSettings = { new GPrinterSetting { PrinterName = "P1", PrinterModel = "M", PaperSources = 2, IsEnabled = true } } });
 
-        Assert.Equal(("PC-7", PcType.WinPrinter, "10.0.0.7"), (status!.PrinterId.PcName, status.PrinterId.PcId, status.PrinterId.PcIps.Single()));
+        Assert.Equal(("PC-7", PcType.WinPrinter, "10.0.0.7"), (status!.PrinterId.PcName, status.PrinterId.PcType, status.PrinterId.PcIps.Single()));
         Assert.Equal((PrinterState.Printing, 12, "ok"), (status.State, status.PrintCount, status.Message));
         Assert.Equal((InkState.InkLow, InkColor.Magenta, 9), (ink!.InkState, ink.Color, ink.Percent));
         Assert.Equal(("P1", "M", 2, true), (pc!.PrinterSettings.Single().PrinterName, pc.PrinterSettings[0].PrinterModel,

@@ -87,7 +87,7 @@ public class RpcServiceTests : IDisposable
             var orderClient = new SldControllerOrderClient();
             await orderClient.RequestAllSettings(Server);
             var pc = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.Equal(("127.0.0.1", PcType.SldController, 2), (pc.PrinterId.PcName, pc.PrinterId.PcId, pc.PrinterSettings.Count));
+            Assert.Equal(("127.0.0.1", PcType.SldController, 2), (pc.PrinterId.PcName, pc.PrinterId.PcType, pc.PrinterSettings.Count));
 
             // An order running on the controller (sent as SendPrintOrderAsync sends it) is cancelled by id.
             var id = Guid.NewGuid();
