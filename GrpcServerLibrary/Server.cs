@@ -16,7 +16,7 @@ namespace GrpcServerLibrary
 {
     public delegate void PrinterStatusEvent(object sender, PrinterStatus status);
     public delegate void InkStatusEvent(object sender, InkStatus inkStatus);
-    public delegate void MaintStatusEvent(object sender, MaintStatus inkStatus);
+    public delegate void MaintStatusEvent(object sender, MaintStatus maintStatus);
     public delegate void PrinterSettingEvent(object sender, PrinterSetting setting);
     public delegate void PaperStatusEvent(object sender, PaperStatus paperStatus);
     public delegate void PcSettingEvent(object sender, PcSettings settings);
@@ -160,14 +160,14 @@ namespace GrpcServerLibrary
         private void OnInkStatusReceived(GInkStatus inkstatus)
         {
             var printerId = GetPrinterId(inkstatus.PrinterId);
-            var paperStatus = new InkStatus(printerId, inkstatus.PrinterName, (InkState)inkstatus.InkState, (InkColor)inkstatus.Color, inkstatus.Percent);
-            this.InkStatusReceived?.Invoke(null, paperStatus);
+            var inkStatus = new InkStatus(printerId, inkstatus.PrinterName, (InkState)inkstatus.InkState, (InkColor)inkstatus.Color, inkstatus.Percent);
+            this.InkStatusReceived?.Invoke(null, inkStatus);
         }
 
-        private void OnMaintStatusReceived(GMaintStatus inkstatus)
+        private void OnMaintStatusReceived(GMaintStatus maintstatus)
         {
-            var printerId = GetPrinterId(inkstatus.PrinterId);
-            var maintStatus = new MaintStatus(printerId, inkstatus.PrinterName, (InkState)inkstatus.InkState, inkstatus.Usage);
+            var printerId = GetPrinterId(maintstatus.PrinterId);
+            var maintStatus = new MaintStatus(printerId, maintstatus.PrinterName, (InkState)maintstatus.InkState, maintstatus.Usage);
             this.MaintStatusReceived?.Invoke(null, maintStatus);
         }
 
