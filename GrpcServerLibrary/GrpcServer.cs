@@ -9,11 +9,11 @@ namespace GrpcServerLibrary
         private IHost? host;
         private bool _disposed = false;
 
-        public async Task StartServer(GrpcServiceStatus submitOrderService)
+        public async Task StartServer(GrpcServiceStatus statusService)
         {
             // Set before the host is built so the startup configuration can read it; a null
             // service fails here, before any host exists.
-            Startup.MyOrderService = submitOrderService ?? throw new ArgumentNullException(nameof(submitOrderService));
+            Startup.StatusService = statusService ?? throw new ArgumentNullException(nameof(statusService));
             try
             {
                 host = Server.CreateHostBuilder([]).Build();

@@ -180,7 +180,7 @@ namespace GrpcServerLibrary
 
     public class Startup
     {
-        public static GrpcServiceStatus MyOrderService { get; set; }
+        public static GrpcServiceStatus StatusService { get; set; }
 
         public void ConfigureServices(IServiceCollection services)
         {
@@ -196,7 +196,7 @@ namespace GrpcServerLibrary
                 options.EnableDetailedErrors = true;
             });
 
-            services.AddScoped<GrpcServiceStatus>(_ => Startup.MyOrderService);
+            services.AddScoped<GrpcServiceStatus>(_ => Startup.StatusService);
         }
 
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
