@@ -56,19 +56,19 @@ namespace QueueMonitor
         GrpcServer? server;
 
         private static ServiceManage? _serviceManageInstance;
-        private GrpcServiceStatus? _submitOrderService;
+        private GrpcServiceStatus? _statusService;
         public static ServiceManage ServiceManageInstance => _serviceManageInstance ??= new ServiceManage();
 
         private ServiceManage() { }
 
         public async Task<(bool, GrpcServiceStatus)> StartMyService()
         {
-            _submitOrderService = new GrpcServiceStatus();
+            _statusService = new GrpcServiceStatus();
             // Each start makes a new server and status object and overwrites the previous
             // reference without stopping it.
             server = new GrpcServer();
-            await server.StartServer(_submitOrderService);
-            return (true, _submitOrderService);
+            await server.StartServer(_statusService);
+            return (true, _statusService);
         }
 
         public async Task StopMyService()
