@@ -144,7 +144,7 @@ namespace RpcService
         /// </summary>
         private GPageOrder GetGPageOrder(PrintOrder printOrder, string sender)
         {
-            var gRemoteOrder =
+            var gPageOrder =
                 new GPageOrder
                 {
                     Id = printOrder.Id.ToString(),
@@ -168,10 +168,10 @@ namespace RpcService
                     PageId = printJob.Channel,
                     ColorManage = true
                 };
-                gRemoteOrder.PagePrints.Add(gPagePrint);
+                gPageOrder.PagePrints.Add(gPagePrint);
             }
 
-            return gRemoteOrder;
+            return gPageOrder;
         }
 
         private void OnReportOrderStatusEvent(OrderStatus orderstatus)

@@ -86,10 +86,10 @@ namespace RpcService
             {
                 Id = Guid.NewGuid().ToString()
             };
-            GPrinterList gPrinterSettings = null;
+            GPrinterList gPrinterList = null;
             try
             {
-                gPrinterSettings = await client.GetPrinterChannelSpecAsync(gCancel, null, GetDeadline);
+                gPrinterList = await client.GetPrinterChannelSpecAsync(gCancel, null, GetDeadline);
             }
             catch (RpcException e) when (e.StatusCode == StatusCode.Cancelled)
             {
@@ -105,11 +105,11 @@ namespace RpcService
             }
 
 
-            if (gPrinterSettings == null)
+            if (gPrinterList == null)
                 return sldPrinterChannelList;
             
 
-            foreach (var channel in gPrinterSettings.PageChannels)
+            foreach (var channel in gPrinterList.PageChannels)
             {
                sldPrinterChannelList.Add(
                     new SldPrinterChannel
