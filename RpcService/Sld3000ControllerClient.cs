@@ -67,9 +67,7 @@ namespace RpcService
         {
             // Each call gets its own channel, so overlapping calls shut down only their own.
             channel = new Channel(server + ":" + port, ChannelCredentials.Insecure);
-            ImageflowStatusServiceClient client =
-                new ImageflowStatusServiceClient(channel);
-            return client;
+            return new ImageflowStatusServiceClient(channel);
         }
 
         /// <summary>

@@ -131,9 +131,7 @@ namespace RpcService
         private ImageflowStatusServiceClient GetClient(string server)
         {
             _gRpcChannel = new Channel(server + ":" + port, ChannelCredentials.Insecure);
-            ImageflowStatusServiceClient client =
-                new ImageflowStatusServiceClient(_gRpcChannel);
-            return client;
+            return new ImageflowStatusServiceClient(_gRpcChannel);
         }
 
         private void OnReportErrorEvent(string error)

@@ -49,10 +49,7 @@ namespace RpcService
                     grpcChannels.Add(server, _channel);
                 }
 
-                ImageflowStatusServiceClient client =
-                    new ImageflowStatusServiceClient(_channel);
-
-                return client;
+                return new ImageflowStatusServiceClient(_channel);
             }
         }
 
