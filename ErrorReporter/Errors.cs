@@ -8,16 +8,16 @@ public class Errors
     /// Stamps the current UserId.UserName onto the event before sending. Up to retry+1 posts; false
     /// once retry drops below zero.
     /// </summary>
-    public async Task<bool> RegisterEventApi(ImageFlowServiceEvent activationrequest, int retry = 5)
+    public async Task<bool> RegisterEventApi(ImageFlowServiceEvent serviceEvent, int retry = 5)
     {
         if (retry < 0)
         {
             return false;
         }
-        activationrequest.UserName = UserId.UserName;
+        serviceEvent.UserName = UserId.UserName;
 
         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-        HttpContent content = new ObjectContent<ImageFlowServiceEvent>(activationrequest, new System.Net.Http.Formatting.JsonMediaTypeFormatter());
+        HttpContent content = new ObjectContent<ImageFlowServiceEvent>(serviceEvent, new System.Net.Http.Formatting.JsonMediaTypeFormatter());
         try
         {
             HttpClient client = ApiData.GetHttpClient();
@@ -32,12 +32,12 @@ public class Errors
             // recurses with the count reduced by one.
             await Task.Delay(500);
 
-            return await RegisterEventApi(activationrequest, --retry);
+            return await RegisterEventApi(serviceEvent, --retry);
         }
         catch (Exception)
         {
             await Task.Delay(2000);
-            return await RegisterEventApi(activationrequest, --retry);
+            return await RegisterEventApi(serviceEvent, --retry);
         }
 
     }
