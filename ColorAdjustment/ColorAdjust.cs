@@ -17,7 +17,7 @@ namespace ColorAdjustment
 		/// The square of half the byte range (127.5² = 16256.25), with pixel values centred on
 		/// 127.5.
 		/// </summary>
-		private const double Twoff = 127.5 * 127.5;
+		private const double HalfRangeSquared = 127.5 * 127.5;
 		/// <summary>
 		/// Returns the same input bitmap, with msg null, when there are no values or none are set.
 		/// </summary>
@@ -270,7 +270,7 @@ namespace ColorAdjustment
 			var preColor = currentValue - 127.5;
 			if (contrastValue != 0)
 			{
-				preColor = CalcContrast1(preColor, contrastValue);
+				preColor = CalcContrast(preColor, contrastValue);
 			}
 
 			// Color
@@ -297,16 +297,16 @@ namespace ColorAdjustment
 		/// </summary>
 		private static double CalcColor(double offsetValue, double adjustValue)
 		{
-			return adjustValue / Twoff * ((offsetValue * offsetValue) - Twoff);
+			return adjustValue / HalfRangeSquared * ((offsetValue * offsetValue) - HalfRangeSquared);
 		}
 		/// <summary>
 		/// A cubic that keeps 0 and ±127.5 fixed while its slope at the centre is 1 +
 		/// c·16256.25/10⁶. For c = 36, an offset of 50 becomes about 74.8.
 		/// </summary>
-		private static double CalcContrast1(double offsetValue, double adjustValue)
+		private static double CalcContrast(double offsetValue, double adjustValue)
 		{
 			adjustValue = -adjustValue / 1000000.0;
-			return Math.Pow(offsetValue, 3.0) * adjustValue + offsetValue * (1.0 - Twoff * adjustValue);
+			return Math.Pow(offsetValue, 3.0) * adjustValue + offsetValue * (1.0 - HalfRangeSquared * adjustValue);
 		}
 		/// <summary>
 		/// The destination format is always Bgr24, so any alpha channel is dropped. Properties must
