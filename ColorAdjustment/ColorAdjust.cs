@@ -63,14 +63,14 @@ namespace ColorAdjustment
 			// zero. For example, 6, 0, 0 gives 4, -2, -2. Overall lightness comes only from
 			// density.
 			var colorAvg = (redAdjust + greenAdjust + blueAdjust) / 3.0;
-			var bluePre = redAdjust - colorAvg;
+			var redPre = redAdjust - colorAvg;
 			var greenPre = greenAdjust - colorAvg;
-			var redPre = blueAdjust - colorAvg;
+			var bluePre = blueAdjust - colorAvg;
 			if (denAdjust != 0)
 			{
-				bluePre = bluePre + denAdjust;
-				greenPre = greenPre + denAdjust;
 				redPre = redPre + denAdjust;
+				greenPre = greenPre + denAdjust;
+				bluePre = bluePre + denAdjust;
 			}
 
 			var bitWidth = bitmapImage.Format.BitsPerPixel;
@@ -97,12 +97,12 @@ namespace ColorAdjustment
 			// Steps one pixel at a time. The fourth byte of 32-bit pixels is never touched.
 			for (int currentPixel = 0; currentPixel < pixels.Length; currentPixel += colorMove)
 			{
-				var currB = pixels[currentPixel + 2];
+				var currR = pixels[currentPixel + 2];
 				var currG = pixels[currentPixel + 1];
-				var currR = pixels[currentPixel];
-				pixels[currentPixel] = CalcAdjust(currR, redPre, contrast);
+				var currB = pixels[currentPixel];
+				pixels[currentPixel] = CalcAdjust(currB, bluePre, contrast);
 				pixels[currentPixel + 1] = CalcAdjust(currG, greenPre, contrast);
-				pixels[currentPixel + 2] = CalcAdjust(currB, bluePre, contrast);
+				pixels[currentPixel + 2] = CalcAdjust(currR, redPre, contrast);
 			}
 
 			// Building and writing a large bitmap can fail. Failures come back as null with a
@@ -145,14 +145,14 @@ namespace ColorAdjustment
 				bitmapImage = new WriteableBitmap(bitmapImageOriginal);
 			}
 			var colorAvg = (redAdjust + greenAdjust + blueAdjust) / 3.0;
-			var bluePre = redAdjust - colorAvg;
+			var redPre = redAdjust - colorAvg;
 			var greenPre = greenAdjust - colorAvg;
-			var redPre = blueAdjust - colorAvg;
+			var bluePre = blueAdjust - colorAvg;
 			if (denAdjust != 0)
 			{
-				bluePre = bluePre + denAdjust;
-				greenPre = greenPre + denAdjust;
 				redPre = redPre + denAdjust;
+				greenPre = greenPre + denAdjust;
+				bluePre = bluePre + denAdjust;
 			}
 
 			var bitWidth = bitmapImageOriginal.Format.BitsPerPixel;
@@ -180,12 +180,12 @@ namespace ColorAdjustment
 			{
 				for (int currentPixel = 0; currentPixel < pixels.Length; currentPixel += colorMove)
 				{
-					var currB = pixels[currentPixel + 2];
+					var currR = pixels[currentPixel + 2];
 					var currG = pixels[currentPixel + 1];
-					var currR = pixels[currentPixel];
-					pixels[currentPixel] = CalcAdjust(currR, redPre, contrast);
+					var currB = pixels[currentPixel];
+					pixels[currentPixel] = CalcAdjust(currB, bluePre, contrast);
 					pixels[currentPixel + 1] = CalcAdjust(currG, greenPre, contrast);
-					pixels[currentPixel + 2] = CalcAdjust(currB, bluePre, contrast);
+					pixels[currentPixel + 2] = CalcAdjust(currR, redPre, contrast);
 				}
 			}
 			bitmapImage!.WritePixels(new Int32Rect(0, 0, bitmapImage.PixelWidth, bitmapImage.PixelHeight), pixels, bitmapImage.PixelWidth * increment, 0);
