@@ -51,11 +51,11 @@ namespace ColorAdjustment
 			}
 			else
 			{
-				OffsetBlue = string.Format("{0:+##;-##;0}", (int)(eventArgs.Blue / increment));
-				OffsetGreen = string.Format("{0:+##;-##;0}", (int)(eventArgs.Green / increment));
-				OffsetRed = string.Format("{0:+##;-##;0}", (int)(eventArgs.Red / increment));
-				OffsetDen = string.Format("{0:+##;-##;0}", (int)(eventArgs.Density / increment));
-				OffsetContrast = string.Format("{0:+##;-##;0}", (int)(eventArgs.Contrast / increment));
+				OffsetBlue = string.Format("{0:+##;-##;0}", eventArgs.Blue / increment);
+				OffsetGreen = string.Format("{0:+##;-##;0}", eventArgs.Green / increment);
+				OffsetRed = string.Format("{0:+##;-##;0}", eventArgs.Red / increment);
+				OffsetDen = string.Format("{0:+##;-##;0}", eventArgs.Density / increment);
+				OffsetContrast = string.Format("{0:+##;-##;0}", eventArgs.Contrast / increment);
 			}
 			OnPropertyChanged(string.Empty);
 		}
