@@ -252,8 +252,7 @@ namespace ColorAdjustment
 			}
 
 			BitmapSource? adjustedSource = Adjust(convertedSource, adjustValues, false, out msg);
-			BitmapSource? colorCorrectedSource = GetConvertedSource(adjustedSource, new ColorContext(PixelFormats.Bgr24), sourceContext);
-			return colorCorrectedSource;
+			return GetConvertedSource(adjustedSource, new ColorContext(PixelFormats.Bgr24), sourceContext);
 		}
 		/// <summary>
 		/// Pure black and white are returned as they are, so the end points never move. The result
