@@ -124,7 +124,7 @@ namespace ColorAdjustment
 		private void Rectangle_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			TextBlock rect = (sender as TextBlock)!;
-			getColor(rect, true);
+			StepColor(rect, true);
 			adjustEventArgs.Reset = false;
 			_adjustViewData.SetColors(AdjustValues, Increment);
 			CallAdjust();
@@ -132,12 +132,12 @@ namespace ColorAdjustment
 		private void Rectangle_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			TextBlock rect = (sender as TextBlock)!;
-			getColor(rect, false);
+			StepColor(rect, false);
 			adjustEventArgs.Reset = false;
 			_adjustViewData.SetColors(adjustEventArgs, Increment);
 			CallAdjust();
 		}
-		private void getColor(TextBlock rect, bool up)
+		private void StepColor(TextBlock rect, bool up)
 		{
 			// Hold is copied on every click so the handler sees the current check state.
 			adjustEventArgs.Hold = _adjustViewData.Hold;
@@ -176,14 +176,14 @@ namespace ColorAdjustment
 		/// Clamps the sum into LowerLimit..UpperLimit. For example, 117 + 3 gives 120, and 120 + 3
 		/// stays at 120.
 		/// </summary>
-		private sbyte CheckAndSetByte(sbyte setting, sbyte var)
+		private sbyte CheckAndSetByte(sbyte setting, sbyte step)
 		{
-			var newSetting = setting + var;
+			var newSetting = setting + step;
 			if (newSetting > byte.MaxValue || newSetting < -byte.MaxValue)
 			{
 				return setting;
 			}
-			var result = setting + var;
+			var result = setting + step;
 			if (result > UpperLimit)
 			{
 				result = UpperLimit;
@@ -198,15 +198,15 @@ namespace ColorAdjustment
 		/// Contrast is clamped symmetrically to ±ContrastLimit. At 36, a value of 33 + 3 gives 36
 		/// and -36 - 3 stays at -36.
 		/// </summary>
-		private sbyte CheckAndSetByteContrast(sbyte setting, sbyte var)
+		private sbyte CheckAndSetByteContrast(sbyte setting, sbyte step)
 		{
 
-			var newSetting = setting + var;
+			var newSetting = setting + step;
 			if (newSetting > byte.MaxValue || newSetting < -byte.MaxValue)
 			{
 				return setting;
 			}
-			var result = setting + var;
+			var result = setting + step;
 			if (result > ContrastLimit)
 			{
 				result = ContrastLimit;
