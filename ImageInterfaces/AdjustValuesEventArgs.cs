@@ -39,10 +39,6 @@ public class AdjustValuesEventArgs : EventArgs
     public Rotation Rotation;
 
     public bool IsMonochrome;
-    /// <summary>
-    /// Unused duplicate of delim; SetValues and GetAdjustString use delim.
-    /// </summary>
-    private const char Delim = ',';
 
     public AdjustValuesEventArgs(byte increment = 3)
     {
