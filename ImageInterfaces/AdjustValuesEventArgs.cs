@@ -97,11 +97,11 @@ public class AdjustValuesEventArgs : EventArgs
 
         // Each token is a signed number followed by a one-letter code, e.g. "3I,-2Y,1D" sets
         // Increment 3, Blue -2, Density 1.
-        string[] atts = adjustValuesString.Split(delim);
+        string[] tokens = adjustValuesString.Split(delim);
 
-        foreach (string a in atts)
+        foreach (string token in tokens)
         {
-            GetValue(a);
+            SetValue(token);
         }
     }
 
@@ -151,38 +151,38 @@ public class AdjustValuesEventArgs : EventArgs
         return sb.ToString();
     }
 
-    private void GetValue(string value)
+    private void SetValue(string token)
     {
         // Whitespace around a token is kept in the last-character check, so "1D " is ignored; an
         // empty token would make Substring throw.
-        string l = value.Substring(value.Length - 1, 1);
+        string code = token.Substring(token.Length - 1, 1);
         // Values outside -128..127 or non-numeric prefixes fail to parse and the token is skipped
         // without error.
-        if (!sbyte.TryParse(value[..(value.Length - 1)], out sbyte i))
+        if (!sbyte.TryParse(token[..(token.Length - 1)], out sbyte amount))
         {
             return;
         }
 
-        switch (l)
+        switch (code)
         {
             case "I":
                 // A negative parsed value wraps when cast, e.g. -1 becomes 255.
-                Increment = (byte)i;
+                Increment = (byte)amount;
                 break;
             case "Y":
-                Blue = i;
+                Blue = amount;
                 break;
             case "M":
-                Green = i;
+                Green = amount;
                 break;
             case "C":
-                Red = i;
+                Red = amount;
                 break;
             case "D":
-                Density = i;
+                Density = amount;
                 break;
             case "T":
-                Contrast = i;
+                Contrast = amount;
                 break;
             // Unknown code letters are ignored, so the parse accepts strings with extra codes.
             default:
