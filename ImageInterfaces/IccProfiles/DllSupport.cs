@@ -44,7 +44,7 @@ public static class DllSupport
         uint size = 128;
         // A false return covers any failure of the native call, including a too-small buffer; no
         // error code is read.
-        if (GetColorDirectory(null!, dir, ref size)) // null -> local computer
+        if (GetColorDirectory(null, dir, ref size)) // null -> local computer
         {
             return dir.ToString();
         }
