@@ -22,7 +22,7 @@ public class ImageProcessor : IImageProcessor
         BitmapFrame frame = ImageHelpers.GetBitmapFrame(inputFile);
 
         // The image's own size stands for the product, so it is neither scaled, cropped nor turned.
-        (BitmapSource bitmapSource, ColorContext? colorContext) = ImageHelpers.GetBitmapsource(frame, frame.ColorContexts?.FirstOrDefault(),
+        (BitmapSource bitmapSource, ColorContext? colorContext) = ImageHelpers.GetBitmapSource(frame, frame.ColorContexts?.FirstOrDefault(),
             _profileSettings, new Size(frame.Width, frame.Height), false, false, adjustValues);
 
         var encoder = new JpegBitmapEncoder();

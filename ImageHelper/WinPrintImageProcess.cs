@@ -25,7 +25,7 @@ public class WinPrintImageProcess(ProfileSettings profileSettings, bool alwaysRe
 
         BitmapFrame frame = ImageHelpers.GetBitmapFrame(fileName);
 
-        (BitmapSource bitmapSource, ColorContext? colorContext) = ImageHelpers.GetBitmapsource(frame, frame.ColorContexts?.FirstOrDefault(),
+        (BitmapSource bitmapSource, ColorContext? colorContext) = ImageHelpers.GetBitmapSource(frame, frame.ColorContexts?.FirstOrDefault(),
             profileSettings, productSize96, printJobInvert, alwaysResize, printJobAdjustValues!);
 
         var rect = new Rect(pageRect96.X + (pageRect96.Width - productSize96.Width) / 2,

@@ -91,7 +91,7 @@ public static class ImageHelpers
         throw new Exception("Invalid image");
     }
 
-    static public (BitmapSource, ColorContext?) GetBitmapsource(BitmapSource bitmapSource, ColorContext? colorContext,
+    static public (BitmapSource, ColorContext?) GetBitmapSource(BitmapSource bitmapSource, ColorContext? colorContext,
          ProfileSettings profileSettings,
          Size productSize96, bool printJobInvert,
          bool alwaysResize, AdjustValuesEventArgs printJobAdjustValues
