@@ -319,11 +319,11 @@ public static class ImageHelpers
         {
             // One factor scales both axes equally, so the aspect ratio is kept until CropBitmap
             // runs.
-            var scaleTransform = new TransformedBitmap(bitmapSource, new ScaleTransform(factor, factor));
+            var scaledBitmap = new TransformedBitmap(bitmapSource, new ScaleTransform(factor, factor));
 
-            scaleTransform.Freeze();
+            scaledBitmap.Freeze();
 
-            return scaleTransform;
+            return scaledBitmap;
         }
         catch (Exception ex)
         {
@@ -334,14 +334,14 @@ public static class ImageHelpers
 
     }
 
-    private static bool IsRotate(double height96, double width96, Size prodRectPx)
+    private static bool IsRotate(double height96, double width96, Size prodRect96)
     {
-        var isHoriz = height96 > width96;
-        var shouldRotate = prodRectPx.Height > prodRectPx.Width;
+        var imageIsTall = height96 > width96;
+        var productIsTall = prodRect96.Height > prodRect96.Width;
 
         // Rotation is needed only when the image and product orientations differ. A square counts
         // as not tall, so a square image or product never triggers rotation on its own.
-        return isHoriz != shouldRotate;
+        return imageIsTall != productIsTall;
     }
 
     private static (double ratio, bool rotate) GetImageRatio(double height96, double width96, Size prodRect96, bool fit = false)
