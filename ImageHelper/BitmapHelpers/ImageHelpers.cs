@@ -139,10 +139,7 @@ public static class ImageHelpers
             ThrowError(ex, "ImageScaleError");
         }
 
-        (BitmapSource cBitmapSource, ColorContext? cColorContext, _) = ColorConvertImage(bitmapSource, profileSettings, colorContext);
-
-        bitmapSource = cBitmapSource;
-        colorContext = cColorContext;
+        (bitmapSource, colorContext, _) = ColorConvertImage(bitmapSource, profileSettings, colorContext);
 
         bitmapSource = GetAdjustedBitmapSource(bitmapSource, printJobAdjustValues);
 
@@ -212,7 +209,7 @@ public static class ImageHelpers
         }
 
         //We got different profiles that must be converted
-        (BitmapSource cImage, ColorContext? cContext, bool c) = ConvertSafely(bitmapSource, sourceColorContext, destContext, format);
+        (BitmapSource cImage, ColorContext? cContext, _) = ConvertSafely(bitmapSource, sourceColorContext, destContext, format);
 
         return (cImage, cContext, newBitmapSource);
     }
