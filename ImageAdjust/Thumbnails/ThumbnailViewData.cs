@@ -31,7 +31,7 @@ public partial class ThumbnailViewData : ObservableObject
     private Visibility _quantityVisible;
     #endregion
 
-    private object _originalFileName;
+    private object _printJob;
     private Rotation _imageRotation;
     private WriteableBitmap _writeableImage;
     /// <summary>
@@ -85,7 +85,7 @@ public partial class ThumbnailViewData : ObservableObject
         }
     }
 
-    private BitmapImage _OriginalBitmapImage;
+    private BitmapImage _originalBitmapImage;
 
     public BitmapImage OriginalBitmapImage
     {
@@ -93,13 +93,13 @@ public partial class ThumbnailViewData : ObservableObject
         {
             // Read on first access and kept until FileName or ImageRotation changes; any load
             // message goes to ErrorMessage.
-            if (_OriginalBitmapImage == null)
+            if (_originalBitmapImage == null)
             {
                 var bmpInd = ImageWriter.GetBitmap(FileName, ImageRotation, out var msg, 200);
                 ErrorMessage = msg;
-                _OriginalBitmapImage = bmpInd;
+                _originalBitmapImage = bmpInd;
             }
-            return _OriginalBitmapImage;
+            return _originalBitmapImage;
         }
     }
 
@@ -142,7 +142,7 @@ public partial class ThumbnailViewData : ObservableObject
             if (value == _fileName)
                 return;
             _fileName = value;
-            _OriginalBitmapImage = null;
+            _originalBitmapImage = null;
             _writeableImage = null;
 
             ToolTip = _fileName;
@@ -162,7 +162,7 @@ public partial class ThumbnailViewData : ObservableObject
             if (value == _imageRotation)
                 return;
             _imageRotation = value;
-            _OriginalBitmapImage = null;
+            _originalBitmapImage = null;
             _writeableImage = null;
             OnPropertyChanged(nameof(ImageSource));
         }
@@ -171,12 +171,12 @@ public partial class ThumbnailViewData : ObservableObject
 
     public object PrintJob
     {
-        get => _originalFileName;
+        get => _printJob;
         set
         {
-            if (value == _originalFileName)
+            if (value == _printJob)
                 return;
-            _originalFileName = value;
+            _printJob = value;
             OnPropertyChanged();
         }
     }
