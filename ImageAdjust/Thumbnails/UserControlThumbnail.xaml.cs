@@ -145,13 +145,13 @@ public partial class UserControlThumbnail : UserControl
         }
     }
 
-    private ThumbnailViewData ThumbnailViewViewData => _thumbnailViewData;
+    private ThumbnailViewData ViewData => _thumbnailViewData;
 
-    public string Filename => ThumbnailViewViewData.FileName;
+    public string Filename => ViewData.FileName;
 
-    public object PrintJob => ThumbnailViewViewData.PrintJob;
+    public object PrintJob => ViewData.PrintJob;
 
-    public DateTime? FileDateTime => ThumbnailViewViewData.FileDateTime;
+    public DateTime? FileDateTime => ViewData.FileDateTime;
 
     public Rotation ImageRotation => _thumbnailViewData.ImageRotation;
 
@@ -160,8 +160,8 @@ public partial class UserControlThumbnail : UserControl
     /// </summary>
     public int Quantity
     {
-        get => ThumbnailViewViewData.Quantity;
-        set => ThumbnailViewViewData.Quantity = value;
+        get => ViewData.Quantity;
+        set => ViewData.Quantity = value;
     }
 
     public bool IsChecked
