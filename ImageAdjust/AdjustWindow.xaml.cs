@@ -128,7 +128,7 @@ namespace ImageAdjust
 
             var fileName = Path.GetFileName(eventArgs.Filename);
 
-            im_adjusted(fileName, adjustValues);
+            AdjustThumbnails(fileName, adjustValues);
         }
 
         private void AdjustPopUp_nextClicked(object sender, AdjustPopUp.NextClickedEventArgs eventArgs)
@@ -140,15 +140,15 @@ namespace ImageAdjust
         {
         }
 
-        private void im_adjusted(string filename, AdjustValuesEventArgs adjustValuesEventArgs)
+        private void AdjustThumbnails(string filename, AdjustValuesEventArgs adjustValuesEventArgs)
         {
             // A held adjustment applies to every thumbnail, not only the image it was made on, and
             // the per-file match below is skipped.
             if (adjustValuesEventArgs.Hold)
             {
-                foreach (var userControlNoramalImage in thumbnailViewData.PrintThumbnails)
+                foreach (var thumbnail in thumbnailViewData.PrintThumbnails)
                 {
-                    userControlNoramalImage.AdjustColor(adjustValuesEventArgs);
+                    thumbnail.AdjustColor(adjustValuesEventArgs);
                 }
 
                 return;
@@ -158,29 +158,29 @@ namespace ImageAdjust
             // gets the adjustment.
             var thumbnails = thumbnailViewData.PrintThumbnails.Where(p => Path.GetFileName(p.Filename) == filename);
 
-            foreach (var userControlNoramalImage in thumbnails)
+            foreach (var thumbnail in thumbnails)
             {
-                userControlNoramalImage.AdjustColor(adjustValuesEventArgs);
+                thumbnail.AdjustColor(adjustValuesEventArgs);
             }
         }
 
         private void LoadImage(string fileName)
         {
-            var userControlimage =
+            var thumbnail =
                 thumbnailViewData.PrintThumbnails.Where(p => Path.GetFileName(p.Filename) == Path.GetFileName(fileName))
                     .FirstOrDefault();
 
-            LoadImage(userControlimage);
+            LoadImage(thumbnail);
         }
 
         /// <summary>
         /// A file name with no matching thumbnail leaves the popup's current image unchanged.
         /// </summary>
-        private void LoadImage(UserControlThumbnail userControlimage)
+        private void LoadImage(UserControlThumbnail thumbnail)
         {
-            if (userControlimage != null)
+            if (thumbnail != null)
             {
-                _adjustPopUp.LoadImage(userControlimage.Filename, userControlimage.AdjustValues, "");
+                _adjustPopUp.LoadImage(thumbnail.Filename, thumbnail.AdjustValues, "");
             }
         }
 
