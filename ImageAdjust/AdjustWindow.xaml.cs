@@ -281,8 +281,6 @@ namespace ImageAdjust
 
         private void ucColorAdjust_adjust(object sender, AdjustValuesEventArgs eventArgs)
         {
-            var hold = eventArgs.Hold;
-
             foreach (var thumbnail in thumbnailViewData.PrintThumbnails)
             {
                 thumbnail.AdjustColor(eventArgs);
