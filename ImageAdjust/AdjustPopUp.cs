@@ -335,9 +335,9 @@ namespace ImageAdjust
         /// <summary>
         /// Loads a converted bitmap
         /// </summary>
-        /// <param name="destinationFrame"></param>
+        /// <param name="source"></param>
         /// <returns></returns>
-        internal static BitmapFrame ConvertBitmapBgr24(BitmapSource destinationFrame)
+        internal static BitmapFrame ConvertBitmapBgr24(BitmapSource source)
         {
 
             FormatConvertedBitmap newBitmapToFormat = new FormatConvertedBitmap();
@@ -346,7 +346,7 @@ namespace ImageAdjust
             {
                 newBitmapToFormat.BeginInit();
 
-                newBitmapToFormat.Source = destinationFrame;
+                newBitmapToFormat.Source = source;
 
                 newBitmapToFormat.DestinationFormat = PixelFormats.Bgr24;
 
