@@ -357,13 +357,11 @@ namespace ImageAdjust
                 var colorContexts = new ReadOnlyCollection<ColorContext>(
                        new List<ColorContext> { new ColorContext(PixelFormats.Bgr24) });
 
-                var newBitmapFrameToFormat = BitmapFrame.Create(
+                return BitmapFrame.Create(
                   newBitmapToFormat,
                   null,
                   null,
                   colorContexts);
-
-                return newBitmapFrameToFormat;
             }
             catch (Exception)
             {
