@@ -501,7 +501,7 @@ namespace ImageAdjust
             {
                 CopiedEventArgs = UcColorAdjust.AdjustValues;
                 // This reveals the Paste button once something has been copied in this window.
-                _popupViewData.IsPastData = Visibility.Visible;
+                _popupViewData.IsPasteData = Visibility.Visible;
                 return;
             }
 

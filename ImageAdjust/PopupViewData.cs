@@ -7,7 +7,7 @@ namespace ImageAdjust;
 public partial class PopupViewData : ObservableObject
 {
     [ObservableProperty]
-    internal static Visibility _isPastData = Visibility.Hidden;
+    internal static Visibility _isPasteData = Visibility.Hidden;
 
     [ObservableProperty]
     private bool _backEnabled = true;
