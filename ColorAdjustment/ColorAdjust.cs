@@ -17,7 +17,7 @@ namespace ColorAdjustment
 		/// The square of half the byte range (127.5² = 16256.25), with pixel values centred on
 		/// 127.5.
 		/// </summary>
-		private const double Twoff = 127.5 * 127.5;
+		private const double HalfRangeSquared = 127.5 * 127.5;
 		/// <summary>
 		/// Returns the same input bitmap, with msg null, when there are no values or none are set.
 		/// </summary>
@@ -63,14 +63,14 @@ namespace ColorAdjustment
 			// zero. For example, 6, 0, 0 gives 4, -2, -2. Overall lightness comes only from
 			// density.
 			var colorAvg = (redAdjust + greenAdjust + blueAdjust) / 3.0;
-			var bluePre = redAdjust - colorAvg;
+			var redPre = redAdjust - colorAvg;
 			var greenPre = greenAdjust - colorAvg;
-			var redPre = blueAdjust - colorAvg;
+			var bluePre = blueAdjust - colorAvg;
 			if (denAdjust != 0)
 			{
-				bluePre = bluePre + denAdjust;
-				greenPre = greenPre + denAdjust;
 				redPre = redPre + denAdjust;
+				greenPre = greenPre + denAdjust;
+				bluePre = bluePre + denAdjust;
 			}
 
 			var bitWidth = bitmapImage.Format.BitsPerPixel;
@@ -97,12 +97,12 @@ namespace ColorAdjustment
 			// Steps one pixel at a time. The fourth byte of 32-bit pixels is never touched.
 			for (int currentPixel = 0; currentPixel < pixels.Length; currentPixel += colorMove)
 			{
-				var currB = pixels[currentPixel + 2];
+				var currR = pixels[currentPixel + 2];
 				var currG = pixels[currentPixel + 1];
-				var currR = pixels[currentPixel];
-				pixels[currentPixel] = CalcAdjust(currR, redPre, contrast);
+				var currB = pixels[currentPixel];
+				pixels[currentPixel] = CalcAdjust(currB, bluePre, contrast);
 				pixels[currentPixel + 1] = CalcAdjust(currG, greenPre, contrast);
-				pixels[currentPixel + 2] = CalcAdjust(currB, bluePre, contrast);
+				pixels[currentPixel + 2] = CalcAdjust(currR, redPre, contrast);
 			}
 
 			// Building and writing a large bitmap can fail. Failures come back as null with a
@@ -145,14 +145,14 @@ namespace ColorAdjustment
 				bitmapImage = new WriteableBitmap(bitmapImageOriginal);
 			}
 			var colorAvg = (redAdjust + greenAdjust + blueAdjust) / 3.0;
-			var bluePre = redAdjust - colorAvg;
+			var redPre = redAdjust - colorAvg;
 			var greenPre = greenAdjust - colorAvg;
-			var redPre = blueAdjust - colorAvg;
+			var bluePre = blueAdjust - colorAvg;
 			if (denAdjust != 0)
 			{
-				bluePre = bluePre + denAdjust;
-				greenPre = greenPre + denAdjust;
 				redPre = redPre + denAdjust;
+				greenPre = greenPre + denAdjust;
+				bluePre = bluePre + denAdjust;
 			}
 
 			var bitWidth = bitmapImageOriginal.Format.BitsPerPixel;
@@ -180,12 +180,12 @@ namespace ColorAdjustment
 			{
 				for (int currentPixel = 0; currentPixel < pixels.Length; currentPixel += colorMove)
 				{
-					var currB = pixels[currentPixel + 2];
+					var currR = pixels[currentPixel + 2];
 					var currG = pixels[currentPixel + 1];
-					var currR = pixels[currentPixel];
-					pixels[currentPixel] = CalcAdjust(currR, redPre, contrast);
+					var currB = pixels[currentPixel];
+					pixels[currentPixel] = CalcAdjust(currB, bluePre, contrast);
 					pixels[currentPixel + 1] = CalcAdjust(currG, greenPre, contrast);
-					pixels[currentPixel + 2] = CalcAdjust(currB, bluePre, contrast);
+					pixels[currentPixel + 2] = CalcAdjust(currR, redPre, contrast);
 				}
 			}
 			bitmapImage!.WritePixels(new Int32Rect(0, 0, bitmapImage.PixelWidth, bitmapImage.PixelHeight), pixels, bitmapImage.PixelWidth * increment, 0);
@@ -252,8 +252,7 @@ namespace ColorAdjustment
 			}
 
 			BitmapSource? adjustedSource = Adjust(convertedSource, adjustValues, false, out msg);
-			BitmapSource? colorCorrectedSource = GetConvertedSource(adjustedSource, new ColorContext(PixelFormats.Bgr24), sourceContext);
-			return colorCorrectedSource;
+			return GetConvertedSource(adjustedSource, new ColorContext(PixelFormats.Bgr24), sourceContext);
 		}
 		/// <summary>
 		/// Pure black and white are returned as they are, so the end points never move. The result
@@ -270,7 +269,7 @@ namespace ColorAdjustment
 			var preColor = currentValue - 127.5;
 			if (contrastValue != 0)
 			{
-				preColor = CalcContrast1(preColor, contrastValue);
+				preColor = CalcContrast(preColor, contrastValue);
 			}
 
 			// Color
@@ -297,16 +296,16 @@ namespace ColorAdjustment
 		/// </summary>
 		private static double CalcColor(double offsetValue, double adjustValue)
 		{
-			return adjustValue / Twoff * ((offsetValue * offsetValue) - Twoff);
+			return adjustValue / HalfRangeSquared * ((offsetValue * offsetValue) - HalfRangeSquared);
 		}
 		/// <summary>
 		/// A cubic that keeps 0 and ±127.5 fixed while its slope at the centre is 1 +
 		/// c·16256.25/10⁶. For c = 36, an offset of 50 becomes about 74.8.
 		/// </summary>
-		private static double CalcContrast1(double offsetValue, double adjustValue)
+		private static double CalcContrast(double offsetValue, double adjustValue)
 		{
 			adjustValue = -adjustValue / 1000000.0;
-			return Math.Pow(offsetValue, 3.0) * adjustValue + offsetValue * (1.0 - Twoff * adjustValue);
+			return Math.Pow(offsetValue, 3.0) * adjustValue + offsetValue * (1.0 - HalfRangeSquared * adjustValue);
 		}
 		/// <summary>
 		/// The destination format is always Bgr24, so any alpha channel is dropped. Properties must

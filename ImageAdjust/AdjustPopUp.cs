@@ -335,9 +335,9 @@ namespace ImageAdjust
         /// <summary>
         /// Loads a converted bitmap
         /// </summary>
-        /// <param name="destinationFrame"></param>
+        /// <param name="source"></param>
         /// <returns></returns>
-        internal static BitmapFrame ConvertBitmapBgr24(BitmapSource destinationFrame)
+        internal static BitmapFrame ConvertBitmapBgr24(BitmapSource source)
         {
 
             FormatConvertedBitmap newBitmapToFormat = new FormatConvertedBitmap();
@@ -346,7 +346,7 @@ namespace ImageAdjust
             {
                 newBitmapToFormat.BeginInit();
 
-                newBitmapToFormat.Source = destinationFrame;
+                newBitmapToFormat.Source = source;
 
                 newBitmapToFormat.DestinationFormat = PixelFormats.Bgr24;
 
@@ -357,13 +357,11 @@ namespace ImageAdjust
                 var colorContexts = new ReadOnlyCollection<ColorContext>(
                        new List<ColorContext> { new ColorContext(PixelFormats.Bgr24) });
 
-                var newBitmapFrameToFormat = BitmapFrame.Create(
+                return BitmapFrame.Create(
                   newBitmapToFormat,
                   null,
                   null,
                   colorContexts);
-
-                return newBitmapFrameToFormat;
             }
             catch (Exception)
             {
@@ -503,7 +501,7 @@ namespace ImageAdjust
             {
                 CopiedEventArgs = UcColorAdjust.AdjustValues;
                 // This reveals the Paste button once something has been copied in this window.
-                _popupViewData.IsPastData = Visibility.Visible;
+                _popupViewData.IsPasteData = Visibility.Visible;
                 return;
             }
 
