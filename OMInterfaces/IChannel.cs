@@ -1,6 +1,6 @@
 namespace OMInterfaces
 {
-    public interface IChannnel
+    public interface IChannel
     {
         int ChannelCount(string minilabname);
         List<ChannelItem> GetMlChannels(string minilabname);
