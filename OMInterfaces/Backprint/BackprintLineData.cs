@@ -1,8 +1,8 @@
 namespace OMInterfaces.Backprint
 {
-    public class BackPrintLineData1
+    public class BackprintLineData
     {
-        public IList<BackprintLineSetting1> LineSettings { get; set; }
+        public IList<BackprintLineSetting> LineSettings { get; set; }
 
         public string Customtext { get; set; }
 
@@ -11,7 +11,7 @@ namespace OMInterfaces.Backprint
         public byte Type { get; set; }
     }
 
-    public class BackprintLineSetting1
+    public class BackprintLineSetting
     {
         public byte Line { get; set; }
 

@@ -6,7 +6,7 @@ namespace OMInterfaces.Backprint
     public interface IBackprintData
     {
 
-        Task<BackPrintLineData1?> BackprintLineSettings(Guid id);
+        Task<BackprintLineData?> BackprintLineSettings(Guid id);
      
         Task<BackprintSetting?> GetBackprints(Guid id);
 
