@@ -36,12 +36,12 @@ public static class FileHelper
 	/// </summary>
 	public static string GetTempPath()
 	{
-		var fileName = Path.GetTempPath();
+		var path = Path.GetTempPath();
 
-		fileName = Path.Combine(fileName, Tempfolder);
-		if (!Directory.Exists(fileName))
-			Directory.CreateDirectory(fileName);
-		return fileName;
+		path = Path.Combine(path, Tempfolder);
+		if (!Directory.Exists(path))
+			Directory.CreateDirectory(path);
+		return path;
 	}
 
 	/// <summary>
@@ -223,7 +223,7 @@ public static class FileHelper
 	private static async Task<Dictionary<string, double>> GetAllFreeSpace(int minSpace)
 	{
 		var totalDictionary = new Dictionary<string, double>();
-		long TotalFreeSpace = 0;
+		long freeSpace = 0;
 
 		foreach (var drive in DriveInfo.GetDrives())
 		{
@@ -231,9 +231,9 @@ public static class FileHelper
 
 			if (await GetIsReady(drive))
 			{
-				TotalFreeSpace = drive.TotalFreeSpace;
-				if (TotalFreeSpace < minSpace)
-					totalDictionary.Add(drive.Name, TotalFreeSpace);
+				freeSpace = drive.TotalFreeSpace;
+				if (freeSpace < minSpace)
+					totalDictionary.Add(drive.Name, freeSpace);
 			}
 		}
 

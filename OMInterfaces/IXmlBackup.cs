@@ -5,7 +5,7 @@ namespace OMInterfaces
         /// <summary>
         /// Returns success; the out message carries status text for the caller.
         /// </summary>
-        bool GetSettings(string _filename, out string message);
+        bool GetSettings(string filename, out string message);
     }
 
 }
