@@ -9,7 +9,7 @@ public static class D700Media
 	/// </summary>
 	public static Dictionary<string, string> Surfaces()
 	{
-		var surfaces = new Dictionary<string, string>
+		return new Dictionary<string, string>
 		{
 			{ "700", "Glossy" },
 			{ "701", "Lustre" },
@@ -18,7 +18,6 @@ public static class D700Media
 			{ "720", "ProSLuster" },
 			{ "722", "ProMatte" }
 		};
-		return surfaces;
 	}
 }
 
