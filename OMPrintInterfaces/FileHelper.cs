@@ -269,14 +269,14 @@ namespace OMPrintInterfaces
                 if (spacedrivelist.Any() == false)
                     return;
 
-                var mess = new System.Text.StringBuilder();
+                var message = new System.Text.StringBuilder();
                 foreach (var drive in spacedrivelist)
-                    mess.AppendLine($"{drive.Key}: {drive.Value / (1024 * 1024 * 1024.0):F2}GB");
+                    message.AppendLine($"{drive.Key}: {drive.Value / (1024 * 1024 * 1024.0):F2}GB");
 
 
                 // With ConfigureAwait(false) above, this message box may be shown from a
                 // thread-pool thread instead of the UI thread.
-                MessageBox.Show($"Warning: Available disk space on one or more drives is low:{Environment.NewLine}{mess}", "Low disk space", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show($"Warning: Available disk space on one or more drives is low:{Environment.NewLine}{message}", "Low disk space", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             catch (Exception)
             {
@@ -364,16 +364,16 @@ namespace OMPrintInterfaces
             var ret = true;
             var searchDate = DateTime.Now.Date.AddDays(-daysOffset);
             var rootFolder = new DirectoryInfo(folder);
-            var dirList = rootFolder.EnumerateFiles(searchPattern, SearchOption.TopDirectoryOnly);
+            var fileList = rootFolder.EnumerateFiles(searchPattern, SearchOption.TopDirectoryOnly);
 
-            foreach (var subfolder in dirList)
+            foreach (var file in fileList)
             {
-                var time = subfolder.CreationTime;
+                var time = file.CreationTime;
                 if (time.Date < searchDate)
                 {
                     try
                     {
-                        subfolder.Delete();
+                        file.Delete();
                     }
                     catch (Exception)
                     {
