@@ -56,7 +56,7 @@ public interface IImageflowData
     Task<bool> SetFujiC8SettingsAsync(Guid id, FujiC8Settings fujiC8Settings);
     Task<PdfInputSettings> GetPdfSettings(Guid id);
     Task<bool> SavePdfSettings(Guid id, PdfCommonSettings.IPdfSettings pdfSettings);
-    Task<bool> SaveImageFlowXmlSettingsAsync(Guid id, XMlSettings xMlSettings);
+    Task<bool> SaveImageFlowXmlSettingsAsync(Guid id, XmlSettings xmlSettings);
 
     Task<SurelabSettings> GetOrderController(Guid outputId);
     Task<bool> UpdateOrderControllerAsync(Guid outputId, SurelabSettings surelabSettings);

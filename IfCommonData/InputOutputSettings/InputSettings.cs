@@ -60,7 +60,7 @@ public class FujiC8Settings : InputSettings
 /// <summary>
 /// An ImageFlow XML input.
 /// </summary>
-public class XMlSettings
+public class XmlSettings
 {
     public string XmlName { get; set; } = string.Empty;
     public string XmlFolder { get; set; } = string.Empty;

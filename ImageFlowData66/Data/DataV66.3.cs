@@ -565,7 +565,7 @@ namespace ImageFlowData66.Data
             }
         }
 
-        public async Task<bool> SaveImageFlowXmlSettingsAsync(Guid id, XMlSettings xMlSettings)
+        public async Task<bool> SaveImageFlowXmlSettingsAsync(Guid id, XmlSettings xMlSettings)
         {
             await using var db = new ImageFlowContext();
 

@@ -1536,7 +1536,7 @@ namespace ImageFlowExpress6.Settings
 
         private async Task<bool> SaveXml()
         {
-            var settings = new XMlSettings();
+            var settings = new XmlSettings();
             settings.XmlName = XmlViewDataSettings.Name;
             settings.DeleteMode = XmlViewDataSettings.Delete;
             settings.XmlFolder = Folder;

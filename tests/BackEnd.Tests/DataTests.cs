@@ -71,7 +71,7 @@ public class DataTests : IDisposable
             (pdfSettings.Dpi, pdfSettings.Crop, pdfSettings.Delete, pdfSettings.Cm.PdfCmMode));
 
         var xml = await AddInput("M", "xml");
-        Assert.True(await _data.SaveImageFlowXmlSettingsAsync(xml, new XMlSettings { XmlName = "xml", XmlFolder = "x", DeleteMode = true }));
+        Assert.True(await _data.SaveImageFlowXmlSettingsAsync(xml, new XmlSettings { XmlName = "xml", XmlFolder = "x", DeleteMode = true }));
         Assert.Equal(DeleteMode.Delete, _data.GetInputDelete(xml));
         Assert.True(new DataV66().GetImageFlowXmlSettings(xml, out var xmlDelete, out _) && xmlDelete);
         Assert.Equal("x", await _data.GetInputFolderAsync(xml));
