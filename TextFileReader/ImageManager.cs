@@ -16,8 +16,8 @@ internal class ImageManager
             // Pixels divided by DPI gives inches. Example: 1800 px at 300 dpi is 6 in.
             var w = frame.PixelWidth / frame.DpiX;
             var h = frame.PixelHeight / frame.DpiY;
-            // The result is in millimetres, despite the method name.
-            return new Size(ConvertMm2Ins(w), ConvertMm2Ins(h));
+            // The result is in millimetres.
+            return new Size(ConvertInchToMm(w), ConvertInchToMm(h));
         }
         catch (Exception e)
         {
@@ -25,7 +25,7 @@ internal class ImageManager
         }
     }
 
-    private static double ConvertMm2Ins(double inch)
+    private static double ConvertInchToMm(double inch)
     {
         // Whole common print sizes map to fixed millimetre values, so exact matches only. For
         // example, 6 gives 152 instead of 152.4.
