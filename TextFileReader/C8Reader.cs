@@ -107,10 +107,10 @@ namespace TextFileReader
                     Path.Combine(folder, imSetting.Header), copies);
                 printOrder.PrintJobs.Add(printJob);
 
-                var originalImageFilenameQty = Helper.GetSetting(imSetting, "Original");
-                if (originalImageFilenameQty != null)
+                var originalImageFilename = Helper.GetSetting(imSetting, "Original");
+                if (originalImageFilename != null)
                 {
-                    printJob.OriginalImageFilename = originalImageFilenameQty;
+                    printJob.OriginalImageFilename = originalImageFilename;
                 }
 
                 // Only names taken from Original are made unique; fallback names from the image

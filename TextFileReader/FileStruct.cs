@@ -50,20 +50,20 @@ namespace TextFileReader
                 return null;
             }
 
-            var s = filename.IndexOf("(");
-            var e = filename.IndexOf(")");
-            if (e == -1 || s == -1)
+            var start = filename.IndexOf("(");
+            var end = filename.IndexOf(")");
+            if (end == -1 || start == -1)
             {
                 return (filename, 1);
             }
 
             try
             {
-                var num = filename.Substring(s + 1, e - s - 1);
-                if (int.TryParse(num, out var ret))
+                var qtyText = filename.Substring(start + 1, end - start - 1);
+                if (int.TryParse(qtyText, out var qty))
                 {
-                    var name = s == 0 ? filename.Substring(e + 1) : filename.Substring(0, s);
-                    return (name, ret);
+                    var name = start == 0 ? filename.Substring(end + 1) : filename.Substring(0, start);
+                    return (name, qty);
                 }
             }
             catch (Exception ex)

@@ -29,8 +29,8 @@ namespace TextFileReader
         {
             var lines = GetLines(fileName);
 
-            FileSetting? ret = null;
-            var ret2 = new List<FileSetting>();
+            FileSetting? section = null;
+            var sections = new List<FileSetting>();
             var count = 0;
             foreach (var line in lines)
             {
@@ -38,10 +38,10 @@ namespace TextFileReader
                 {
                     // Every bracket is removed, so spaces around the header are kept as part of
                     // its name.
-                    var line2 = line.Replace("[", "");
-                    line2 = line2.Replace("]", "");
-                    ret = new FileSetting() { Header = line2 };
-                    ret2.Add(ret);
+                    var header = line.Replace("[", "");
+                    header = header.Replace("]", "");
+                    section = new FileSetting() { Header = header };
+                    sections.Add(section);
                 }
                 else
                 {
@@ -50,29 +50,29 @@ namespace TextFileReader
                     var setting = line.Split('=');
                     if (setting.Length == 2)
                     {
-                        if (ret != null)
+                        if (section != null)
                         {
-                            if (ret.Settings.ContainsKey(setting[0].Trim()))
+                            if (section.Settings.ContainsKey(setting[0].Trim()))
                             {
-                                ret = AddSetting(setting, ref count);
-                                ret2.Add(ret);
+                                section = AddSetting(setting, ref count);
+                                sections.Add(section);
                             }
                             else
                             {
-                                ret.Settings.Add(setting[0].Trim(), setting[1].Trim());
+                                section.Settings.Add(setting[0].Trim(), setting[1].Trim());
                             }
 
                         }
                         else
                         {
-                            ret = AddSetting(setting, ref count);
-                            ret2.Add(ret);
+                            section = AddSetting(setting, ref count);
+                            sections.Add(section);
                         }
                     }
                 }
             }
 
-            return ret2;
+            return sections;
 
         }
 
@@ -179,9 +179,9 @@ namespace TextFileReader
                 return null;
             }
 
-            var line2 = line.IndexOf("\"") + 1;
-            var line3 = line.LastIndexOf("\"");
-            var retString = line.Substring(line2, line3 - line2);
+            var start = line.IndexOf("\"") + 1;
+            var end = line.LastIndexOf("\"");
+            var retString = line.Substring(start, end - start);
             return retString;
         }
 

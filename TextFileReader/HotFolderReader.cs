@@ -100,19 +100,19 @@ namespace TextFileReader
                 return null;
             }
 
-            var s = filename.IndexOf("(");
-            var e = filename.IndexOf(")");
-            if (e == -1 || s == -1)
+            var start = filename.IndexOf("(");
+            var end = filename.IndexOf(")");
+            if (end == -1 || start == -1)
             {
                 return null;
             }
 
             try
             {
-                var num = filename.Substring(s + 1, e - s - 1);
-                if (int.TryParse(num, out var ret))
+                var qtyText = filename.Substring(start + 1, end - start - 1);
+                if (int.TryParse(qtyText, out var qty))
                 {
-                    return ret;
+                    return qty;
                 }
             }
             catch (Exception ex)

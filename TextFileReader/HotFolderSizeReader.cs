@@ -30,18 +30,18 @@ public class HotFolderSizeReader
         {
             System.Windows.Size? size;
             int qty = 1;
-            var tp = FileDetails.GetSize(jpgFile);
+            var details = FileDetails.GetSize(jpgFile);
             // A file with no readable size is logged and left out, so it is not printed.
-            if (tp.Item1 == null)
+            if (details.Item1 == null)
             {
                 _messageLog.Error("Image error {jpgFile}", jpgFile);
                 continue;
             }
 
-            size = tp.Item1;
-            qty = tp.Item2;
+            size = details.Item1;
+            qty = details.Item2;
             var pri = new HotFolderSizePrint
-                { WidthIn = size.Value.Width, LengthIn = size.Value.Height, WorkingFileName = jpgFile, Quantity = qty, CreationTime = tp.Item3};
+                { WidthIn = size.Value.Width, LengthIn = size.Value.Height, WorkingFileName = jpgFile, Quantity = qty, CreationTime = details.Item3};
             order.Prints.Add(pri);
         }
         

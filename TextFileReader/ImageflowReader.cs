@@ -10,10 +10,10 @@ public class ImageflowReader
     public PrintOrder GetOrder(string folder)
     {
         // Only the first XML file is used; any others in the folder are ignored.
-        var filename = Directory.GetFiles(folder, "*.xml").FirstOrDefault();
-        if (filename == null)
+        var xmlFilename = Directory.GetFiles(folder, "*.xml").FirstOrDefault();
+        if (xmlFilename == null)
             throw new NullReferenceException("Missing XML file in " + folder);
-        var fileName = Path.Combine(folder, filename);
+        var fileName = Path.Combine(folder, xmlFilename);
         XmlOrder xOrder;
         try
         {

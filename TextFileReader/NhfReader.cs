@@ -123,10 +123,10 @@ namespace TextFileReader
             }
             // CMS is on unless the value is exactly "off" in any case, so a missing key also turns
             // it on.
-            var repeatsNormal = pairs.Where(p => p.Key.ToLower() == "cmsflag").Select(p => p.Value.ToLower()).FirstOrDefault();
+            var cmsFlag = pairs.Where(p => p.Key.ToLower() == "cmsflag").Select(p => p.Value.ToLower()).FirstOrDefault();
             var returnValues = new IfCommonData.PrintOrders.PrintOrder
             {
-                CmsFlag = repeatsNormal != "off",
+                CmsFlag = cmsFlag != "off",
                 PaperFittingFlag = pairs.Where(p => p.Key.ToLower() == "paperfittingflag").Select(p => p.Value).FirstOrDefault()
             };
             // Mode 0 takes the number from "jobid". Any other mode uses the folder name, which is
@@ -268,11 +268,11 @@ namespace TextFileReader
             printJob.LengthMm = length;
             double.TryParse(pairs.Where(p => p.Key.ToLower() == "paperwidth").Select(p => p.Value).FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out var width);
             printJob.WidthMm = width;
-            var s = pairs.Where(p => p.Key.ToLower() == "surface").Select(p => p.Value).FirstOrDefault();
+            var surface = pairs.Where(p => p.Key.ToLower() == "surface").Select(p => p.Value).FirstOrDefault();
             // A blank surface keeps whatever SurfaceIn the PrintJob constructor set.
-            if(!string.IsNullOrWhiteSpace(s))
+            if(!string.IsNullOrWhiteSpace(surface))
             {
-                printJob.SurfaceIn = s;
+                printJob.SurfaceIn = surface;
             }
             return printJob;
         }

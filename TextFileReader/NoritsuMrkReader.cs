@@ -141,14 +141,14 @@ namespace TextFileReader
             // Order number falls back in order: USR CID, then the first job's back-print line 1,
             // then the third comma-separated part of USR TEL, used only when it has exactly three
             // parts.
-            var orderrNumber = dic.Where(p => p.Key.ToUpper() == "USR CID").Select(p => p.Value.ToLower()).FirstOrDefault();
-            if (orderrNumber != null)
-                printOrder.OrderNumber = orderrNumber.Replace("\"","");
+            var orderNumber = dic.Where(p => p.Key.ToUpper() == "USR CID").Select(p => p.Value.ToLower()).FirstOrDefault();
+            if (orderNumber != null)
+                printOrder.OrderNumber = orderNumber.Replace("\"","");
             else
             {
-                var back_print=  printOrder.PrintJobs.FirstOrDefault()?.BackprintLine1;
-                if(!string.IsNullOrEmpty(back_print))
-                    printOrder.OrderNumber = back_print;
+                var backPrint=  printOrder.PrintJobs.FirstOrDefault()?.BackprintLine1;
+                if(!string.IsNullOrEmpty(backPrint))
+                    printOrder.OrderNumber = backPrint;
                 else
                 {
                     var telephone = dic.Where(p => p.Key.ToUpper() == "USR TEL").Select(p => p.Value.ToLower()).FirstOrDefault()?.Split(',');
@@ -172,9 +172,9 @@ namespace TextFileReader
 
         private List<PrintJob> GetFrames(PrintOrder printOrder, ReadOnlySpan<string> lines)
         {
-            var Jobs = new List<PrintJob>();
+            var jobs = new List<PrintJob>();
 
-            var Frame = new List<string>();
+            var frame = new List<string>();
             var readline = false;
 
             foreach (var line in lines)
@@ -183,15 +183,15 @@ namespace TextFileReader
                 // kind.
                 if (Helper.IsHeader(line))
                 {
-                    if (Frame.Any())
+                    if (frame.Any())
                     {
-                        Jobs.Add(GetFrame(printOrder, Frame));
-                        Frame = new List<string>();
+                        jobs.Add(GetFrame(printOrder, frame));
+                        frame = new List<string>();
                     }
 
                     if (line.ToUpper().Contains("[JOB]"))
                     {
-                        Frame = new List<string>();
+                        frame = new List<string>();
                         readline = true;
                     }
                     else
@@ -199,15 +199,15 @@ namespace TextFileReader
                 }
 
                 if (readline == true)
-                    Frame.Add(line);
+                    frame.Add(line);
             }
 
             // The last frame has no header after it, so it is flushed here.
-            if (Frame.Any())
-                Jobs.Add(GetFrame(printOrder, Frame));
+            if (frame.Any())
+                jobs.Add(GetFrame(printOrder, frame));
 
 
-            return Jobs;
+            return jobs;
 
         }
 
