@@ -125,11 +125,9 @@ namespace TextFileReader
                     printJob.DestFilename = Path.GetFileName(printJob.ImageFilename);
                 }
 
-                var backPrintLine1 = Helper.GetSetting(imSetting, "BackPrintLine1");
-                printJob.BackprintLine1 = backPrintLine1;
+                printJob.BackprintLine1 = Helper.GetSetting(imSetting, "BackPrintLine1");
 
-                var backPrintLine2 = Helper.GetSetting(imSetting, "BackPrintLine2");
-                printJob.BackprintLine2 = backPrintLine2;
+                printJob.BackprintLine2 = Helper.GetSetting(imSetting, "BackPrintLine2");
 
                 var resize = Helper.GetSetting(imSetting, "Resize");
                 // The match is case-sensitive, so "fillin" falls through to None.

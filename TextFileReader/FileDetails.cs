@@ -63,9 +63,7 @@ namespace TextFileReader
 
         private static DateTime GetCreationDateTime(string fileName)
         {
-            var f = new FileInfo(fileName);
-            var created = f.CreationTime;
-            return created;
+            return new FileInfo(fileName).CreationTime;
         }
 
         /// <summary>

@@ -87,14 +87,12 @@ internal class FileStructManage
                 foreach (var subFolder in folders)
                     foreach (var file in files)
                     {
-                        FileSystemInfo fsi1 = new FileInfo(file);
-                        _fileStructs.Add(new FileStruct(fsi1, new List<string> { subFolder }));
+                        _fileStructs.Add(new FileStruct(new FileInfo(file), new List<string> { subFolder }));
                     }
             else
                 foreach (var file in files)
                 {
-                    FileSystemInfo fsi = new FileInfo(file);
-                    _fileStructs.Add(new FileStruct(fsi, list));
+                    _fileStructs.Add(new FileStruct(new FileInfo(file), list));
                 }
         }
 

@@ -181,8 +181,7 @@ namespace TextFileReader
 
             var start = line.IndexOf("\"") + 1;
             var end = line.LastIndexOf("\"");
-            var retString = line.Substring(start, end - start);
-            return retString;
+            return line.Substring(start, end - start);
         }
 
         public static string ParseShortenFilename(string filename)
@@ -214,24 +213,21 @@ namespace TextFileReader
                 return ret;
             }
 
-            var school = values[0].Trim();
-            ret.School = school;
+            ret.School = values[0].Trim();
 
             if (values.Length < 2)
             {
                 return ret;
             }
 
-            var last = values[1].Trim();
-            ret.SecondName = last;
+            ret.SecondName = values[1].Trim();
 
             if (values.Length < 3)
             {
                 return ret;
             }
 
-            var first = values[2].Trim();
-            ret.FirstName = first;
+            ret.FirstName = values[2].Trim();
 
             // Field index 3 is skipped; the room is read from index 4.
             if (values.Length < 5)
@@ -239,8 +235,7 @@ namespace TextFileReader
                 return ret;
             }
 
-            var room = values[4].Trim();
-            ret.Room = room;
+            ret.Room = values[4].Trim();
 
             return ret;
         }

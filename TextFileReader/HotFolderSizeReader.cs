@@ -40,9 +40,8 @@ public class HotFolderSizeReader
 
             size = details.Item1;
             qty = details.Item2;
-            var pri = new HotFolderSizePrint
-                { WidthIn = size.Value.Width, LengthIn = size.Value.Height, WorkingFileName = jpgFile, Quantity = qty, CreationTime = details.Item3};
-            order.Prints.Add(pri);
+            order.Prints.Add(new HotFolderSizePrint
+                { WidthIn = size.Value.Width, LengthIn = size.Value.Height, WorkingFileName = jpgFile, Quantity = qty, CreationTime = details.Item3});
         }
         
         // Replaces Prints with a new sorted list, so an earlier reference to the old list is not

@@ -26,8 +26,7 @@ public class ImageflowReader
         }
 
         GetChannel(xOrder);
-        var printorder = new PrintOrder(xOrder);
-        return printorder;
+        return new PrintOrder(xOrder);
     }
 
     private static void GetChannel(XmlOrder printOrder)

@@ -42,16 +42,12 @@ namespace TextFileReader
 
                 printJob.Quantity = repeats;
 
-                var channels = frame["CH"];
-                printJob.Channels.Add(channels);
+                printJob.Channels.Add(frame["CH"]);
 
                 // The key is read as "SURFASE", spelled exactly as it appears in the file.
-                var surfaceIn = frame["SURFASE"];
-                printJob.SurfaceIn = surfaceIn;
-                var backline1 = frame["CVP1"];
-                printJob.BackprintLine1 = backline1;
-                var backline2 = frame["CVP2"];
-                printJob.BackprintLine2 = backline2;
+                printJob.SurfaceIn = frame["SURFASE"];
+                printJob.BackprintLine1 = frame["CVP1"];
+                printJob.BackprintLine2 = frame["CVP2"];
             }
             return order;
         }
