@@ -131,7 +131,7 @@ namespace TextFileReader
             };
             // Mode 0 takes the number from "jobid". Any other mode uses the folder name, which is
             // the last path part with any extension removed.
-            if (orderNameMode == 0)
+            if (orderNameMode == IfCommonData.Enums.OrderNameMode.OrderId)
             {
                 var orderNumber = pairs.Where(p => p.Key.ToLower() == "jobid").Select(p => p.Value).FirstOrDefault();
 
