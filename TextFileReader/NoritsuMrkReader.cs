@@ -273,7 +273,7 @@ namespace TextFileReader
         private string GetParameter(string input)
         {
             // Strips quote characters from both ends, e.g. "\"4x6\"" gives "4x6".
-            return input.Trim(Convert.ToChar("\""));
+            return input.Trim('"');
 
         }
     }
