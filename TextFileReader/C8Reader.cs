@@ -107,10 +107,10 @@ namespace TextFileReader
                     Path.Combine(folder, imSetting.Header), copies);
                 printOrder.PrintJobs.Add(printJob);
 
-                var originalImageFilenameQty = Helper.GetSetting(imSetting, "Original");
-                if (originalImageFilenameQty != null)
+                var originalImageFilename = Helper.GetSetting(imSetting, "Original");
+                if (originalImageFilename != null)
                 {
-                    printJob.OriginalImageFilename = originalImageFilenameQty;
+                    printJob.OriginalImageFilename = originalImageFilename;
                 }
 
                 // Only names taken from Original are made unique; fallback names from the image
@@ -125,11 +125,9 @@ namespace TextFileReader
                     printJob.DestFilename = Path.GetFileName(printJob.ImageFilename);
                 }
 
-                var backPrintLine1 = Helper.GetSetting(imSetting, "BackPrintLine1");
-                printJob.BackprintLine1 = backPrintLine1;
+                printJob.BackprintLine1 = Helper.GetSetting(imSetting, "BackPrintLine1");
 
-                var backPrintLine2 = Helper.GetSetting(imSetting, "BackPrintLine2");
-                printJob.BackprintLine2 = backPrintLine2;
+                printJob.BackprintLine2 = Helper.GetSetting(imSetting, "BackPrintLine2");
 
                 var resize = Helper.GetSetting(imSetting, "Resize");
                 // The match is case-sensitive, so "fillin" falls through to None.

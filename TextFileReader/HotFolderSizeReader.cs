@@ -30,19 +30,18 @@ public class HotFolderSizeReader
         {
             System.Windows.Size? size;
             int qty = 1;
-            var tp = FileDetails.GetSize(jpgFile);
+            var details = FileDetails.GetSize(jpgFile);
             // A file with no readable size is logged and left out, so it is not printed.
-            if (tp.Item1 == null)
+            if (details.Item1 == null)
             {
                 _messageLog.Error("Image error {jpgFile}", jpgFile);
                 continue;
             }
 
-            size = tp.Item1;
-            qty = tp.Item2;
-            var pri = new HotFolderSizePrint
-                { WidthIn = size.Value.Width, LengthIn = size.Value.Height, WorkingFileName = jpgFile, Quantity = qty, CreationTime = tp.Item3};
-            order.Prints.Add(pri);
+            size = details.Item1;
+            qty = details.Item2;
+            order.Prints.Add(new HotFolderSizePrint
+                { WidthIn = size.Value.Width, LengthIn = size.Value.Height, WorkingFileName = jpgFile, Quantity = qty, CreationTime = details.Item3});
         }
         
         // Replaces Prints with a new sorted list, so an earlier reference to the old list is not
