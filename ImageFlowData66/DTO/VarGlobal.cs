@@ -1,10 +1,10 @@
 namespace ImageFlowData66.DTO;
 
 /// <summary>
-/// Values shared by the whole data layer. targetfiles is the folder that a minilab output created
+/// Values shared by the whole data layer. TargetFolder is the folder that a minilab output created
 /// by SetMinilabOutput writes its target files to.
 /// </summary>
 public static class VarGlobal
 {
-    public static string targetfiles = string.Empty;
+    public static string TargetFolder = string.Empty;
 }

@@ -148,8 +148,8 @@ namespace ImageFlowData66.Data
                             printers.Add(printer);
                         }
                         // The PC name is used as both the output's name and its PC name. The
-                        // folder always comes from VarGlobal.targetfiles.
-                        Output output = await GetOutput(db, id, "M", pcName, pcName, VarGlobal.targetfiles,printCount,  printers);
+                        // folder always comes from VarGlobal.TargetFolder.
+                        Output output = await GetOutput(db, id, "M", pcName, pcName, VarGlobal.TargetFolder,printCount,  printers);
 
 
 
