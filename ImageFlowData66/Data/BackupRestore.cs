@@ -451,21 +451,21 @@ public class BackupRestore
     private async Task UpgradeOrderController(ImageFlowContext targetContext, OrderController orderController)
     {
         if (orderController == null) return;
-        var orderController1 =
+        var targetOrderController =
             await targetContext.OrderControllers.FirstOrDefaultAsync(p => p.OutputId == orderController.OutputId);
-        if (orderController1 == null)
+        if (targetOrderController == null)
         {
-            orderController1 = new OrderController();
-            await targetContext.OrderControllers.AddAsync(orderController1);
-            orderController1.OutputId = orderController.OutputId;
+            targetOrderController = new OrderController();
+            await targetContext.OrderControllers.AddAsync(targetOrderController);
+            targetOrderController.OutputId = orderController.OutputId;
         }
 
-        orderController1.Delay = orderController.Delay;
-        orderController1.FilenameMode = orderController.FilenameMode;
-        orderController1.IdPreset = orderController.IdPreset;
-        orderController1.OrderIdMode = orderController.OrderIdMode;
-        orderController1.Monitor = orderController.Monitor;
-        orderController1.HasUpper = orderController.HasUpper;
+        targetOrderController.Delay = orderController.Delay;
+        targetOrderController.FilenameMode = orderController.FilenameMode;
+        targetOrderController.IdPreset = orderController.IdPreset;
+        targetOrderController.OrderIdMode = orderController.OrderIdMode;
+        targetOrderController.Monitor = orderController.Monitor;
+        targetOrderController.HasUpper = orderController.HasUpper;
     }
 
     /// <summary>
@@ -541,31 +541,31 @@ public class BackupRestore
             return new UpgradeReport(exception.Message, false);
         }
 
-        foreach (var output in imageFlowSourceContext.ChannelLookups)
+        foreach (var sourceLookup in imageFlowSourceContext.ChannelLookups)
         {
             // After the delete above, this usually finds nothing. SingleOrDefault throws if more
             // than one row matches.
-            var channelLookup = await targetContext.ChannelLookups.SingleOrDefaultAsync(p => p.Id == output.Id);
+            var channelLookup = await targetContext.ChannelLookups.SingleOrDefaultAsync(p => p.Id == sourceLookup.Id);
             if (channelLookup == null)
             {
                 channelLookup = new ChannelLookup();
                 await targetContext.ChannelLookups.AddAsync(channelLookup);
-                channelLookup.Id = output.Id;
+                channelLookup.Id = sourceLookup.Id;
             }
 
-            channelLookup.OutputId = output.OutputId;
-            channelLookup.BorderIn = output.BorderIn;
-            channelLookup.BorderOut = output.BorderOut;
-            channelLookup.ChannelIn = output.ChannelIn;
-            channelLookup.ChannelOut = output.ChannelOut;
-            channelLookup.InputId = output.InputId;
-            channelLookup.LengthIn = output.LengthIn;
-            channelLookup.LengthOut = output.LengthOut;
-            channelLookup.WidthIn = output.WidthIn;
-            channelLookup.WidthOut = output.WidthOut;
-            channelLookup.SurfaceIn = output.SurfaceIn;
-            channelLookup.SurfaceOut = output.SurfaceOut;
-            channelLookup.PrinterName = output.PrinterName;
+            channelLookup.OutputId = sourceLookup.OutputId;
+            channelLookup.BorderIn = sourceLookup.BorderIn;
+            channelLookup.BorderOut = sourceLookup.BorderOut;
+            channelLookup.ChannelIn = sourceLookup.ChannelIn;
+            channelLookup.ChannelOut = sourceLookup.ChannelOut;
+            channelLookup.InputId = sourceLookup.InputId;
+            channelLookup.LengthIn = sourceLookup.LengthIn;
+            channelLookup.LengthOut = sourceLookup.LengthOut;
+            channelLookup.WidthIn = sourceLookup.WidthIn;
+            channelLookup.WidthOut = sourceLookup.WidthOut;
+            channelLookup.SurfaceIn = sourceLookup.SurfaceIn;
+            channelLookup.SurfaceOut = sourceLookup.SurfaceOut;
+            channelLookup.PrinterName = sourceLookup.PrinterName;
             
             try
             {
@@ -584,20 +584,20 @@ public class BackupRestore
     /// This is an upsert by Id with a single save at the end, so settings that exist only in the
     /// target are kept.
     /// </summary>
-    private async Task<UpgradeReport> UpgradeSettings(ImageFlowContext context, ImageFlowContext imageFlowVer6Context)
+    private async Task<UpgradeReport> UpgradeSettings(ImageFlowContext context, ImageFlowContext imageFlowSourceContext)
     {
-        foreach (var setting in imageFlowVer6Context.Settings)
+        foreach (var setting in imageFlowSourceContext.Settings)
         {
-            var setting1 = await context.Settings.SingleOrDefaultAsync(p => p.Id == setting.Id);
-            if (setting1 == null)
+            var targetSetting = await context.Settings.SingleOrDefaultAsync(p => p.Id == setting.Id);
+            if (targetSetting == null)
             {
-                setting1 = new Setting();
-                setting1.Id = setting.Id;
-                await context.Settings.AddAsync(setting1);
+                targetSetting = new Setting();
+                targetSetting.Id = setting.Id;
+                await context.Settings.AddAsync(targetSetting);
             }
 
-            setting1.Value = setting.Value;
-            setting1.Setting1 = setting.Setting1;
+            targetSetting.Value = setting.Value;
+            targetSetting.Setting1 = setting.Setting1;
         }
 
         try

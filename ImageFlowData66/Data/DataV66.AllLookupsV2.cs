@@ -64,42 +64,42 @@ public partial class DataV66 : IImageflowData
 
                 foreach (var matchChannelLookup in matchChannelLookups)
                 {
-                    ChannelLookup? lu = null;
+                    ChannelLookup? lookup = null;
                     foreach (var channelLookup in lookups)
                     {
                         if (channelLookup.Id.ToString() == matchChannelLookup.Id.ToString())
                         {
-                            lu = channelLookup;
+                            lookup = channelLookup;
                             break;
                         }
                     }
 
                     // An Id not yet stored becomes a new rule. When no input or output matches the
                     // given name, FirstOrDefault yields the default id.
-                    if (lu == null)
+                    if (lookup == null)
                     {
-                        lu = new ChannelLookup();
-                        lu.Id = matchChannelLookup.Id;
-                        ifContext.ChannelLookups.Add(lu);
+                        lookup = new ChannelLookup();
+                        lookup.Id = matchChannelLookup.Id;
+                        ifContext.ChannelLookups.Add(lookup);
 
                         var outputId = ifContext.Outputs.Where(p => p.Name == outputName).Select(p => p.Id)
                             .FirstOrDefault();
 
                         var inputId = ifContext.Inputs.Where(p => p.Name == inputName).Select(p => p.Id).FirstOrDefault();
-                        lu.InputId = inputId;
-                        lu.OutputId = outputId;
+                        lookup.InputId = inputId;
+                        lookup.OutputId = outputId;
                     }
 
-                    lu.LengthIn = matchChannelLookup.SourceLengthString;
-                    lu.WidthIn = matchChannelLookup.SourceWidthString;
+                    lookup.LengthIn = matchChannelLookup.SourceLengthString;
+                    lookup.WidthIn = matchChannelLookup.SourceWidthString;
                     // An empty surface is stored as null, so "" and null are saved the same way.
                     if (string.IsNullOrEmpty(matchChannelLookup.SourceSurface))
                     {
-                        lu.SurfaceIn = null;
+                        lookup.SurfaceIn = null;
                     }
                     else
                     {
-                        lu.SurfaceIn = matchChannelLookup.SourceSurface;
+                        lookup.SurfaceIn = matchChannelLookup.SourceSurface;
                     }
 
                     // Channel names longer than 260 characters are cut to their first 260. The
@@ -110,12 +110,12 @@ public partial class DataV66 : IImageflowData
                         matchChannelLookup.SourceChannel = matchChannelLookup.SourceChannel.Substring(0, 260);
                     }
 
-                    lu.ChannelIn = matchChannelLookup.SourceChannel;
-                    lu.ChannelOut = matchChannelLookup.DestChannel;
-                    lu.WidthOut = matchChannelLookup.DestWidthString;
-                    lu.LengthOut = matchChannelLookup.DestLengthString;
-                    lu.SurfaceOut = matchChannelLookup.DestSurface;
-                    lu.PrinterName = matchChannelLookup.DestPrinter;
+                    lookup.ChannelIn = matchChannelLookup.SourceChannel;
+                    lookup.ChannelOut = matchChannelLookup.DestChannel;
+                    lookup.WidthOut = matchChannelLookup.DestWidthString;
+                    lookup.LengthOut = matchChannelLookup.DestLengthString;
+                    lookup.SurfaceOut = matchChannelLookup.DestSurface;
+                    lookup.PrinterName = matchChannelLookup.DestPrinter;
                 }
 
                 try

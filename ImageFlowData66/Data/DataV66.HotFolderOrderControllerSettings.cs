@@ -20,25 +20,25 @@ namespace ImageFlowData66.Data
             await using ImageFlowContext db = new(null);
             // SingleOrDefaultAsync throws if more than one size row points at the same input, so
             // one row per input is assumed.
-            HotFolderSize? hz = await db.HotFolderSizes.Include(p => p.Input).SingleOrDefaultAsync(p => p.InputId == id);
-            if (hz == null) throw new NullReferenceException("Cannot get hotfolder settings");
+            HotFolderSize? hotFolderSize = await db.HotFolderSizes.Include(p => p.Input).SingleOrDefaultAsync(p => p.InputId == id);
+            if (hotFolderSize == null) throw new NullReferenceException("Cannot get hotfolder settings");
 
             HotFolderSettings settings = new HotFolderSettings();
-            settings.InputId = hz.Input.Id;
-            settings.Name = hz.Input.Name;
-            settings.Folder = hz.Input.Folder;
+            settings.InputId = hotFolderSize.Input.Id;
+            settings.Name = hotFolderSize.Input.Name;
+            settings.Folder = hotFolderSize.Input.Folder;
             // A null sort mode or order falls back to the enum member with value 0, while
             // GetHotFolderSizeSortMode picks named defaults instead.
-            settings.SortMode = (HotfolderSortMode)(hz.SortMode ?? 0);
-            settings.SortOrder = (HotfolderSortOrder)(hz.SortOrder ?? 0);
+            settings.SortMode = (HotfolderSortMode)(hotFolderSize.SortMode ?? 0);
+            settings.SortOrder = (HotfolderSortOrder)(hotFolderSize.SortOrder ?? 0);
 
-            if (hz.Input.ArchiveMode == null)
+            if (hotFolderSize.Input.ArchiveMode == null)
             {
                 settings.ArchiveMode = DeleteMode.Delete;
             }
             else
             {
-                settings.ArchiveMode = (DeleteMode)hz.Input.ArchiveMode;
+                settings.ArchiveMode = (DeleteMode)hotFolderSize.Input.ArchiveMode;
             }
 
             // Archive_On_Output is rewritten to Delete, so callers of these settings never see
@@ -49,7 +49,7 @@ namespace ImageFlowData66.Data
             }
 
             // Without a stored wait time the hot folder waits 5.
-            settings.WaitTime = hz.WaitTime ?? 5;
+            settings.WaitTime = hotFolderSize.WaitTime ?? 5;
             return settings;
         }
         /// <summary>
@@ -59,22 +59,22 @@ namespace ImageFlowData66.Data
         public async Task<HotfolderSort> GetHotFolderSizeSortMode(Guid id)
         {
             await using ImageFlowContext db = new(null);
-            HotFolderSize? hz = await db.HotFolderSizes.Include(p => p.Input).SingleOrDefaultAsync(p => p.InputId == id);
+            HotFolderSize? hotFolderSize = await db.HotFolderSizes.Include(p => p.Input).SingleOrDefaultAsync(p => p.InputId == id);
             HotfolderSort settings = new();
-            if (hz != null)
+            if (hotFolderSize != null)
             {
-                if (hz.SortMode != null)
+                if (hotFolderSize.SortMode != null)
                 {
-                    settings.SortMode = (HotfolderSortMode)hz.SortMode;
+                    settings.SortMode = (HotfolderSortMode)hotFolderSize.SortMode;
                 }
                 else
                 {
                     settings.SortMode = HotfolderSortMode.First_In_Out_Print;
                 }
 
-                if (hz.SortOrder != null)
+                if (hotFolderSize.SortOrder != null)
                 {
-                    settings.SortOrder = (HotfolderSortOrder)hz.SortOrder;
+                    settings.SortOrder = (HotfolderSortOrder)hotFolderSize.SortOrder;
                 }
                 else
                 {
@@ -153,14 +153,14 @@ namespace ImageFlowData66.Data
 
                 // Only the first printer of the output is read; with no printers the printer name
                 // and monitor type keep their defaults.
-                string? c = orderController.Output.Printers.FirstOrDefault()?.PrinterName;
-                if (c != null)
+                string? printerName = orderController.Output.Printers.FirstOrDefault()?.PrinterName;
+                if (printerName != null)
                 {
-                    returnValue.PrinterName = c;
+                    returnValue.PrinterName = printerName;
                     // The monitor type comes from a substring of the printer name; "D3000" is
                     // checked first, so a name holding both texts maps to D3000.
-                    if (c.Contains("D3000")) returnValue.MonitorType = MonitorType.Hot_Folder__D3000;
-                    else if (c.Contains("Order Controller")) returnValue.MonitorType = MonitorType.Hot_Folder__OC;
+                    if (printerName.Contains("D3000")) returnValue.MonitorType = MonitorType.Hot_Folder__D3000;
+                    else if (printerName.Contains("Order Controller")) returnValue.MonitorType = MonitorType.Hot_Folder__OC;
                 }
 
                 // Order id and file name modes are left at their defaults when the stored value is

@@ -83,7 +83,7 @@ namespace ImageFlowData66.Data
                     monitorQueue = false;
                 }
                 
-                var oput = new MinilabOutput() 
+                var minilabOutput = new MinilabOutput() 
                 {
                     MinilabId = output.Id,
                     IsOutput = true,
@@ -102,14 +102,14 @@ namespace ImageFlowData66.Data
                     MonitorType = monitorType
                 };
                  
-                list.Add(oput);
+                list.Add(minilabOutput);
 
                 // Printers are added in name order, and each one is linked back to its parent
                 // output through the constructor argument.
                 var printers = output.Printers.OrderBy(p => p.PrinterName).ToList();
                 foreach (var p in printers)
                 {
-                    oput.Printers.Add(new MinilabPrinter(oput)
+                    minilabOutput.Printers.Add(new MinilabPrinter(minilabOutput)
                     {
                         Name = p.PrinterName,
                         MinilabId = p.Id,

@@ -22,7 +22,7 @@ namespace ImageFlowData66.Data
             {
                 using ImageFlowContext context = new();
 
-                await using var t = await context.Database.BeginTransactionAsync();
+                await using var transaction = await context.Database.BeginTransactionAsync();
                 try
                 {
                     
@@ -73,12 +73,12 @@ namespace ImageFlowData66.Data
                 var l = await context.SaveChangesAsync();
                     // Commit runs only after SaveChangesAsync returns; an exception in either step
                     // reaches the rollback.
-                    await t.CommitAsync();
+                    await transaction.CommitAsync();
                     ret = true;
                 }
                 catch (Exception ex)
                 {
-                    await t.RollbackAsync();
+                    await transaction.RollbackAsync();
                     ret = false;
                 }
 

@@ -58,26 +58,26 @@ namespace ImageFlowData66.Data
                             await db.Printers.AddAsync(printer);
                         }
 
-                        foreach (var PageSetting in sld3000Settings.Sld3000PageList)
+                        foreach (var pageSetting in sld3000Settings.Sld3000PageList)
                         {
-                            var Page = await db.Sld3000Pages.SingleOrDefaultAsync(p => p.Id == PageSetting.Id);
-                            if (Page == null)
+                            var page = await db.Sld3000Pages.SingleOrDefaultAsync(p => p.Id == pageSetting.Id);
+                            if (page == null)
                             {
-                                Page = new()
+                                page = new()
                                 {
-                                    Id = PageSetting.Id,
+                                    Id = pageSetting.Id,
                                 };
-                                db.Sld3000Pages.Add(Page);
+                                db.Sld3000Pages.Add(page);
                             }
 
                             // An existing page is moved to this printer even if it belonged to
                             // another one.
-                            Page.PrinterId = printer.Id;
+                            page.PrinterId = printer.Id;
                             // The incoming HeightIn is stored as the page's LengthIn.
-                            Page.LengthIn = PageSetting.HeightIn;
-                            Page.WidthIn = PageSetting.WidthIn;
-                            Page.PageNumber = PageSetting.PageNumber;
-                            Page.Name = PageSetting.Name;
+                            page.LengthIn = pageSetting.HeightIn;
+                            page.WidthIn = pageSetting.WidthIn;
+                            page.PageNumber = pageSetting.PageNumber;
+                            page.Name = pageSetting.Name;
                         }
                     }
 

@@ -260,7 +260,7 @@ public partial class DataV66 : IImageflowData
             if (output == null)
                 throw new NullReferenceException("Cannot get SLD settings");
 
-            SldData getSldData = new SldData
+            SldData sldData = new SldData
             {
                 Id = id,
                 OutputId = output.Id,
@@ -269,11 +269,11 @@ public partial class DataV66 : IImageflowData
             };
             foreach (var printer in output.Printers)
             {
-                getSldData.SldPrinterSettings.Add(new SldPrinterSetting
+                sldData.SldPrinterSettings.Add(new SldPrinterSetting
                 { Id = printer.Id, PrinterModel = printer.PrinterModel, PrinterName = printer.PrinterName });
             }
 
-            return getSldData;
+            return sldData;
         }
     }
 
@@ -285,7 +285,7 @@ public partial class DataV66 : IImageflowData
             if (output == null)
                 throw new NullReferenceException("Cannot get SLD3000 settings");
 
-            Sld3000Data getSldData = new Sld3000Data
+            Sld3000Data sldData = new Sld3000Data
             {
                 Id = id,
                 OutputId = output.Id,
@@ -294,20 +294,20 @@ public partial class DataV66 : IImageflowData
             };
             var printer = output.Printers.FirstOrDefault();
             // A target without a printer yet gets a new id for the one its screen saves.
-            getSldData.PrinterId = printer?.Id ?? Guid.NewGuid();
-            if(printer == null) return getSldData;
-            getSldData.PrinterName = printer.PrinterName;
+            sldData.PrinterId = printer?.Id ?? Guid.NewGuid();
+            if(printer == null) return sldData;
+            sldData.PrinterName = printer.PrinterName;
 
             // This enumerates the query synchronously inside an async method.
             foreach (var page in db.Sld3000Pages.Where(p => p.PrinterId == printer.Id))
             {
-                getSldData.Sld3000PageList.Add(new IfCommonData.Sld.Sld3000Page
+                sldData.Sld3000PageList.Add(new IfCommonData.Sld.Sld3000Page
                 {
                     Id = page.Id, Name = page.Name, WidthIn = page.WidthIn, HeightIn = page.LengthIn, PageNumber = page.PageNumber
                 });
             }
 
-            return getSldData;
+            return sldData;
         }
     }
 
@@ -323,7 +323,7 @@ public partial class DataV66 : IImageflowData
     {
         // The keys are strings, so the sorted dictionary orders them as text: "1", "10", "2", "3"
         // and so on, not numerically. The returned Dictionary keeps no guaranteed order at all.
-        SortedDictionary<string, string> list = new()
+        SortedDictionary<string, string> channels = new()
         {
             { "1", "Crystal_4x6" },
             { "2", "Crystal_5x7" },
@@ -337,23 +337,23 @@ public partial class DataV66 : IImageflowData
             { "10", "Fuji_10x30" }
         };
 
-        var printerName = await GetSldPrinters(id);
+        var printerNames = await GetSldPrinters(id);
 
-        switch (printerName.Count)
+        switch (printerNames.Count)
         {
             // One printer whose name contains "Crystal_" narrows the table to the Crystal
             // channels; a matching "Fuji_" name narrows it to the Fuji channels. Zero printers,
             // several printers, or a name containing neither falls through to the full table of
             // ten.
-            case 1 when printerName.First()
+            case 1 when printerNames.First()
                 .Contains("Crystal_", StringComparison.InvariantCultureIgnoreCase):
-                return list.Where(x => x.Value.StartsWith("Crystal", StringComparison.InvariantCultureIgnoreCase))
+                return channels.Where(x => x.Value.StartsWith("Crystal", StringComparison.InvariantCultureIgnoreCase))
                     .ToDictionary(x => x.Key, x => x.Value);
-            case 1 when printerName.First().Contains("Fuji_", StringComparison.InvariantCultureIgnoreCase):
-                return list.Where(x => x.Value.StartsWith("Fuji", StringComparison.InvariantCultureIgnoreCase))
+            case 1 when printerNames.First().Contains("Fuji_", StringComparison.InvariantCultureIgnoreCase):
+                return channels.Where(x => x.Value.StartsWith("Fuji", StringComparison.InvariantCultureIgnoreCase))
                     .ToDictionary(x => x.Key, x => x.Value);
             default:
-                return list.ToDictionary(x => x.Key, x => x.Value);
+                return channels.ToDictionary(x => x.Key, x => x.Value);
         }
     }
 

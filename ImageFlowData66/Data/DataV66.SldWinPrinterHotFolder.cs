@@ -23,26 +23,26 @@ namespace ImageFlowData66.Data
 			try
 			{
 				await using ImageFlowContext db = new();
-				await using IDbContextTransaction? tranaction = await db.Database.BeginTransactionAsync();
+				await using IDbContextTransaction? transaction = await db.Database.BeginTransactionAsync();
 				try
 				{
 					MinilabModel? model = await db.MinilabModels.SingleOrDefaultAsync(p => p.Id == DataV66.ModelSldId);
 					if (model == null) throw new InvalidOperationException();
 
 					// The output takes sldSettings.OutputId as its id and the IP address as its PC name.
-					Output o = SettingsToSldOutput(model.Id, sldSettings, name);
-					db.Outputs.Add(o);
+					Output output = SettingsToSldOutput(model.Id, sldSettings, name);
+					db.Outputs.Add(output);
 
 					await db.SaveChangesAsync();
-					await tranaction!.CommitAsync();
+					await transaction!.CommitAsync();
 
-					return GetMinilabOutput(o);
+					return GetMinilabOutput(output);
 				}
 				catch (Exception)
 				{
 					// Rollback runs before the outer finally releases the lock, so no other caller
 					// sees a half-written output.
-					await tranaction!.RollbackAsync();
+					await transaction!.RollbackAsync();
 					return null;
 				}
 			}

@@ -48,8 +48,8 @@ namespace ImageFlowData66.Data
         {
             // Reads the printer header and its pages in two separate queries on the same context.
             // The Includes are ignored because the Select projects into a new type.
-            await using var db_2 = new ImageFlowContext();
-            var winprinter = await db_2.WinPrinters
+            await using var db = new ImageFlowContext();
+            var winprinter = await db.WinPrinters
               .Include(p => p.WinPrinterPages)
               .Include(p => p.Output)
               .Select(p => new WinPrinterSetting
@@ -68,7 +68,7 @@ namespace ImageFlowData66.Data
                 return null;
             // WinPrinterId is compared with the output id, so a page's WinPrinterId holds the
             // OutputId of its printer.
-            var pagesettings = await db_2.WinPrinterPages.Where(p => p.WinPrinterId == outputId).Select(p => GetWinPrinterPageSetting(p)).ToListAsync();
+            var pagesettings = await db.WinPrinterPages.Where(p => p.WinPrinterId == outputId).Select(p => GetWinPrinterPageSetting(p)).ToListAsync();
             foreach (var page in pagesettings)
             {
                 winprinter.Pages.Add(page);
@@ -84,10 +84,10 @@ namespace ImageFlowData66.Data
         /// </summary>
         public async Task<int> GetNextPageNumber()
         {
-            await using ImageFlowContext sldDataEntities = new ImageFlowContext();
+            await using ImageFlowContext db = new ImageFlowContext();
 
             // The sort is not needed for the result, because Contains scans the whole list.
-            var numbers = await sldDataEntities.WinPrinterPages
+            var numbers = await db.WinPrinterPages
                 .OrderBy(p => p.PageNumber)
                 .Select(p => p.PageNumber).ToListAsync();
             int nextNumber = 0;
@@ -469,11 +469,11 @@ namespace ImageFlowData66.Data
             };
         }
 
-        public bool SetInputDelete(Guid name, DeleteMode delete)
+        public bool SetInputDelete(Guid id, DeleteMode delete)
         {
             using (var db = new ImageFlowContext())
             {
-                Input? input = (from p in db.Inputs where p.Id == name select p).FirstOrDefault();
+                Input? input = (from p in db.Inputs where p.Id == id select p).FirstOrDefault();
                 if (input is not null)
                 {
                     // The enum is cast straight to a byte rather than passed through
@@ -609,10 +609,10 @@ namespace ImageFlowData66.Data
 
                 if (input is not null)
                 {
-                    int ArchiveMode = input.ArchiveMode ?? 0;
+                    int archiveMode = input.ArchiveMode ?? 0;
                     // Only archive mode 1 yields true. Null, 0, 2 and every other value yield
                     // false.
-                    delete = ArchiveMode == 1;
+                    delete = archiveMode == 1;
 
                     // The stored int is cast to XmlOption without any range check, and a null
                     // value reads as NoSettings.

@@ -47,7 +47,7 @@ namespace ImageFlowData66.Data
 
                 // The output, its printers and its controllers are saved together or not at all. A
                 // rollback leaves none of them in the database.
-                using var dbcxtransaction = await imageFlowContext.Database.BeginTransactionAsync();
+                using var transaction = await imageFlowContext.Database.BeginTransactionAsync();
 
                 var output = new Output()
                 {
@@ -69,7 +69,7 @@ namespace ImageFlowData66.Data
                 try
                 {
                     await imageFlowContext.SaveChangesAsync();
-                    await dbcxtransaction.CommitAsync();
+                    await transaction.CommitAsync();
                     return new MinilabOutput()
                     {
                         IsEnabled = output.IsEnabled,
@@ -87,7 +87,7 @@ namespace ImageFlowData66.Data
                 {
                     // After a rollback the method falls through to return null. The caller gets no
                     // exception details.
-                    await dbcxtransaction.RollbackAsync();
+                    await transaction.RollbackAsync();
                 }
             }
             finally
@@ -183,7 +183,7 @@ namespace ImageFlowData66.Data
                 if (model == null )
                     throw new Exception("Invalid item");
 
-                using var dbcxtransaction = await imageFlowContext.Database.BeginTransactionAsync();
+                using var transaction = await imageFlowContext.Database.BeginTransactionAsync();
 
                 var input = new Input
                 {
@@ -200,21 +200,21 @@ namespace ImageFlowData66.Data
                 switch (type)
                 {
                     case "H":
-                        var inport = new NHotFolder();
-                        inport.InputId = input.Id;
-                        imageFlowContext.NHotFolders.Add(inport);
+                        var nHotFolder = new NHotFolder();
+                        nHotFolder.InputId = input.Id;
+                        imageFlowContext.NHotFolders.Add(nHotFolder);
                         break;
                     case "Z":
-                        var inport2 = new HotFolder();
-                        inport2.InputId = input.Id;
+                        var hotFolder = new HotFolder();
+                        hotFolder.InputId = input.Id;
                         // A new hot folder starts with a WaitTime of 10.
-                        inport2.WaitTime = 10;
-                        imageFlowContext.HotFolders.Add(inport2);
+                        hotFolder.WaitTime = 10;
+                        imageFlowContext.HotFolders.Add(hotFolder);
                         break;
                     case "F":
-                        var port = new FujiC8Input();
-                        port.InputId = input.Id;
-                        imageFlowContext.FujiC8Inputs.Add(port);
+                        var fujiC8Input = new FujiC8Input();
+                        fujiC8Input.InputId = input.Id;
+                        imageFlowContext.FujiC8Inputs.Add(fujiC8Input);
                         break;
                     case "Y":
                         imageFlowContext.HotFolderSizes.Add(new HotFolderSize { InputId = input.Id, WaitTime = 10 });
@@ -232,12 +232,12 @@ namespace ImageFlowData66.Data
                 try
                 {
                     await imageFlowContext.SaveChangesAsync();
-                    await dbcxtransaction.CommitAsync();
+                    await transaction.CommitAsync();
                     return input.Id;
                 }
                 catch (Exception)
                 {
-                    await dbcxtransaction.RollbackAsync();
+                    await transaction.RollbackAsync();
                     return null;
                 }
             }
@@ -281,21 +281,21 @@ namespace ImageFlowData66.Data
                 // table returns false.
                 if (isInput)
                 {
-                    var f = await imageFlowBasicEntities.Inputs.Where(p => p.Name == name).SingleOrDefaultAsync();
-                    if (f == null)
+                    var input = await imageFlowBasicEntities.Inputs.Where(p => p.Name == name).SingleOrDefaultAsync();
+                    if (input == null)
                     {
                         return false;
                     }
-                    f.Name = newName;
+                    input.Name = newName;
                 }
                 else
                 {
-                    var f = await imageFlowBasicEntities.Outputs.Where(p => p.Name == name).SingleOrDefaultAsync();
-                    if (f == null)
+                    var output = await imageFlowBasicEntities.Outputs.Where(p => p.Name == name).SingleOrDefaultAsync();
+                    if (output == null)
                     {
                         return false;
                     }
-                    f.Name = newName;
+                    output.Name = newName;
                 }
                 await imageFlowBasicEntities.SaveChangesAsync();
                 return true;
@@ -341,10 +341,10 @@ namespace ImageFlowData66.Data
 
                 // This string comparison is done by the database, so its case sensitivity depends
                 // on the database rather than on this code.
-                var dubble = await imageFlowBasicEntities.Inputs.Where(p => p.Folder == folder).FirstOrDefaultAsync();
-                if (dubble != null)
+                var duplicate = await imageFlowBasicEntities.Inputs.Where(p => p.Folder == folder).FirstOrDefaultAsync();
+                if (duplicate != null)
                 {
-                    return (false, "Folder is already in use by " + dubble.Name);
+                    return (false, "Folder is already in use by " + duplicate.Name);
                 }
                 var result = await imageFlowBasicEntities.Inputs.Where(p => p.Id == id).SingleOrDefaultAsync();
                 if (result == null)
