@@ -13,11 +13,10 @@ public partial class DataV66 : IImageflowData
     public async Task<Dictionary<string, string>> GetSld3000Printers(Guid id)
     {
         await using var ifContext = new ImageFlowContext();
-        var g = await ifContext.Sld3000Pages
+        return await ifContext.Sld3000Pages
                 .Where(p => p.Printer.OutputId == id)
                 .Select(t => new { t.Id, t.Name })
                 .ToDictionaryAsync(t => t.Id.ToString(), t => t.Name);
-        return g;
     }
 
 

@@ -394,7 +394,7 @@ public partial class DataV66 : IImageflowData
     /// </summary>
     private static Output SettingsToSldOutput(Guid modelId, in IfCommonData.Sld.SldData sldSettings, string name)
     {
-        var output = new Output
+        return new Output
         {
             Id = sldSettings.OutputId,
             Name = name,
@@ -403,18 +403,14 @@ public partial class DataV66 : IImageflowData
             PcName = sldSettings.IpAddress,
             Options = 0
         };
-
-        return output;
     }
 
     internal static IfCommonData.Sld.SldData SettingsToSldData(Guid outputId)
     {
-        var controller = new IfCommonData.Sld.SldData
+        return new IfCommonData.Sld.SldData
         {
             OutputId = outputId
         };
-
-        return controller;
     }
 
     /// <summary>

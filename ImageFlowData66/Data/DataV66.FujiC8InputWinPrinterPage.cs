@@ -28,7 +28,6 @@ public partial class DataV66 : IImageflowData
             await using ImageFlowContext dbContext = new();
 
             await using IDbContextTransaction transaction = await dbContext.Database.BeginTransactionAsync();
-            int saveCount = 0;
             try
             {
                 // "F" is passed as the input kind, and Delete is narrowed to a byte for storage.
@@ -49,7 +48,7 @@ public partial class DataV66 : IImageflowData
                 // Reapplied so an existing row is updated as well as a new one.
                 fujiC8Input.OrderHeader = fujiC8Settings.OrderHeader;
 
-                saveCount = await dbContext.SaveChangesAsync();
+                await dbContext.SaveChangesAsync();
 
                 await transaction.CommitAsync();
 

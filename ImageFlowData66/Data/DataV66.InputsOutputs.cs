@@ -25,13 +25,11 @@ namespace ImageFlowData66.Data
             // The Select projection already reads MinilabModel.Type. The stored archive mode is
             // cast straight to DeleteMode, so the stored numbers must line up with that enum's
             // values; an input without one reads as None.
-            var list = await  context.Inputs.Include(p => p.MinilabModel).Select(p => new MinilabInput(p.Folder, p.Id, p.Name, p.MinilabModel.Type)
+            return await context.Inputs.Include(p => p.MinilabModel).Select(p => new MinilabInput(p.Folder, p.Id, p.Name, p.MinilabModel.Type)
             {
                 FileDeleteMode = (DeleteMode)(p.ArchiveMode ?? 0)
             }
             ).ToListAsync();
-
-            return list;
         }
 
         public async Task<IList<MinilabOutput>> GetOutputsAsync()

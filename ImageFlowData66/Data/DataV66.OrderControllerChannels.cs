@@ -70,7 +70,7 @@ namespace ImageFlowData66.Data
                     printer.PrinterModel = surelabSettings.PrinterName;
 
           
-                var l = await context.SaveChangesAsync();
+                await context.SaveChangesAsync();
                     // Commit runs only after SaveChangesAsync returns; an exception in either step
                     // reaches the rollback.
                     await transaction.CommitAsync();
@@ -100,8 +100,7 @@ namespace ImageFlowData66.Data
             using ImageFlowContext context = new();
             // Keys are page Ids as strings and values are page names. Pages are matched on
             // WinPrinterId against outputId, and no match gives an empty dictionary.
-            var ret =await context.WinPrinterPages.Where(p => p.WinPrinterId == outputId).Select(p => new {p.Id, p.Name}).ToDictionaryAsync(t => t.Id.ToString(), t => t.Name);
-            return ret;
+            return await context.WinPrinterPages.Where(p => p.WinPrinterId == outputId).Select(p => new {p.Id, p.Name}).ToDictionaryAsync(t => t.Id.ToString(), t => t.Name);
         }
     }
 }

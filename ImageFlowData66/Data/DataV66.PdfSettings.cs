@@ -26,10 +26,8 @@ namespace ImageFlowData66.Data
         public async Task<(PdfCrop crop, PdfCmMode cm, int dpi)> 
             GetPdfInputCropCmModeAsync(Guid id)
         {
-            PdfInputSettings inputSettings = new();
             using ImageFlowContext db = new();
-            Pdf? 
-                pdf = await db.Pdfs.FirstOrDefaultAsync(p => p.Input.Id == id);
+            Pdf? pdf = await db.Pdfs.FirstOrDefaultAsync(p => p.Input.Id == id);
             // With no Pdf row for the id, defaults are returned instead of an error: no crop, no
             // colour mode, 300 dpi.
             return pdf == null

@@ -15,9 +15,7 @@ namespace ImageFlowData66.Data
             using (var context = new ImageFlowContext())
             {
                 // SingleOrDefaultAsync throws if more than one hot folder shares the input id.
-                var query = context.NHotFolders.Include(p => p.Input).SingleOrDefaultAsync(p => p.InputId == inputId); ;
-
-                var hotfolder = await query;
+                var hotfolder = await context.NHotFolders.Include(p => p.Input).SingleOrDefaultAsync(p => p.InputId == inputId);
                 if (hotfolder != null)
                 {
                     // The casts select the InputSettings members, which matters if the settings
@@ -54,9 +52,7 @@ namespace ImageFlowData66.Data
             using (var context = new ImageFlowContext())
             {
                 // FirstOrDefaultAsync takes the first match if several PDF rows share one input.
-                var query = context.Pdfs.Include(p => p.Input).FirstOrDefaultAsync(p => p.Input.Id == id);
-
-                var pdf = await query;
+                var pdf = await context.Pdfs.Include(p => p.Input).FirstOrDefaultAsync(p => p.Input.Id == id);
                 if (pdf != null)
                 {
                     pdf.Dpi = pdfSettings.Dpi;

@@ -468,63 +468,53 @@ namespace ImageFlowData66.Data
             {
                 if (!minilabs.Where(p => p.Type == "S").Any())
                 {
-                    var id = ModelSurelabId;
-                    await AddMinilabModel(id, "Surelab Order Controller", "S", "o*", 2);
+                    await AddMinilabModel(ModelSurelabId, "Surelab Order Controller", "S", "o*", 2);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "W").Any())
                 {
-                    var id = ModelWinprinterId;
-                    await AddMinilabModel(id, "Windows Printer", "W", "*.i", 2);
+                    await AddMinilabModel(ModelWinprinterId, "Windows Printer", "W", "*.i", 2);
                     toAdd = true;
                 }
 
                 if (!minilabs.Where(p => p.Type == "Z").Any())
                 {
-                    var id = ModelHotfolderId;
-                    await AddMinilabModel(id, "Hotfolder", "Z", "*.*", 1);
+                    await AddMinilabModel(ModelHotfolderId, "Hotfolder", "Z", "*.*", 1);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "Y").Any())
                 {
-                    var id = ModelHotfolderSizeId;
-                    await AddMinilabModel(id, "Hotfolder Size", "Y", "*.*", 1);
+                    await AddMinilabModel(ModelHotfolderSizeId, "Hotfolder Size", "Y", "*.*", 1);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "M").Any())
                 {
-                    var id = ModelXmlId;
-                    await AddMinilabModel(id, "ImageflowXML", "M", "*.", 1);
+                    await AddMinilabModel(ModelXmlId, "ImageflowXML", "M", "*.", 1);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "H").Any())
                 {
-                    var id = ModelNhfId;
-                    await AddMinilabModel(id, "Noritsu Hot Folder", "H", "*.r", 1);
+                    await AddMinilabModel(ModelNhfId, "Noritsu Hot Folder", "H", "*.r", 1);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "7").Any())
                 {
-                    var id = ModelSldId;
-                    await AddMinilabModel(id, "SLD Controller", "7", "*.*", 2);
+                    await AddMinilabModel(ModelSldId, "SLD Controller", "7", "*.*", 2);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "A").Any())
                 {
-                    var id = ModelPdfId;
-                    await AddMinilabModel(id, "Pdf", "A", "*.pdf", 1);
+                    await AddMinilabModel(ModelPdfId, "Pdf", "A", "*.pdf", 1);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "D").Any())
                 {
-                    var id = ModelDpofId;
-                    await AddMinilabModel(id, "Noritsu Net Terminal mode", "D", "o*", 2);
+                    await AddMinilabModel(ModelDpofId, "Noritsu Net Terminal mode", "D", "o*", 2);
                     toAdd = true;
                 }
                 if (!minilabs.Where(p => p.Type == "F").Any())
                 {
-                    var id = ModelC8Id;
-                    await AddMinilabModel(id, "FujiC8", "F", "end.txt", 1);
+                    await AddMinilabModel(ModelC8Id, "FujiC8", "F", "end.txt", 1);
                     toAdd = true;
                 }
 
