@@ -36,11 +36,11 @@ namespace ImageFlowData66.Data
                     ? PdfCrop.None
                     : pdf.Crop switch
                     {
-                        1 => PdfCrop.AllBoxes
+                        (int)PdfCrop.AllBoxes => PdfCrop.AllBoxes
                         ,
-                        2 => PdfCrop.CropBox
+                        (int)PdfCrop.CropBox => PdfCrop.CropBox
                         ,
-                        3 => PdfCrop.TrimBox
+                        (int)PdfCrop.TrimBox => PdfCrop.TrimBox
                         ,
                         (int)PdfCrop.Bleed => PdfCrop.Bleed,
                         _ => PdfCrop.None,
@@ -80,11 +80,11 @@ namespace ImageFlowData66.Data
                                 ? PdfCrop.None
                                 : pdf.Crop switch
                 {
-                    1 => PdfCrop.AllBoxes
+                    (int)PdfCrop.AllBoxes => PdfCrop.AllBoxes
                     ,
-                    2 => PdfCrop.CropBox
+                    (int)PdfCrop.CropBox => PdfCrop.CropBox
                     ,
-                    3 => PdfCrop.TrimBox
+                    (int)PdfCrop.TrimBox => PdfCrop.TrimBox
                     ,
                     (int)PdfCrop.Bleed => PdfCrop.Bleed,
                     _ => PdfCrop.None,

@@ -264,7 +264,7 @@ namespace ImageFlowData66.Data
         /// </summary>
         private static DpofIdEnum GetDpofIdEnum(int? options)
         {
-            return options.HasValue && options.Value == 1 ? DpofIdEnum.Extended : DpofIdEnum.Normal;
+            return options.HasValue && options.Value == (int)DpofIdEnum.Extended ? DpofIdEnum.Extended : DpofIdEnum.Normal;
         }
 
 
