@@ -1,9 +1,7 @@
-using System.Xml.Linq;
 using IfCommonData;
 using IfCommonData.Matching;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
-using System.Collections.Concurrent;
 using System.Text.Json;
 
 namespace ImageFlowData66.Data;

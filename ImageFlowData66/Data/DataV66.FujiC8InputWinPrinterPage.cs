@@ -9,7 +9,6 @@ using System;
 
 using System.Text.Json;
 
-using System.Security.Cryptography;
 using IfCommonData.WinPrinter;
 using Microsoft.EntityFrameworkCore.Storage;
 

@@ -5,8 +5,6 @@ using ImageFlowData66;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 
 namespace ImageFlowData66.Data

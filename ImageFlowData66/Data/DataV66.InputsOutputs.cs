@@ -6,7 +6,6 @@ using IfCommonData;
 using IfCommonData.Enums;
 using IfCommonData.Minilabs;
 using System.Collections.Generic;
-using System.Xml.Serialization;
 using static IfCommonData.IImageflowData;
 using System.Threading.Tasks;
 

@@ -4,7 +4,6 @@ using IfCommonData.Pdf;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
-using System.IO.Compression;
 using static IfCommonData.Pdf.PdfCommonSettings;
 
 

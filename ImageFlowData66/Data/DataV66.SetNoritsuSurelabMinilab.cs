@@ -7,9 +7,7 @@ using Microsoft.EntityFrameworkCore.Storage;
 using ServiceReferences;
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace ImageFlowData66.Data

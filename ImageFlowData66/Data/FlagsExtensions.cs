@@ -1,5 +1,3 @@
-using System.Data.Common;
-using System.Reflection.Metadata.Ecma335;
 using IfCommonData;
 
 namespace ImageFlowData66.Data
