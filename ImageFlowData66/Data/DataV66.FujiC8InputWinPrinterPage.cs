@@ -70,7 +70,7 @@ public partial class DataV66 : IImageflowData
     /// Returns false both when no printer exists for outputId and when saving fails; no exception
     /// reaches the caller from the save.
     /// </summary>
-    public async Task<bool> CreateWindowsPrinter(Guid outputId, WinPrinterPageViewData pageViewData)
+    public async Task<bool> AddUpdateWinPrinterPageAsync(Guid outputId, WinPrinterPageViewData pageViewData)
     {
         await using ImageFlowContext dbContext = new();
 
