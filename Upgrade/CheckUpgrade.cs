@@ -75,14 +75,14 @@ namespace Upgrade
         /// </summary>
         private async Task<double?> GetVersion(string fileName)
         {
-            await using (var ifContext66 = new ImageFlowVersionContext(fileName))
+            await using (var versionContext = new ImageFlowVersionContext(fileName))
             {
                 double? result = null;
                 try
                 {
                     // The DBVersions table is tried first; a failure is logged and the older
                     // DBVersion table is tried next.
-                    var version = await ifContext66.DBVersions
+                    var version = await versionContext.DBVersions
                         .OrderByDescending(p => p.Date)
                         .FirstOrDefaultAsync();
                     result = version?.Version;
@@ -95,7 +95,7 @@ namespace Upgrade
                     return result;
                 try
                 {
-                    var version = await ifContext66.DBVersion
+                    var version = await versionContext.DBVersion
                         .OrderByDescending(p => p.Date)
                         .FirstOrDefaultAsync();
                     result = version?.Version;

@@ -198,19 +198,19 @@ namespace Upgrade
             // source queries on the same context. With Include, each source output comes with its
             // order controller loaded.
             var imageFlowOutputVer4 = imageFlowVer4Context.Outputs.Include(p => p.OrderController);
-            foreach (var output1 in imageFlowOutputVer4)
+            foreach (var sourceOutput in imageFlowOutputVer4)
             {
                 ImageFlowData65.Data.MinilabModel? minilabModel;
                 // Any source model whose name contains "Order Controller" maps to the first target
                 // model with that text in its name, whatever the rest of the name says. Other
                 // models need an exact name match.
-                if (output1.Model.Contains("Order Controller"))
+                if (sourceOutput.Model.Contains("Order Controller"))
                 {
                     minilabModel = context.MinilabModels.FirstOrDefault(p => p.Name.Contains("Order Controller"));
                 }
                 else
                 {
-                    minilabModel = context.MinilabModels.FirstOrDefault(p => p.Name == output1.Model);
+                    minilabModel = context.MinilabModels.FirstOrDefault(p => p.Name == sourceOutput.Model);
                 }
                 // Outputs with no matching target model are skipped and get no report entry.
                 if (minilabModel == null)
@@ -220,27 +220,27 @@ namespace Upgrade
                 var minilabModelId = minilabModel.Id;
                 // The target lookup is by name, and SingleOrDefault throws if two target outputs
                 // share a name. Printers are included so the count below sees the stored printers.
-                var output = await context.Outputs.Include(p => p.Printers).SingleOrDefaultAsync(p => p.Name == output1.Name);
+                var output = await context.Outputs.Include(p => p.Printers).SingleOrDefaultAsync(p => p.Name == sourceOutput.Name);
                 if (output == null)
                 {
                     output = new ImageFlowData65.Data.Output();
                     context.Outputs.Add(output);
-                    output.Name = output1.Name;
+                    output.Name = sourceOutput.Name;
                 }
                 // The Id is taken from the source even when the output was found by name, so the
                 // target keeps the source's keys for later joins by OutputId.
-                output.Id = output1.Id;
+                output.Id = sourceOutput.Id;
                 // A null source folder keeps whatever folder the target output already has.
-                if (output1.Folder != null)
+                if (sourceOutput.Folder != null)
                 {
-                    output.Folder = output1.Folder;
+                    output.Folder = sourceOutput.Folder;
                 }
-                output.IsEnabled = output1.Mode > 0;
-                output.ReversePrint = output1.ReversePrint;
+                output.IsEnabled = sourceOutput.Mode > 0;
+                output.ReversePrint = sourceOutput.ReversePrint;
 
                 output.MinilabModelId = minilabModelId;
-                output.Id = output1.Id;
-                output.Options = output1.OPTIONS;
+                output.Id = sourceOutput.Id;
+                output.Options = sourceOutput.OPTIONS;
                 // Only models of type "S" get a printer and order-controller settings. Such an
                 // output ends up with exactly one printer: more than one are cleared, and none
                 // adds the SL-D3000 entry.
@@ -262,7 +262,7 @@ namespace Upgrade
                 try
                 {
                     await context.SaveChangesAsync();
-                    upgradeReports.Add(new UpgradeReport(output1.Name, true));
+                    upgradeReports.Add(new UpgradeReport(sourceOutput.Name, true));
                 }
                 catch (DbUpdateConcurrencyException ex)
                 {
@@ -275,7 +275,7 @@ namespace Upgrade
                 catch (Exception ex)
                 {
                     context.ChangeTracker.Clear();
-                    upgradeReports.Add(new UpgradeReport(output1.Name, false));
+                    upgradeReports.Add(new UpgradeReport(sourceOutput.Name, false));
                 }
             }
             return upgradeReports;
@@ -338,15 +338,15 @@ namespace Upgrade
         {
             var allWinPrinterPages = await imageFlowSourceContext.WinPrinterPages.ToListAsync();
             if (!allWinPrinterPages.Any()) return new UpgradeReport(string.Empty, true);
-            foreach (var winPrinter in allWinPrinterPages)
+            foreach (var winPrinterPage in allWinPrinterPages)
             {
-                var newWinprinter = new ImageFlowData65.Data.WinPrinterPage();
-                await targetContext.WinPrinterPages.AddAsync(newWinprinter);
-                newWinprinter.Id = winPrinter.Id;
-                newWinprinter.WinPrinterId = winPrinter.OutputId;
-                newWinprinter.DevModeBytes = winPrinter.DevMode;
-                newWinprinter.Name = winPrinter.Name;
-                newWinprinter.Schema = winPrinter.SchemaNumber;
+                var newPage = new ImageFlowData65.Data.WinPrinterPage();
+                await targetContext.WinPrinterPages.AddAsync(newPage);
+                newPage.Id = winPrinterPage.Id;
+                newPage.WinPrinterId = winPrinterPage.OutputId;
+                newPage.DevModeBytes = winPrinterPage.DevMode;
+                newPage.Name = winPrinterPage.Name;
+                newPage.Schema = winPrinterPage.SchemaNumber;
             }
             try
             {
@@ -366,17 +366,17 @@ namespace Upgrade
         private async Task UpgradeOrderController(ImageFlowContext context, ImageFlowData65.Data.Output output, ImageFlowData4.OrderController? orderController)
         {
             if (orderController == null) return;
-            var orderController1 = await context.OrderControllers.FirstOrDefaultAsync(p =>p.OutputId ==orderController.OutputId);
-            if (orderController1 == null)
+            var targetOrderController = await context.OrderControllers.FirstOrDefaultAsync(p =>p.OutputId ==orderController.OutputId);
+            if (targetOrderController == null)
             {
-                orderController1 = new ImageFlowData65.Data.OrderController();
-                await context.OrderControllers.AddAsync(orderController1);
-                orderController1.OutputId = orderController.OutputId;
+                targetOrderController = new ImageFlowData65.Data.OrderController();
+                await context.OrderControllers.AddAsync(targetOrderController);
+                targetOrderController.OutputId = orderController.OutputId;
             }
-            orderController1.Delay = orderController.Delay;
-            orderController1.FilenameMode = orderController.FilenameMode;
-            orderController1.IdPreset = orderController.IdPreset;
-            orderController1.OrderIdMode = orderController.OrderIdMode;
+            targetOrderController.Delay = orderController.Delay;
+            targetOrderController.FilenameMode = orderController.FilenameMode;
+            targetOrderController.IdPreset = orderController.IdPreset;
+            targetOrderController.OrderIdMode = orderController.OrderIdMode;
         }
 
         private async Task<UpgradeReport> Upgrade4Channels(ImageFlowContext context, ImageFlowVer4Context imageFlowVer4Context)
@@ -398,23 +398,23 @@ namespace Upgrade
             // in one save. That save fails as a whole, for example when a mapping refers to an
             // input or output that was skipped above.
             var imageFlowChannelLookupVer4 = imageFlowVer4Context.ChannelLookup;
-            foreach (var output1 in imageFlowChannelLookupVer4)
+            foreach (var sourceLookup in imageFlowChannelLookupVer4)
             {
                 var newChannelLookup = new ImageFlowData65.Data.ChannelLookup();
                 await context.ChannelLookups.AddAsync(newChannelLookup);
-                newChannelLookup.Id = output1.Id;
-                newChannelLookup.OutputId = output1.Output_Id;
-                newChannelLookup.BorderIn = output1.BorderIn;
-                newChannelLookup.BorderOut = output1.BorderOut;
-                newChannelLookup.ChannelIn = output1.ChannelIn;
-                newChannelLookup.ChannelOut = output1.ChannelOut;
-                newChannelLookup.InputId = output1.Input_Id;
-                newChannelLookup.LengthIn = output1.LengthIn;
-                newChannelLookup.LengthOut = output1.LengthOut;
-                newChannelLookup.WidthIn = output1.WidthIn;
-                newChannelLookup.WidthOut = output1.WidthOut;
-                newChannelLookup.SurfaceIn = output1.SurfaceIn;
-                newChannelLookup.SurfaceOut = output1.SurfaceOut;
+                newChannelLookup.Id = sourceLookup.Id;
+                newChannelLookup.OutputId = sourceLookup.Output_Id;
+                newChannelLookup.BorderIn = sourceLookup.BorderIn;
+                newChannelLookup.BorderOut = sourceLookup.BorderOut;
+                newChannelLookup.ChannelIn = sourceLookup.ChannelIn;
+                newChannelLookup.ChannelOut = sourceLookup.ChannelOut;
+                newChannelLookup.InputId = sourceLookup.Input_Id;
+                newChannelLookup.LengthIn = sourceLookup.LengthIn;
+                newChannelLookup.LengthOut = sourceLookup.LengthOut;
+                newChannelLookup.WidthIn = sourceLookup.WidthIn;
+                newChannelLookup.WidthOut = sourceLookup.WidthOut;
+                newChannelLookup.SurfaceIn = sourceLookup.SurfaceIn;
+                newChannelLookup.SurfaceOut = sourceLookup.SurfaceOut;
             }
             try
             {
@@ -433,20 +433,20 @@ namespace Upgrade
         /// </summary>
         private async Task<UpgradeReport> Upgrade4Settings(ImageFlowContext context, ImageFlowVer4Context imageFlowVer4Context)
         {
-            foreach (var setting1 in imageFlowVer4Context.Settings)
+            foreach (var sourceSetting in imageFlowVer4Context.Settings)
             {
-                var setting = await context.Settings.SingleOrDefaultAsync(p => p.Id == setting1.Id);
+                var setting = await context.Settings.SingleOrDefaultAsync(p => p.Id == sourceSetting.Id);
                 if (setting == null)
                 {
                     setting = new ImageFlowData65.Data.Setting();
-                    setting.Id = setting1.Id;
+                    setting.Id = sourceSetting.Id;
                     await context.Settings.AddAsync(setting);
                 }
-                setting.Value = setting1.Value;
-                setting.Setting1 = setting1.Setting1;
+                setting.Value = sourceSetting.Value;
+                setting.Setting1 = sourceSetting.Setting1;
                 // A repeated name, or one added by an earlier run on this same instance, takes the
                 // later value.
-                SettingsDictionary[setting1.Setting1] = setting1.Value;
+                SettingsDictionary[sourceSetting.Setting1] = sourceSetting.Value;
             }
             try
             {

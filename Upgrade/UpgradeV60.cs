@@ -499,29 +499,29 @@ namespace Upgrade
                 return new UpgradeReport(ex.Message, false);
             }
 
-            foreach (var sourceOutput in imageFlowSourceContext.ChannelLookups)
+            foreach (var sourceLookup in imageFlowSourceContext.ChannelLookups)
             {
                 // After the clear, this lookup normally finds nothing and a new row is added with
                 // the source Id.
-                var channelLookup = await targetContext.ChannelLookups.SingleOrDefaultAsync(p => p.Id == sourceOutput.Id);
+                var channelLookup = await targetContext.ChannelLookups.SingleOrDefaultAsync(p => p.Id == sourceLookup.Id);
                 if (channelLookup == null)
                 {
                     channelLookup = new ChannelLookup();
                     await targetContext.ChannelLookups.AddAsync(channelLookup);
-                    channelLookup.Id = sourceOutput.Id;
+                    channelLookup.Id = sourceLookup.Id;
                 }
-                channelLookup.OutputId = sourceOutput.OutputId;
-                channelLookup.BorderIn = sourceOutput.BorderIn;
-                channelLookup.BorderOut = sourceOutput.BorderOut;
-                channelLookup.ChannelIn = sourceOutput.ChannelIn;
-                channelLookup.ChannelOut = sourceOutput.ChannelOut;
-                channelLookup.InputId = sourceOutput.InputId;
-                channelLookup.LengthIn = sourceOutput.LengthIn;
-                channelLookup.LengthOut = sourceOutput.LengthOut;
-                channelLookup.WidthIn = sourceOutput.WidthIn;
-                channelLookup.WidthOut = sourceOutput.WidthOut;
-                channelLookup.SurfaceIn = sourceOutput.SurfaceIn;
-                channelLookup.SurfaceOut = sourceOutput.SurfaceOut;
+                channelLookup.OutputId = sourceLookup.OutputId;
+                channelLookup.BorderIn = sourceLookup.BorderIn;
+                channelLookup.BorderOut = sourceLookup.BorderOut;
+                channelLookup.ChannelIn = sourceLookup.ChannelIn;
+                channelLookup.ChannelOut = sourceLookup.ChannelOut;
+                channelLookup.InputId = sourceLookup.InputId;
+                channelLookup.LengthIn = sourceLookup.LengthIn;
+                channelLookup.LengthOut = sourceLookup.LengthOut;
+                channelLookup.WidthIn = sourceLookup.WidthIn;
+                channelLookup.WidthOut = sourceLookup.WidthOut;
+                channelLookup.SurfaceIn = sourceLookup.SurfaceIn;
+                channelLookup.SurfaceOut = sourceLookup.SurfaceOut;
 
                 // The first failed save stops the loop. Lookups already saved stay in the target,
                 // and the whole group is reported as "Matching".

@@ -243,19 +243,19 @@ public class UpgradeV65
             return upgradeReports;
         }
 
-        foreach (var outputs65 in imageFlowSourceContext.Outputs)
+        foreach (var sourceOutput in imageFlowSourceContext.Outputs)
         {
             var output = new Output();
             await targetContext.Outputs.AddAsync(output);
-            output.Name = outputs65.Name;
-            output.Folder = outputs65.Folder;
-            output.Id = outputs65.Id;
-            output.IsEnabled = outputs65.IsEnabled;
-            output.MinilabModelId = outputs65.MinilabModelId;
-            output.Options = outputs65.Options;
-            output.PcName = outputs65.PcName;
-            output.PrintCount = outputs65.PrintCount;
-            output.ReversePrint = outputs65.ReversePrint;
+            output.Name = sourceOutput.Name;
+            output.Folder = sourceOutput.Folder;
+            output.Id = sourceOutput.Id;
+            output.IsEnabled = sourceOutput.IsEnabled;
+            output.MinilabModelId = sourceOutput.MinilabModelId;
+            output.Options = sourceOutput.Options;
+            output.PcName = sourceOutput.PcName;
+            output.PrintCount = sourceOutput.PrintCount;
+            output.ReversePrint = sourceOutput.ReversePrint;
 
 
             // An order controller takes precedence. The WinPrinter and its pages are copied only
@@ -508,8 +508,8 @@ public class UpgradeV65
     {
         // Channel lookups are cleared before copying. A failed delete returns a report whose name
         // is the exception message.
-        var inputs = await targetContext.ChannelLookups.ToListAsync();
-        targetContext.ChannelLookups.RemoveRange(inputs);
+        var channels = await targetContext.ChannelLookups.ToListAsync();
+        targetContext.ChannelLookups.RemoveRange(channels);
         try
         {
             await targetContext.SaveChangesAsync();
@@ -519,31 +519,31 @@ public class UpgradeV65
             return new IfCommonData.Upgrade.UpgradeReport(e.Message, false);
             
         }
-        foreach (var sourceOutput in imageFlowSourceContext.ChannelLookups)
+        foreach (var sourceLookup in imageFlowSourceContext.ChannelLookups)
         {
             // The target was just cleared, so a match is found only for an Id already copied
             // earlier in this loop. Any failed save ends the part as "Matching" failed.
-            var channelLookup= await targetContext.ChannelLookups.SingleOrDefaultAsync(p=>p.Id== sourceOutput.Id);
+            var channelLookup= await targetContext.ChannelLookups.SingleOrDefaultAsync(p=>p.Id== sourceLookup.Id);
             if (channelLookup == null)
             {
                 channelLookup = new ImageFlowData66.Data.ChannelLookup();
                 await targetContext.ChannelLookups.AddAsync(channelLookup);
-                channelLookup.Id= sourceOutput.Id;
+                channelLookup.Id= sourceLookup.Id;
             }
 
-            channelLookup.OutputId = sourceOutput.OutputId;
-            channelLookup.BorderIn = sourceOutput.BorderIn;
-            channelLookup.BorderOut = sourceOutput.BorderOut;
-            channelLookup.ChannelIn = sourceOutput.ChannelIn;
-            channelLookup.ChannelOut = sourceOutput.ChannelOut;
-            channelLookup.InputId = sourceOutput.InputId;
-            channelLookup.LengthIn = sourceOutput.LengthIn;
-            channelLookup.LengthOut = sourceOutput.LengthOut;
-            channelLookup.WidthIn = sourceOutput.WidthIn;
-            channelLookup.WidthOut = sourceOutput.WidthOut;
-            channelLookup.SurfaceIn = sourceOutput.SurfaceIn;
-            channelLookup.SurfaceOut = sourceOutput.SurfaceOut;
-            channelLookup.PrinterName = sourceOutput.PrinterName;
+            channelLookup.OutputId = sourceLookup.OutputId;
+            channelLookup.BorderIn = sourceLookup.BorderIn;
+            channelLookup.BorderOut = sourceLookup.BorderOut;
+            channelLookup.ChannelIn = sourceLookup.ChannelIn;
+            channelLookup.ChannelOut = sourceLookup.ChannelOut;
+            channelLookup.InputId = sourceLookup.InputId;
+            channelLookup.LengthIn = sourceLookup.LengthIn;
+            channelLookup.LengthOut = sourceLookup.LengthOut;
+            channelLookup.WidthIn = sourceLookup.WidthIn;
+            channelLookup.WidthOut = sourceLookup.WidthOut;
+            channelLookup.SurfaceIn = sourceLookup.SurfaceIn;
+            channelLookup.SurfaceOut = sourceLookup.SurfaceOut;
+            channelLookup.PrinterName = sourceLookup.PrinterName;
                 
 
             try
@@ -564,20 +564,20 @@ public class UpgradeV65
     /// or not at all.
     /// </summary>
     private async Task<IfCommonData.Upgrade.UpgradeReport> UpgradeSettings(ImageFlowData66.Data.ImageFlowContext context,
-        ImageFlowData65.Data.ImageFlowContext imageFlowVer6Context)
+        ImageFlowData65.Data.ImageFlowContext imageFlowSourceContext)
     {
-        foreach (var setting1 in imageFlowVer6Context.Settings)
+        foreach (var sourceSetting in imageFlowSourceContext.Settings)
         {
-            var setting = await context.Settings.SingleOrDefaultAsync(p => p.Id == setting1.Id);
+            var setting = await context.Settings.SingleOrDefaultAsync(p => p.Id == sourceSetting.Id);
             if (setting == null)
             {
                 setting = new ImageFlowData66.Data.Setting();
-                setting.Id = setting1.Id;
+                setting.Id = sourceSetting.Id;
                 await context.Settings.AddAsync(setting);
             }
 
-            setting.Value = setting1.Value;
-            setting.Setting1 = setting1.Setting1;
+            setting.Value = sourceSetting.Value;
+            setting.Setting1 = sourceSetting.Setting1;
         }
 
         try
