@@ -1,7 +1,6 @@
 using IfCommonData.Upgrade;
 using ImageFlowData66.Data;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Migrations;
 using Serilog;
 using System;
 using System.Collections.Generic;
