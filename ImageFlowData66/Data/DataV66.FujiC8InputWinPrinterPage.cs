@@ -9,7 +9,6 @@ using System;
 
 using System.Text.Json;
 
-using System.Security.Cryptography;
 using IfCommonData.WinPrinter;
 using Microsoft.EntityFrameworkCore.Storage;
 
@@ -28,7 +27,6 @@ public partial class DataV66 : IImageflowData
             await using ImageFlowContext dbContext = new();
 
             await using IDbContextTransaction transaction = await dbContext.Database.BeginTransactionAsync();
-            int saveCount = 0;
             try
             {
                 // "F" is passed as the input kind, and Delete is narrowed to a byte for storage.
@@ -49,7 +47,7 @@ public partial class DataV66 : IImageflowData
                 // Reapplied so an existing row is updated as well as a new one.
                 fujiC8Input.OrderHeader = fujiC8Settings.OrderHeader;
 
-                saveCount = await dbContext.SaveChangesAsync();
+                await dbContext.SaveChangesAsync();
 
                 await transaction.CommitAsync();
 
@@ -72,7 +70,7 @@ public partial class DataV66 : IImageflowData
     /// Returns false both when no printer exists for outputId and when saving fails; no exception
     /// reaches the caller from the save.
     /// </summary>
-    public async Task<bool> CreateWindowsPrinter(Guid outputId, WinPrinterPageViewData pageViewData)
+    public async Task<bool> AddUpdateWinPrinterPageAsync(Guid outputId, WinPrinterPageViewData pageViewData)
     {
         await using ImageFlowContext dbContext = new();
 

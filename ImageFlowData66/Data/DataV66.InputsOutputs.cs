@@ -6,7 +6,6 @@ using IfCommonData;
 using IfCommonData.Enums;
 using IfCommonData.Minilabs;
 using System.Collections.Generic;
-using System.Xml.Serialization;
 using static IfCommonData.IImageflowData;
 using System.Threading.Tasks;
 
@@ -25,13 +24,11 @@ namespace ImageFlowData66.Data
             // The Select projection already reads MinilabModel.Type. The stored archive mode is
             // cast straight to DeleteMode, so the stored numbers must line up with that enum's
             // values; an input without one reads as None.
-            var list = await  context.Inputs.Include(p => p.MinilabModel).Select(p => new MinilabInput(p.Folder, p.Id, p.Name, p.MinilabModel.Type)
+            return await context.Inputs.Include(p => p.MinilabModel).Select(p => new MinilabInput(p.Folder, p.Id, p.Name, p.MinilabModel.Type)
             {
                 FileDeleteMode = (DeleteMode)(p.ArchiveMode ?? 0)
             }
             ).ToListAsync();
-
-            return list;
         }
 
         public async Task<IList<MinilabOutput>> GetOutputsAsync()
@@ -83,7 +80,7 @@ namespace ImageFlowData66.Data
                     monitorQueue = false;
                 }
                 
-                var oput = new MinilabOutput() 
+                var minilabOutput = new MinilabOutput() 
                 {
                     MinilabId = output.Id,
                     IsOutput = true,
@@ -102,14 +99,14 @@ namespace ImageFlowData66.Data
                     MonitorType = monitorType
                 };
                  
-                list.Add(oput);
+                list.Add(minilabOutput);
 
                 // Printers are added in name order, and each one is linked back to its parent
                 // output through the constructor argument.
                 var printers = output.Printers.OrderBy(p => p.PrinterName).ToList();
                 foreach (var p in printers)
                 {
-                    oput.Printers.Add(new MinilabPrinter(oput)
+                    minilabOutput.Printers.Add(new MinilabPrinter(minilabOutput)
                     {
                         Name = p.PrinterName,
                         MinilabId = p.Id,

@@ -4,7 +4,6 @@ using IfCommonData.Pdf;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
-using System.IO.Compression;
 using static IfCommonData.Pdf.PdfCommonSettings;
 
 
@@ -26,10 +25,8 @@ namespace ImageFlowData66.Data
         public async Task<(PdfCrop crop, PdfCmMode cm, int dpi)> 
             GetPdfInputCropCmModeAsync(Guid id)
         {
-            PdfInputSettings inputSettings = new();
             using ImageFlowContext db = new();
-            Pdf? 
-                pdf = await db.Pdfs.FirstOrDefaultAsync(p => p.Input.Id == id);
+            Pdf? pdf = await db.Pdfs.FirstOrDefaultAsync(p => p.Input.Id == id);
             // With no Pdf row for the id, defaults are returned instead of an error: no crop, no
             // colour mode, 300 dpi.
             return pdf == null
@@ -38,11 +35,11 @@ namespace ImageFlowData66.Data
                     ? PdfCrop.None
                     : pdf.Crop switch
                     {
-                        1 => PdfCrop.AllBoxes
+                        (int)PdfCrop.AllBoxes => PdfCrop.AllBoxes
                         ,
-                        2 => PdfCrop.CropBox
+                        (int)PdfCrop.CropBox => PdfCrop.CropBox
                         ,
-                        3 => PdfCrop.TrimBox
+                        (int)PdfCrop.TrimBox => PdfCrop.TrimBox
                         ,
                         (int)PdfCrop.Bleed => PdfCrop.Bleed,
                         _ => PdfCrop.None,
@@ -82,11 +79,11 @@ namespace ImageFlowData66.Data
                                 ? PdfCrop.None
                                 : pdf.Crop switch
                 {
-                    1 => PdfCrop.AllBoxes
+                    (int)PdfCrop.AllBoxes => PdfCrop.AllBoxes
                     ,
-                    2 => PdfCrop.CropBox
+                    (int)PdfCrop.CropBox => PdfCrop.CropBox
                     ,
-                    3 => PdfCrop.TrimBox
+                    (int)PdfCrop.TrimBox => PdfCrop.TrimBox
                     ,
                     (int)PdfCrop.Bleed => PdfCrop.Bleed,
                     _ => PdfCrop.None,
