@@ -35,11 +35,11 @@ namespace ImageFlowData66.Data
                     ? PdfCrop.None
                     : pdf.Crop switch
                     {
-                        (int)PdfCrop.AllBoxes => PdfCrop.AllBoxes
+                        1 => PdfCrop.AllBoxes
                         ,
-                        (int)PdfCrop.CropBox => PdfCrop.CropBox
+                        2 => PdfCrop.CropBox
                         ,
-                        (int)PdfCrop.TrimBox => PdfCrop.TrimBox
+                        3 => PdfCrop.TrimBox
                         ,
                         (int)PdfCrop.Bleed => PdfCrop.Bleed,
                         _ => PdfCrop.None,
@@ -79,11 +79,11 @@ namespace ImageFlowData66.Data
                                 ? PdfCrop.None
                                 : pdf.Crop switch
                 {
-                    (int)PdfCrop.AllBoxes => PdfCrop.AllBoxes
+                    1 => PdfCrop.AllBoxes
                     ,
-                    (int)PdfCrop.CropBox => PdfCrop.CropBox
+                    2 => PdfCrop.CropBox
                     ,
-                    (int)PdfCrop.TrimBox => PdfCrop.TrimBox
+                    3 => PdfCrop.TrimBox
                     ,
                     (int)PdfCrop.Bleed => PdfCrop.Bleed,
                     _ => PdfCrop.None,
