@@ -25,7 +25,7 @@ namespace DpofOutput.Dpof
         /// </summary>
         internal async Task<DpofFolder> CreateFolderAsync(
             string orderNumber,
-            string jobName,
+            string printSize,
             string imageFolder)
         {
             string orderFolderPath;
@@ -34,7 +34,7 @@ namespace DpofOutput.Dpof
                 orderFolderPath = DpofHelpers.GetOrderFolder(
                     _outFolder,
                     _extendedOrder,
-                    jobName,
+                    printSize,
                     orderNumber);
             }
             catch (Exception e)

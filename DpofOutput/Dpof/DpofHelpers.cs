@@ -12,21 +12,21 @@ namespace DpofOutput.Dpof
 
         internal static string GetOrderFolder(
             string outFolder,
-            bool extendedorder,
-            string? jobName,
-            string? backprintInputsOrdernumber)
+            bool extendedOrder,
+            string? printSize,
+            string? orderNumber)
         {
             string path;
             // Non-extended orders get a sequential seven-digit number; extended orders are named
-            // from the order number and job name.
-            if (!extendedorder)
+            // from the order number and print size.
+            if (!extendedOrder)
             {
                 path = GetNextSeqOrderFolder(outFolder);
             }
             else
             {
-                var size = ValidNoritsuFilename(jobName);
-                var order = ValidNoritsuFilename(backprintInputsOrdernumber);
+                var size = ValidNoritsuFilename(printSize);
+                var order = ValidNoritsuFilename(orderNumber);
                 path = FolderCustom(outFolder, order, size);
             }
 
@@ -52,7 +52,7 @@ namespace DpofOutput.Dpof
 
         /// <summary>
         /// Appends an increasing count to the order until no folder matches, e.g. order "A12" taken
-        /// gives "A121", then "A122", with the job name as a "_size" suffix.
+        /// gives "A121", then "A122", with the print size as a "_size" suffix.
         /// </summary>
         private static string FolderCustom(
             string subfolder,
@@ -89,18 +89,18 @@ namespace DpofOutput.Dpof
         private static string GetNextSeqOrderFolder(string outFolder)
         {
             var di = new DirectoryInfo(outFolder);
-            bool b;
-            string num;
+            bool exists;
+            string number;
             do
             {
                 // Skips numbers already present on disk, e.g. 5 becomes "0000005" and is rejected
                 // if "p0000005..." exists.
-                num = GetOrderNumberString(++nextSeqNumber);
-                b = FoldernumberExists(di, num);
+                number = GetOrderNumberString(++nextSeqNumber);
+                exists = FoldernumberExists(di, number);
             }
-            while (b);
+            while (exists);
 
-            return Path.Combine(outFolder, "p" + num);
+            return Path.Combine(outFolder, "p" + number);
         }
 
         private static string GetOrderNumberString(int ordno)

@@ -71,8 +71,8 @@ namespace DpofOutput.Dpof
             Event(SuccessStatus.Creating, "Copying files...", dpofPrintOrder.Id);
             try
             {
-                (bool success1, string? msg1) = await Task.Run(() => dpofPrint.CopyFiles(dpofPrintOrder));
-                if (!success1)
+                (bool copySuccess, string? copyMsg) = await Task.Run(() => dpofPrint.CopyFiles(dpofPrintOrder));
+                if (!copySuccess)
                 {
                     Event(SuccessStatus.Error, "Copy files error", dpofPrintOrder.Id);
                     return SuccessStatus.Error;
@@ -105,11 +105,11 @@ namespace DpofOutput.Dpof
 
             Event(SuccessStatus.Creating, "Writing text...", dpofPrintOrder.Id);
 
-            (bool success2, string? msg2) writeJob = await Task.Run(async () => await dpofPrint.WriteJob(dpofPrintOrder, _autoCorrect), token);
+            (bool success, string? msg) writeJob = await Task.Run(async () => await dpofPrint.WriteJob(dpofPrintOrder, _autoCorrect), token);
 
-            if (!writeJob.success2)
+            if (!writeJob.success)
             {
-                Event(SuccessStatus.Error, writeJob.msg2 ?? "", dpofPrintOrder.Id);
+                Event(SuccessStatus.Error, writeJob.msg ?? "", dpofPrintOrder.Id);
                 return SuccessStatus.Error;
             }
 
@@ -142,11 +142,11 @@ namespace DpofOutput.Dpof
                         break;
                     case DpofPrint.QssStatus.Invalid:
                         status = SuccessStatus.Error;
-                        writeJob.msg2 = "Invalid response";
+                        writeJob.msg = "Invalid response";
                         break;
                     default:
                         status = SuccessStatus.Error;
-                        writeJob.msg2 = "Error";
+                        writeJob.msg = "Error";
                         break;
                 }
             }
@@ -156,7 +156,7 @@ namespace DpofOutput.Dpof
             }
             // The message is the write result, for example "Printed to ...", unless verification
             // replaced it with an error text.
-            Event(status, writeJob.msg2 ?? "", dpofPrintOrder.Id);
+            Event(status, writeJob.msg ?? "", dpofPrintOrder.Id);
 
             return status;
         }

@@ -35,7 +35,7 @@ namespace DpofOutput.Dpof
         /// Static, so sequential file numbers keep rising across every order in the process and
         /// never restart per order.
         /// </summary>
-        private static int orderNumber = 1;
+        private static int fileNumber = 1;
 
         private string OrderFolderSub
         {
@@ -84,10 +84,10 @@ namespace DpofOutput.Dpof
             }
 
 
-            DpofFolderCreate dpofFolder = new DpofFolderCreate(_outFolder, _extendedOrder);
+            DpofFolderCreate folderCreate = new DpofFolderCreate(_outFolder, _extendedOrder);
             try
             {
-                OrderFolderPath = await dpofFolder.CreateFolderAsync(printOrder.OrderNumber, printOrder.Printsize, imageFolder);
+                OrderFolderPath = await folderCreate.CreateFolderAsync(printOrder.OrderNumber, printOrder.Printsize, imageFolder);
             }
             catch (Exception ex)
             {
@@ -104,32 +104,32 @@ namespace DpofOutput.Dpof
             bool success = true;
             StringBuilder sb = new StringBuilder();
 
-            for (int orderNo = 0; orderNo < count; orderNo++)
+            for (int jobIndex = 0; jobIndex < count; jobIndex++)
             {
                 string destFile;
                 if (_extendedOrder)
                 {
-                    destFile = GetDestFileName(printJobs[orderNo].ImageFileName);
+                    destFile = GetDestFileName(printJobs[jobIndex].ImageFileName);
                 }
                 else
                 {
                     // The number is the job index plus the shared counter, and the counter then
                     // steps by one. With counter 5, jobs 0 and 1 get 5 and 7 (counter ends at 7),
                     // so numbers skip.
-                    destFile = GetDestFileNameNumber(printJobs[orderNo].ImageFileName, orderNo + orderNumber++);
+                    destFile = GetDestFileNameNumber(printJobs[jobIndex].ImageFileName, jobIndex + fileNumber++);
                 }
 
-                ImageInterfaces.ColorConvert.FileData fileData = _imageProcessor.ProcessImage(printJobs[orderNo].ImageFileName, destFile, printJobs[orderNo].AdjustValues);
+                ImageInterfaces.ColorConvert.FileData fileData = _imageProcessor.ProcessImage(printJobs[jobIndex].ImageFileName, destFile, printJobs[jobIndex].AdjustValues);
 
                 // An empty file name from the processor marks a failure. The rest of the jobs
                 // still run, and every failed source name is collected.
                 if (!string.IsNullOrEmpty(fileData.Filename))
                 {
-                    printJobs[orderNo].DestFilename = fileData.Filename;
+                    printJobs[jobIndex].DestFilename = fileData.Filename;
                 }
                 else
                 {
-                    sb.Append($"{Path.GetFileName(printJobs[orderNo].ImageFileName)} ");
+                    sb.Append($"{Path.GetFileName(printJobs[jobIndex].ImageFileName)} ");
                     success = false;
                 }
             }
@@ -164,10 +164,10 @@ namespace DpofOutput.Dpof
 
             // TrimEnd drops the trailing space when KioskOrderId is empty.
             string id = printOrder.OrderNumber + " " + printOrder.KioskOrderId;
-            DpofHdr dpofOutput = new DpofHdr(ml, printOrder.Channel, printOrder.CustomerName, printOrder.Email, id.TrimEnd(), printOrder.Comment,
+            DpofHdr dpofHdr = new DpofHdr(ml, printOrder.Channel, printOrder.CustomerName, printOrder.Email, id.TrimEnd(), printOrder.Comment,
                 imageFolder, printOrder.Printsize, images, autoCorrect, printOrder.DuplexQty);
 
-            string lines = dpofOutput.Output();
+            string lines = dpofHdr.Output();
             string? result = await WriteAutprintFile(lines);
 
             if (!string.IsNullOrWhiteSpace(result)) //error occured
@@ -178,7 +178,7 @@ namespace DpofOutput.Dpof
             // pick it up first.
             Thread.Sleep(1000); //so quick server has a chance to grab the file
 
-            string folum = _mlType == Manufacturer.Epson ? "o" : "o";
+            string renamePrefix = _mlType == Manufacturer.Epson ? "o" : "o";
 
             if (_outFolder == null)
             {
@@ -186,7 +186,7 @@ namespace DpofOutput.Dpof
             }
             // Renaming the folder is what releases it to the station, so it must come last.
             // NewFolder swaps the leading 'p' for 'o'.
-            string rename = NewFolder(_outFolder, OrderFolderSub, folum[0]);
+            string rename = NewFolder(_outFolder, OrderFolderSub, renamePrefix[0]);
             (bool success, string? msg) renameStatus = RenameFolder(OrderFolderPath.OrderFolder, rename, 6);
             if (!renameStatus.success)
             {
@@ -336,13 +336,13 @@ namespace DpofOutput.Dpof
         {
             string sourceFileName = Path.GetFileNameWithoutExtension(sourceFile);
             sourceFileName = RegexConverter.AsciiString(sourceFileName);
-            string extention = Path.GetExtension(sourceFile);
+            string extension = Path.GetExtension(sourceFile);
             if (string.IsNullOrEmpty(sourceFileName))
             {
                 sourceFileName = "file";
             }
 
-            string newFileName = sourceFileName + extention;
+            string newFileName = sourceFileName + extension;
 
             string destFile = Path.Combine(OrderFolderPath.ImageFolder, newFileName);
             int i = 0;
@@ -351,7 +351,7 @@ namespace DpofOutput.Dpof
             while (File.Exists(destFile))
             {
                 i++;
-                destFile = Path.Combine(OrderFolderPath.ImageFolder, sourceFileName + i + extention);
+                destFile = Path.Combine(OrderFolderPath.ImageFolder, sourceFileName + i + extension);
             }
 
             return destFile;
