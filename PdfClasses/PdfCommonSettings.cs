@@ -11,8 +11,8 @@ namespace PdfClasses
 		{
 			// The profile is looked up in the system colour directory; null means the Adobe RGB
 			// profile is not installed.
-			string spoolTat = Environment.GetFolderPath(Environment.SpecialFolder.System);
-			string ret = Path.Combine(spoolTat, "spool", "drivers", "color", "AdobeRGB1998.icc");
+			string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
+			string ret = Path.Combine(systemFolder, "spool", "drivers", "color", "AdobeRGB1998.icc");
 			if (File.Exists(ret))
 			{
 				return ret;
