@@ -48,7 +48,7 @@ internal class ResizeImage
         /// </summary>
         public BorderSize(int borderMm, double dpi)
         {
-            var px = (int)Math.Round(borderMm / DZInch.MmPerInch * dpi);
+            var px = (int)Math.Round(borderMm / Units.MmPerInch * dpi);
             TopPx    = px;
             BottomPx = px;
             LeftPx   = px;

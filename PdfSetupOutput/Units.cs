@@ -3,7 +3,7 @@ namespace PdfSetupOutput;
 /// <summary>
 /// Inch conversion constants.
 /// </summary>
-internal static class DZInch
+internal static class Units
 {
     public const double MmPerInch = 25.4;
 }
