@@ -175,7 +175,7 @@ public class PdfManage : IPdfManage
 		// The page renders its visible area (CropBox, else MediaBox) into the given size, so that
 		// area is drawn at the box's scale and shifted by the box's place in it (y runs down), and
 		// the bitmap holds the box cut out of the page.
-		var (_, size) = GetPointSize1(trimBox, _dpi);
+		var (_, size) = GetPointSizeAtDpi(trimBox, _dpi);
 		var area = GetArray(docPage.Dictionary, "CropBox") ?? GetArray(docPage.Dictionary, "MediaBox") ?? trimBox;
 		float scale = size.Width / trimBox.Width;
 		var point = new System.Drawing.Point((int)Math.Round((area.left - trimBox.left) * scale), (int)Math.Round((trimBox.top - area.top) * scale));
@@ -187,7 +187,7 @@ public class PdfManage : IPdfManage
 	}
 	private System.Drawing.Bitmap GetBitMap(PdfPage docPage, FS_RECTF trimBox, int pixelWidth)
 	{
-		var (point, size) = GetPointSize2(trimBox, pixelWidth);
+		var (point, size) = GetPointSizeAtWidth(trimBox, pixelWidth);
 		// Point holds negated offsets, so subtracting twice them enlarges the render by the box
 		// offset on both sides. With a box at left = bottom = 0 it equals the bitmap size.
 		var newSize = new System.Drawing.Size(size.Width - point.X * 2, size.Height - point.Y * 2);
@@ -238,7 +238,7 @@ public class PdfManage : IPdfManage
 	/// </summary>
 	private BitmapSource CreateGdiBitmap(PdfBitmap bitmap)
 	{
-		var hasAlphaChannel = bitmap.IsCmyk;
+		var isCmyk = bitmap.IsCmyk;
 
 		System.Windows.Media.PixelFormat pixelFormat;
 		switch (bitmap.Format)
@@ -353,16 +353,16 @@ public class PdfManage : IPdfManage
 	/// For example, a 30 in side at 300 dpi would be 9000 px, so dpi becomes 300 × 20 / 30 = 200
 	/// and the side becomes 6000 px. The offsets below use the replaced dpi.
 	/// </summary>
-	private static (System.Drawing.Point point, System.Drawing.Size newSize) GetPointSize1(FS_RECTF trimBox, int dpi)
+	private static (System.Drawing.Point point, System.Drawing.Size newSize) GetPointSizeAtDpi(FS_RECTF trimBox, int dpi)
 	{
-		float tmpWid = trimBox.Width / 72;
-		float tmpHt = trimBox.Height / 72;
-		float temp = Math.Max(tmpWid, tmpHt);
-		if (temp * dpi > 6000)
-			dpi = (int)(dpi * 20 / temp);
+		float widthIn = trimBox.Width / 72;
+		float heightIn = trimBox.Height / 72;
+		float longestSideIn = Math.Max(widthIn, heightIn);
+		if (longestSideIn * dpi > 6000)
+			dpi = (int)(dpi * 20 / longestSideIn);
 
-		float widpx = tmpWid * dpi;
-		float htpx = tmpHt * dpi;
+		float widpx = widthIn * dpi;
+		float htpx = heightIn * dpi;
 
 		float xpx = dpi * trimBox.left / 72;
 		float ypx = dpi * trimBox.bottom / 72;
@@ -372,14 +372,14 @@ public class PdfManage : IPdfManage
 	/// Scales so the box width comes out at exactly `pixels`. For example, 8.5 × 11 in at 100 px
 	/// gives a ratio of about 11.76 and an image of 100 × 129 px.
 	/// </summary>
-	private static (System.Drawing.Point point, System.Drawing.Size newSize) GetPointSize2(FS_RECTF trimBox, int pixels)
+	private static (System.Drawing.Point point, System.Drawing.Size newSize) GetPointSizeAtWidth(FS_RECTF trimBox, int pixels)
 	{
-		var tmpWid = trimBox.Width / 72;
-		var tmpHt = trimBox.Height / 72;
+		var widthIn = trimBox.Width / 72;
+		var heightIn = trimBox.Height / 72;
 
-		float ratio = pixels / tmpWid;
-		float widpx = tmpWid * ratio;
-		float htpx = tmpHt * ratio;
+		float ratio = pixels / widthIn;
+		float widpx = widthIn * ratio;
+		float htpx = heightIn * ratio;
 
 		float xpx = ratio * trimBox.left / 72;
 		float ypx = ratio * trimBox.bottom / 72;
@@ -498,7 +498,7 @@ public class PdfManage : IPdfManage
 				InsertText(page, orderNumber,
 					txtOffset,
 					mediaSizePtWidth, mediaSizePtHeight,
-					CreateCalibry(doc),
+					CreateCalibri(doc),
 					FS_COLOR.Black, fontSize);
 
 			var pdfForm = PdfFormObject.Create(page);
@@ -538,16 +538,16 @@ public class PdfManage : IPdfManage
 	private System.Drawing.SizeF ScalePageSize(SizeF pageSizeF, System.Drawing.Size imageSizeF, int dpi)
 	{
 		var pageSize = new System.Drawing.SizeF(0, 0);
-		float temp = imageSizeF.Width / (float)imageSizeF.Height;
+		float imageAspect = imageSizeF.Width / (float)imageSizeF.Height;
 		if (pageSizeF.Width > pageSizeF.Height && imageSizeF.Width > imageSizeF.Height)
 		{
 			pageSize.Height = pageSizeF.Height * dpi;
-			pageSize.Width = pageSize.Height * temp;
+			pageSize.Width = pageSize.Height * imageAspect;
 		}
 		else
 		{
 			pageSize.Width = pageSizeF.Width * dpi;
-			pageSize.Height = pageSize.Width / temp;
+			pageSize.Height = pageSize.Width / imageAspect;
 		}
 		return pageSize;
 	}
@@ -633,10 +633,10 @@ public class PdfManage : IPdfManage
 	}
 	private static int[] GetPalette(System.Drawing.Bitmap image)
 	{
-		var p1 = new int[image.Palette.Entries.Length];
-		for (int i = 0; i < p1.Length; i++)
-			p1[i] = image.Palette.Entries[i].ToArgb();
-		return p1;
+		var palette = new int[image.Palette.Entries.Length];
+		for (int i = 0; i < palette.Length; i++)
+			palette[i] = image.Palette.Entries[i].ToArgb();
+		return palette;
 	}
 	/// <summary>
 	/// The same text is placed four times, once near the centre of each margin, each rotated to
@@ -645,7 +645,7 @@ public class PdfManage : IPdfManage
 	private void InsertText(PdfPage page,
 		string text,
 		float txtOffset,
-		float mediaSizePtWidth, float mediaSizePtHeight, PdfFont font, FS_COLOR FS_COLOR, float fontSize = 15f)
+		float mediaSizePtWidth, float mediaSizePtHeight, PdfFont font, FS_COLOR color, float fontSize = 15f)
 	{
 		#region Up
 		var objectUp = PdfTextObject.Create(text, txtOffset, mediaSizePtHeight / 2, font, fontSize);
@@ -670,11 +670,11 @@ public class PdfManage : IPdfManage
 	}
 	private void InsertText(PdfPage page,
 		PdfTextObject textObject,
-		FS_COLOR FS_COLOR, RotateText rotateText)
+		FS_COLOR color, RotateText rotateText)
 	{
 		var matrixA = textObject.Location.X;
 		var matrixF = textObject.Location.Y;
-		textObject.FillColor = FS_COLOR;
+		textObject.FillColor = color;
 		// The width is measured before the rotation matrix is set, so it is the unrotated text
 		// length used for centring.
 		float textWidth = textObject.BoundingBox.Width;
@@ -701,7 +701,7 @@ public class PdfManage : IPdfManage
 
 		page.PageObjects.Add(textObject);
 	}
-	private PdfFont CreateCalibry(PdfDocument doc)
+	private PdfFont CreateCalibri(PdfDocument doc)
 	{
 		var pdfFont = PdfFont.CreateFont(doc, "Calibri", FontCharSet.Default, false, false, false);
 		return pdfFont;
@@ -709,7 +709,7 @@ public class PdfManage : IPdfManage
 	private void DrawCutMarks(PdfPage page)
 	{
 		var tmpTrimBox = page.TrimBox;
-		float fontSize = 4;
+		float markGap = 4;
 		// This is the distance from the media edge to the trim edge, i.e. mediaGap + bleedGap on
 		// pages from PrintPage.
 		float bleedGap = page.TrimBox.left - page.MediaBox.left;
@@ -722,31 +722,31 @@ public class PdfManage : IPdfManage
 		path.LineWidth = 0.8f;
 
 		//2 lines left-top
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left, tmpTrimBox.top + fontSize, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left, tmpTrimBox.top + markGap, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left, tmpTrimBox.top + bleedGap, PathPointFlags.Line));
 
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left - fontSize, tmpTrimBox.top, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left - markGap, tmpTrimBox.top, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left - bleedGap, tmpTrimBox.top, PathPointFlags.Line));
 
 		//2 lines left-bottom
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left, tmpTrimBox.bottom - fontSize, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left, tmpTrimBox.bottom - markGap, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left, tmpTrimBox.bottom - bleedGap, PathPointFlags.Line));
 
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left - fontSize, tmpTrimBox.bottom, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left - markGap, tmpTrimBox.bottom, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.left - bleedGap, tmpTrimBox.bottom, PathPointFlags.Line));
 
 		//2 lines right-buttom
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right + fontSize, tmpTrimBox.bottom, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right + markGap, tmpTrimBox.bottom, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right + bleedGap, tmpTrimBox.bottom, PathPointFlags.Line));
 
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right, tmpTrimBox.bottom - fontSize, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right, tmpTrimBox.bottom - markGap, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right, tmpTrimBox.bottom - bleedGap, PathPointFlags.Line));
 
 		//2 lines right-top
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right + fontSize, tmpTrimBox.top, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right + markGap, tmpTrimBox.top, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right + bleedGap, tmpTrimBox.top, PathPointFlags.Line));
 
-		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right, tmpTrimBox.top + fontSize, PathPointFlags.Move));
+		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right, tmpTrimBox.top + markGap, PathPointFlags.Move));
 		path.Path.Add(new FS_PATHPOINTF(tmpTrimBox.right, tmpTrimBox.top + bleedGap, PathPointFlags.Line));
 		page.PageObjects.Add(path);
 		 

@@ -189,8 +189,8 @@ internal class ResizeImage
 
     private static PrintPage GetVirtualWritable(int printSizeWidthPx, int printSizeHeightPx, BorderSize borderSize)
     {
-        var sizeLwKs = GetVirtualWritable(printSizeWidthPx, printSizeHeightPx, borderSize, out var imageRect);
-        return new PrintPage { ImageRect = imageRect, PageRect = new Int32Rect(0, 0, (int)sizeLwKs.Width, (int)sizeLwKs.Height) };
+        var pageSize = GetVirtualWritable(printSizeWidthPx, printSizeHeightPx, borderSize, out var imageRect);
+        return new PrintPage { ImageRect = imageRect, PageRect = new Int32Rect(0, 0, (int)pageSize.Width, (int)pageSize.Height) };
     }
 
     /// <summary>
@@ -295,14 +295,14 @@ internal class ResizeImage
     /// </summary>
     private static BitmapSource PlaceBitmap(BitmapSource bms, PrintPage printPage, double dpi, bool offset)
     {
-        var pixewidth = bms.PixelWidth;
-        var pixeheight = bms.PixelHeight;
+        var pixelWidth = bms.PixelWidth;
+        var pixelHeight = bms.PixelHeight;
         var writableBitmap = new WriteableBitmap(printPage.PageRect.Width, printPage.PageRect.Height, dpi, dpi, bms.Format, null);
-        var x              = printPage.ImageRect.X + (printPage.ImageRect.Width  - pixewidth) / 2;
-        var y              = printPage.ImageRect.Y + (printPage.ImageRect.Height - pixeheight) / 2;
+        var x              = printPage.ImageRect.X + (printPage.ImageRect.Width  - pixelWidth) / 2;
+        var y              = printPage.ImageRect.Y + (printPage.ImageRect.Height - pixelHeight) / 2;
         if (x < 0)
         {
-            pixewidth -= x;
+            pixelWidth -= x;
             x         =  0;
         }
 
@@ -313,7 +313,7 @@ internal class ResizeImage
 
         if (y < 0)
         {
-            pixeheight -= y;
+            pixelHeight -= y;
             y          =  0;
         }
 
@@ -321,7 +321,7 @@ internal class ResizeImage
         {
             y = 0;
         }
-        var sourceRect = new Int32Rect(x, y, pixewidth, pixeheight);
+        var sourceRect = new Int32Rect(x, y, pixelWidth, pixelHeight);
         
         // The page is whitened first so the area around the image stays white.
         WriteBlank(writableBitmap);
