@@ -19,9 +19,9 @@ namespace PdfSetupOutput;
 public partial class UCPdf : System.Windows.Controls.UserControl
 {
     /// <summary>
-    /// Registered under the name FolderCommand, which is what bindings use; the field name differs.
+    /// Registered under the name FolderCommand, which is what bindings use.
     /// </summary>
-    public static readonly DependencyProperty DelegateCommandProperty =
+    public static readonly DependencyProperty FolderCommandProperty =
         DependencyProperty.Register("FolderCommand", typeof(RelayCommand), typeof(UCPdf), new PropertyMetadata(null));
 
     /// <summary>
@@ -32,8 +32,8 @@ public partial class UCPdf : System.Windows.Controls.UserControl
 
     public RelayCommand FolderCommand
     {
-        get => (RelayCommand)GetValue(DelegateCommandProperty);
-        set => SetValue(DelegateCommandProperty, value);
+        get => (RelayCommand)GetValue(FolderCommandProperty);
+        set => SetValue(FolderCommandProperty, value);
     }
 
     public PdfViewData PdfData
@@ -77,7 +77,7 @@ public class RadioCheckConverter : IValueConverter
 /// <summary>
 /// One-way: null and false collapse, true shows; a non-bool value throws InvalidCastException.
 /// </summary>
-public class Bool2VisibiltyConverter : IValueConverter
+public class Bool2VisibilityConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
