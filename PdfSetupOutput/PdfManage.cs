@@ -231,7 +231,7 @@ public class PdfManage : IPdfManage
 
 		using var gdiBitmap = GetBitMap(pdfPage, trimBox);
 		var pdfBitmap = gdiBitmap.FromBitmap();
-		return (CreateGdiBitmap(pdfBitmap), (FS_RECTF)rectangle);
+		return (CreateGdiBitmap(pdfBitmap), trimBox);
 	}
 	/// <summary>
 	/// The DPI metadata is always _dpi, including for thumbnails rendered at a pixel width.
@@ -414,14 +414,13 @@ public class PdfManage : IPdfManage
 	/// </summary>
 	private static FS_RECTF ConvertToPdfRect(PdfTypeArray cropBoxArray)
 	{
-		var rect = new FS_RECTF
+		return new FS_RECTF
 		{
 			left = (cropBoxArray[0] as PdfTypeNumber).FloatValue,
 			bottom = (cropBoxArray[1] as PdfTypeNumber).FloatValue,
 			right = (cropBoxArray[2] as PdfTypeNumber).FloatValue,
 			top = (cropBoxArray[3] as PdfTypeNumber).FloatValue,
 		};
-		return rect;
 	}
 	/// <summary>
 	/// A page without a TrimBox entry yields null instead of an exception.
@@ -480,8 +479,8 @@ public class PdfManage : IPdfManage
 			// edge.
 			var resizedImage = ResizeImage.BitmapSource2Bytes(
 				ResizeImage.GetBitMapSource(file,
-				(double)(page.BleedBox.Height / 72),
-				(double)(page.BleedBox.Width / 72),
+				page.BleedBox.Height / 72,
+				page.BleedBox.Width / 72,
 				borderSize,
 				_dpi,
 				_context),
@@ -703,8 +702,7 @@ public class PdfManage : IPdfManage
 	}
 	private PdfFont CreateCalibri(PdfDocument doc)
 	{
-		var pdfFont = PdfFont.CreateFont(doc, "Calibri", FontCharSet.Default, false, false, false);
-		return pdfFont;
+		return PdfFont.CreateFont(doc, "Calibri", FontCharSet.Default, false, false, false);
 	}
 	private void DrawCutMarks(PdfPage page)
 	{
