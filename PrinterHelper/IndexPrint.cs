@@ -122,11 +122,11 @@ public class IndexPrint
                 imageRect.Location = new Point(border, offsetIndex);
             }
 
-            Size imageBitmap = GetImageSize(image, imageSize);
-            Point imagePoint = GetImageLocation(imageBitmap, imageRect);
+            Size scaledSize = GetImageSize(image, imageSize);
+            Point imagePoint = GetImageLocation(scaledSize, imageRect);
             dc.DrawRoundedRectangle(Brushes.LightGray, new Pen(Brushes.Gray, 2), imageRect, 4,
                 4);
-            var rectImage = new Rect(imagePoint, imageBitmap);
+            var rectImage = new Rect(imagePoint, scaledSize);
             dc.DrawImage(image, rectImage);
             imageRect.X += imageRect.Width;
         }
@@ -139,9 +139,9 @@ public class IndexPrint
     private static int MaxImages(Size printSize)
     {
         const int imageSize = 100;
-        var maxHeight = (int)(printSize.Width / imageSize);
-        var maxWidth = (int)(printSize.Height / imageSize);
-        return maxHeight * maxWidth;
+        var columns = (int)(printSize.Width / imageSize);
+        var rows = (int)(printSize.Height / imageSize);
+        return columns * rows;
     }
 
     /// <summary>
@@ -159,10 +159,10 @@ public class IndexPrint
     /// Centres the image in the cell. A 100x50 image in a 110 cell sits 5 units in from the left
     /// and 30 down from the top.
     /// </summary>
-    private static Point GetImageLocation(Size bitmapSource, Rect rect)
+    private static Point GetImageLocation(Size imageSize, Rect rect)
     {
-        var x = rect.X + (rect.Width - bitmapSource.Width) / 2;
-        var y = rect.Y + (rect.Height - bitmapSource.Height) / 2;
+        var x = rect.X + (rect.Width - imageSize.Width) / 2;
+        var y = rect.Y + (rect.Height - imageSize.Height) / 2;
         return new Point(x, y);
     }
 
