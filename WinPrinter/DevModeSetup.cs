@@ -27,8 +27,7 @@ namespace WinPrinter
         {
             using (var converter = new PrintTicketConverter(fullName, clientPrintSchemaVersion))
             {
-                var ticket = converter.ConvertDevModeToPrintTicket(myDevMode);
-                return ticket;
+                return converter.ConvertDevModeToPrintTicket(myDevMode);
             }
         }
 
@@ -463,8 +462,7 @@ namespace WinPrinter
         {
             using (PrintTicketConverter printTicketConverter = new PrintTicketConverter(name, clientPrintSchemaVersion))
             {
-                byte[] devmode = printTicketConverter.ConvertPrintTicketToDevMode(selectedPrintQueuePrintTicket, BaseDevModeType.UserDefault);
-                return devmode;
+                return printTicketConverter.ConvertPrintTicketToDevMode(selectedPrintQueuePrintTicket, BaseDevModeType.UserDefault);
             }
         }
 
@@ -490,8 +488,7 @@ namespace WinPrinter
                 return null;
             }
 
-            var ticket = new PrintTicketConverter(printQueue.FullName, printQueue.ClientPrintSchemaVersion).ConvertDevModeToPrintTicket(myDevMode);
-            return ticket;
+            return new PrintTicketConverter(printQueue.FullName, printQueue.ClientPrintSchemaVersion).ConvertDevModeToPrintTicket(myDevMode);
         }
 
         /// <summary>
