@@ -248,12 +248,12 @@ namespace WinPrinter
         /// types need 8 bytes of ids and 128 bytes of names. An error on the first count call
         /// returns false with strError left empty.
         /// </summary>
-        private static bool GetPapers(string strDeviceName, string strPort, out ArrayList BinNr, out ArrayList BinName, out string strError)
+        private static bool GetPapers(string strDeviceName, string strPort, out ArrayList mediaTypes, out ArrayList mediaTypeNames, out string strError)
         {
             int iRet;
             strError = "";
-            BinNr = new ArrayList();
-            BinName = new ArrayList();
+            mediaTypes = new ArrayList();
+            mediaTypeNames = new ArrayList();
 
             iRet = DeviceCapabilities(strDeviceName, strPort, DeviceCapabilitiesFlags.DC_MEDIATYPES, IntPtr.Zero, IntPtr.Zero);
             if (iRet < 0)
@@ -273,7 +273,7 @@ namespace WinPrinter
             long lPtr = ptr.ToInt64();
             for (int i = 0; i < iRet; i++)
             {
-                BinNr.Add(Marshal.ReadInt32(new IntPtr(lPtr + (i * 4))));
+                mediaTypes.Add(Marshal.ReadInt32(new IntPtr(lPtr + (i * 4))));
             }
 
             Marshal.FreeHGlobal(ptr);
@@ -291,7 +291,7 @@ namespace WinPrinter
             lPtr = ptr.ToInt64();
             for (int i = 0; i < iRet; i++)
             {
-                BinName.Add(Marshal.PtrToStringAnsi(new IntPtr(lPtr + (i * 64))));
+                mediaTypeNames.Add(Marshal.PtrToStringAnsi(new IntPtr(lPtr + (i * 64))));
             }
 
             Marshal.FreeHGlobal(ptr);
@@ -400,7 +400,7 @@ namespace WinPrinter
 
             // A false result with no error text, such as a failed count call, is treated as no
             // media and gives an empty map.
-            var gotResult = GetPapers(printerName, strPort, out ArrayList BinNr, out ArrayList BinName, out string strError);
+            var gotResult = GetPapers(printerName, strPort, out ArrayList mediaTypes, out ArrayList mediaTypeNames, out string strError);
             if (!gotResult)
             {
                 return new Dictionary<int, string>();
@@ -411,16 +411,16 @@ namespace WinPrinter
                 throw new Exception("Error while getting paper list");
             }
 
-            if (!BinNr.Count.Equals(BinName.Count))
+            if (!mediaTypes.Count.Equals(mediaTypeNames.Count))
             {
                 throw new Exception("Invalid paper list");
             }
 
             var result = new Dictionary<int, string>();
-            for (int i = 0; i < BinNr.Count; i++)
+            for (int i = 0; i < mediaTypes.Count; i++)
             {
-                var nr = (int?)BinNr[i];
-                var name = (string)BinName[i];
+                var nr = (int?)mediaTypes[i];
+                var name = (string)mediaTypeNames[i];
                 if (nr.HasValue && name != null)
                 {
                     result.Add(nr.Value, name);
