@@ -3,7 +3,7 @@ using System.Xml.Linq;
 
 namespace WinPrinterOutput;
 
-internal class XmlReader
+internal class PrintTicketXmlReader
 {
     /// <summary>
     /// Parses the ticket XML. Elements are matched by names qualified with the Print Schema
