@@ -39,8 +39,8 @@ public static class Helper
         }
             
 
-        Size bmp = new Size((double)(int)(image.Width * ratio), (double)(int)(image.Height * ratio));
-        return new Rect(new Point((boundingBox.Width - bmp.Width) / 2, (boundingBox.Height - bmp.Height) / 2), bmp);
+        Size scaledSize = new Size((double)(int)(image.Width * ratio), (double)(int)(image.Height * ratio));
+        return new Rect(new Point((boundingBox.Width - scaledSize.Width) / 2, (boundingBox.Height - scaledSize.Height) / 2), scaledSize);
     }
 
     /// <summary>
@@ -125,13 +125,13 @@ public static class Helper
     private static Rect FitProdInPage(Size prodSize, Rect pageSize)
     {
 
-        Rect r2 = new Rect(prodSize);
+        Rect productRect = new Rect(prodSize);
 
 
         // Centers the product on the page. A product larger than the page gets a negative offset.
-        r2.Location = new Point { Y = pageSize.Y + (pageSize.Height - prodSize.Height) / 2, 
+        productRect.Location = new Point { Y = pageSize.Y + (pageSize.Height - prodSize.Height) / 2, 
             X = pageSize.X + (pageSize.Width - prodSize.Width) / 2 };
-        return r2;
+        return productRect;
     }
 
 

@@ -18,12 +18,12 @@ namespace WinPrinterOutput
         private struct LastImage
         {
             public string FileName;
-            public bool invert;
+            public bool Invert;
 
             public System.Windows.Media.DrawingVisual LastVisual;
         }
 
-        private readonly IWinPrintImageProcess _imageImageProcessor;
+        private readonly IWinPrintImageProcess _imageProcessor;
 
         /// <summary>
         /// Static, so the cache is shared by every paginator instance, not only this one.
@@ -44,11 +44,11 @@ namespace WinPrinterOutput
         internal event EventHandler<PrintingEventArgs>? PrintProgress;
 
         internal ImagePaginator(Guid orderId,
-            IWinPrintImageProcess imageImageProcessor,
+            IWinPrintImageProcess imageProcessor,
             IList<WinPrintJob> printJobs, Size productSize96, Rect pageRect96, bool debug)
         {
             _orderId = orderId;
-            _imageImageProcessor = imageImageProcessor;
+            _imageProcessor = imageProcessor;
             _printJobsList = printJobs;
             _productSize96 = productSize96;
             _pageRectPx96 = pageRect96;
@@ -87,13 +87,13 @@ namespace WinPrinterOutput
             {
                 // Adjacent jobs with the same file and invert flag reuse the last visual.
                 // Uncollated copies of one image are therefore rendered once.
-                if (_lastImage.FileName == job.ImageFilename && _lastImage.invert == job.Invert)
+                if (_lastImage.FileName == job.ImageFilename && _lastImage.Invert == job.Invert)
                 {
                     visual = _lastImage.LastVisual;
                 }
                 else
                 {
-                    visual = _imageImageProcessor.GetVisual(job.ImageFilename,
+                    visual = _imageProcessor.GetVisual(job.ImageFilename,
                         job.AdjustValues, _pageRectPx96, _productSize96,
                         job.Invert);
                 }
@@ -106,7 +106,7 @@ namespace WinPrinterOutput
 
                 // The cache is updated only after rendering succeeded.
                 _lastImage.LastVisual = visual;
-                _lastImage.invert = _printJobsList[pageNumber].Invert;
+                _lastImage.Invert = _printJobsList[pageNumber].Invert;
                 _lastImage.FileName = _printJobsList[pageNumber].ImageFilename;
 
                 _lastPage = dp;

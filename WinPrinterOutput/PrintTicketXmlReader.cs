@@ -14,15 +14,15 @@ internal class PrintTicketXmlReader
         XNamespace psf = "http://schemas.microsoft.com/windows/2003/08/printing/printschemaframework";
         XNamespace psk = "http://schemas.microsoft.com/windows/2003/08/printing/printschemakeywords";
         
-        var XmlDocument = XElement.Load(printTicket.GetXmlStream());
+        var ticketXml = XElement.Load(printTicket.GetXmlStream());
 
-        List<XElement> list = XmlDocument.Elements().Select(c => c).ToList();
+        List<XElement> list = ticketXml.Elements().Select(c => c).ToList();
 
         XAttribute[] names = list.Where(p => p.Name == (psf + "ParameterInit")).ToList().Attributes("name").ToArray();
 
         foreach (var xEl in list)
         {
-            var list2 = xEl.Elements(psf + "Option").Select(p => p).ToList();
+            var options = xEl.Elements(psf + "Option").Select(p => p).ToList();
         }
 
     }

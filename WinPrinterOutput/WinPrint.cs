@@ -119,20 +119,20 @@ public sealed class WinPrint
             productSize96 = new Size(widthIn * 96, heightIn * 96);
         }
 
-        ImagePaginator? imagePadginator = null;
+        ImagePaginator? imagePaginator = null;
         try
         {
-            imagePadginator = new ImagePaginator(_orderId, _imageProcessor, printJobs, productSize96, pageSizeImageable, debug);
+            imagePaginator = new ImagePaginator(_orderId, _imageProcessor, printJobs, productSize96, pageSizeImageable, debug);
 
-            imagePadginator.PrintProgress += dp_printProgress;
+            imagePaginator.PrintProgress += dp_printProgress;
 
-            imagePadginator.GetPageCompleted += ImagePaginator_GetPageCompleted1;
+            imagePaginator.GetPageCompleted += ImagePaginator_GetPageCompleted1;
 
             // Pages are pulled through GetPage here, so a per-page exception surfaces in this
             // catch.
-            printDialog.PrintDocument(imagePadginator, pageName);
+            printDialog.PrintDocument(imagePaginator, pageName);
 
-            imagePadginator.PrintProgress -= dp_printProgress;
+            imagePaginator.PrintProgress -= dp_printProgress;
         }
         catch (Exception ex)
         {
@@ -146,7 +146,7 @@ public sealed class WinPrint
             // Runs on success and on failure, releasing the queue and the paginator's last page.
             printDialog.PrintQueue.Dispose();
             
-            imagePadginator?.Dispose();
+            imagePaginator?.Dispose();
         }
 
         if (!isError)
@@ -173,7 +173,7 @@ public sealed class WinPrint
     /// gives A,A,B. When every quantity is 1, the caller's own list and job objects are returned.
     /// </summary>
     private static IList<WinPrintJob> CollatePrintJobList(IList<WinPrintJob> winPrintJobList, bool collate, bool invert,
-        bool reversPageOrder = false)
+        bool reversePageOrder = false)
     {
         IList<WinPrintJob> printList = new List<WinPrintJob>();
 
@@ -215,7 +215,7 @@ public sealed class WinPrint
         }
 
         // Reversal happens before inversion, so alternate pages are counted in final print order.
-        if (reversPageOrder)
+        if (reversePageOrder)
             printList = printList.Reverse().ToList();
 
         if (invert)
