@@ -21,11 +21,11 @@ public static class Helper
         double yRatio = 0;
         if (image.Width != 0)
         {
-            xRatio = (double)boundingBox.Width / (double)image.Width;
+            xRatio = boundingBox.Width / image.Width;
         }
         if (image.Height != 0)
         {
-            yRatio = (double)boundingBox.Height / (double)image.Height;
+            yRatio = boundingBox.Height / image.Height;
         }
         
         double ratio;
@@ -39,7 +39,7 @@ public static class Helper
         }
             
 
-        Size scaledSize = new Size((double)(int)(image.Width * ratio), (double)(int)(image.Height * ratio));
+        Size scaledSize = new Size((int)(image.Width * ratio), (int)(image.Height * ratio));
         return new Rect(new Point((boundingBox.Width - scaledSize.Width) / 2, (boundingBox.Height - scaledSize.Height) / 2), scaledSize);
     }
 

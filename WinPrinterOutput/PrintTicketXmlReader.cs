@@ -16,13 +16,13 @@ internal class PrintTicketXmlReader
         
         var ticketXml = XElement.Load(printTicket.GetXmlStream());
 
-        List<XElement> list = ticketXml.Elements().Select(c => c).ToList();
+        List<XElement> list = ticketXml.Elements().ToList();
 
         XAttribute[] names = list.Where(p => p.Name == (psf + "ParameterInit")).ToList().Attributes("name").ToArray();
 
         foreach (var xEl in list)
         {
-            var options = xEl.Elements(psf + "Option").Select(p => p).ToList();
+            var options = xEl.Elements(psf + "Option").ToList();
         }
 
     }
