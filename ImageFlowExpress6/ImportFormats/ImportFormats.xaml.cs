@@ -29,7 +29,7 @@ public partial class ImportFormats
     {
         // The grid settings and formats are set in Loaded, after resources and bindings exist, not
         // in the constructor.
-        importViewData.DatagridProperties = Resources["DatagridProperties"] as DatagridProperties1;
+        importViewData.DatagridProperties = Resources["DatagridProperties"] as DatagridProperties;
         importViewData.SetFormats();
     }
 }

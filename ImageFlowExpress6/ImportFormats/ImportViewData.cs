@@ -25,7 +25,7 @@ namespace ImageFlowExpress6.ImportFormats
         /// against that whole list.
         /// </summary>
         public static ObservableCollection<MatchChannelLookupBase> SizeCollection { get; } = [];
-        public required DatagridProperties1 DatagridProperties;
+        public required DatagridProperties DatagridProperties;
 
         #region ObserableObjectProperties
 

@@ -6,7 +6,7 @@ namespace ImageFlowExpress6;
 /// <summary>
 /// Window placement read and write through user32.
 /// </summary>
-static class NativeMethods1
+static class NativeMethods
 {
     [DllImport("user32.dll")]
     internal static extern bool SetWindowPlacement(IntPtr hWnd, [In] ref WINDOWPLACEMENT lpwndpl);

@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace ImageFlowExpress6.ImportFormats;
 
-public partial class DatagridProperties1 : ObservableObject
+public partial class DatagridProperties : ObservableObject
 {
     /// <summary>
     /// SizeEnabled is computed from SourceChannelEnabled, so the change notice is raised for it as
