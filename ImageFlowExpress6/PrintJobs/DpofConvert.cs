@@ -30,13 +30,13 @@ namespace ImageFlowExpress6.PrintJobs
             double mediaHeight = 0;
             if (printOrder.PrintJobs.First().LengthIn is double iHeight)
             {
-                mediaHeight = (double)iHeight;
+                mediaHeight = iHeight;
             }
 
             double mediaWidth = 0;
             if (printOrder.PrintJobs.First().WidthIn is double iWidth)
             {
-                mediaWidth = (double)iWidth;
+                mediaWidth = iWidth;
             }
 
             // A null or empty channel makes the conversion throw, so the caller has to catch it.

@@ -136,7 +136,7 @@ namespace ImageFlowExpress6.PrintJobs
             jobOrderEvent?.Invoke(this, new JobEventOrdersArgs(nextPrintingJob, message));
             // Input types Y, Z and A still get the status event, but their job file is never
             // renamed.
-            switch (((Minilab)nextPrintingJob.MinilabInputJob).MinilabType)
+            switch (nextPrintingJob.MinilabInputJob.MinilabType)
             {
                 case "Y":
                 case "Z":
@@ -224,14 +224,14 @@ namespace ImageFlowExpress6.PrintJobs
                 // passed.
                 if (minilabOutput.OrderPause > 0)
                 {
-                    await CheckDelay(printingJob, ((Minilab)minilabOutput).MinilabId);
+                    await CheckDelay(printingJob, minilabOutput.MinilabId);
                 }
 
 
                 // W, 7, 8 and D print directly and use continue, so they skip the shared code
                 // below. Only S falls through to PrintSurebOrderController and SetDelay. Any other
                 // type throws and is reported through the general catch.
-                switch (((Minilab)minilabOutput).MinilabType)
+                switch (minilabOutput.MinilabType)
                 {
                     case "W":
                         WinPrinting winPrinting = new();
@@ -247,7 +247,7 @@ namespace ImageFlowExpress6.PrintJobs
                         continue;
 
                     case "S":
-                        if (string.IsNullOrWhiteSpace(((Minilab)minilabOutput).Folder))
+                        if (string.IsNullOrWhiteSpace(minilabOutput.Folder))
                         {
                             Notify(thisOrder.printingJob, JobStatus.ErrorProcessing, "missing folder");
                             // The printer state is set back to Idle before throwing, so the output
@@ -274,7 +274,7 @@ namespace ImageFlowExpress6.PrintJobs
                         printOrderStatus = await PrintSld3000Controller(thisOrder, minilabOutput.PcName);
                         continue;
                     case "D":
-                        if (string.IsNullOrWhiteSpace(((Minilab)minilabOutput).Folder))
+                        if (string.IsNullOrWhiteSpace(minilabOutput.Folder))
                         {
                             Notify(thisOrder.printingJob, JobStatus.ErrorProcessing, "missing folder");
                             minilabOutput.PrinterStateStatus = ServiceReferences.PrinterState.Idle;
@@ -310,7 +310,7 @@ namespace ImageFlowExpress6.PrintJobs
                 // the next split for this minilab waits until 30 seconds after this send.
                 if (minilabOutput.OrderPause > 0)
                 {
-                    SetDelay(minilabOutput.OrderPause.Value, ((Minilab)minilabOutput).MinilabId);
+                    SetDelay(minilabOutput.OrderPause.Value, minilabOutput.MinilabId);
                 }
             }
 
@@ -630,7 +630,7 @@ namespace ImageFlowExpress6.PrintJobs
                     printingJob.JobStatusSetting = JobStatus.PrintJobComplete;
                     // The detailed printed/total summary is only shown for S targets. Example: 8
                     // of 10 prints with ImageCount 4 gives "8/10 prints (4 images)" plus the time.
-                    if (printingJob.TargetMinilab != null && ((Minilab)printingJob.TargetMinilab).MinilabType == "S")
+                    if (printingJob.TargetMinilab != null && printingJob.TargetMinilab.MinilabType == "S")
                     {
                         var total = printingJob.PrintOrder.PrintJobs.Sum(p => p.Quantity);
                         string message;
@@ -686,7 +686,7 @@ namespace ImageFlowExpress6.PrintJobs
 
         private bool WorkingFileExists(PrintingJob printingJob)
         {
-            if (((Minilab)printingJob.MinilabInputJob).MinilabType == "A")
+            if (printingJob.MinilabInputJob.MinilabType == "A")
             {
                 return true;
             }
