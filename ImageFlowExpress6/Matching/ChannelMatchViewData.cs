@@ -394,9 +394,8 @@ public partial class ChannelMatchViewData : ObservableObject
     {
         if(new ImportFormats.ImportFormats(null, "OC").ShowDialog() == true)
         {
-            var sizeCollection = ImportViewData.SizeCollection;
             StringBuilder sb = new StringBuilder();
-            foreach (var size in sizeCollection)
+            foreach (var size in ImportViewData.SizeCollection)
             {
                 AddMatchChannelLookup(size, out bool isDup);
                 if(isDup)
@@ -426,8 +425,7 @@ public partial class ChannelMatchViewData : ObservableObject
         {
             if (new ImportFormats.ImportFormats(SelectedSourceMinilab.Folder, SelectedSourceMinilab.MinilabType).ShowDialog() == true)
             {
-                var sizeCollection = ImportViewData.SizeCollection;
-                foreach (var size in sizeCollection)
+                foreach (var size in ImportViewData.SizeCollection)
                 {
                     AddMatchChannelLookup(size, out bool isDup);
                 }

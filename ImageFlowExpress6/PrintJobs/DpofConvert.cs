@@ -45,9 +45,8 @@ namespace ImageFlowExpress6.PrintJobs
                 throw new NullReferenceException("Missing channel");
             }
 
-            DpofOutput.Dpof.DpofPrintOrder dpofPrintOrder = new DpofOutput.Dpof.DpofPrintOrder(Guid.NewGuid(), dpofPrintJobs, mediaWidth, mediaHeight,
+            return new DpofOutput.Dpof.DpofPrintOrder(Guid.NewGuid(), dpofPrintJobs, mediaWidth, mediaHeight,
                                            printOrder.OrderNumber, printOrder.Channel, OMInterfaces.Interfaces.OrderIndexEnum.Conventional);
-            return dpofPrintOrder;
         }
     }
 }

@@ -33,10 +33,8 @@ namespace ImageFlowExpress6.PrintJobs
                 isMetric = true;
             }
             
-            (MinilabOutput?, string) minilab = await GetMinilab(availableMinilabs,
+            return await GetMinilab(availableMinilabs,
                 printingJob.MinilabInputJob.MinilabName, printingJob.PrintOrder, isMetric);
-
-            return minilab;
         }
         
         

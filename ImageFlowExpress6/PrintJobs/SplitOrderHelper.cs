@@ -31,8 +31,7 @@ internal static class SplitOrderHelper
             ? await SurelabHelper.GetSurelabSettingsAsync(minilabOutput.MinilabId)
             : new(){FilenameMode = FilenameMode.FromXml, OrderIdMode = OrderMode.FromXml, Group = false, Reverse = false};
 
-        var orders = GetSplitOrders(minilabOutput, jobPrintOrder, surelabSettings);
-        return orders;
+        return GetSplitOrders(minilabOutput, jobPrintOrder, surelabSettings);
     }
 
     private static List<PrintOrder> GetSplitOrders(MinilabOutput minilabOutput, PrintOrder order, OrderControllerSettings surelabSettings)
@@ -126,10 +125,9 @@ internal static class SplitOrderHelper
     /// Like SplitOrderbyChannel, but a change of Group also starts a new order, and the order
     /// number is taken from the job that opens it.
     /// </summary>
-    private static List<PrintOrder> SplitOrderByChannelComment(PrintOrder order, OrderMode orderModeByte,
+    private static List<PrintOrder> SplitOrderByChannelComment(PrintOrder order, OrderMode orderMode,
         bool groupChannels)
     {
-        var lineSource = (orderModeByte);
         List<PrintOrder> orders = new();
 
         var currentChannel = "";
@@ -149,7 +147,7 @@ internal static class SplitOrderHelper
             if (printJob.Channel != currentChannel || printJob.Group != currentGroup)
             {
                 PrintOrder newOrder = new PrintOrder(order, false) { Channel = printJob.Channel };
-                switch (lineSource)
+                switch (orderMode)
                 {
                     case OrderMode.CodeBackprint:
                         newOrder.OrderNumber = order.OrderNumber + ": " + printJob.OriginalImageFilename;

@@ -63,7 +63,7 @@ namespace ImageFlowExpress6.PrintJobs
             var success = await Task.Run(() =>
             {
                 var winPrintJobs = GetWinPrintJobs(printOrder.PrintJobs);
-                var result = winprint.Print(
+                return winprint.Print(
                     winprintsettins.pageName, 
                     winprintsettins.selectedPrinter, 
                     winprintsettins.devModeItem, 
@@ -74,7 +74,6 @@ namespace ImageFlowExpress6.PrintJobs
                     true,
                     false,
                     false);
-                return result;
             });
 
             winprint.Progress -= Winprint_Progress;

@@ -1226,10 +1226,7 @@ namespace ImageFlowExpress6.Settings
                 int? printCount = data.GetTotalPrintCount(_minilab.MinilabName);
                 if (printCount != PrintCount)
                 {
-                    var m = _minilab;
-
-                    m.TotalPrints = await data.ChangePrintCountAsync(_minilab.MinilabName, PrintCount);
-                    m = null;
+                    _minilab.TotalPrints = await data.ChangePrintCountAsync(_minilab.MinilabName, PrintCount);
                 }
 
                 // The enum is stored as a byte, so its values must stay within 0–255.

@@ -81,7 +81,7 @@ namespace ImageFlowExpress6.Settings
         /// Creates a page setup from the printer dialog, asks for a unique name and stores it.
         /// Returns null on cancel, on a printer or media error, or on a failed save.
         /// </summary>
-        public static async Task<WinPrinterPageViewData?> AddWinPrinterPage(string SelectedPrinter, Window myWindow, Guid OutputId, IList<WinPrinterPageViewData> Pages)
+        public static async Task<WinPrinterPageViewData?> AddWinPrinterPage(string SelectedPrinter, Window myWindow, Guid OutputId, IList<WinPrinterPageViewData> pages)
         {
 
             byte[]? pDevMode;
@@ -106,7 +106,6 @@ namespace ImageFlowExpress6.Settings
                 return null;
             }
 
-            IList<WinPrinterPageViewData> pages = Pages;
             IImageflowData data = new DataV66();
             // The page number is reserved once, before naming, so every retry after a duplicate
             // name reuses the same number.
