@@ -62,7 +62,7 @@ namespace ImageFlowExpress6.PrintJobs
 
                 // Total quantity across all print jobs, e.g. jobs of 3 and 5 prints give 8. It is
                 // recomputed on each retry.
-                var jobPrintCount = printOrder.PrintJobs.Select(p => p.Quantity).Select(u => u).Sum();
+                var jobPrintCount = printOrder.PrintJobs.Sum(p => p.Quantity);
 
                 notify(printingJob, JobStatus.Printing, status, null);
                 if (string.IsNullOrEmpty(minilab.Folder))

@@ -20,7 +20,7 @@ namespace ImageFlowExpress6.PrintJobs
             var size = new Size(widthIn * 96, lenIn * 96);
             // The index sheet shows the total quantity of all jobs, counted before the sheet
             // itself is added.
-            int qty = printOrder.PrintJobs.Select(p => p.Quantity).Sum(u => u);
+            int qty = printOrder.PrintJobs.Sum(p => p.Quantity);
 
             string idFile = new IndexPrint().SaveIdPrint(size, printOrder.OrderNumber, string.Empty, printOrder.CustomerName,
                 printOrder.Printsize, qty);
@@ -37,8 +37,7 @@ namespace ImageFlowExpress6.PrintJobs
                     {
                         // Without a preset, the sheet borrows the first job's channel. First
                         // throws when the order has no jobs.
-                        var channel = printOrder.PrintJobs.Select(p => p).First().Channel;
-                        idJob.Channel = channel;
+                        idJob.Channel = printOrder.PrintJobs.First().Channel;
                     }
                     else
                         idJob.Channel = preset;
@@ -53,8 +52,7 @@ namespace ImageFlowExpress6.PrintJobs
                     {
                         // Without a preset, the sheet borrows the last job's channel, read before
                         // the sheet is appended.
-                        var channel = printOrder.PrintJobs.Select(p => p).Last().Channel;
-                        idJob.Channel = channel;
+                        idJob.Channel = printOrder.PrintJobs.Last().Channel;
                     }
                     else
                         idJob.Channel = preset;
