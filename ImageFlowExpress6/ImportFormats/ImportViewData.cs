@@ -27,11 +27,11 @@ namespace ImageFlowExpress6.ImportFormats
         public static ObservableCollection<MatchChannelLookupBase> SizeCollection { get; } = [];
         public required DatagridProperties DatagridProperties;
 
-        #region ObserableObjectProperties
+        #region ObservableObjectProperties
 
         [ObservableProperty] private string? _folder;
 
-        #endregion ObserableObjectProperties
+        #endregion ObservableObjectProperties
 
         #region RelayCommands
 

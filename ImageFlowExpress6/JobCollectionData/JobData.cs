@@ -74,7 +74,7 @@ public class JobData
         }
     }
 
-    public static bool GatAnyPrinting()
+    public static bool GetAnyPrinting()
     {
         lock (JobLock)
         {

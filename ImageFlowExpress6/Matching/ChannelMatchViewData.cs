@@ -668,13 +668,13 @@ public partial class ChannelMatchViewData : ObservableObject
         }
         else if(minilabType == "8")
         {
-            DestChanneList = new Dictionary<string, string>();
-            DestChanneList = await new DataV66().Sld3000PrintChannels(SelectedTargetMinilab.MinilabId);
+            DestChannelList = new Dictionary<string, string>();
+            DestChannelList = await new DataV66().Sld3000PrintChannels(SelectedTargetMinilab.MinilabId);
         }
         else if (minilabType == "W")
         {
-            DestChanneList = new Dictionary<string, string>();
-            DestChanneList = await new DataV66().WinPrinterChannels(SelectedTargetMinilab.MinilabId);
+            DestChannelList = new Dictionary<string, string>();
+            DestChannelList = await new DataV66().WinPrinterChannels(SelectedTargetMinilab.MinilabId);
         }
 
     }
@@ -796,7 +796,7 @@ public partial class ChannelMatchViewData : ObservableObject
         }
     }
 
-    public required Dictionary<string, string> DestChanneList { get; set; }
+    public required Dictionary<string, string> DestChannelList { get; set; }
     public required Dictionary<string, string> DestWidthList{ get; set; }
     /// <summary>
     /// Static lists are shared by all instances, so loading one target overwrites the choices seen

@@ -96,7 +96,7 @@ namespace ImageFlowExpress6.PrintJobs
 
         }
 
-        static (bool, bool) GetChennels(IList<MatchChannelLookupBase> matchChannelLookups)
+        static (bool, bool) GetChannels(IList<MatchChannelLookupBase> matchChannelLookups)
         {
             var sourceChannelExists = matchChannelLookups
                 .Any(p => p.SourceChannel != null && p.SourceChannel.Any());
@@ -144,7 +144,7 @@ namespace ImageFlowExpress6.PrintJobs
 
             // Matching mode is chosen for the whole lookup list. If any lookup has a source
             // channel, all jobs are matched by channel only and sizes are ignored.
-            var (sourceChannelExists, destChan) = GetChennels(lookups);
+            var (sourceChannelExists, destChan) = GetChannels(lookups);
 
             if (sourceChannelExists)
             {

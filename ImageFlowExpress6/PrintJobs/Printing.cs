@@ -229,7 +229,7 @@ namespace ImageFlowExpress6.PrintJobs
 
 
                 // W, 7, 8 and D print directly and use continue, so they skip the shared code
-                // below. Only S falls through to PrintSurebOrderController and SetDelay. Any other
+                // below. Only S falls through to PrintSurelabOrderController and SetDelay. Any other
                 // type throws and is reported through the general catch.
                 switch (minilabOutput.MinilabType)
                 {
@@ -303,7 +303,7 @@ namespace ImageFlowExpress6.PrintJobs
                 {
                     thisOrder.OrderNumber = $"{thisOrder.OrderNumber} {++splitCounter}/{splitCount}";
                 }
-                var resultD = await PrintSurebOrderController(thisOrder, printingJob, counter, count, minilabOutput);
+                var resultD = await PrintSurelabOrderController(thisOrder, printingJob, counter, count, minilabOutput);
                 totalPrints += resultD.Prints;
                 printOrderStatus = resultD.Status;
                 // Starts the cooldown only after the order is sent. Example: with OrderPause 30,
@@ -336,7 +336,7 @@ namespace ImageFlowExpress6.PrintJobs
             Notify(e.PrintingJob, e.Status, e.Message);
         }
 
-        private async Task<(PrintingStatus Status, int Prints)> PrintSurebOrderController(PrintOrder printOrder, PrintingJob printingJob, int counter, int count, MinilabOutput minilabOutput)
+        private async Task<(PrintingStatus Status, int Prints)> PrintSurelabOrderController(PrintOrder printOrder, PrintingJob printingJob, int counter, int count, MinilabOutput minilabOutput)
         {
             printingJob.OrderId = printOrder.OrderNumber;
             try

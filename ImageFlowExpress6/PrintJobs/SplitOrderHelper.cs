@@ -55,11 +55,11 @@ internal static class SplitOrderHelper
         }
         else if (minilabOutput.MinilabType == "7")
         {
-            orders = SplitOrderbyWidth(order);
+            orders = SplitOrderByWidth(order);
         }
         else
         {
-            orders = SplitOrderbyChannel(order);
+            orders = SplitOrderByChannel(order);
         }
 
         return orders;
@@ -69,7 +69,7 @@ internal static class SplitOrderHelper
     /// Starts a new order on each change of channel in list order, so a channel that reappears
     /// after another one yields a second order. An empty job list yields an empty list.
     /// </summary>
-    private static List<PrintOrder> SplitOrderbyChannel(PrintOrder order)
+    private static List<PrintOrder> SplitOrderByChannel(PrintOrder order)
     {
         List<PrintOrder> orders = new();
         var currentChannel = "";
@@ -101,7 +101,7 @@ internal static class SplitOrderHelper
     /// order object itself rather than a copy. An empty job list gives zero groups and so an empty
     /// list.
     /// </summary>
-    private static List<PrintOrder> SplitOrderbyWidth(PrintOrder order)
+    private static List<PrintOrder> SplitOrderByWidth(PrintOrder order)
     {
         List<PrintOrder> printOrders = new();
 
@@ -122,7 +122,7 @@ internal static class SplitOrderHelper
     }
 
     /// <summary>
-    /// Like SplitOrderbyChannel, but a change of Group also starts a new order, and the order
+    /// Like SplitOrderByChannel, but a change of Group also starts a new order, and the order
     /// number is taken from the job that opens it.
     /// </summary>
     private static List<PrintOrder> SplitOrderByChannelComment(PrintOrder order, OrderMode orderMode,

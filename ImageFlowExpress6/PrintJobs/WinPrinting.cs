@@ -29,33 +29,33 @@ namespace ImageFlowExpress6.PrintJobs
 
             IImageflowData dbData = new DataV66();
             var channelId = Guid.Parse(printOrder.Channel);
-            var winprintsettins = await dbData.GetWinPrintSettings(channelId);
+            var winPrintSettings = await dbData.GetWinPrintSettings(channelId);
 
-            if (winprintsettins == null)
+            if (winPrintSettings == null)
                  throw new Exception("Invalid winprinter setting");
 
-            if (winprintsettins.selectedPrinter == null)
+            if (winPrintSettings.selectedPrinter == null)
                 throw new Exception("Invalid printer setting");
 
             double wid = 0;
             double ht = 0;
             // The image size overrides the page size when it is set; both are in inches.
-            if (winprintsettins.imageWidthIn.HasValue)
+            if (winPrintSettings.imageWidthIn.HasValue)
             {
-                wid = (double)winprintsettins.imageWidthIn;
+                wid = (double)winPrintSettings.imageWidthIn;
             }
             else
             {
-                wid = winprintsettins.widthIn;
+                wid = winPrintSettings.widthIn;
             }
 
-            if (winprintsettins.imageHeightIn.HasValue)
+            if (winPrintSettings.imageHeightIn.HasValue)
             {
-                ht = (double)winprintsettins.imageHeightIn;
+                ht = (double)winPrintSettings.imageHeightIn;
             }
             else
             {
-                ht = winprintsettins.heightIn;
+                ht = winPrintSettings.heightIn;
             }
 
             // Runs on a worker thread, so the progress handler, and every WinPrintingEvent
@@ -64,10 +64,10 @@ namespace ImageFlowExpress6.PrintJobs
             {
                 var winPrintJobs = GetWinPrintJobs(printOrder.PrintJobs);
                 return winprint.Print(
-                    winprintsettins.pageName, 
-                    winprintsettins.selectedPrinter, 
-                    winprintsettins.devModeItem, 
-                    winprintsettins.schema,
+                    winPrintSettings.pageName, 
+                    winPrintSettings.selectedPrinter, 
+                    winPrintSettings.devModeItem, 
+                    winPrintSettings.schema,
                     wid, 
                     ht, 
                     winPrintJobs, 

@@ -2027,7 +2027,7 @@ namespace ImageFlowExpress6.Settings
         private string _selectedPrinter;
 
         [ObservableProperty]
-        private XmlViewData _XmlViewDataSettings;
+        private XmlViewData _xmlViewDataSettings;
         private XmlViewData XmlViewDataSaved;
 
         [ObservableProperty]
