@@ -125,14 +125,14 @@ namespace ImageFlowExpress6.PrintJobs
         /// Only a real status change raises the event and renames. Repeating the same status
         /// neither fires again nor renames again.
         /// </summary>
-        private void NotifyAndRename(PrintingJob nextPrintingJob, JobStatus printingStatus, string message)
+        private void NotifyAndRename(PrintingJob nextPrintingJob, JobStatus jobStatus, string message)
         {
-            if (nextPrintingJob.JobStatusSetting == printingStatus)
+            if (nextPrintingJob.JobStatusSetting == jobStatus)
             {
                 return;
             }
 
-            nextPrintingJob.JobStatusSetting = printingStatus;
+            nextPrintingJob.JobStatusSetting = jobStatus;
             jobOrderEvent?.Invoke(this, new JobEventOrdersArgs(nextPrintingJob, message));
             // Input types Y, Z and A still get the status event, but their job file is never
             // renamed.
@@ -145,14 +145,14 @@ namespace ImageFlowExpress6.PrintJobs
                 default:
                     break;
             }
-            RenameHelper.Rename(nextPrintingJob.MinilabInputJob, printingStatus);
+            RenameHelper.Rename(nextPrintingJob.MinilabInputJob, jobStatus);
         }
 
-        private bool IsCancel(PrintingJob printingJobName, CancellationTokenSource tokenMinilab)
+        private bool IsCancel(PrintingJob printingJob, CancellationTokenSource tokenSource)
         {
-            if (tokenMinilab.IsCancellationRequested)
+            if (tokenSource.IsCancellationRequested)
             {
-                Notify(printingJobName, JobStatus.CancelQueue, string.Empty);
+                Notify(printingJob, JobStatus.CancelQueue, string.Empty);
                 return true;
             }
             return false;
@@ -289,10 +289,10 @@ namespace ImageFlowExpress6.PrintJobs
                             // and "1234 3/3".
                             thisOrder.OrderNumber = $"{thisOrder.OrderNumber} {++splitCounter}/{splitCount}";
                         }
-                        var resultD2 = await PrintDpof(thisOrder, printingJob, counter, count, minilabOutput);
+                        var resultDpof = await PrintDpof(thisOrder, printingJob, counter, count, minilabOutput);
 
-                        totalPrints += resultD2.Prints;
-                        printOrderStatus = resultD2.Status;
+                        totalPrints += resultDpof.Prints;
+                        printOrderStatus = resultDpof.Status;
                         minilabOutput.PrinterStateStatus = ServiceReferences.PrinterState.ReadyToPrint;
                         continue;
 
@@ -303,9 +303,9 @@ namespace ImageFlowExpress6.PrintJobs
                 {
                     thisOrder.OrderNumber = $"{thisOrder.OrderNumber} {++splitCounter}/{splitCount}";
                 }
-                var resultD = await PrintSurelabOrderController(thisOrder, printingJob, counter, count, minilabOutput);
-                totalPrints += resultD.Prints;
-                printOrderStatus = resultD.Status;
+                var resultSurelab = await PrintSurelabOrderController(thisOrder, printingJob, counter, count, minilabOutput);
+                totalPrints += resultSurelab.Prints;
+                printOrderStatus = resultSurelab.Status;
                 // Starts the cooldown only after the order is sent. Example: with OrderPause 30,
                 // the next split for this minilab waits until 30 seconds after this send.
                 if (minilabOutput.OrderPause > 0)
@@ -371,16 +371,16 @@ namespace ImageFlowExpress6.PrintJobs
             int totalPrints = printOrder.PrintJobs.Sum(p => p.Quantity);
             // One remote order is made per distinct width, surface and printer. All of them are
             // sent at once and awaited together. Groups without a width are never sent.
-            var orderDict = printOrder.PrintJobs.GroupBy(p => new { p.WidthIn, p.SurfaceOut, p.PrinterName });
-            var myList = new List<Task>();
-            foreach (var order in orderDict)
+            var orderGroups = printOrder.PrintJobs.GroupBy(p => new { p.WidthIn, p.SurfaceOut, p.PrinterName });
+            var sendTasks = new List<Task>();
+            foreach (var order in orderGroups)
             {
                 if (order.Key.WidthIn == null)
                     continue;
 
 
 
-                PrintOrder randomOrder = new(printOrder, false)
+                PrintOrder subOrder = new(printOrder, false)
                 {
                     Surface = order.Key.SurfaceOut,
                     PrinterName = order.Key.PrinterName ?? string.Empty,
@@ -388,15 +388,15 @@ namespace ImageFlowExpress6.PrintJobs
                 };
                 // Adds the width to the order number so the parallel sub-orders have different
                 // numbers.
-                randomOrder.OrderNumber += $"{order.Key.WidthIn}";
-                randomOrder.PrintJobs = order.ToList();
+                subOrder.OrderNumber += $"{order.Key.WidthIn}";
+                subOrder.PrintJobs = order.ToList();
 
-                printOrder.RemoteIds.Add(randomOrder.Id);
-                Task<PrintingStatus> result = orderClient.SendPrintOrderAsync(minilabOutputPcName, randomOrder, order.Key.WidthIn.Value, Environment.MachineName, printOrder.TokenSource.Token);
-                myList.Add(result);
+                printOrder.RemoteIds.Add(subOrder.Id);
+                Task<PrintingStatus> result = orderClient.SendPrintOrderAsync(minilabOutputPcName, subOrder, order.Key.WidthIn.Value, Environment.MachineName, printOrder.TokenSource.Token);
+                sendTasks.Add(result);
             }
 
-            await Task.WhenAll(myList);
+            await Task.WhenAll(sendTasks);
             orderClient.ReportOrderStatusEvent -= OrderClient_ReportOrderStatusEvent;
 
             // Error is checked before Cancelled, so if any sub-order failed, the whole order
@@ -420,23 +420,23 @@ namespace ImageFlowExpress6.PrintJobs
         {
             Sld3000ControllerClient orderClient = new();
             orderClient.ReportOrderStatusEvent += OrderClient_ReportOrderStatusEvent;
-            var orderDict = printOrder.PrintJobs.GroupBy(p => new { p.WidthIn, Surface = p.SurfaceIn, p.PrinterName });
-            var myList = new List<Task>();
-            foreach (var order in orderDict)
+            var orderGroups = printOrder.PrintJobs.GroupBy(p => new { p.WidthIn, Surface = p.SurfaceIn, p.PrinterName });
+            var sendTasks = new List<Task>();
+            foreach (var order in orderGroups)
             {
-                PrintOrder randomOrder = new(printOrder, false)
+                PrintOrder subOrder = new(printOrder, false)
                 {
                     Surface = order.Key.Surface,
                     PrinterName = order.Key.PrinterName ?? string.Empty,
                     WidthIn = order.Key.WidthIn
                 };
-                randomOrder.OrderNumber += $"{order.Key.WidthIn}";
-                randomOrder.PrintJobs = order.ToList();
+                subOrder.OrderNumber += $"{order.Key.WidthIn}";
+                subOrder.PrintJobs = order.ToList();
 
-                myList.Add(orderClient.SendPageOrderAsync(minilabOutputPcName, randomOrder, Environment.MachineName, printOrder.TokenSource.Token));
+                sendTasks.Add(orderClient.SendPageOrderAsync(minilabOutputPcName, subOrder, Environment.MachineName, printOrder.TokenSource.Token));
             }
 
-            await Task.WhenAll(myList);
+            await Task.WhenAll(sendTasks);
             orderClient.ReportOrderStatusEvent -= OrderClient_ReportOrderStatusEvent;
 
             if (orderClient.PrintingStatuses.Any(p => p.Value == PrintingStatus.Error))
@@ -481,40 +481,40 @@ namespace ImageFlowExpress6.PrintJobs
                 await Notify(orderStatus.PrintOrder.printingJob, orderStatus.exception, orderStatus.Progress);
             }
 
-            JobStatus printingStatus = JobStatus.Skipped;
+            JobStatus jobStatus = JobStatus.Skipped;
             switch (orderStatus.PrintingStatus)
             {
                 case PrintingStatus.Printing:
-                    printingStatus = JobStatus.ProcessingImage;
+                    jobStatus = JobStatus.ProcessingImage;
                     break;
                 case PrintingStatus.Starting:
-                    printingStatus = JobStatus.WaitingForRelease;
+                    jobStatus = JobStatus.WaitingForRelease;
                     break;
                 case PrintingStatus.PageEmbossing:
                     Notify(orderStatus.PrintOrder.printingJob, JobStatus.ErrorPrinting, orderStatus.Progress);
                     break;
 
                 case PrintingStatus.Error:
-                    printingStatus = JobStatus.ErrorProcessing;
+                    jobStatus = JobStatus.ErrorProcessing;
                     break;
                 case PrintingStatus.Finished:
-                    printingStatus = JobStatus.PrintJobComplete;
+                    jobStatus = JobStatus.PrintJobComplete;
                     break;
                 case PrintingStatus.Processing:
-                    printingStatus = JobStatus.WaitingForPrinter;
+                    jobStatus = JobStatus.WaitingForPrinter;
                     break;
                 case PrintingStatus.Cancelled:
                 case PrintingStatus.CancelledAfterPrint:
-                    printingStatus = JobStatus.CancelQueue;
+                    jobStatus = JobStatus.CancelQueue;
                     break;
                 case PrintingStatus.Timeout:
-                    printingStatus = JobStatus.ErrorSendingPrintOrder;
+                    jobStatus = JobStatus.ErrorSendingPrintOrder;
                     break;
                 default:
-                    printingStatus = JobStatus.Skipped;
+                    jobStatus = JobStatus.Skipped;
                     break;
             }
-            Notify(orderStatus.PrintOrder.printingJob, printingStatus, orderStatus.Progress);
+            Notify(orderStatus.PrintOrder.printingJob, jobStatus, orderStatus.Progress);
         }
 
         /// <summary>
@@ -539,19 +539,19 @@ namespace ImageFlowExpress6.PrintJobs
             {
                 return;
             }
-            DateTime LastDelay = DelaySetters[minilabId];
+            DateTime lastDelay = DelaySetters[minilabId];
             // Shows a countdown rounded up. Example: 2.4 seconds left shows "Waiting 3 secs".
             // TimeSpan.Seconds is only the seconds part, so a delay of more than 59 seconds shows
             // a smaller number.
-            while (DateTime.Now < LastDelay)
+            while (DateTime.Now < lastDelay)
             {
-                TimeSpan ts = LastDelay - DateTime.Now;
+                TimeSpan ts = lastDelay - DateTime.Now;
                 Notify(printingJob, JobStatus.WaitingForPrinter, $"Waiting {ts.Seconds + 1} secs");
                 await Task.Delay(1000);
             }
         }
 
-        private async Task<bool> CheckPauseAsync(MinilabOutput minilabOutput, PrintingJob printingJob, CancellationToken cancellationTokenSource, int counter)
+        private async Task<bool> CheckPauseAsync(MinilabOutput minilabOutput, PrintingJob printingJob, CancellationToken cancellationToken, int counter)
         {
             // Any printer state above OperatorPanelOpen is treated as not ready. The loop polls
             // every 5 seconds until the state drops to OperatorPanelOpen or lower.
@@ -567,7 +567,7 @@ namespace ImageFlowExpress6.PrintJobs
                 }
 
 
-                if (cancellationTokenSource.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     await FinishJob(minilabOutput, printingJob, PrintingStatus.Cancelled, counter, "Cancelled");
                     return false;
@@ -575,7 +575,7 @@ namespace ImageFlowExpress6.PrintJobs
 
                 // If cancelled during this delay, a TaskCanceledException is thrown instead of
                 // returning false. It is handled by the catch in PrintNextJobAsync.
-                await Task.Delay(5000, cancellationTokenSource);
+                await Task.Delay(5000, cancellationToken);
             }
 
 
@@ -585,11 +585,11 @@ namespace ImageFlowExpress6.PrintJobs
             while (ImageFlowExpress6.Properties.Settings.Default.MaxQueueSize > 0 && minilabOutput.ControllerSize > ImageFlowExpress6.Properties.Settings.Default.MaxQueueSize * 1000000)
             {
                 Notify(printingJob, JobStatus.ConnectionError, "Waiting for Controller queue to empty");
-                await Task.Delay(5000, cancellationTokenSource);
+                await Task.Delay(5000, cancellationToken);
             }
 
 
-            if (cancellationTokenSource.IsCancellationRequested)
+            if (cancellationToken.IsCancellationRequested)
             {
                 await FinishJob(minilabOutput, printingJob, PrintingStatus.Cancelled, counter, "Cancelled");
                 return false;
@@ -598,7 +598,7 @@ namespace ImageFlowExpress6.PrintJobs
             while (_isPause)
             {
                 Notify(printingJob, JobStatus.Pause, "Paused");
-                await Task.Delay(1000, cancellationTokenSource);
+                await Task.Delay(1000, cancellationToken);
             }
 
 
@@ -606,7 +606,7 @@ namespace ImageFlowExpress6.PrintJobs
             // command). It waits here until something else changes that status.
             while (printingJob.JobStatusSetting == JobStatus.Paused)
             {
-                await Task.Delay(1000, cancellationTokenSource);
+                await Task.Delay(1000, cancellationToken);
             }
 
 
