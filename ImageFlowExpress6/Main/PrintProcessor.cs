@@ -38,7 +38,7 @@ public class PrintProcessor
 
         if (printingJobsToDo.Any())
         {
-            if (Printing._isPause)
+            if (Printing.IsPaused)
             {
                 await Task.Delay(1000).ConfigureAwait(false);
                 return;

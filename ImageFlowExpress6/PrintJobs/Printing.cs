@@ -24,7 +24,7 @@ namespace ImageFlowExpress6.PrintJobs
         public static bool IsRunning { get; set; } = true;
         public static bool IsProcessing { get; set; }
         public delegate void JobOrderEvent(object sender, JobEventOrdersArgs jobEventArgs);
-        public static bool _isPause = false;
+        public static bool IsPaused = false;
         const int maxWaitingJobs = 3;
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace ImageFlowExpress6.PrintJobs
         /// </summary>
         public async Task PrintNextJobAsync(PrintingJob nextPrintingJob, MinilabOutput minilab)
         {
-            while (_isPause || !nextPrintingJob.Release)
+            while (IsPaused || !nextPrintingJob.Release)
             {
 
                 if (IsCancel(nextPrintingJob, nextPrintingJob.TokenSource))
@@ -63,7 +63,7 @@ namespace ImageFlowExpress6.PrintJobs
             }
             // The pause can be switched on again after the release loop ends, so it is checked
             // once more before the status moves to printing.
-            while (_isPause)
+            while (IsPaused)
             {
                 if (IsCancel(nextPrintingJob, nextPrintingJob.TokenSource))
                 {
@@ -595,7 +595,7 @@ namespace ImageFlowExpress6.PrintJobs
                 return false;
             }
 
-            while (_isPause)
+            while (IsPaused)
             {
                 Notify(printingJob, JobStatus.Pause, "Paused");
                 await Task.Delay(1000, cancellationToken);

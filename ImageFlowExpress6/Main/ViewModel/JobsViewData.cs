@@ -356,8 +356,8 @@ public partial class JobsViewData : ObservableObject, IDisposable
     [RelayCommand]
     private void Pause()
     {
-        Printing._isPause = !Printing._isPause;
-        IsPaused = Printing._isPause;
+        Printing.IsPaused = !Printing.IsPaused;
+        IsPaused = Printing.IsPaused;
         if (IsPaused)
         {
             JobData.HoldJobsPrinting();
