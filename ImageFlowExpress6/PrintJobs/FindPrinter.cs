@@ -101,10 +101,10 @@ namespace ImageFlowExpress6.PrintJobs
             var sourceChannelExists = matchChannelLookups
                 .Any(p => p.SourceChannel != null && p.SourceChannel.Any());
 
-            var destChan = matchChannelLookups
+            var destChannelExists = matchChannelLookups
                 .Any(p => p.DestChannel != null && p.DestChannel.Any());
 
-            return new(sourceChannelExists, destChan);
+            return new(sourceChannelExists, destChannelExists);
         }
 
         static string GetMissingMsg(List<MatchChannelLookupBase> emptyChannels)
@@ -135,16 +135,16 @@ namespace ImageFlowExpress6.PrintJobs
             // none.
             if (!lookups.Any())
             {
-                var matchlookups =
+                var jobLookups =
                     printOrder.PrintJobs
                         .Select(printJob => GetMatchChannelLookups(minilabSource, printJob, isMetric));
 
-                return GetEmpties(matchlookups); 
+                return GetEmpties(jobLookups); 
             }
 
             // Matching mode is chosen for the whole lookup list. If any lookup has a source
             // channel, all jobs are matched by channel only and sizes are ignored.
-            var (sourceChannelExists, destChan) = GetChannels(lookups);
+            var (sourceChannelExists, destChannelExists) = GetChannels(lookups);
 
             if (sourceChannelExists)
             {
@@ -162,7 +162,7 @@ namespace ImageFlowExpress6.PrintJobs
             // Destination channel and destination size are exclusive. When any lookup has a
             // destination channel, sizes are left untouched, even for jobs whose own match has no
             // destination channel.
-            if (destChan)
+            if (destChannelExists)
             {
                 foreach (var item in printJobDictionary)
                 {
@@ -212,19 +212,19 @@ namespace ImageFlowExpress6.PrintJobs
             
             // Only jobs left with a null entry are reported, so a job that matched is never listed
             // as missing.
-            var printJobs1 = printOrder.PrintJobs
+            var unmatchedJobs = printOrder.PrintJobs
                 .Where(printJob => printJobDictionary[printJob] == null);
 
-            var matchlookups1 =
-                printJobs1.Select(printJob => GetMatchChannelLookups(minilabSource, printJob, isMetric));
+            var unmatchedLookups =
+                unmatchedJobs.Select(printJob => GetMatchChannelLookups(minilabSource, printJob, isMetric));
 
-            return GetEmpties(matchlookups1);
+            return GetEmpties(unmatchedLookups);
             
             // This helper appends to the emptyChannels list of the enclosing call, so both return
             // paths share it. Distinct compares by the lookup type's own equality.
-            List<MatchChannelLookupBase> GetEmpties(IEnumerable<List<MatchChannelLookupBase>> matchlookups1)
+            List<MatchChannelLookupBase> GetEmpties(IEnumerable<List<MatchChannelLookupBase>> lookupLists)
             {
-                foreach (var item in matchlookups1)
+                foreach (var item in lookupLists)
                 {
                     emptyChannels.AddRange(item);
                 }
@@ -292,14 +292,14 @@ namespace ImageFlowExpress6.PrintJobs
             // Grouping by Channels uses reference equality on the collection unless its type
             // overrides it, so this grouping does not change the result. Every job is still
             // visited.
-            var jobs1 = printJobs.GroupBy(p => p.Channels);
+            var jobsByChannels = printJobs.GroupBy(p => p.Channels);
 
-            foreach (var item in jobs1)
+            foreach (var item in jobsByChannels)
             {
                 var channels = item.Key;
-                var printJobs1 = item.ToList();
+                var channelJobs = item.ToList();
 
-                foreach (var printJob in printJobs1)
+                foreach (var printJob in channelJobs)
                 {
                     dict.Add(printJob, null);
 
@@ -330,9 +330,9 @@ namespace ImageFlowExpress6.PrintJobs
 
             foreach (var item in printJobsQry)
             {
-                var printJobs1 = item.ToList();
+                var sizeJobs = item.ToList();
 
-                foreach (var printJob in printJobs1)
+                foreach (var printJob in sizeJobs)
                 {
                     dict.Add(printJob, null);
                     MatchChannelLookupBase? matchLookup = null;
@@ -375,9 +375,9 @@ namespace ImageFlowExpress6.PrintJobs
 
             foreach (var item in printJobsQry)
             {
-                var printJobs1 = item.ToList();
+                var sizeJobs = item.ToList();
 
-                foreach (var printJob in printJobs1)
+                foreach (var printJob in sizeJobs)
                 {
                     dict.Add(printJob, null);
 
