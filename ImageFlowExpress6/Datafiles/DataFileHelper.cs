@@ -72,8 +72,8 @@ internal static class DataFileHelper
 	{
 		// IsReady can block on slow or disconnected drives; waiting at most one second treats such
 		// a drive as not ready, while its query keeps running in the background.
-		var t1 = Task.Run(() => drive.IsReady);
-		var t2 = Task.Delay(1000);
-		return (await Task.WhenAny(t1, t2) == t1) && t1.Result;
+		var readyTask = Task.Run(() => drive.IsReady);
+		var timeoutTask = Task.Delay(1000);
+		return (await Task.WhenAny(readyTask, timeoutTask) == readyTask) && readyTask.Result;
 	}
 }

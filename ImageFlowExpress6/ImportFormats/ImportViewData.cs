@@ -373,15 +373,15 @@ namespace ImageFlowExpress6.ImportFormats
         private static List<string> GetC8Channels(string folder)
         {
             var folderlist = Directory.EnumerateDirectories(folder, "*.*", SearchOption.TopDirectoryOnly);
-            List<string> retval = [];
+            List<string> channels = [];
             foreach (var folderpath in folderlist)
             {
                 var reader = new C8Reader();
                 var folders = reader.GetFolders(folderpath, null);
-                retval.AddRange(folders);
+                channels.AddRange(folders);
             }
 
-            return retval;
+            return channels;
         }
 
         private static List<MatchChannelLookupBase> NoritsuNhfChannels(string folder)
@@ -389,7 +389,7 @@ namespace ImageFlowExpress6.ImportFormats
             // Searches every level below the root and keeps only folders whose names end in one of
             // the listed extensions.
             var folderlist = Directory.EnumerateDirectories(folder, "*.*", SearchOption.AllDirectories);
-            List<MatchChannelLookupBase> retval = new();
+            List<MatchChannelLookupBase> sizes = new();
             foreach (var folderpath in folderlist)
             {
                 var ext = Path.GetExtension(folderpath);
@@ -423,11 +423,11 @@ namespace ImageFlowExpress6.ImportFormats
                         continue;
                     MatchChannelLookupBase mc = new((double)wid, (double)len)
                     { SourceSurface = pj.SurfaceIn };
-                    retval.Add(mc);
+                    sizes.Add(mc);
                 }
             }
 
-            return retval;
+            return sizes;
         }
 
         public event EventHandler<bool>? CloseEvent;

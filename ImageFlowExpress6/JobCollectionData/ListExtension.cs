@@ -8,20 +8,20 @@ public static class ListExtension
     /// Sorts in place using IComparable on the elements, moving one item at a time so an observable
     /// list reports each move. There are O(n²) comparisons.
     /// </summary>
-    public static void BubbleSort(this IList o)
+    public static void BubbleSort(this IList list)
     {
-        for (var i = o.Count - 1; i >= 0; i--)
+        for (var i = list.Count - 1; i >= 0; i--)
         {
             for (var j = 1; j <= i; j++)
             {
-                var o1 = o[j - 1];
-                var o2 = o[j];
+                var left = list[j - 1];
+                var right = list[j];
                 // A null left element is never moved. Any non-null element must implement
                 // IComparable, or the cast throws.
-                if (o1 != null && ((IComparable)o1).CompareTo(o2) > 0)
+                if (left != null && ((IComparable)left).CompareTo(right) > 0)
                 {
-                    o.Remove(o1);
-                    o.Insert(j, o1);
+                    list.Remove(left);
+                    list.Insert(j, left);
                 }
             }
         }

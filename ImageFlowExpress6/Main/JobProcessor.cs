@@ -36,11 +36,11 @@ public class JobProcessor
     public async Task GetHotFolder(MinilabInput sourceMinilab, IList<string> folderList)
     {
         // One data instance is shared by every folder in this call.
-        IImageflowData dataz = new DataV66();
+        IImageflowData imageflowData = new DataV66();
 
         foreach (var folder in folderList)
         {
-            await GetHotFolderJobs(folder, sourceMinilab, dataz);
+            await GetHotFolderJobs(folder, sourceMinilab, imageflowData);
         }
     }
 
@@ -65,12 +65,12 @@ public class JobProcessor
 
     #region Hotfolder
 
-    private async Task GetHotfolderJobs(MinilabInput minilabInput, IImageflowData dataz)
+    private async Task GetHotfolderJobs(MinilabInput minilabInput, IImageflowData imageflowData)
     {
         HotFolderSettings hotFolderSettings;
         try
         {
-            hotFolderSettings = await dataz.GetHotFolderSettings(minilabInput.MinilabId);
+            hotFolderSettings = await imageflowData.GetHotFolderSettings(minilabInput.MinilabId);
         }
         catch (Exception ex)
         {

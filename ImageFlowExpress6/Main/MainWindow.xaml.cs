@@ -180,11 +180,11 @@ namespace ImageFlowExpress6.Main
             // are skipped.
             if (report.Count == 1)
             {
-                string a = report.First().Item;
-                if (!string.IsNullOrWhiteSpace(a))
+                string message = report.First().Item;
+                if (!string.IsNullOrWhiteSpace(message))
                 {
-                    Log.Information("{message}", a);
-                    MessageBox.Show(a, "Information",
+                    Log.Information("{message}", message);
+                    MessageBox.Show(message, "Information",
                         MessageBoxButton.OK, MessageBoxImage.Information);
                 }
 
@@ -492,10 +492,10 @@ namespace ImageFlowExpress6.Main
 
         private static async Task SaveTargetIsEnabled()
         {
-            IImageflowData idws = new DataV66();
+            IImageflowData data = new DataV66();
             foreach (var ta in MinilabOutputData.TargetOutputs)
             {
-                await idws.SetIsEnabledAsync(ta.MinilabName, ta.IsEnabled);
+                await data.SetIsEnabledAsync(ta.MinilabName, ta.IsEnabled);
             }
         }
 
@@ -574,8 +574,8 @@ namespace ImageFlowExpress6.Main
         public static async Task ClearPrintCounts()
         {
             //ask for clearing of print counts
-            IImageflowData idws = new DataV66();
-            int? cnt = idws.GetTotalPrintCount();
+            IImageflowData data = new DataV66();
+            int? cnt = data.GetTotalPrintCount();
 
             // A null or zero total skips the prompt.
             if (cnt != null && cnt > 0)
@@ -594,7 +594,7 @@ namespace ImageFlowExpress6.Main
                     foreach (MinilabOutput targetMinilab in MinilabOutputData.TargetOutputs)
                     {
                         // The stored count and the in-memory count are both reset for each target.
-                        await idws.ChangePrintCountAsync(targetMinilab.MinilabName, 0);
+                        await data.ChangePrintCountAsync(targetMinilab.MinilabName, 0);
                         targetMinilab.Prints = 0;
                     }
                 }

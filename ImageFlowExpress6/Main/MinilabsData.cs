@@ -52,22 +52,22 @@ public sealed class MinilabsData
     {
         // Returns null when no source has this id; SingleOrDefault throws if two sources share the
         // id.
-        MinilabInput? newMl = MinilabOutputData.SourceMinilabs.SingleOrDefault(p => p.MinilabId == minilab.MinilabId);
-        if (newMl is null) return null!;
+        MinilabInput? loadedMinilab = MinilabOutputData.SourceMinilabs.SingleOrDefault(p => p.MinilabId == minilab.MinilabId);
+        if (loadedMinilab is null) return null!;
 
-        newMl.Folder = minilab.Folder;
-        newMl.MinilabName = minilab.MinilabName;
-        newMl.FileDeleteMode = minilab.FileDeleteMode;
-        return newMl;
+        loadedMinilab.Folder = minilab.Folder;
+        loadedMinilab.MinilabName = minilab.MinilabName;
+        loadedMinilab.FileDeleteMode = minilab.FileDeleteMode;
+        return loadedMinilab;
     }
 
-    public static void RemoveOutput(MinilabOutput newMl)
+    public static void RemoveOutput(MinilabOutput output)
     {
         // Matches by id, so a different instance with the same id is removed as well.
-        MinilabOutput? ml = MinilabOutputData.TargetOutputs.SingleOrDefault(p => p.MinilabId == newMl.MinilabId);
-        if (ml is null) return;
+        MinilabOutput? loadedOutput = MinilabOutputData.TargetOutputs.SingleOrDefault(p => p.MinilabId == output.MinilabId);
+        if (loadedOutput is null) return;
 
-        MinilabOutputData.TargetOutputs.Remove(ml);
+        MinilabOutputData.TargetOutputs.Remove(loadedOutput);
     }
 
     public static async Task<bool> LoadInputsOutputs(bool clear = false)
@@ -149,24 +149,24 @@ public sealed class MinilabsData
         return true;
     }
 
-    private static void UpdateMinilabOutput(MinilabOutput targetOutput, MinilabOutput updatedminilab)
+    private static void UpdateMinilabOutput(MinilabOutput targetOutput, MinilabOutput updatedMinilab)
     {
-        targetOutput.MinilabName = updatedminilab.MinilabName;
-        targetOutput.Name = updatedminilab.Name;
-        targetOutput.Prints = updatedminilab.Prints;
-        targetOutput.PcType = updatedminilab.PcType;
-        targetOutput.PcName = updatedminilab.PcName;
-        targetOutput.MonitorQueue = updatedminilab.MonitorQueue;
-        targetOutput.MonitorType = updatedminilab.MonitorType;
-        targetOutput.ControllerSize = updatedminilab.ControllerSize;
-        targetOutput.OrderPause = updatedminilab.OrderPause;
-        targetOutput.IdPreset = updatedminilab.IdPreset;
-        targetOutput.Monitor = updatedminilab.Monitor;
+        targetOutput.MinilabName = updatedMinilab.MinilabName;
+        targetOutput.Name = updatedMinilab.Name;
+        targetOutput.Prints = updatedMinilab.Prints;
+        targetOutput.PcType = updatedMinilab.PcType;
+        targetOutput.PcName = updatedMinilab.PcName;
+        targetOutput.MonitorQueue = updatedMinilab.MonitorQueue;
+        targetOutput.MonitorType = updatedMinilab.MonitorType;
+        targetOutput.ControllerSize = updatedMinilab.ControllerSize;
+        targetOutput.OrderPause = updatedMinilab.OrderPause;
+        targetOutput.IdPreset = updatedMinilab.IdPreset;
+        targetOutput.Monitor = updatedMinilab.Monitor;
 
         // The printer list is cleared and refilled in place, so holders of the collection see the
         // new printers.
         targetOutput.Printers.Clear();
-        foreach (var printer in updatedminilab.Printers)
+        foreach (var printer in updatedMinilab.Printers)
         {
             targetOutput.Printers.Add(printer);
         }

@@ -110,14 +110,14 @@ namespace ImageFlowExpress6.PrintJobs
             IImageProcessor imageProcessor = new ImageProcessor();
             // The last flag is the inverse of isEpson, and extendedOutput is only read from the
             // database for non-Epson output.
-            DpofOutput.Dpof.DpofOutput epsonDpofOutput = new DpofOutput.Dpof.DpofOutput(minilabFolder, imageProcessor, extendedOutput, true, true, false, false, !isEpson);
+            DpofOutput.Dpof.DpofOutput dpofOutput = new DpofOutput.Dpof.DpofOutput(minilabFolder, imageProcessor, extendedOutput, true, true, false, false, !isEpson);
 
-            epsonDpofOutput.PrintStatusEvent += PrintStatus;
+            dpofOutput.PrintStatusEvent += PrintStatus;
 
 
             try
             {
-                var result = await epsonDpofOutput.PrintJobAsync(dpofPrintOrder, printingJob.TokenSource.Token);
+                var result = await dpofOutput.PrintJobAsync(dpofPrintOrder, printingJob.TokenSource.Token);
 
                 if (result == SuccessStatus.Confirmed || result == SuccessStatus.Printed)
                 {
@@ -143,7 +143,7 @@ namespace ImageFlowExpress6.PrintJobs
             {
                 // Detaching in finally stops the local handler from reporting to notify after this
                 // call has returned or thrown.
-                epsonDpofOutput.PrintStatusEvent -= PrintStatus;
+                dpofOutput.PrintStatusEvent -= PrintStatus;
             }
 
             void PrintStatus(object? sender, PrintingSuccess e)
@@ -223,11 +223,11 @@ namespace ImageFlowExpress6.PrintJobs
         {
             // The in-memory count is set before the save and stays set even if the save fails.
             minilab.Prints = printCount;
-            var imageflowData6 = new DataV66();
+            var data = new DataV66();
 
             try
             {
-                await imageflowData6.UpdatePrintCountAsync(minilab.Name, printCount);
+                await data.UpdatePrintCountAsync(minilab.Name, printCount);
             }
             catch (Exception exception)
             {
