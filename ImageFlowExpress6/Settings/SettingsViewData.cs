@@ -78,21 +78,21 @@ namespace ImageFlowExpress6.Settings
            {
                PdfData.Name = PdfDataSaved.Name;
            }
-           _canSave = !PdfDataSaved.Equals(PdfData);
+           IsSaveEnabled = !PdfDataSaved.Equals(PdfData);
         }
 
         private bool CanSave()
         {
-            return _canSave;
+            return IsSaveEnabled;
         }
 
         /// <summary>
-        /// _canSave is cleared before the await so Save is disabled while writing. It stays false
+        /// IsSaveEnabled is cleared before the await so Save is disabled while writing. It stays false
         /// after a failure, so the user must edit again to re-enable Save.
         /// </summary>
         private async void OnSave()
         {
-            _canSave = false;
+            IsSaveEnabled = false;
             try
             {
                 await SaveSettings();
@@ -114,7 +114,7 @@ namespace ImageFlowExpress6.Settings
 
         /// <summary>
         /// Writes the chosen folder straight into the active view data, which raises its change
-        /// handler and so updates _canSave. Modes without a case only get a title and nothing is
+        /// handler and so updates IsSaveEnabled. Modes without a case only get a title and nothing is
         /// opened.
         /// </summary>
         private void OnFolder()
@@ -164,19 +164,19 @@ namespace ImageFlowExpress6.Settings
         /// Raises SaveCommand's can-execute change only when the value actually flips, so repeated
         /// change handlers do not flood the command.
         /// </summary>
-        private bool _canSave
+        private bool IsSaveEnabled
         {
-            get => _canSave1;
+            get => _isSaveEnabled;
 
 
             set
             {
-                if (_canSave1 == value)
+                if (_isSaveEnabled == value)
                 {
                     return;
                 }
 
-                _canSave1 = value;
+                _isSaveEnabled = value;
                 SaveCommand.NotifyCanExecuteChanged();
             }
         }
@@ -688,13 +688,13 @@ namespace ImageFlowExpress6.Settings
         public IList<string> Printers => DevModeSetup.GetPrinterNames();
 
         /// <summary>
-        /// async void; _canSave is cleared after loading because the loads assign view data that
+        /// async void; IsSaveEnabled is cleared after loading because the loads assign view data that
         /// may raise change events.
         /// </summary>
         private async void Settings_OnLoaded()
         {
             await LoadSettings();
-            _canSave = false;
+            IsSaveEnabled = false;
         }
 
         public string Title
@@ -944,23 +944,23 @@ namespace ImageFlowExpress6.Settings
             // match the snapshot is Save disabled again, so undoing an edit disables it.
             if ((XmlViewDataSaved.Name != null && !XmlViewDataSaved.Name.Equals(XmlViewDataSettings.Name)))
             {
-                _canSave = true;
+                IsSaveEnabled = true;
                 return;
             }
 
             if (XmlViewDataSaved.Folder != XmlViewDataSettings.Folder)
             {
-                _canSave = true;
+                IsSaveEnabled = true;
                 return;
             }
 
             if (!XmlViewDataSaved.Delete.Equals(XmlViewDataSettings.Delete))
             {
-                _canSave = true;
+                IsSaveEnabled = true;
                 return;
             }
 
-            _canSave = false;
+            IsSaveEnabled = false;
         }
 
         /// <summary>
@@ -972,23 +972,23 @@ namespace ImageFlowExpress6.Settings
             // determine if there are any more changes
             if (_dpofViewDatasSaved.Name != null && !_dpofViewDatasSaved.Name.Equals(DpofViewDatas.Name))
             {
-                _canSave = true;
+                IsSaveEnabled = true;
                 return;
             }
 
             if (!_dpofViewDatasSaved.Folder.Equals(DpofViewDatas.Folder))
             {
-                _canSave = true;
+                IsSaveEnabled = true;
                 return;
             }
 
             if (!_dpofViewDatasSaved.DpofId.Equals(DpofViewDatas.DpofId))
             {
-                _canSave = true;
+                IsSaveEnabled = true;
                 return;
             }
 
-            _canSave = false;
+            IsSaveEnabled = false;
         }
 
         /// <summary>
@@ -1119,22 +1119,22 @@ namespace ImageFlowExpress6.Settings
 
         private void WinPrinterViewDataSetting_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            _canSave = !WinPrinterSavedSetting.Equals(WinPrinterViewDataSetting);
+            IsSaveEnabled = !WinPrinterSavedSetting.Equals(WinPrinterViewDataSetting);
         }
 
         private void SldSettingsSurelabPrinterSetting_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            _canSave = !SldViewDataSettings.Equals(SldViewDataSettingsSaved);
+            IsSaveEnabled = !SldViewDataSettings.Equals(SldViewDataSettingsSaved);
         }
 
         private void Sld3000ViewDataSettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            _canSave = !Sld3000ViewDataSettings.Equals(Sld3000ViewDataSettingsSaved);
+            IsSaveEnabled = !Sld3000ViewDataSettings.Equals(Sld3000ViewDataSettingsSaved);
         }
 
         private void SldViewDataSettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            _canSave = !SldViewDataSettingsSaved.Equals(SldViewDataSettings);
+            IsSaveEnabled = !SldViewDataSettingsSaved.Equals(SldViewDataSettings);
         }
 
         
@@ -1149,7 +1149,7 @@ namespace ImageFlowExpress6.Settings
             {
                 NoritsuNhfViewDataSettings.Name = NoritsuNhfViewDataSettingsSaved.Name;
             }
-            _canSave = !NoritsuNhfViewDataSettings.Equals(NoritsuNhfViewDataSettingsSaved);
+            IsSaveEnabled = !NoritsuNhfViewDataSettings.Equals(NoritsuNhfViewDataSettingsSaved);
         }
 
         private void HotFolderViewDataSettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1158,7 +1158,7 @@ namespace ImageFlowExpress6.Settings
             {
                 HotFolderViewDataSettings.Name = HotFolderViewDataSettingsSaved.Name;
             }
-            _canSave = !HotFolderViewDataSettingsSaved.Equals(HotFolderViewDataSettings);
+            IsSaveEnabled = !HotFolderViewDataSettingsSaved.Equals(HotFolderViewDataSettings);
         }
 
         private void HotFolderSizeViewDataSettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1168,7 +1168,7 @@ namespace ImageFlowExpress6.Settings
                 HotFolderSizeViewDataSettings.Name = HotFolderSizeViewDataSettingsSaved.Name;
             }
 
-            _canSave = !HotFolderSizeViewDataSettingsSaved.Equals(HotFolderSizeViewDataSettings);
+            IsSaveEnabled = !HotFolderSizeViewDataSettingsSaved.Equals(HotFolderSizeViewDataSettings);
         }
 
         private void C8ViewData_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1178,7 +1178,7 @@ namespace ImageFlowExpress6.Settings
                 C8ViewData.C8Name = C8ViewDataSaved.C8Name;
             }
 
-            _canSave = !C8ViewDataSaved.Equals(C8ViewData);
+            IsSaveEnabled = !C8ViewDataSaved.Equals(C8ViewData);
         }
 
         private void SurelabSettings_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -1188,7 +1188,7 @@ namespace ImageFlowExpress6.Settings
                 SurelabSettingsViewData.Name = SurelabSettingsSaved.Name;
             }
 
-            _canSave = !SurelabSettingsSaved.Equals(SurelabSettingsViewData);
+            IsSaveEnabled = !SurelabSettingsSaved.Equals(SurelabSettingsViewData);
         }
 
         /// <summary>
@@ -1664,7 +1664,7 @@ namespace ImageFlowExpress6.Settings
 
         private bool _isTarget;
 
-        private bool _canSave1;
+        private bool _isSaveEnabled;
         public bool Updated;
 
         private SldViewData SldViewDataSettingsSaved;
@@ -1686,12 +1686,12 @@ namespace ImageFlowExpress6.Settings
                 _minilab = value;
                 SetMinilab(_minilab);
                 // Settings_OnLoaded is async void, so it returns at its first await. The reset of
-                // _canSave below runs before loading finishes, and Settings_OnLoaded clears it
+                // IsSaveEnabled below runs before loading finishes, and Settings_OnLoaded clears it
                 // once more after loading.
                 Settings_OnLoaded();
                 OnPropertyChanged(nameof(Minilab));
                 OnPropertyChanged(nameof(MinilabModel));
-                _canSave = false;
+                IsSaveEnabled = false;
             }
         }
 
@@ -1830,13 +1830,6 @@ namespace ImageFlowExpress6.Settings
                         throw new Exception("Invalid minilab");
                 }
             }
-        }
-        private Minilab _minilab
-        {
-            get => _minilab1;
-
-
-            set => _minilab1 = value;
         }
         /// <summary>
         /// Built once from the local settings when the view data is created.
@@ -1983,7 +1976,7 @@ namespace ImageFlowExpress6.Settings
         [ObservableProperty]
         private int _printCount;
 
-        partial void OnPrintCountChanged(int value) => _canSave = true;
+        partial void OnPrintCountChanged(int value) => IsSaveEnabled = true;
 
         [ObservableProperty]
         private string? _archiveFolder;
@@ -2046,6 +2039,6 @@ namespace ImageFlowExpress6.Settings
         private FujiC8ViewData _c8ViewData;
         private FujiC8ViewData C8ViewDataSaved;
         private PdfViewData PdfDataSaved;
-        private Minilab _minilab1;
+        private Minilab _minilab;
     }
 }
