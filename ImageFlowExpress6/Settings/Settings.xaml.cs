@@ -24,7 +24,7 @@ namespace ImageFlowExpress6.Settings
             // must run first; before it the lookup returns null and the next line throws.
             settingsViewData = Resources["SettingsViewData"] as SettingsViewData;
             settingsViewData.CallClose += new CallCloseDel(SettingsViewData_CallClose);
-            settingsViewData.myWindow = this;
+            settingsViewData.OwnerWindow = this;
         }
 
 

@@ -41,7 +41,7 @@ namespace ImageFlowExpress6.Settings
     {
         public enum MinilabMode { Nhf, C8, Mrk, Xml, Nto, Surelab, WinPrinter, Hot, HotSize, Ezc, Sld, Sld3000, Pdf, Dpof }
 
-        public Window myWindow;
+        public Window OwnerWindow;
 
         /// <summary>
         /// Every editor panel starts collapsed; SetMinilab later makes exactly one visible.
@@ -479,7 +479,7 @@ namespace ImageFlowExpress6.Settings
             // The helper receives the existing pages, so it can check the new page against them;
             // null means cancelled or failed, and both show the error below.
             WinPrinterPageViewData? pageSettings = await WinprinterHelper.AddWinPrinterPage(
-                SelectedPrinter, myWindow, WinPrinterViewDataSetting.OutputId, WinPrinterViewDataSetting.Pages);
+                SelectedPrinter, OwnerWindow, WinPrinterViewDataSetting.OutputId, WinPrinterViewDataSetting.Pages);
             if (pageSettings != null)
             {
                 WinPrinterViewDataSetting.Pages.Add(pageSettings);
@@ -545,9 +545,9 @@ namespace ImageFlowExpress6.Settings
             return false;
         }
 
-        private static async Task<bool> SaveWinPrinterPage(Guid OutputId, WinPrinterPageViewData selectedWinPrinterPageViewData)
+        private static async Task<bool> SaveWinPrinterPage(Guid outputId, WinPrinterPageViewData selectedWinPrinterPageViewData)
         {
-            if (await WinprinterHelper.SaveWinPrinterPage(OutputId, selectedWinPrinterPageViewData))
+            if (await WinprinterHelper.SaveWinPrinterPage(outputId, selectedWinPrinterPageViewData))
             {
                 return true;
             }
@@ -632,7 +632,7 @@ namespace ImageFlowExpress6.Settings
                 return false;
             }
 
-            if (WinprinterHelper.EditWinPrinterPage(SelectedWinPrinterPageSetting, WinPrinterViewDataSetting, myWindow))
+            if (WinprinterHelper.EditWinPrinterPage(SelectedWinPrinterPageSetting, WinPrinterViewDataSetting, OwnerWindow))
             {
                 return await SaveWinPrinterPage();
             }
@@ -642,13 +642,13 @@ namespace ImageFlowExpress6.Settings
 
         
         /// <summary>
-        /// Plain ordinal name match; a null nme matches pages whose Name is null.
+        /// Plain ordinal name match; a null name matches pages whose Name is null.
         /// </summary>
-        private bool NameExists(IList<WinPrinterPageViewData> lst, string nme)
+        private bool NameExists(IList<WinPrinterPageViewData> pages, string name)
         {
-            foreach (var p in lst)
+            foreach (var p in pages)
             {
-                if (p.Name == nme)
+                if (p.Name == name)
                 {
                     return true;
                 }
@@ -833,7 +833,7 @@ namespace ImageFlowExpress6.Settings
                     IImageflowData? data = new DataV66();
 
                     // A value above zero is shown as "delete input", zero or less as keep.
-                    var di = data.GetInputDelete(MinilabId);
+                    var inputDelete = data.GetInputDelete(MinilabId);
                     string? folder = await data.GetInputFolderAsync(MinilabId);
                     // A missing folder is shown as empty text so the XML editor never binds null.
                     if (folder == null)
@@ -841,7 +841,7 @@ namespace ImageFlowExpress6.Settings
                         folder = string.Empty;
                     }
 
-                    XmlViewDataSettings = new XmlViewData(MinilabName, folder, di > 0);
+                    XmlViewDataSettings = new XmlViewData(MinilabName, folder, inputDelete > 0);
                     XmlViewDataSaved = XmlViewDataSettings.Copy();
                     XmlViewDataSettings.PropertyChanged += XmlViewDataSettings_PropertyChanged;
 

@@ -24,10 +24,10 @@ namespace ImageFlowExpress6.Settings
     /// </summary>
     public class WinprinterHelper
     {
-        public static async Task<bool> SaveWinPrinter(WinPrinterViewData WinPrinterViewDataSetting)
+        public static async Task<bool> SaveWinPrinter(WinPrinterViewData winPrinterViewData)
         {
             IImageflowData data = new DataV66();
-            if (await data.UpdateWinPrinterAsync(WinPrinterViewDataSetting.GetWinPrinterSetting()))
+            if (await data.UpdateWinPrinterAsync(winPrinterViewData.GetWinPrinterSetting()))
             {
                 return true;
             }
@@ -48,10 +48,10 @@ namespace ImageFlowExpress6.Settings
         /// confirmed, writes the new DEVMODE, size and schema back into the page object. Nothing is
         /// saved here; callers persist it with SaveWinPrinterPage.
         /// </summary>
-        public static bool EditWinPrinterPage(WinPrinterPageViewData selectedWinPrinterPageViewData, WinPrinterViewData WinPrinterViewDataSetting, Window myWindow)
+        public static bool EditWinPrinterPage(WinPrinterPageViewData selectedWinPrinterPageViewData, WinPrinterViewData winPrinterViewData, Window owner)
         {
-            byte[] DevMode = selectedWinPrinterPageViewData.DevModeBytes;
-            byte[]? pDevMode = DevModeSetup.PrinterSetup(WinPrinterViewDataSetting.PrinterName, DevMode, myWindow, out MediaParameter? mediaParameter, out int devModeSchema);
+            byte[] devMode = selectedWinPrinterPageViewData.DevModeBytes;
+            byte[]? pDevMode = DevModeSetup.PrinterSetup(winPrinterViewData.PrinterName, devMode, owner, out MediaParameter? mediaParameter, out int devModeSchema);
             // A null DEVMODE means the dialog was cancelled, so the page is left untouched and
             // false is returned.
             if (null == pDevMode)
@@ -59,14 +59,14 @@ namespace ImageFlowExpress6.Settings
                 return false;
             }
 
-            PrintQueue printQueue = DevModeSetup.GetPrintQueue(WinPrinterViewDataSetting.PrinterName);
+            PrintQueue printQueue = DevModeSetup.GetPrintQueue(winPrinterViewData.PrinterName);
             // When no print queue is found, the edited DEVMODE is discarded yet true is still
             // returned.
             if (null != printQueue)
             {
                 // The print ticket is built against the queue's own schema version so the page
                 // media size is read in the form the driver reports.
-                PrintTicket printTicket = DevModeSetup.GetPrintTicket(pDevMode, WinPrinterViewDataSetting.PrinterName, printQueue.ClientPrintSchemaVersion);
+                PrintTicket printTicket = DevModeSetup.GetPrintTicket(pDevMode, winPrinterViewData.PrinterName, printQueue.ClientPrintSchemaVersion);
                 selectedWinPrinterPageViewData.DevModeBytes = pDevMode;
                 // Width and height are only overwritten when the ticket supplies them; a missing
                 // value keeps the previous size.
@@ -81,7 +81,7 @@ namespace ImageFlowExpress6.Settings
         /// Creates a page setup from the printer dialog, asks for a unique name and stores it.
         /// Returns null on cancel, on a printer or media error, or on a failed save.
         /// </summary>
-        public static async Task<WinPrinterPageViewData?> AddWinPrinterPage(string SelectedPrinter, Window myWindow, Guid OutputId, IList<WinPrinterPageViewData> pages)
+        public static async Task<WinPrinterPageViewData?> AddWinPrinterPage(string selectedPrinter, Window owner, Guid outputId, IList<WinPrinterPageViewData> pages)
         {
 
             byte[]? pDevMode;
@@ -90,7 +90,7 @@ namespace ImageFlowExpress6.Settings
 
             try
             {
-                pDevMode = DevModeSetup.PrinterSetup(SelectedPrinter, myWindow, out mediaParameter, out devModeSchema);
+                pDevMode = DevModeSetup.PrinterSetup(selectedPrinter, owner, out mediaParameter, out devModeSchema);
                 if (null == pDevMode) return null;
             }
             catch (Exception)
@@ -133,7 +133,7 @@ namespace ImageFlowExpress6.Settings
                     WinPrinterPageViewData newPage = new WinPrinterPageViewData()
                     {
                         DevModeBytes = pDevMode,
-                        WinPrinterId = OutputId,
+                        WinPrinterId = outputId,
                         Id = Guid.NewGuid(),
                         Name = name,
                         Height96 = mediaParameter.Height96,
@@ -147,7 +147,7 @@ namespace ImageFlowExpress6.Settings
                         Schema = devModeSchema
                     };
 
-                    if (await data.AddEditWinPrinterPageAsync(OutputId, newPage))
+                    if (await data.AddEditWinPrinterPageAsync(outputId, newPage))
                     {
                         return newPage;
                     }
