@@ -129,7 +129,7 @@ namespace ImageFlowExpress6.Main
         {
             _jobsViewData.Logger = Log.Logger;
             // Held false during setup and set true only as the last step of Loaded.
-            _jobsViewData.canWatch = false;
+            _jobsViewData.CanWatch = false;
             _jobsViewData.ParentDispatcher = Dispatcher;
 
             //check for config error
@@ -286,7 +286,7 @@ namespace ImageFlowExpress6.Main
             {
                 WindowState = WindowState.Minimized;
             }
-            _jobsViewData.canWatch = true;
+            _jobsViewData.CanWatch = true;
         }
 
         /// <summary>

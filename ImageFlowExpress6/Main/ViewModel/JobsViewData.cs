@@ -39,7 +39,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
     private bool _disposed;
 
     public ILogger Logger { get; set; } = Serilog.Log.Logger;
-    public bool canWatch { get; set; }
+    public bool CanWatch { get; set; }
     public Dispatcher ParentDispatcher { get; set; } = Dispatcher.CurrentDispatcher;
 
     [ObservableProperty] private string _statusMessage = string.Empty;
@@ -166,7 +166,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
     private async Task PollAsync(Guid inputId)
     {
         var source = MinilabOutputData.SourceMinilabs.FirstOrDefault(p => p.MinilabId == inputId);
-        if (source is null || !canWatch || !Directory.Exists(source.Folder) || !Polling.TryAdd(inputId, 0)) return;
+        if (source is null || !CanWatch || !Directory.Exists(source.Folder) || !Polling.TryAdd(inputId, 0)) return;
         try
         {
             var folders = Directory.GetDirectories(source.Folder).Where(p => !RenameHelper.IsStateFolder(p)).ToList();
@@ -205,7 +205,7 @@ public partial class JobsViewData : ObservableObject, IDisposable
                 {
                     // Job statuses change on other threads, so the commands are re-checked on each pass.
                     await ParentDispatcher.InvokeAsync(Refresh);
-                    if (IsWatching && canWatch && Printing.IsRunning)
+                    if (IsWatching && CanWatch && Printing.IsRunning)
                     {
                         await _printProcessor.GetJobs();
                     }
