@@ -394,9 +394,8 @@ public partial class ChannelMatchViewData : ObservableObject
     {
         if(new ImportFormats.ImportFormats(null, "OC").ShowDialog() == true)
         {
-            var sizeCollection = ImportViewData.SizeCollection;
             StringBuilder sb = new StringBuilder();
-            foreach (var size in sizeCollection)
+            foreach (var size in ImportViewData.SizeCollection)
             {
                 AddMatchChannelLookup(size, out bool isDup);
                 if(isDup)
@@ -426,8 +425,7 @@ public partial class ChannelMatchViewData : ObservableObject
         {
             if (new ImportFormats.ImportFormats(SelectedSourceMinilab.Folder, SelectedSourceMinilab.MinilabType).ShowDialog() == true)
             {
-                var sizeCollection = ImportViewData.SizeCollection;
-                foreach (var size in sizeCollection)
+                foreach (var size in ImportViewData.SizeCollection)
                 {
                     AddMatchChannelLookup(size, out bool isDup);
                 }
@@ -670,13 +668,13 @@ public partial class ChannelMatchViewData : ObservableObject
         }
         else if(minilabType == "8")
         {
-            DestChanneList = new Dictionary<string, string>();
-            DestChanneList = await new DataV66().Sld3000PrintChannels(SelectedTargetMinilab.MinilabId);
+            DestChannelList = new Dictionary<string, string>();
+            DestChannelList = await new DataV66().Sld3000PrintChannels(SelectedTargetMinilab.MinilabId);
         }
         else if (minilabType == "W")
         {
-            DestChanneList = new Dictionary<string, string>();
-            DestChanneList = await new DataV66().WinPrinterChannels(SelectedTargetMinilab.MinilabId);
+            DestChannelList = new Dictionary<string, string>();
+            DestChannelList = await new DataV66().WinPrinterChannels(SelectedTargetMinilab.MinilabId);
         }
 
     }
@@ -798,7 +796,7 @@ public partial class ChannelMatchViewData : ObservableObject
         }
     }
 
-    public required Dictionary<string, string> DestChanneList { get; set; }
+    public required Dictionary<string, string> DestChannelList { get; set; }
     public required Dictionary<string, string> DestWidthList{ get; set; }
     /// <summary>
     /// Static lists are shared by all instances, so loading one target overwrites the choices seen

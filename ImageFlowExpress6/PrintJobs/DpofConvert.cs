@@ -30,13 +30,13 @@ namespace ImageFlowExpress6.PrintJobs
             double mediaHeight = 0;
             if (printOrder.PrintJobs.First().LengthIn is double iHeight)
             {
-                mediaHeight = (double)iHeight;
+                mediaHeight = iHeight;
             }
 
             double mediaWidth = 0;
             if (printOrder.PrintJobs.First().WidthIn is double iWidth)
             {
-                mediaWidth = (double)iWidth;
+                mediaWidth = iWidth;
             }
 
             // A null or empty channel makes the conversion throw, so the caller has to catch it.
@@ -45,9 +45,8 @@ namespace ImageFlowExpress6.PrintJobs
                 throw new NullReferenceException("Missing channel");
             }
 
-            DpofOutput.Dpof.DpofPrintOrder dpofPrintOrder = new DpofOutput.Dpof.DpofPrintOrder(Guid.NewGuid(), dpofPrintJobs, mediaWidth, mediaHeight,
+            return new DpofOutput.Dpof.DpofPrintOrder(Guid.NewGuid(), dpofPrintJobs, mediaWidth, mediaHeight,
                                            printOrder.OrderNumber, printOrder.Channel, OMInterfaces.Interfaces.OrderIndexEnum.Conventional);
-            return dpofPrintOrder;
         }
     }
 }
