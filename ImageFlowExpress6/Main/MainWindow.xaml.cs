@@ -310,13 +310,13 @@ namespace ImageFlowExpress6.Main
             {
                 Log.Information("{message}", "Started service");
                 statusHandler = new StatusHandler();
-                result.Item2.PcSettingReceived += statusHandler.SubmitOrderService_PcSettingReceived;
+                result.Item2.PcSettingReceived += statusHandler.StatusService_PcSettingReceived;
                 result.Item2.InkStatusReceived += statusHandler.ServiceManageInstance_InkStatusUpdate;
                 result.Item2.MaintStatusReceived += statusHandler.ServiceManageInstance_MaintStatusUpdate;
                 result.Item2.PaperStatusReceived += statusHandler.ServiceManageInstance_PaperStatusUpdate;
                 result.Item2.PrinterSettingsReceived += statusHandler.ServiceManageInstance_SettingsUpdate;
                 result.Item2.PrinterStatusReceived += statusHandler.ServiceManageInstance_StatusUpdate;
-                result.Item2.RequestPcSettingReceived += statusHandler.SubmitOrderService_RequestPcSettingReceived;
+                result.Item2.RequestPcSettingReceived += statusHandler.StatusService_RequestPcSettingReceived;
             }
             if (!result.Item1)
             {

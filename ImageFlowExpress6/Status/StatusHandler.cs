@@ -22,7 +22,7 @@ public class StatusHandler
         }
     }
 
-    public async void SubmitOrderService_PcSettingReceived(object sender, PcSettings pcSettings)
+    public async void StatusService_PcSettingReceived(object sender, PcSettings pcSettings)
     {
         Log.Information("{message} {pc}: {printers}", "Printers", pcSettings.PrinterId.PcName,
             string.Join(", ", pcSettings.PrinterSettings.Select(p => p.PrinterName)));
@@ -66,7 +66,7 @@ public class StatusHandler
         Log.Information("{printer} enabled {enabled}", printerSetting.PrinterName, printerSetting.IsEnabled);
     }
 
-    public void SubmitOrderService_RequestPcSettingReceived(object sender)
+    public void StatusService_RequestPcSettingReceived(object sender)
     {
         Log.Information("{message}", "PC settings requested");
     }

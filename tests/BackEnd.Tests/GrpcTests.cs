@@ -84,7 +84,7 @@ public class SldSettingsTests : IDisposable
         Assert.True(started);
         try
         {
-            service!.PcSettingReceived += new StatusHandler().SubmitOrderService_PcSettingReceived;
+            service!.PcSettingReceived += new StatusHandler().StatusService_PcSettingReceived;
             // As MinilabsData.LoadInputsOutputs loads the targets and asks each SLD controller.
             foreach (var target in await data.Outputs()) MinilabOutputData.TargetOutputs.Add(target);
             foreach (var target in MinilabOutputData.TargetOutputs.Where(p => p.PcType == PcType.SldController))
